@@ -1,0 +1,14 @@
+namespace Blazor.Model.ViewModel;
+
+/// <summary>
+/// Priority is 0, which matches the initial sort field in TargetSearchState.
+/// </summary>
+public enum TargetSortField
+{
+    Priority = 0,
+    Name = 1,
+    ObjectType = 2,
+    Magnitude = 3,
+    RightAscension = 4,
+    Declination = 5
+}

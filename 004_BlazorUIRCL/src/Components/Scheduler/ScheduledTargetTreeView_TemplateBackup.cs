@@ -1,0 +1,9 @@
+namespace Blazor.UI.RCL.Components.Scheduler
+{
+    /// <summary>
+    /// This class has no members.
+    /// </summary>
+    internal class ScheduledTargetTreeView_TemplateBackup
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using Blazor.UI.RCL.Services;
+using Blazor.UI.RCL.Services.Helpers;
+using Blazor.UI.RCL.Services.ImagingPossibility;
+using Blazor.UI.RCL.Services.Scheduler;
+using Shared.Model.Common;
+using Shared.Model.DTO.Scheduler;
+using Syncfusion.Blazor.Schedule;
+
+namespace Blazor.UI.RCL.Components.Scheduler;
+
+/// <summary>
+/// Toggle all targets enabled/disabled status.
+/// </summary>
+public partial class ScheduledTargetTreeView
+{
+    #region Toggle All Targets
+    #endregion
+}

@@ -1,0 +1,6 @@
+namespace Blazor.UI.MauiHybrid.Services;
+
+public interface IPushNotificationPermissionService
+{
+    bool AreNotificationsEnabled();
+}

@@ -1,0 +1,6 @@
+namespace Blazor.UI.MauiHybrid.Services;
+
+public interface IPushTokenProvider
+{
+    Task<string?> GetTokenAsync(CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,7 @@
+namespace Shared.Model.DTO.ATarget;
+
+public enum CommunityGroupChatKind
+{
+    Circle,
+    CollaborationProject
+}

@@ -1,0 +1,9 @@
+namespace Shared.Model.DTO.ATarget;
+
+public enum CommunityTargetCollaborationApplicationStatus
+{
+    Pending,
+    Accepted,
+    Denied,
+    Withdrawn
+}

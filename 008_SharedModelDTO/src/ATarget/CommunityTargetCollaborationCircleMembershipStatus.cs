@@ -1,0 +1,10 @@
+namespace Shared.Model.DTO.ATarget;
+
+public enum CommunityTargetCollaborationCircleMembershipStatus
+{
+    Pending,
+    Active,
+    Declined,
+    Removed,
+    Left
+}

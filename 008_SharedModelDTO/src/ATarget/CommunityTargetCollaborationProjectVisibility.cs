@@ -1,0 +1,8 @@
+namespace Shared.Model.DTO.ATarget;
+
+public enum CommunityTargetCollaborationProjectVisibility
+{
+    Public,
+    TeamOnly,
+    InviteOnly
+}

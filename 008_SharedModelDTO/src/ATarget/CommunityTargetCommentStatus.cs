@@ -1,0 +1,18 @@
+namespace Shared.Model.DTO.ATarget;
+
+public enum CommunityTargetCommentStatus
+{
+    Visible,
+    DeletedByAuthor,
+    HiddenByAdmin,
+    DeletedByAdmin
+}
+
+public enum CommunityTargetCommentReportReason
+{
+    Spam,
+    Harassment,
+    OffTopic,
+    Abuse,
+    Other
+}
