@@ -1,0 +1,173 @@
+// Stand-in for the backend web API (the app's BackendUrl, HttpClients "WebAPI" and "PublicAPI"):
+// routes under the store prefixes keep and give back JSON documents. Billing and subscription
+// routes answer "unpaid" unless a test's own call to /stub/billing sets otherwise; client licence
+// activation and validation are always refused.
+using System.Collections.Concurrent;
+using System.Text.Encodings.Web;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+
+namespace StubServer.Api;
+
+public sealed class ApiRules
+{
+    public required Regex Billing { get; init; }
+    public required Regex Licence { get; init; }
+    public required Regex LicenceAction { get; init; }
+    /// <summary>(pattern, body) pairs a GET on a billing route answers; the first match wins.</summary>
+    public required IReadOnlyList<(Regex Match, JsonNode Body)> Unpaid { get; init; }
+
+    public bool IsBilling(string route) => Billing.IsMatch(route);
+
+    public bool IsLicenceCheck(string route) => Licence.IsMatch(route) && LicenceAction.IsMatch(route);
+}
+
+public static class ApiEndpoints
+{
+    /// <summary>What tests set for billing routes through /stub/billing.</summary>
+    private static readonly ConcurrentDictionary<string, JsonNode> BillingSet = new(StringComparer.OrdinalIgnoreCase);
+
+    public static ApiRules LoadRules(IConfiguration configuration, string baseDirectory)
+    {
+        const RegexOptions options = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
+        var unpaidPath = Path.Combine(baseDirectory, configuration["Billing:UnpaidFile"] ?? "unpaid.json");
+        var unpaid = (JsonNode.Parse(File.ReadAllText(unpaidPath), null, DocumentStore.ReadOptions) as JsonArray ?? [])
+            .OfType<JsonObject>()
+            .Select(e => (new Regex((string?)e["match"] ?? string.Empty, options), e["body"] ?? new JsonObject()))
+            .ToList();
+
+        return new ApiRules
+        {
+            Billing = new Regex(configuration["Billing:RoutePattern"] ?? "subscription|billing", options),
+            Licence = new Regex(configuration["Licence:RoutePattern"] ?? "licen[cs]e", options),
+            LicenceAction = new Regex(configuration["Licence:ActionPattern"] ?? "(^|/)((re)?activat|validat|verif)", options),
+            Unpaid = unpaid
+        };
+    }
+
+    /// <summary>Loads the run's seed file (an object of route -> body) into the store.</summary>
+    public static void LoadSeed(DocumentStore store, ApiRules rules, string seedFile, ILogger logger)
+    {
+        var seed = JsonNode.Parse(File.ReadAllText(seedFile), null, DocumentStore.ReadOptions) as JsonObject
+            ?? throw new InvalidOperationException($"Seed file {seedFile} must hold a JSON object of route -> body.");
+        foreach (var (route, body) in seed)
+        {
+            var key = DocumentStore.Normalize(route);
+            if (rules.IsBilling(key) || rules.IsLicenceCheck(key))
+            {
+                logger.LogWarning("Seed entry {Route} left out: billing and licence checks are not set by seed data", key);
+                continue;
+            }
+
+            if (body is not null)
+            {
+                store.Seed(key, body.DeepClone());
+            }
+        }
+
+        logger.LogInformation("Seeded {Count} routes from {SeedFile}", seed.Count, seedFile);
+    }
+
+    public static void MapApi(this WebApplication app, DocumentStore store, ApiRules rules, IEnumerable<string> prefixes)
+    {
+        // Typed as Func so the result is written (a bare lambda would bind as a RequestDelegate).
+        Func<HttpContext, Task<IResult>> handler = context => Handle(context, store, rules);
+        foreach (var prefix in prefixes.Select(p => p.Trim('/')).Where(p => p.Length > 0))
+        {
+            app.MapMethods("/" + prefix + "/{**rest}", ["GET", "POST", "PUT", "PATCH", "DELETE"], handler);
+        }
+
+        // The calls a run or test makes on its own: set what billing routes answer, list what is kept.
+        app.MapPut("/stub/billing/{**route}", async (string route, HttpRequest request) =>
+        {
+            var body = await ReadBody(request);
+            if (body is null)
+            {
+                return Results.BadRequest("JSON body expected");
+            }
+
+            BillingSet[DocumentStore.Normalize(route)] = body;
+            return Results.Ok(body);
+        });
+        app.MapDelete("/stub/billing/{**route}", (string route) =>
+            BillingSet.TryRemove(DocumentStore.Normalize(route), out _) ? Results.NoContent() : Results.NotFound());
+        app.MapGet("/stub/store", () => Results.Json(store.Routes()));
+    }
+
+    private static async Task<IResult> Handle(HttpContext context, DocumentStore store, ApiRules rules)
+    {
+        var request = context.Request;
+        var route = DocumentStore.Normalize(request.Path.Value ?? string.Empty);
+
+        if (rules.IsLicenceCheck(route))
+        {
+            return Results.Problem(statusCode: StatusCodes.Status403Forbidden,
+                title: "Client licence activation and validation are refused by this server.");
+        }
+
+        if (rules.IsBilling(route))
+        {
+            if (!HttpMethods.IsGet(request.Method))
+            {
+                return Results.Problem(statusCode: StatusCodes.Status402PaymentRequired,
+                    title: "No payment can be made on this server.");
+            }
+
+            if (BillingSet.TryGetValue(route, out var set))
+            {
+                return Json(set);
+            }
+
+            var unpaid = rules.Unpaid.FirstOrDefault(u => u.Match.IsMatch(route));
+            return unpaid.Body is null ? Results.NotFound() : Json(unpaid.Body);
+        }
+
+        if (HttpMethods.IsGet(request.Method))
+        {
+            var document = store.Get(route);
+            return document is null ? Results.NotFound() : Json(document);
+        }
+
+        if (HttpMethods.IsDelete(request.Method))
+        {
+            return store.Delete(route) ? Results.NoContent() : Results.NotFound();
+        }
+
+        JsonNode? body;
+        try
+        {
+            body = await ReadBody(request);
+        }
+        catch (JsonException)
+        {
+            return Results.BadRequest("Body is not JSON");
+        }
+
+        if (body is null)
+        {
+            // Nothing to keep (e.g. a POST with no body).
+            return Results.NoContent();
+        }
+
+        if (HttpMethods.IsPost(request.Method))
+        {
+            var kept = store.Post(route, body);
+            return Json(kept, StatusCodes.Status201Created);
+        }
+
+        return Json(store.Put(route, body, merge: HttpMethods.IsPatch(request.Method)));
+    }
+
+    private static async Task<JsonNode?> ReadBody(HttpRequest request)
+    {
+        using var reader = new StreamReader(request.Body);
+        var text = await reader.ReadToEndAsync();
+        return string.IsNullOrWhiteSpace(text) ? null : JsonNode.Parse(text, null, DocumentStore.ReadOptions);
+    }
+
+    private static readonly JsonSerializerOptions WriteOptions = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
+    private static IResult Json(JsonNode node, int status = StatusCodes.Status200OK) =>
+        Results.Text(node.ToJsonString(WriteOptions), "application/json", statusCode: status);
+}
