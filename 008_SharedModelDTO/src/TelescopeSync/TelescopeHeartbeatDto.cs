@@ -1,4 +1,3 @@
-using AstroManager.Contracts.Common;
 
 namespace Shared.Model.DTO.TelescopeSync
 {

@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.AImage;
+
+public class UniqueValuesDto
+{
+    public List<string> Values { get; set; } = new();
+}

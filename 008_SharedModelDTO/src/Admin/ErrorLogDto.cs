@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.Admin;
+
+public class ErrorLogDto
+{
+    public int Id { get; set; }
+}

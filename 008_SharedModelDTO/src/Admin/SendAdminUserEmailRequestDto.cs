@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.Admin;
+
+public class SendAdminUserEmailRequestDto
+{
+
+}

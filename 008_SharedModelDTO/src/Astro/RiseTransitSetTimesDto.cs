@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.Astro;
+
+public class RiseTransitSetTimesDto
+{
+
+}

@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.AstroBin;
+
+public class AstroBinMetaDto
+{
+
+}

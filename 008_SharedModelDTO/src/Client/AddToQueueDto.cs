@@ -1,0 +1,7 @@
+namespace Shared.Model.DTO.Client;
+
+public class AddToQueueDto
+{
+    public Guid ClientLicenseId { get; set; }
+    public Guid? ScheduledTargetId { get; set; }
+}

@@ -1,0 +1,36 @@
+namespace Shared.Model.DTO.Client;
+
+public enum ClientState
+{
+    Autofocusing,
+    Available,
+    Capturing,
+    Centering,
+    Cooling,
+    Disconnected,
+    Dithering,
+    DownLoading,
+    Downloading,
+    Error,
+    Exposing,
+    Faulted,
+    Finishing,
+    Focusing,
+    Idle,
+    Imaging,
+    Initializing,
+    Integrating,
+    Maintenance,
+    Offline,
+    Online,
+    Parking,
+    Planning,
+    Preparing,
+    Processing,
+    Reading,
+    ShuttingDown,
+    Slewing,
+    Stopping,
+    Waiting,
+    Warning
+}

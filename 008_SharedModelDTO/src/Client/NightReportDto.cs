@@ -1,0 +1,7 @@
+namespace Shared.Model.DTO.Client;
+
+public class NightReportDto
+{
+    public Guid? Id { get; set; }
+    public DateTime? NightDate { get; set; }
+}

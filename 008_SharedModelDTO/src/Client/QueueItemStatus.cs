@@ -1,0 +1,10 @@
+namespace Shared.Model.DTO.Client;
+
+public enum QueueItemStatus
+{
+    Active,
+    Completed,
+    Failed,
+    Pending,
+    Skipped
+}

@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.Client;
+
+public class RecentCapturedImageDto
+{
+
+}

@@ -1,0 +1,8 @@
+namespace Shared.Model.DTO.Client;
+
+public enum SchedulerMode
+{
+    Automatic,
+    Manual,
+    Normal
+}

@@ -1,0 +1,8 @@
+namespace Shared.Model.DTO.Client;
+
+public class SequencerLogEntryDto
+{
+    public Guid Id { get; set; }
+    public SequencerLogLevel Level { get; set; }
+    public string? Timestamp { get; set; }
+}

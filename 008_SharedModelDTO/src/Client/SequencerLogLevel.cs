@@ -1,0 +1,9 @@
+namespace Shared.Model.DTO.Client;
+
+public enum SequencerLogLevel
+{
+    Error,
+    Info,
+    Success,
+    Warning
+}

@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.CloudStorage;
+
+public class CapturedImageCalibrationMatchDto
+{
+
+}

@@ -1,0 +1,11 @@
+using Shared.Model.DTO.Settings;
+
+namespace Shared.Model.DTO.DSO;
+
+public class CreateObservationNoteDto
+{
+    public string Content { get; set; } = string.Empty;
+    public Guid DeepSkyObjectId { get; set; }
+    public List<ECameraFilter> InterestedFilters { get; set; } = new();
+    public string Title { get; set; } = string.Empty;
+}

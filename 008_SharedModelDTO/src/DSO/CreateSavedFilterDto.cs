@@ -1,0 +1,8 @@
+namespace Shared.Model.DTO.DSO;
+
+public class CreateSavedFilterDto
+{
+    public Shared.Model.DTO.ATarget.TargetSearchFilterDto Filter { get; set; }
+    public string? FilterType { get; set; }
+    public string Name { get; set; } = string.Empty;
+}

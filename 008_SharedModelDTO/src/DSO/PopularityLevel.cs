@@ -1,0 +1,9 @@
+namespace Shared.Model.DTO.DSO;
+
+public enum PopularityLevel
+{
+    High,
+    Low,
+    Medium,
+    Popular
+}

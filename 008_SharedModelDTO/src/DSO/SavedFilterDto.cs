@@ -1,0 +1,8 @@
+namespace Shared.Model.DTO.DSO;
+
+public class SavedFilterDto
+{
+    public string? Filter { get; set; }
+    public Guid? Id { get; set; }
+    public string? Name { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.DSO;
+
+public class UpdateSavedFilterDto
+{
+
+}

@@ -1,0 +1,9 @@
+namespace Shared.Model.DTO.Scheduler;
+
+public enum ErrorBehavior
+{
+    MarkInactive,
+    SkipTargetForRetryTime,
+    Stop,
+    WaitAndRetry
+}

@@ -1,0 +1,7 @@
+namespace Shared.Model.DTO.Scheduler;
+
+public enum ImageMetricTrend
+{
+    HigherIsBetter,
+    LowerIsBetter
+}

@@ -1,0 +1,8 @@
+namespace Shared.Model.DTO.Scheduler;
+
+public enum NoTargetBehavior
+{
+    ContinueCompletedTargets,
+    Stop,
+    WaitAndRetry
+}

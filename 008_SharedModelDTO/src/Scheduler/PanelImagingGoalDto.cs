@@ -1,0 +1,28 @@
+using Shared.Model.DTO.Settings;
+
+namespace Shared.Model.DTO.Scheduler;
+
+public class PanelImagingGoalDto
+{
+    public double CompletedExposures { get; set; }
+    public double CompletedTimeHours { get; set; }
+    public double? CompletedTimeMinutes { get; set; }
+    public double CompletionPercentage { get; set; }
+    public ExposureTemplateDto ExposureTemplate { get; set; }
+    public Guid? ExposureTemplateId { get; set; }
+    public double ExposureTimeSeconds { get; set; }
+    public ECameraFilter Filter { get; set; }
+    public string? FilterName { get; set; }
+    public int FilterPriority { get; set; }
+    public double GoalExposureCount { get; set; }
+    public double GoalTimeHours { get; set; }
+    public double GoalTimeMinutes { get; set; }
+    public Guid? Id { get; set; }
+    public bool IsCompleted { get; set; }
+    public bool IsCustomGoal { get; set; }
+    public bool IsEnabled { get; set; }
+    public Guid PinpointPanelId { get; set; }
+    public double RemainingTimeMinutes { get; set; }
+    public Guid? ScheduledTargetPanelId { get; set; }
+    public int ScheduledTimeMinutes { get; set; }
+}

@@ -1,0 +1,14 @@
+namespace Shared.Model.DTO.Settings;
+
+public class CameraCatalogEntryDto
+{
+    public Guid Id { get; set; }
+    public bool IsCooled { get; set; }
+    public bool? IsMono { get; set; }
+    public string? Manufacturer { get; set; }
+    public string? Name { get; set; }
+    public double? PixelSize { get; set; }
+    public string? PixelX { get; set; }
+    public string? PixelY { get; set; }
+    public double? QuantumEfficiencyPercent { get; set; }
+}

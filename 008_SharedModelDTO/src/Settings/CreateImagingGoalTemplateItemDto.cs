@@ -1,0 +1,11 @@
+namespace Shared.Model.DTO.Settings;
+
+public class CreateImagingGoalTemplateItemDto
+{
+    public Guid ExposureTemplateId { get; set; }
+    public double? ExposureTimeSeconds { get; set; }
+    public string Filter { get; set; } = string.Empty;
+    public int? FilterPriority { get; set; }
+    public int GoalExposureCount { get; set; }
+    public bool IsEnabled { get; set; }
+}

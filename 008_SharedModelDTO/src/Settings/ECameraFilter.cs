@@ -1,0 +1,38 @@
+namespace Shared.Model.DTO.Settings;
+
+public enum ECameraFilter
+{
+    None,
+    B,
+    Blue,
+    ColorIR,
+    DSLR,
+    DSLR_IR,
+    G,
+    Green,
+    H,
+    H_Alpha,
+    Ha,
+    L,
+    Luminance,
+    M,
+    Mono,
+    Monochrome,
+    NarrowBandIR,
+    NoFilter,
+    O,
+    OIII,
+    Oiii,
+    OneShotColor,
+    R,
+    RawColor,
+    Red,
+    S,
+    S2,
+    SII,
+    Sii,
+    UV_IR_Cut,
+    _7_nm_Ha,
+    _8_nm_OIII,
+    _8_nm_SII
+}

@@ -1,0 +1,7 @@
+namespace Shared.Model.DTO.Settings;
+
+public enum RuntimeSafetyActivationType
+{
+    Always,
+    RelativeTwilight
+}

@@ -1,0 +1,7 @@
+namespace Shared.Model.DTO.Settings;
+
+public enum RuntimeSafetyConditionOperator
+{
+    Equal,
+    GreaterThan
+}

@@ -1,0 +1,8 @@
+namespace Shared.Model.DTO.Settings;
+
+public enum SchedulerViolationAction
+{
+    Park,
+    SendNotification,
+    StopAndDisableActiveSequence
+}

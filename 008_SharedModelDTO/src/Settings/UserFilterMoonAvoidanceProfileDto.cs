@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.Settings;
+
+public class UserFilterMoonAvoidanceProfileDto
+{
+    public MoonAvoidanceProfileDto? MoonAvoidanceProfile { get; set; }
+}

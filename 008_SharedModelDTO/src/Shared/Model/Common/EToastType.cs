@@ -1,0 +1,10 @@
+namespace Shared.Model.Common;
+
+public enum EToastType
+{
+    Danger,
+    Error,
+    Info,
+    Success,
+    Warning
+}

@@ -1,0 +1,10 @@
+namespace Shared.Model.Enums;
+
+public enum GoalOrderingMethod
+{
+    BaseFirst,
+    BaseGoalsFirst,
+    ByPriority,
+    CustomFirst,
+    CustomGoalsFirst
+}

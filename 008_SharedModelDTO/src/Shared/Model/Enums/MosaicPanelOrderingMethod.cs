@@ -1,0 +1,12 @@
+namespace Shared.Model.Enums;
+
+public enum MosaicPanelOrderingMethod
+{
+    AutoMaxObservabilityFirst,
+    AutoMinObservabilityFirst,
+    AutoOptimizeMaxObs,
+    AutoOptimizeMinObs,
+    Manual,
+    ShootingOrder,
+    SkyArrowsQuickmosaic
+}

@@ -1,0 +1,7 @@
+namespace Shared.Model.Enums;
+
+public enum QuickFilterType
+{
+    CommunityTargets,
+    SearchFilter
+}

@@ -1,0 +1,12 @@
+namespace Shared.Model.ViewModel;
+
+public enum DistanceUnit
+{
+    KiloLightYear,
+    Kiloparsecs,
+    LightYear,
+    LightYears,
+    MegaLightYear,
+    MegalightYear,
+    Parsecs
+}

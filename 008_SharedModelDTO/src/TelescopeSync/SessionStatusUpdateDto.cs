@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.TelescopeSync;
+
+public class SessionStatusUpdateDto
+{
+    public Guid SessionId { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.Users;
+
+public class CreateCheckoutSessionResponse
+{
+    public string? CheckoutUrl { get; set; }
+}
