@@ -29,6 +29,29 @@ static class Program
         // Built before the container so the HttpClient setups below can read BackendUrl while
         // registering services.
         var configuration = BuildConfiguration();
+        AddServices(appBuilder, configuration);
+
+        appBuilder.RootComponents.Add<App>("app");
+
+        var app = appBuilder.Build();
+
+        // Fixed 1280x820 start size instead of the OS default; the window can still be resized.
+        app.MainWindow.SetTitle("AstroManager").SetUseOsDefaultSize(false).SetSize(1280, 820).SetResizable(true);
+
+        // Shows the exception in a dialog; it does not stop the process from ending.
+        AppDomain.CurrentDomain.UnhandledException += (_, error) =>
+        {
+            app.MainWindow.ShowMessage("Fatal exception", error.ExceptionObject.ToString(), PhotinoDialogButtons.Ok, PhotinoDialogIcon.Info);
+        };
+
+        app.Run();
+    }
+
+    /// <summary>
+    /// The app's services; the startup tests build their container from these same registrations.
+    /// </summary>
+    internal static void AddServices(PhotinoBlazorAppBuilder appBuilder, IConfiguration configuration)
+    {
         appBuilder.Services.AddSingleton(configuration);
         SyncfusionLicenseProvider.RegisterLicense("YOUR_SYNCFUSION_LICENSE_KEY");
          
@@ -139,24 +162,9 @@ static class Program
             client.Timeout = TimeSpan.FromMinutes(5);
             client.DefaultRequestHeaders.UserAgent.ParseAdd("AstroManagerV2/1.0");
         });
-
-        appBuilder.RootComponents.Add<App>("app");
-
-        var app = appBuilder.Build();
-
-        // Fixed 1280x820 start size instead of the OS default; the window can still be resized.
-        app.MainWindow.SetTitle("AstroManager").SetUseOsDefaultSize(false).SetSize(1280, 820).SetResizable(true);
-
-        // Shows the exception in a dialog; it does not stop the process from ending.
-        AppDomain.CurrentDomain.UnhandledException += (_, error) =>
-        {
-            app.MainWindow.ShowMessage("Fatal exception", error.ExceptionObject.ToString(), PhotinoDialogButtons.Ok, PhotinoDialogIcon.Info);
-        };
-
-        app.Run();
     }
 
-    static IConfiguration BuildConfiguration()
+    internal static IConfiguration BuildConfiguration()
     {
         // Later sources override earlier ones, so an optional appsettings.json next to the app
         // replaces these built-in defaults.
