@@ -11,8 +11,6 @@ global using Syncfusion.Blazor.Notifications;
 global using Syncfusion.Blazor.Popups;
 global using Syncfusion.Blazor.Navigations;
 
-global using AstroManager.Contracts;
-global using AstroManager.PluginShared;
 global using Shared.Services;
 global using Shared.Model;
 global using Blazor.Services;

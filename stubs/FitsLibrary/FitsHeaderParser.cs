@@ -33,6 +33,9 @@ namespace FitsLibrary
                     return null;
                 if (firstBlock && extensionOnly && (read < BlockSize || Encoding.ASCII.GetString(block, 0, 8) != "XTENSION"))
                     return null;
+                // A primary header begins with the SIMPLE card; anything else is not FITS.
+                if (firstBlock && !extensionOnly && Encoding.ASCII.GetString(block, 0, 8) != "SIMPLE  ")
+                    throw new InvalidDataException("The stream does not begin with a SIMPLE card, so it is not a FITS file.");
                 if (read < BlockSize)
                     throw new EndOfStreamException("The FITS header ends before its END card.");
                 firstBlock = false;

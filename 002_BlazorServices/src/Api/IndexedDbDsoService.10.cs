@@ -7,10 +7,8 @@ using Shared.Model.DTO.Common;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Settings;
 using Shared.Services.Astronomy;
-using Shared.Utils;
 using System.Text.Json;
 using Blazor.Services.Api.Settings.Interfaces;
-using Shared.Model.Mapping;
 
 namespace Blazor.Services.Api;
 

@@ -1,4 +1,3 @@
-using AstroManager.Contracts.Model;
 using Microsoft.JSInterop;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
@@ -6,9 +5,6 @@ using Shared.Model.Offline;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Astro;
 using System.Linq.Expressions;
-using Blazor.Services.Abstract;
-using Blazor.Model.Constellation;
-using Blazor.Services.Native;
 using Blazor.Model;
 
 namespace Blazor.Services.Api;

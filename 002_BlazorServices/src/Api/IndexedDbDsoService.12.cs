@@ -8,23 +8,13 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
-using AstroManager.Contracts.Catalog;
-using AstroManager.Contracts.Regions;
-using AstroManager.PluginShared;
-using Blazor.Model.Extensions;
 using Blazor.Model.SessionData;
 using Microsoft.Extensions.Logging;
 using Shared.Model.DTO.Astro;
-using Shared.Model.DTO.Catalog;
 using Shared.Model.DTO.Common;
 using Shared.Model.DTO.DSO;
 using Shared.Model.Enums;
 using Shared.Model.Offline;
-using Blazor.Services.Helpers;
-using Blazor.Services.Mappers;
-using Blazor.Services.UseCases.Equipment.Api;
-using Shared.Model.DTO.Imaging;
-using Shared.Model.DTO.Moon;
 using Shared.Model.DTO.Settings;
 
 namespace Blazor.Services.Api;
@@ -69,9 +59,10 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
     }
 
     /// <inheritdoc/>
-    public async Task<bool> EnsureSeasonalObservabilityCacheAvailableAsync(
+    public async Task<bool> EnsureSeasonalObservabilityCacheAsync(
         DeepSkyObjectSearchFilterDto filterDto,
-        bool forceRefresh = false)
+        bool forceRefresh = false,
+        CancellationToken cancellationToken = default)
     {
         var observatory = _sessionData.SelectedObservatory;
         if (observatory == null || !HasSeasonalObservabilityFilter(filterDto))
@@ -150,9 +141,9 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
             observatorySignature,
             anchorDate,
             SeasonalObservabilityDefaultCoverageDays,
-            forcedHorizon: usingCustomHorizon,
-            preferAccuracy: false,
-            forceRefresh: false);
+            buildExactCustomHorizon: usingCustomHorizon,
+            includeMoonPhase: false,
+            includeMoonDistance: false);
         // The return value reports only whether this request can be answered now, not whether the
         // build finished.
         return hasCoverage;

@@ -2,21 +2,10 @@ using System.Diagnostics;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text.Json;
-using AstroManager.Contracts.Interfaces.Http;
 using Microsoft.JSInterop;
-using AstroManager.Contracts.Interfaces.Client;
-using Blazor.Model.JavaScript;
-using Blazor.Services.Api.Nearby;
-using Shared.Db;
-using Shared.Db.Offline;
-using Shared.Mapper.Astro;
-using Shared.Mapper.DSO;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
 using Shared.Model.Offline;
-using Shared.Services.MCP;
-using Shared.Services.MCP.Tools.Offline.DSO.SearchNearby;
-using Shared.Db.Offline.Observability;
 
 namespace Blazor.Services.Api;
 
@@ -133,54 +122,14 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
             }
         }
 
-        // Runs off the calling thread so that loading the native maps and searching do not block
-        // the caller.
-        return await Task.Run(async () =>
-        {
-            bool needsNativeHelpers;
-            // Under WASM the native chart, date and Martian maps are never loaded. On Android they
-            // load only for nearby or observability searches, and on other platforms always.
-            if (_isBlazorWasm)
-                needsNativeHelpers = false;
-            else if (OperatingSystem.IsAndroid())
-            {
-                var searchNearby = filterDto.SearchNearby;
-                var isSearchNearbyObservabilitySearch = searchNearby?.IsActive == true;
-                needsNativeHelpers = isSearchNearbyObservabilitySearch ||
-                                     hasSeasonalObservabilityFilter ||
-                                     hasPointInTimeObservabilityFilter;
-            }
-            else
-            {
-                needsNativeHelpers = true;
-            }
-
-            // Starts empty and is passed in to hold astro calculations for the core search.
-            var preComputedAstroCache = new Dictionary<Guid, Shared.Model.DTO.Astro.AstroCalculationCacheDto>();
-            var chartCache = needsNativeHelpers
-                ? await GetNativeDsoChartMapForSearchAsync(filterDto.Source, leanMode: !_isBlazorWasm)
-                : new Dictionary<Guid, DateTime?>();
-            var dateCacheByObjectId = needsNativeHelpers
-                ? await GetNativeDsoDateMapForSearchAsync(filterDto.Source, leanMode: !_isBlazorWasm)
-                : new Dictionary<Guid, DateTime?>();
-
-            // Both season bounds are dereferenced here, so ShouldPreloadMartianSeasonChart must be
-            // true only when both have values.
-            var martianChartCache = needsNativeHelpers && ShouldPreloadMartianSeasonChart(filterDto)
-                ? await GetNativeMartianSeasonChartFromCacheAsync(
-                    filterDto.MartianSeasonStart!.Value,
-                    filterDto.MartianSeasonEnd!.Value)
-                : new Dictionary<Guid, DateTime?>();
-
-            return await ExecuteSearchWithCachingCoreAsync(
-                filterDto,
-                preComputedAstroCache,
-                chartCache,
-                dateCacheByObjectId,
-                martianChartCache,
-                cancellationToken,
-                searchSignature,
-                totalSearchStopwatch);
-        });
+        // Runs off the calling thread so that the in-process search does not block the caller.
+        return await Task.Run(() => SearchDsoCoreAsync(
+            filterDto,
+            searchSignature,
+            totalSearchStopwatch,
+            hasSeasonalObservabilityFilter,
+            hasPointInTimeObservabilityFilter,
+            hasAnyObservabilityFilter,
+            cancellationToken));
     }
 }

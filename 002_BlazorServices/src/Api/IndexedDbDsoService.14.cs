@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
-using Shared.Model.Extensions;
 using Shared.Model.Offline;
 
 namespace Blazor.Services.Api;
@@ -166,7 +165,7 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
                 TimeSinceOppositionMonths = result.TimeSinceOppositionMonths,
                 OppositionDate = oppositionDates.GetValueOrDefault(result.DeepSkyObject.Id),
                 ExactMatchRank = result.ExactMatchRank,
-                Object = result.DeepSkyObject.ToDto()
+                Object = ConvertToDto(result.DeepSkyObject)
             })
             .ToList();
 

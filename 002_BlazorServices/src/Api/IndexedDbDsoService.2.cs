@@ -289,7 +289,7 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
     private async Task<Dictionary<Guid, BatchChartDataResponseDto>> LoadChartDataForSearchResults(
         List<DeepSkyObjectDto> dsoEntities,
         BatchChartDataRequestDto chartDataRequest,
-        CancellationToken cancellationToken)
+        CancellationToken cancellationToken = default)
     {
         try
         {

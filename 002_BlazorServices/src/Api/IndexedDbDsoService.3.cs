@@ -1,24 +1,14 @@
-using Blazor.Model.Astro;
-using Blazor.Model.AstroCat;
 using Blazor.Model.SessionData;
-using Blazor.Services.Api.IndexedDb;
-using Blazor.Services.Mapper;
-using Blazor.Services.Util;
-using Shared.Model.Astronomy;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Master;
-using Shared.Model.DTO.Opposition;
 using Shared.Model.DTO.Settings;
 using Shared.Model.Offline;
-using Shared.Service.Catalog;
 using System.Collections.Frozen;
 using System.IO.Compression;
 using System.Text;
 using System.Text.Json;
 
-using Sollerel.AstroManager.Contracts.Gateways.Catalog;
-using Sollerel.AstroManager.Contracts.Gateways.Search;
 using Microsoft.JSInterop;
 using Microsoft.Extensions.Logging;
 
@@ -494,9 +484,8 @@ namespace Blazor.Services.Api
                 {
                     try
                     {
-                        var oppositions = await _indexedDbOppositionService.GetOppositionsByDsoIdAsync(dso.Id, fromDate, includePastOppositions: false, cancellationToken);
-                        var next = oppositions?.FirstOrDefault(); // Earliest upcoming
-                        return (dso.Id, Next: next?.OppositionDateTimeUtc);
+                        var next = await _astronomyService.CalculateNextOppositionDateAsync(dso.RightAscension, dso.Declination, fromDate); // Earliest upcoming
+                        return (dso.Id, Next: next);
                     }
                     catch
                     {

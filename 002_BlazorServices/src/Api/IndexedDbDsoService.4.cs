@@ -1,15 +1,11 @@
 using System.Net.Http.Json;
 using System.Text.Json;
-using AstroManager.Contracts.Api.DeepSkyObject;
 using Blazor.Model.SessionData;
-using Blazor.Services.Common;
 using Blazor.Services.Interfaces;
 using Microsoft.Extensions.Logging;
-using Shared.Model.DTO.ActiveObservationPlan;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Settings;
-using Shared.Services.DatabaseService;
 using System.Runtime.CompilerServices;
 
 namespace Blazor.Services.Api;

@@ -9,17 +9,10 @@ using Microsoft.Extensions.Logging;
 using Shared.Model;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
-using Shared.Model.DTO.MessagePack;
 using Shared.Model.DTO.Settings;
-using Shared.Model.DTO.SkyAtlas;
 using Shared.Services.Astronomy.Interfaces;
-using static Shared.Services.Api.Catalogues.ObservabilityCalculatorSF;
-using ObservabilityCalculator = Shared.Services.Api.Catalogues.ObservabilityCalculatorSF;
 using System.Text.Json.Serialization;
-using Blazor.Services.Indexing;
 using Microsoft.JSInterop;
-using Blazor.Model.Extensions;
-using Shared.Model.Enums.Dso;
 
 namespace Blazor.Services.Api
 {
@@ -286,7 +279,7 @@ namespace Blazor.Services.Api
                 rangeStartDate,
                 rangeDays,
                 thresholdMinutes,
-                mergeFromPersistedRange: !visibilityBySort);
+                stopWhenThresholdReached: !visibilityBySort);
             var seasonalDailyLookup = BuildSeasonalDailyFlatLookup(
                 latestCache,
                 seasonalCandidates.Select(candidate => candidate.DeepSkyObject.Id).ToHashSet(),

@@ -5,17 +5,14 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Threading;
-using Blazor.Model.ApiDtos;
 using Blazor.Model.SessionData;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
 using Shared.Model.DTO.Common;
 using Shared.Model.DTO.DSO;
-using Shared.Model.DTO.ImagingPlanner;
 using Shared.Model.DTO.Settings;
 using Shared.Model.Offline;
-using Shared.Model.System;
 using Shared.Services.Astronomy;
 
 namespace Blazor.Services.Api

@@ -1,9 +1,7 @@
 using System.Text.Json;
 using Blazor.Model.SessionData;
 using Microsoft.Extensions.Logging;
-using Shared.Helpers;
 using Shared.Model.DTO.DSO;
-using Shared.Model.DTO.Enum;
 using Shared.Model.DTO.Settings;
 using Shared.Model.Offline;
 
@@ -277,14 +275,14 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
             }
             if (buildState.RequiresExactSteppedEvaluation)
             {
-                await PopulateSeasonalExactDayMetricsAsync(
+                await CalculateSeasonalNightWindowsForObjectsAsync(
+                    nightWindow,
+                    dayIndex,
                     allObjects,
                     observatory,
-                    nightWindow,
                     minAltitude,
                     buildState.IncludesMoonDistance,
                     buildState,
-                    dayIndex,
                     cancellationToken);
             }
             else

@@ -1,22 +1,12 @@
-using Blazor.components.layout.StatusBar;
-using Blazor.Model.Settings;
 using Blazor.Model.SessionData;
 using Blazor.Services.Api.Common;
-using Blazor.Services.Api.Interfaces;
-using Blazor.Services.Api.Interfaces.Common;
-using Blazor.Services.Api.JavaScript;
-using Blazor.Services.Api.SessionStorage;
-using Blazor.Services.LocalStorage.Constants;
-using Blazor.Services.LocalStorage.Interface;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
 using Shared.Model;
 using Shared.Model.DTO.Astro;
-using Shared.Model.DTO.Catalogs;
 using Shared.Model.DTO.Settings;
 using Shared.Model.Offline;
-using Shared.Model.Search;
 using Shared.Services.Astronomy.Interfaces;
 using System;
 using System.Buffers.Binary;
@@ -235,8 +225,8 @@ namespace Blazor.Services.Api
             SeasonalNightWindow nightWindow,
             int dayIndex,
             string stage,
-            int? flatMinutes,
-            int? exactMinutes)
+            int? flatMinutes = null,
+            int? exactObservableMinutes = null)
         {
             if (!SeasonalCacheCalcDebugTrackedIdentifiers.Contains(dso.Identifier))
             {
@@ -254,7 +244,7 @@ namespace Blazor.Services.Api
                 dso.RightAscension,
                 dso.Declination,
                 flatMinutes,
-                exactMinutes);
+                exactObservableMinutes);
         }
 
         /// <summary>
@@ -639,7 +629,7 @@ namespace Blazor.Services.Api
             bool includeMoonDistance,
             int? completedDays,
             int targetDays,
-            DateTime? latestCompletedDate)
+            DateTime? latestCompletedDate = null)
         {
             // Produces a suffix such as " (12/90 days, through <date>)...", or a plain "..." when
             // no count is given.

@@ -11,12 +11,10 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Blazor.Model;
-using Blazor.Model.Request;
 using Blazor.Services.Api.Settings.Interfaces;
 using Microsoft.JSInterop;
 using Shared.Model;
 using Shared.Model.DTO.DSO;
-using Shared.Model.DTO.Request;
 using Shared.Model.DTO.Settings;
 
 namespace Blazor.Services.Api;

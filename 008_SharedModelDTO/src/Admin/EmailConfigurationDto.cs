@@ -3,7 +3,7 @@ namespace Shared.Model.DTO.Admin;
 public class EmailConfigurationDto
 {
     public bool EnableSsl { get; set; }
-    public bool? IsConfigured { get; set; }
+    public bool IsConfigured { get; set; }
     public bool LastTestSuccessful { get; set; }
     public DateTime? LastTestedAt { get; set; }
     public string Password { get; set; } = string.Empty;

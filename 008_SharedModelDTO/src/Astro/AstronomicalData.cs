@@ -7,7 +7,7 @@ public class AstronomicalData
     public DateTime? CivilBegin { get; set; }
     public DateTime? CivilEnd { get; set; }
     public DateTime Date { get; set; }
-    public double? MoonIlluminatedFraction { get; set; }
+    public double MoonIlluminatedFraction { get; set; }
     public DateTime? MoonRise { get; set; }
     public DateTime? MoonSet { get; set; }
     public DateTime? NauticalBegin { get; set; }

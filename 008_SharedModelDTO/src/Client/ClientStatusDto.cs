@@ -2,12 +2,12 @@ namespace Shared.Model.DTO.Client;
 
 public class ClientStatusDto
 {
-    public List<string> AutofocusHistory { get; set; } = new();
+    public List<AutofocusReportDto> AutofocusHistory { get; set; } = new();
     public List<SequenceFileEntryDto>? AvailableSequenceFiles { get; set; }
     public string? CameraBinning { get; set; }
     public double? CameraTargetTemperature { get; set; }
     public double? CameraTemperature { get; set; }
-    public Guid? ClientLicenseId { get; set; }
+    public Guid ClientLicenseId { get; set; }
     public string? ClientName { get; set; }
     public int ClientVersion { get; set; }
     public string? CoolerPower { get; set; }
@@ -29,13 +29,16 @@ public class ClientStatusDto
     public string? FlatPanelBrightness { get; set; }
     public string? FlatPanelCoverState { get; set; }
     public string? FlatPanelLightOn { get; set; }
+    public bool FlatPanelSupportsOpenClose { get; set; }
     public string? FocuserPosition { get; set; }
     public double? FocuserTemperature { get; set; }
     public double? GuidingDecRms { get; set; }
     public double? GuidingRaRms { get; set; }
     public double? GuidingRmsArcsec { get; set; }
+    public double GuidingRmsTotal { get; set; }
     public bool HasSchedulerCompatibilityContext { get; set; }
     public List<string> ImageHistory { get; set; } = new();
+    public bool IsCalibrating { get; set; }
     public bool? IsCameraConnected { get; set; }
     public bool? IsCoolerOn { get; set; }
     public bool? IsExposing { get; set; }
@@ -57,26 +60,29 @@ public class ClientStatusDto
     public bool? IsTelescopeConnected { get; set; }
     public bool? IsTracking { get; set; }
     public bool? IsWeatherConnected { get; set; }
-    public string? LastAutofocusReport { get; set; }
+    public AutofocusReportDto? LastAutofocusReport { get; set; }
     public double? LastHeartbeat { get; set; }
     public string? LastImageThumbnail { get; set; }
     public DateTime? LastImageTime { get; set; }
-    public string? LastPlateSolveReport { get; set; }
+    public PlateSolveReportDto? LastPlateSolveReport { get; set; }
     public string? MachineName { get; set; }
     public double? MountAltitude { get; set; }
     public double? MountAzimuth { get; set; }
     public double? MountDeclination { get; set; }
     public double? MountRightAscension { get; set; }
+    public string MountSideOfPier { get; set; } = string.Empty;
     public string? MountTrackingRate { get; set; }
     public Guid? ObservatoryId { get; set; }
     public string? ObservatoryName { get; set; }
     public int PendingCommands { get; set; }
-    public List<string> PlateSolveHistory { get; set; } = new();
+    public List<PlateSolveReportDto> PlateSolveHistory { get; set; } = new();
     public double? RotatorAngle { get; set; }
+    public bool RotatorCanReverse { get; set; }
+    public bool RotatorReverse { get; set; }
     public string? SchedulerCompatibilityDetails { get; set; }
     public int SchedulerCompatibilityMinimumPluginVersion { get; set; }
     public string? SchedulerCompatibilitySummary { get; set; }
-    public SchedulerMode? SchedulerMode { get; set; }
+    public SchedulerMode SchedulerMode { get; set; }
     public string? SelectedFilter { get; set; }
     public string? SequenceFilesFolder { get; set; }
     public string? SequenceName { get; set; }
@@ -85,7 +91,12 @@ public class ClientStatusDto
     public double? WeatherCloudCover { get; set; }
     public string? WeatherDewPoint { get; set; }
     public int? WeatherHumidity { get; set; }
+    public string? WeatherPressure { get; set; }
+    public string? WeatherRainRate { get; set; }
     public string? WeatherSkyQuality { get; set; }
+    public double WeatherSkyTemperature { get; set; }
+    public string? WeatherStarFWHM { get; set; }
     public double? WeatherTemperature { get; set; }
-    public int WeatherWindSpeed { get; set; }
+    public string? WeatherWindDirection { get; set; }
+    public int? WeatherWindSpeed { get; set; }
 }

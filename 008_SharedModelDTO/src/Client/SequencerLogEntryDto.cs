@@ -4,5 +4,7 @@ public class SequencerLogEntryDto
 {
     public Guid Id { get; set; }
     public SequencerLogLevel Level { get; set; }
+    public string? Message { get; set; }
+    public string? TargetName { get; set; }
     public string? Timestamp { get; set; }
 }

@@ -9,6 +9,7 @@ public class SessionExecutionLogDto
     public double ExposuresPlanned { get; set; }
     public int ExposuresTaken { get; set; }
     public int? FailedExposures { get; set; }
+    public bool IsRunning { get; set; }
     public DateTime StartedAt { get; set; }
     public ESessionExecutionStatus Status { get; set; }
     public double SuccessRate { get; set; }

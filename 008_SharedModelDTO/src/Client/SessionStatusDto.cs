@@ -12,11 +12,11 @@ public class SessionStatusDto
     public string? CurrentTargetName { get; set; }
     public string? EquipmentName { get; set; }
     public bool IsActive { get; set; }
-    public DateTime? LastActivityUtc { get; set; }
+    public DateTime LastActivityUtc { get; set; }
     public DateTime? LastErrorAtUtc { get; set; }
     public string? LastErrorMessage { get; set; }
     public string? ObservatoryName { get; set; }
-    public List<string> RecentImages { get; set; } = new();
+    public List<RecentCapturedImageDto> RecentImages { get; set; } = new();
     public string? Status { get; set; }
     public int TotalExposuresTaken { get; set; }
     public string? TotalImagingTimeFormatted { get; set; }

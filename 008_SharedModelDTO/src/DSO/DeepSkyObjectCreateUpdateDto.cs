@@ -4,7 +4,7 @@ public class DeepSkyObjectCreateUpdateDto
 {
     public string AlternativeNames { get; set; } = string.Empty;
     public string? Constellation { get; set; }
-    public double? Declination { get; set; }
+    public double Declination { get; set; }
     public double? Distance { get; set; }
     public string? Identifier { get; set; }
     public double? MagnitudeP { get; set; }
@@ -13,7 +13,7 @@ public class DeepSkyObjectCreateUpdateDto
     public string? Notes { get; set; }
     public int? Popularity { get; set; }
     public double? PositionAngle { get; set; }
-    public double? RightAscension { get; set; }
+    public double RightAscension { get; set; }
     public double? SizeMaxArcmin { get; set; }
     public double? SizeMinArcmin { get; set; }
 }

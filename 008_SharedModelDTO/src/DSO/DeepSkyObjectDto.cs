@@ -13,9 +13,9 @@ public class DeepSkyObjectDto
     public string ForeignOID { get; set; } = string.Empty;
     public string? Constellation { get; set; }
     /// <summary>Right ascension in hours.</summary>
-    public double? RightAscension { get; set; }
+    public double RightAscension { get; set; }
     /// <summary>Declination in degrees.</summary>
-    public double? Declination { get; set; }
+    public double Declination { get; set; }
     public double? Distance { get; set; }
     public double? MagnitudeP { get; set; }
     public double? MagnitudeV { get; set; }

@@ -36,8 +36,8 @@ public class DeepSkyObjectSearchFilterDto
     public SearchNearbyDto SearchNearby { get; set; } = new();
     public SortField SortBy { get; set; }
     public bool SortAscending { get; set; } = true;
-    public int? Page { get; set; }
-    public int? PageSize { get; set; }
+    public int Page { get; set; }
+    public int PageSize { get; set; }
     public bool RequireTotalCount { get; set; }
     public bool UseServerCache { get; set; }
     public bool IncludeChartData { get; set; }

@@ -8,9 +8,10 @@ public class DeepSkyObjectSearchResultDto
     public DeepSkyObjectImageDto ImageData { get; set; }
     public int MatchPriority { get; set; }
     public string? MatchingName { get; set; }
+    public DateTime? NextObservableDate { get; set; }
     public DateTime? NextOppositionDate { get; set; }
     public DeepSkyObjectDto? Object { get; set; }
-    public int ObservableMinutes { get; set; }
+    public int? ObservableMinutes { get; set; }
     public DateTime? OppositionDate { get; set; }
-    public int TimeSinceOppositionMonths { get; set; }
+    public double? TimeSinceOppositionMonths { get; set; }
 }

@@ -3,6 +3,6 @@ namespace Shared.Model.DTO.DSO;
 public class DsoOfflineDatabaseInfoDto
 {
     public string? DatabaseVersion { get; set; }
-    public DateTime? LastUpdated { get; set; }
-    public int? TotalObjects { get; set; }
+    public DateTime LastUpdated { get; set; }
+    public int TotalObjects { get; set; }
 }

@@ -9,11 +9,13 @@ public class ObservationWindowDto
     public DateTime? StartTime { get; set; }
     public DateTime? EndTime { get; set; }
     public double? MinAltitudeOverride { get; set; }
+    public double? MinAltitude { get; set; }
 
     public ObservationWindowDto DeepCopy() => new()
     {
         StartTime = StartTime,
         EndTime = EndTime,
-        MinAltitudeOverride = MinAltitudeOverride
+        MinAltitudeOverride = MinAltitudeOverride,
+        MinAltitude = MinAltitude
     };
 }

@@ -2,7 +2,7 @@ namespace Shared.Model.DTO.DSO;
 
 public class SavedFilterDto
 {
-    public string? Filter { get; set; }
-    public Guid? Id { get; set; }
+    public object? Filter { get; set; }
+    public Guid Id { get; set; }
     public string? Name { get; set; }
 }

@@ -2,7 +2,7 @@ namespace Shared.Model.DTO.Scheduler;
 
 public class BulkPanelUpdateDto
 {
-    public List<string> BaseGoalCompletion { get; set; } = new();
-    public List<string> CustomGoals { get; set; } = new();
-    public List<string> PanelProperties { get; set; } = new();
+    public Dictionary<Guid, List<PanelImagingGoalDto>> BaseGoalCompletion { get; set; } = new();
+    public Dictionary<Guid, List<PanelImagingGoalDto>> CustomGoals { get; set; } = new();
+    public Dictionary<Guid, UpdatePanelPropertiesDto> PanelProperties { get; set; } = new();
 }

@@ -2,55 +2,55 @@ namespace Shared.Model.DTO.Scheduler;
 
 public class CapturedImageDto
 {
-    public double? Airmass { get; set; }
-    public double? AltitudeDegrees { get; set; }
+    public double Airmass { get; set; }
+    public double AltitudeDegrees { get; set; }
     public Guid? AstroImageId { get; set; }
-    public double? AzimuthDegrees { get; set; }
+    public double AzimuthDegrees { get; set; }
     public double? BackgroundMean { get; set; }
     public string? BackgroundNoise { get; set; }
     public string? Binning { get; set; }
     public string? BitDepth { get; set; }
     public string? CameraName { get; set; }
     public double? CameraTemperature { get; set; }
-    public DateTime? CapturedAt { get; set; }
-    public Guid? ClientLicenseId { get; set; }
+    public DateTime CapturedAt { get; set; }
+    public Guid ClientLicenseId { get; set; }
     public DateTime? CreatedAt { get; set; }
     public double Declination { get; set; }
     public double? Eccentricity { get; set; }
-    public double? ExposureTimeSeconds { get; set; }
+    public double ExposureTimeSeconds { get; set; }
     public string? FileName { get; set; }
     public string? FilePath { get; set; }
     public string Filter { get; set; } = string.Empty;
     public string? FilterName { get; set; }
-    public double? FocalLength { get; set; }
+    public double FocalLength { get; set; }
     public double? FocuserPosition { get; set; }
     public string? FwhmArcsec { get; set; }
-    public int? Gain { get; set; }
+    public int Gain { get; set; }
     public string? GradeBand { get; set; }
     public int? GradeScore { get; set; }
     public string? GradeSource { get; set; }
     public DateTime? GradedAt { get; set; }
     public Guid GradingCriteriaSetId { get; set; }
     public double? GuidingRmsArcsec { get; set; }
-    public double? GuidingRmsDec { get; set; }
-    public double? GuidingRmsRa { get; set; }
+    public double GuidingRmsDec { get; set; }
+    public double GuidingRmsRa { get; set; }
     public double? HfdPixels { get; set; }
-    public Guid? Id { get; set; }
-    public double? ImageHeight { get; set; }
-    public double? ImageWidth { get; set; }
+    public Guid Id { get; set; }
+    public double ImageHeight { get; set; }
+    public double ImageWidth { get; set; }
     public Guid? ImagingGoalId { get; set; }
-    public bool? IsAccepted { get; set; }
-    public bool? IsCloudAvailable { get; set; }
+    public bool IsAccepted { get; set; }
+    public bool IsCloudAvailable { get; set; }
     public bool IsGradeManuallyOverridden { get; set; }
     public double? MedianAdu { get; set; }
     public string? MicroThumbnailBase64 { get; set; }
     public double MoonDistanceDegrees { get; set; }
     public double MoonIlluminationPercent { get; set; }
     public string? Notes { get; set; }
-    public double? Offset { get; set; }
+    public double Offset { get; set; }
     public Guid? PanelImagingGoalId { get; set; }
-    public int PanelNumber { get; set; }
-    public double? PixelScale { get; set; }
+    public int? PanelNumber { get; set; }
+    public double PixelScale { get; set; }
     public string? RejectionReason { get; set; }
     public double RightAscension { get; set; }
     public Guid? ScheduledTargetId { get; set; }
@@ -68,6 +68,6 @@ public class CapturedImageDto
     public string? WeatherHumidity { get; set; }
     public string? WeatherPressure { get; set; }
     public string? WeatherSkyQuality { get; set; }
-    public double? WeatherTemperature { get; set; }
+    public double WeatherTemperature { get; set; }
     public string? WeatherWindSpeed { get; set; }
 }

@@ -2,7 +2,7 @@ namespace Shared.Model.DTO.Scheduler;
 
 public class ImageAutoScoreProfile
 {
-    public string? Metrics { get; set; }
+    public List<ImageMetricCriteria> Metrics { get; set; } = new();
     public int OneMetricPenalty { get; set; }
     public int TwoMetricPenalty { get; set; }
 }

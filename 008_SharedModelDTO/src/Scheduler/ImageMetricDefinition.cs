@@ -5,7 +5,7 @@ public class ImageMetricDefinition
     public double DefaultBadThreshold { get; set; }
     public double DefaultGoodThreshold { get; set; }
     public ImageMetricTrend DefaultTrend { get; set; }
-    public string? DisplayName { get; set; }
+    public string DisplayName { get; set; } = string.Empty;
     public string Key { get; set; } = string.Empty;
     public string Unit { get; set; } = string.Empty;
 }

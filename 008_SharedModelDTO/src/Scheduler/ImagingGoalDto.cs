@@ -22,6 +22,6 @@ public class ImagingGoalDto
     public bool IsEnabled { get; set; }
     public Guid PinpointPanelId { get; set; }
     public int Priority { get; set; }
-    public int? RemainingTimeMinutes { get; set; }
+    public int RemainingTimeMinutes { get; set; }
     public int ScheduledTimeMinutes { get; set; }
 }

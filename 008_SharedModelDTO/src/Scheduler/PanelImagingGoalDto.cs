@@ -6,7 +6,7 @@ public class PanelImagingGoalDto
 {
     public double CompletedExposures { get; set; }
     public double CompletedTimeHours { get; set; }
-    public double? CompletedTimeMinutes { get; set; }
+    public double CompletedTimeMinutes { get; set; }
     public double CompletionPercentage { get; set; }
     public ExposureTemplateDto ExposureTemplate { get; set; }
     public Guid? ExposureTemplateId { get; set; }
@@ -17,12 +17,12 @@ public class PanelImagingGoalDto
     public double GoalExposureCount { get; set; }
     public double GoalTimeHours { get; set; }
     public double GoalTimeMinutes { get; set; }
-    public Guid? Id { get; set; }
+    public Guid Id { get; set; }
     public bool IsCompleted { get; set; }
     public bool IsCustomGoal { get; set; }
     public bool IsEnabled { get; set; }
     public Guid PinpointPanelId { get; set; }
-    public double RemainingTimeMinutes { get; set; }
-    public Guid? ScheduledTargetPanelId { get; set; }
+    public int RemainingTimeMinutes { get; set; }
+    public Guid ScheduledTargetPanelId { get; set; }
     public int ScheduledTimeMinutes { get; set; }
 }

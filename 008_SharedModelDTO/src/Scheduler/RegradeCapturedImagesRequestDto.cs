@@ -7,5 +7,5 @@ public class RegradeCapturedImagesRequestDto
     public int MaxImages { get; set; }
     public bool OnlyActiveTargets { get; set; }
     public bool RecalculateGoalProgress { get; set; }
-    public Guid? TargetId { get; set; }
+    public Guid TargetId { get; set; }
 }

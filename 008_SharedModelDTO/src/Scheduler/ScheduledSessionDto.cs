@@ -9,10 +9,10 @@ public class ScheduledSessionDto
     public double? AverageAltitude { get; set; }
     public DateTime CreatedAt { get; set; }
     public double DurationMinutes { get; set; }
-    public string EffectiveFilterName { get; set; } = string.Empty;
+    public string? EffectiveFilterName { get; set; }
     public DateTime EndTimeUtc { get; set; }
     public ECameraFilter Filter { get; set; }
-    public Guid? Id { get; set; }
+    public Guid Id { get; set; }
     public string? Notes { get; set; }
     public double? PanelCenterDec { get; set; }
     public double? PanelCenterRA { get; set; }
@@ -20,7 +20,7 @@ public class ScheduledSessionDto
     public int? PanelNumber { get; set; }
     public double PlannedDurationHours { get; set; }
     public double PlannedDurationMinutes { get; set; }
-    public Guid? ScheduledTargetId { get; set; }
+    public Guid ScheduledTargetId { get; set; }
     public DateTime SessionDate { get; set; }
     public DateTime StartTimeUtc { get; set; }
     public string? Status { get; set; }

@@ -12,18 +12,19 @@ public class ScheduledTargetDto
     public CapturedImageSummaryDto? CapturedImagesSummary { get; set; }
     public double CompletionPercentage { get; set; }
     public DateTime? CreatedAt { get; set; }
-    public double? Declination { get; set; }
+    public double Declination { get; set; }
     public string? Description { get; set; }
-    public double? Distance { get; set; }
+    public double Distance { get; set; }
+    public DateTime? EffectiveNightDate { get; set; }
     public bool EnableCloudCaptureUploads { get; set; }
     public Guid? EquipmentId { get; set; }
     public GoalOrderingMethod GoalOrderingMethod { get; set; }
     public bool HasPanels { get; set; }
     public string HipsImageContentType { get; set; } = string.Empty;
     public string? HipsImageDataBase64 { get; set; }
-    public Guid? Id { get; set; }
+    public Guid Id { get; set; }
     public List<ImagingGoalDto> ImagingGoals { get; set; } = new();
-    public bool? IsMosaic { get; set; }
+    public bool IsMosaic { get; set; }
     public double? MagnitudeV { get; set; }
     public double MosaicOverlapPercent { get; set; }
     public MosaicPanelOrderingMethod MosaicPanelOrderingMethod { get; set; }
@@ -34,13 +35,13 @@ public class ScheduledTargetDto
     public string? Name { get; set; }
     public string? Notes { get; set; }
     public string? ObjectType { get; set; }
-    public Guid? ObservatoryId { get; set; }
+    public Guid ObservatoryId { get; set; }
     public double? PA { get; set; }
     public List<ScheduledTargetPanelDto> Panels { get; set; } = new();
     public int Priority { get; set; }
     public List<ECameraFilter>? RelevantFilters { get; set; }
     public double RepeatCount { get; set; }
-    public double? RightAscension { get; set; }
+    public double RightAscension { get; set; }
     public string? SchedulerTargetTemplate { get; set; }
     public Guid? SchedulerTargetTemplateId { get; set; }
     public bool ShowImage { get; set; }

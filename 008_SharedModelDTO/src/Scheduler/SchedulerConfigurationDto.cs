@@ -7,7 +7,7 @@ public class SchedulerConfigurationDto
     public string? AlwaysStopWhenNoTargetsForNight { get; set; }
     public double CoolerWarmupDeltaDegrees { get; set; }
     public DateTime? CreatedAt { get; set; }
-    public string Description { get; set; } = string.Empty;
+    public string? Description { get; set; }
     public bool EnableCloudCoverCheck { get; set; }
     public bool EnableCoolerPowerCheck { get; set; }
     public bool EnableGuidingRmsCheck { get; set; }
@@ -20,9 +20,9 @@ public class SchedulerConfigurationDto
     public int ErrorWaitMinutes { get; set; }
     public int FilterBatchSize { get; set; }
     public List<string> FilterPriority { get; set; } = new();
-    public string FilterShootingPattern { get; set; } = string.Empty;
+    public string? FilterShootingPattern { get; set; }
     public string? GoalCompletionBehavior { get; set; }
-    public Guid? Id { get; set; }
+    public Guid Id { get; set; }
     public double ImagingEfficiencyPercent { get; set; }
     public bool IsDefault { get; set; }
     public int LowerPriorityTo { get; set; }
@@ -36,10 +36,10 @@ public class SchedulerConfigurationDto
     public double MaxTotalHoursPerTarget { get; set; }
     public double? MinAltitudeDegrees { get; set; }
     public double MinMountAltitudeDegrees { get; set; }
-    public int MinSessionDurationMinutes { get; set; }
+    public double MinSessionDurationMinutes { get; set; }
     public string? Name { get; set; }
     public NoTargetBehavior NoTargetBehavior { get; set; }
-    public int NoTargetWaitMinutes { get; set; }
+    public double NoTargetWaitMinutes { get; set; }
     public List<string> ObjectTypeFilter { get; set; } = new();
     public TargetSelectionStrategy PrimaryStrategy { get; set; }
     public PrioritizationMode? PrioritizationMode { get; set; }

@@ -5,12 +5,12 @@ namespace Shared.Model.DTO.Scheduler;
 
 public class UpdateScheduledTargetDto
 {
-    public double? Declination { get; set; }
+    public double Declination { get; set; }
     public string? Description { get; set; }
     public double? Distance { get; set; }
     public bool EnableCloudCaptureUploads { get; set; }
     public GoalOrderingMethod GoalOrderingMethod { get; set; }
-    public Guid? Id { get; set; }
+    public Guid Id { get; set; }
     public List<CreateImagingGoalDto> ImagingGoals { get; set; } = new();
     public bool IsMosaic { get; set; }
     public double? MagnitudeV { get; set; }
@@ -27,7 +27,7 @@ public class UpdateScheduledTargetDto
     public int Priority { get; set; }
     public List<ECameraFilter> RelevantFilters { get; set; } = new();
     public double RepeatCount { get; set; }
-    public double? RightAscension { get; set; }
+    public double RightAscension { get; set; }
     public Guid? SchedulerTargetTemplateId { get; set; }
     public bool ShowImage { get; set; }
     public double? SizeMaxArcmin { get; set; }

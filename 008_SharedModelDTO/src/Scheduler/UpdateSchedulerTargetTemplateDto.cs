@@ -7,7 +7,7 @@ public class UpdateSchedulerTargetTemplateDto
     public int? FilterBatchSize { get; set; }
     public string? FilterShootingPattern { get; set; }
     public string? GoalCompletionBehaviour { get; set; }
-    public Guid? Id { get; set; }
+    public Guid Id { get; set; }
     public int? LowerPriorityTo { get; set; }
     public double? MaxHoursPerNight { get; set; }
     public double? MaxMoonPhasePercent { get; set; }

@@ -7,9 +7,9 @@ public class CameraDto
     public string? Manufacturer { get; set; }
     public bool CameraMetadataTouched { get; set; }
     public bool IsCooled { get; set; }
-    public bool? IsMono { get; set; }
-    public string? ManualFilterChangeSource { get; set; }
-    public bool? ManualFilterChanges { get; set; }
+    public bool IsMono { get; set; }
+    public EManualFilterChangeSource ManualFilterChangeSource { get; set; }
+    public bool ManualFilterChanges { get; set; }
     /// <summary>Pixel size in micrometres.</summary>
     public double? PixelSize { get; set; }
     /// <summary>Sensor width in pixels.</summary>
@@ -17,5 +17,5 @@ public class CameraDto
     /// <summary>Sensor height in pixels.</summary>
     public int? PixelY { get; set; }
     public double? QuantumEfficiencyPercent { get; set; }
-    public double? SkyPA { get; set; }
+    public double SkyPA { get; set; }
 }

@@ -2,7 +2,7 @@ namespace Shared.Model.DTO.Settings;
 
 public class EquipmentFilterAssignmentDto
 {
-    public string? FilterDefinition { get; set; }
+    public FilterDefinitionDto? FilterDefinition { get; set; }
     public Guid? FilterDefinitionId { get; set; }
     public string? FilterName { get; set; }
     public Guid Id { get; set; }

@@ -8,12 +8,12 @@ public class MoonAvoidanceProfileDto
 {
     private const double SynodicHalfMonthDays = 14.765;
 
-    public Guid? Id { get; set; }
+    public Guid Id { get; set; }
     public string Name { get; set; } = string.Empty;
     public string? Description { get; set; }
     public bool IsSystemDefault { get; set; }
-    public double FullMoonDistanceDegrees { get; set; }
-    public double WidthInDays { get; set; }
+    public int FullMoonDistanceDegrees { get; set; }
+    public int WidthInDays { get; set; }
     public double MinMoonAltitudeDegrees { get; set; }
 
     /// <summary>

@@ -4,7 +4,7 @@ namespace Shared.Model.DTO.Settings;
 
 public class ObservatoryDto
 {
-    public Guid? Id { get; set; }
+    public Guid Id { get; set; }
     public string? Name { get; set; }
     public string? Notes { get; set; }
     public bool IsDefault { get; set; }
@@ -14,18 +14,20 @@ public class ObservatoryDto
     public double Longitude { get; set; }
     /// <summary>Elevation above sea level in metres.</summary>
     public double Elevation { get; set; }
-    public double? SiteElevationMeters { get; set; }
+    public double SiteElevationMeters { get; set; }
     /// <summary>Time zone id (IANA or Windows) of the site.</summary>
     public string? Timezone { get; set; }
-    /// <summary>Minimum altitude in degrees a target must reach; null means no limit set.</summary>
-    public double? MinAltitude { get; set; }
+    /// <summary>Minimum altitude in degrees a target must reach.</summary>
+    public double MinAltitude { get; set; }
     public int? BortleClass { get; set; }
     public double? SkyQualityMpsas { get; set; }
     public List<AltAzCoordDto> CustomHorizonPoints { get; set; } = new();
     public List<EquipmentDto> AssignedEquipment { get; set; } = new();
 
-    public string LatitudeDisplay => $"{Math.Abs(Latitude):0.0000}° {(Latitude >= 0 ? "N" : "S")}";
-    public string LongitudeDisplay => $"{Math.Abs(Longitude):0.0000}° {(Longitude >= 0 ? "E" : "W")}";
+    /// <summary>Latitude as the user entered or sees it.</summary>
+    public string? LatitudeDisplay { get; set; }
+    /// <summary>Longitude as the user entered or sees it.</summary>
+    public string? LongitudeDisplay { get; set; }
 
     /// <summary>
     /// The site's time zone; UTC when Timezone is empty or unknown.
@@ -65,7 +67,7 @@ public class ObservatoryDto
 
     public bool HasCustomHorizon() => CustomHorizonPoints != null && CustomHorizonPoints.Count > 0;
 
-    public double GetEffectiveMinimumAltitude() => MinAltitude ?? 0;
+    public double GetEffectiveMinimumAltitude() => MinAltitude;
 
     /// <summary>
     /// Horizon altitude at an azimuth, interpolated linearly between the custom horizon points

@@ -4,8 +4,8 @@ public class RuntimeSafetyActionConfigDto
 {
     public SchedulerViolationAction Action { get; set; }
     public string? CoolerDeltaC { get; set; }
-    public string? Email { get; set; }
-    public string? Notification { get; set; }
+    public RuntimeSafetyEmailActionConfigDto? Email { get; set; }
+    public RuntimeSafetyNotificationActionConfigDto? Notification { get; set; }
     public string? ReconnectComponent { get; set; }
     public int RetryCheckIntervalMinutes { get; set; }
     public bool RetryWhenRuleClears { get; set; }

@@ -4,6 +4,6 @@ public class SubPathElementDto
 {
     public Guid Id { get; set; }
     public int Order { get; set; }
-    public string PathSegment { get; set; } = string.Empty;
+    public string? PathSegment { get; set; }
     public Guid WorkingDirectoryId { get; set; }
 }

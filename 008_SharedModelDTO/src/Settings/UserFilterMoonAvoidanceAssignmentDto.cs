@@ -10,6 +10,6 @@ public class UserFilterMoonAvoidanceAssignmentDto
     public DateTime? ModifiedAt { get; set; }
     public MoonAvoidanceProfileDto? MoonAvoidanceProfile { get; set; }
     public Guid MoonAvoidanceProfileId { get; set; }
-    public double? StandardFilter { get; set; }
+    public ECameraFilter? StandardFilter { get; set; }
     public Guid UserId { get; set; }
 }

@@ -2,7 +2,7 @@ namespace Shared.Model.DTO.Settings;
 
 public class WorkingDirectoryDto
 {
-    public Guid? Id { get; set; }
+    public Guid Id { get; set; }
     public string Name { get; set; } = string.Empty;
     public string? BasePath { get; set; }
     public string? ArchivePath { get; set; }

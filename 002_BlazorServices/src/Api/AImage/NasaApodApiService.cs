@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using Blazor.Services.Api.AImage.Interfaces;
 using Shared.Model.DTO.Nasa;
 using System.Net.Http.Json;

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using Blazor.Services.Api.Admin.Interfaces;
 
 using Shared.Model.DTO.Master;

@@ -1,4 +1,3 @@
-using Blazor.Services.Api.Interface;
 using Shared.Model.DTO.Client;
 using System;
 using System.Collections.Generic;

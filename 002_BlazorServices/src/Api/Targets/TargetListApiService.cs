@@ -184,7 +184,7 @@ namespace Blazor.Services.Api.Targets
             _targetListItemsCacheExpiresAt = DateTimeOffset.MinValue;
         }
 
-        public async Task<(string Data, string ContentType)?> GetAstroBinCachedImageAsync(string astroBinImageId)
+        public async Task<(string ImageData, string ContentType)?> GetAstroBinCachedImageAsync(string astroBinImageId)
         {
             if (string.IsNullOrEmpty(astroBinImageId))
                 return null;
@@ -216,7 +216,7 @@ namespace Blazor.Services.Api.Targets
             return (result.ImageDataBase64, result.ContentType);
         }
 
-        public async Task<(string Data, string ContentType)?> GetHipsImageAsync(Guid targetListItemId)
+        public async Task<(string ImageData, string ContentType)?> GetHipsImageAsync(Guid targetListItemId)
         {
             // An empty Guid returns null without contacting the server.
             if (targetListItemId == Guid.Empty)

@@ -1,5 +1,4 @@
 using Blazor.Model.AImage;
-using Blazor.Model.Extensions;
 using Blazor.Services.Api.AImage.Interfaces;
 using Blazor.Services.Core.FITS.Interfaces;
 using Microsoft.Extensions.Logging;

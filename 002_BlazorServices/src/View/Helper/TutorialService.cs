@@ -350,7 +350,7 @@ public class TutorialService : ITutorialService
     private async Task SaveProgressAsync(TutorialProgress progress)
     {
         // Key shape "tutorial_progress_{id}" must match the read and reset paths above.
-        await _preferenceService.SetPreferenceAsync($"tutorial_progress_{progress.TutorialId}", progress, isUserSpecific: true);
+        await _preferenceService.SetPreferenceAsync($"tutorial_progress_{progress.TutorialId}", progress, alsoOnline: true);
     }
 
     private async Task<bool> IsFirstVisitAsync(string tutorialId)
@@ -362,7 +362,7 @@ public class TutorialService : ITutorialService
         {
             // The flag is set the first time the trigger is evaluated, not when the tutorial is
             // shown or finished, so only the first check ever returns true.
-            await _preferenceService.SetPreferenceAsync(visitKey, true, isUserSpecific: true);
+            await _preferenceService.SetPreferenceAsync(visitKey, true, alsoOnline: true);
             return true;
         }
         

@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
-using Shared.Model.Models.Entity.MainConnection.Api;
 using System.Threading;
 
 namespace Blazor.UI.RCL.Components.Common

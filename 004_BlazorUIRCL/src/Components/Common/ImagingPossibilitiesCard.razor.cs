@@ -633,7 +633,7 @@ namespace Blazor.UI.RCL.Components.Common
         private async Task OnHideZeroDaysChanged(Syncfusion.Blazor.Buttons.ChangeEventArgs<bool> args)
         {
             _hideZeroImagingDays = args.Checked;
-            await UserPreferenceService.SetPreferenceAsync(HideZeroImagingDaysPreferenceKey, _hideZeroImagingDays, isUserSpecific: true);
+            await UserPreferenceService.SetPreferenceAsync(HideZeroImagingDaysPreferenceKey, _hideZeroImagingDays, true);
             // Hiding zero days only affects the month chart, so year totals need no redraw.
             _shouldRenderMonthChart = selectedMonth != null;
             StateHasChanged();
@@ -1474,7 +1474,7 @@ namespace Blazor.UI.RCL.Components.Common
                 {
                     Mode = _chartDisplayMode.ToString()
                 },
-                isUserSpecific: true);
+                true);
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ public class InlineEditableEnumList<TEnum> : ApplicationComponentBase where TEnu
                 builder.AddComponentParameter(15, "Checked", editValue.Contains(item));
                 // The foreach variable is fresh on each iteration, so each closure toggles its own
                 // item.
-                builder.AddComponentParameter(16, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<bool>>(this, args => ToggleItem(item, args.Checked)));
+                builder.AddComponentParameter(16, "ValueChange", EventCallback.Factory.Create<Syncfusion.Blazor.Buttons.ChangeEventArgs<bool>>(this, args => ToggleItem(item, args.Checked)));
                 builder.CloseComponent();
                 builder.CloseElement();
             }

@@ -12,7 +12,6 @@ using Microsoft.JSInterop;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Settings;
-using Shared.Resources;
 using Shared.Services;
 using Shared.Services.Astronomy;
 using Shared.Services.Astronomy.Interfaces;

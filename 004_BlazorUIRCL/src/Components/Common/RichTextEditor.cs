@@ -1,6 +1,5 @@
 using Blazor.UI.RCL.LocalizationResources;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Session;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Syncfusion.Blazor.Notifications;

@@ -370,7 +370,7 @@ namespace Blazor.UI.RCL.Components.Common
                     string formattedRA = CoordinateHelper.FormatRa(
                         ra: panel.RA,
                         format: SessionData.CurrentCoordinateFormat,
-                        rightAscensionDecimalPlaces: 0
+                        decimalPlaces: 0
                     );
                     
                     // Both coordinates follow the user's current session format with no decimal
@@ -378,7 +378,7 @@ namespace Blazor.UI.RCL.Components.Common
                     string formattedDec = CoordinateHelper.FormatDec(
                         dec: panel.Dec,
                         format: SessionData.CurrentCoordinateFormat,
-                        decDecimalPlaces: 0
+                        decimalPlaces: 0
                     );
                     
                     // Format as CSV with semicolon delimiter

@@ -1,5 +1,3 @@
-using Blazor.Services.View.Services.Localization;
-using Blazor.Services.View.Services.Math;
 using Blazor.UI.RCL.LocalizationResources;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;

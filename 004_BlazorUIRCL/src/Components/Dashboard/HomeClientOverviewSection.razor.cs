@@ -479,7 +479,7 @@ public class HomeClientOverviewSection : ApplicationComponentBase
                 ThumbnailBase64 = ImageDisplayHelpers.GetPreferredThumbnail(
                     image.ThumbnailBase64,
                     image.MicroThumbnailBase64,
-                    isThumbnailAlreadyResized: true),
+                    true),
                 FileName = image.FileName ?? "Capture"
             })
             .OrderByDescending(capture => capture.CapturedAt)

@@ -133,7 +133,7 @@ namespace Blazor.UI.RCL.Components.Dashboard
                 // Both requests are started before either is awaited, so they run concurrently;
                 // activeOnly is false because the active and completed counts below are taken from
                 // this same full list.
-                var targetsTask = TargetService.GetScheduledTargetsAsync(activeOnly: false);
+                var targetsTask = TargetService.GetScheduledTargetsAsync(false);
                 var imagesTask = ImageService.GetImageCountAsync();
 
                 // If either task faults, WhenAll throws and the catch resets all four counts, so a

@@ -832,7 +832,7 @@ public class AuthService : IAuthService
         try
         {
             var coordinator = _serviceProvider.GetService(typeof(IPushRegistrationCoordinator)) as IPushRegistrationCoordinator;
-            coordinator?.Initialize(promptForPermission: false);
+            coordinator?.Initialize(queueStartupRegistration: false);
         }
         catch (Exception ex)
         {

@@ -12,7 +12,7 @@ public interface INightReportApiService
     /// <summary>
     /// Returns the report together with its id as a string.
     /// </summary>
-    Task<(NightReportDto report, string reportId)> GenerateReportAsync(GenerateNightReportDto request);
+    Task<(NightReportDto? Report, string? Error)> GenerateReportAsync(GenerateNightReportDto request);
     /// <summary>
     /// Null when no PDF could be got.
     /// </summary>

@@ -32,11 +32,11 @@ public interface IScheduledTargetApiService
     /// A null tuple means no cached image; inside it, the preview URL and AstroBin id may each
     /// still be null.
     /// </summary>
-    Task<(string? PreviewUrl, string? AstroBinId)?> GetAstroBinCachedImageAsync(string astroBinImageId);
+    Task<(string AstroBinImageUrl, string AstroBinImageId)?> GetAstroBinCachedImageAsync(string astroBinImageId);
     /// <summary>
     /// Reports the outcome as a tuple rather than throwing, so callers must check Success before
     /// using Status.
     /// </summary>
-    Task<(bool Success, string? Status, string? Error)> AssignAstroBinImageAsync(Guid scheduledTargetId, string astroBinImageId);
+    Task<(bool Success, string? AstroBinImageId, string? AstroBinImageUrl)> AssignAstroBinImageAsync(Guid scheduledTargetId, string astroBinImageId);
     Task<bool> RemoveAstroBinImageAsync(Guid scheduledTargetId);
 }

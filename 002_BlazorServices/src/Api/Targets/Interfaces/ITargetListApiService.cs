@@ -30,9 +30,9 @@ public interface ITargetListApiService
     /// <summary>
     /// Null when there is no cached image; otherwise Type and Path say how to show it.
     /// </summary>
-    Task<(string Type, string Path)?> GetAstroBinCachedImageAsync(string astroBinImageId);
+    Task<(string ImageData, string ContentType)?> GetAstroBinCachedImageAsync(string astroBinImageId);
     /// <summary>
     /// Keyed by list item rather than by AstroBin id.
     /// </summary>
-    Task<(string Type, string Path)?> GetHipsImageAsync(Guid targetListItemId);
+    Task<(string ImageData, string ContentType)?> GetHipsImageAsync(Guid targetListItemId);
 }

@@ -49,7 +49,7 @@ public interface ITargetListItemApiService
     Task<IEnumerable<TargetListItemDto>> CopyTargetListItemAsync(Guid itemId, List<Guid> targetListIds);
 
     // AstroBin integration methods
-    Task<(bool Success, string? ErrorMessage, string? JobId)> AssignAstroBinImageAsync(Guid itemId, string astroBinImageId);
+    Task<(bool Success, string? AstroBinImageId, string? AstroBinImageUrl)> AssignAstroBinImageAsync(Guid itemId, string astroBinImageId);
     Task<bool> RemoveAstroBinImageAsync(Guid itemId);
     /// <summary>
     /// Triggers a fresh render of the HiPS image for the item.

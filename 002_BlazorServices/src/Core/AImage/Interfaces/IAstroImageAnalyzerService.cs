@@ -14,15 +14,15 @@ public interface IAstroImageAnalyzerService
     /// <param name="imageData">Array of 16-bit image data</param>
     /// <param name="width">Image width in pixels</param>
     /// <param name="height">Image height in pixels</param>
-    /// <param name="detectionThreshold">Threshold multiplier for star detection (default: 3 sigma)</param>
-    /// <param name="analysisRegion">Optional region to analyze (null = entire image)</param>
+    /// <param name="sigma">Threshold multiplier for star detection (default: 3 sigma)</param>
+    /// <param name="region">Optional region to analyze (null = entire image)</param>
     /// <returns>Complete image analysis results</returns>
     Task<ImageAnalysisResult> AnalyzeImageAsync(
         ushort[] imageData,
         int width,
         int height,
-        double detectionThreshold = 3.0,
-        ImageRegion? analysisRegion = null);
+        double sigma = 3.0,
+        ImageRegion? region = null);
 
     /// <summary>
     /// Performs a lighter-weight analysis tuned for image review/session metrics.
@@ -31,5 +31,5 @@ public interface IAstroImageAnalyzerService
         ushort[] imageData,
         int width,
         int height,
-        double detectionThreshold = 3.0);
+        double sigma = 3.0);
 }

@@ -15,7 +15,7 @@ namespace Blazor.Services.Core.FITS.Interfaces
         /// <param name="width">Target width for the preview (0 = original width)</param>
         /// <param name="height">Target height for the preview (0 = original height)</param>
         /// <returns>PNG image data as byte array, and pixel size in mm and arcsec/pixel</returns>
-        Task<(byte[] imageData, double pixelSize, double arcSecondsPerPixel)> GenerateRawPreviewAsync(
+        Task<(byte[] ImageData, double Mean, double Median)> GenerateRawPreviewAsync(
             string filePath,
             int width,
             int height,
@@ -32,7 +32,7 @@ namespace Blazor.Services.Core.FITS.Interfaces
         /// <param name="targetHeight">Target height for the preview (0 = original height)</param>
         /// <param name="preferLosslessOutput">True if the output PNG should be stored losslessly</param>
         /// <returns>PNG image data as byte array, and pixel size in mm and arcsec/pixel</returns>
-        Task<(byte[] imageData, double pixelSize, double arcSecondsPerPixel)> GenerateRawPreviewFromRawAsync(
+        Task<(byte[] ImageData, double Mean, double Median)> GenerateRawPreviewFromRawAsync(
             ushort[] rawPixelData, int originalWidth, int originalHeight, int targetWidth, int targetHeight,
             bool preferLosslessOutput = false);
 
@@ -42,7 +42,7 @@ namespace Blazor.Services.Core.FITS.Interfaces
         /// </summary>
         /// <param name="filePath">Path to the FITS file</param>
         /// <returns>Raw pixel data as ushort[], width, and height</returns>
-        Task<(ushort[] rawPixelData, int width, int height)> ReadRawPixelDataAsync(string filePath);
+        Task<(ushort[] PixelData, int Width, int Height)> ReadRawPixelDataAsync(string filePath);
 
         /// <summary>
         /// Generates a stretched PNG preview from a FITS file.
@@ -55,7 +55,7 @@ namespace Blazor.Services.Core.FITS.Interfaces
         /// <param name="blackPointPercentile">Percentile for black point (0-100, default 0.1)</param>
         /// <param name="whitePointPercentile">Percentile for white point (0-100, default 99.95)</param>
         /// <returns>PNG image data as byte array</returns>
-        Task<(byte[] imageData, double pixelSize, double arcSecondsPerPixel)> GenerateStretchedPreviewAsync(
+        Task<(byte[] ImageData, double Mean, double Median)> GenerateStretchedPreviewAsync(
             string filePath,
             int width,
             int height,
@@ -77,7 +77,7 @@ namespace Blazor.Services.Core.FITS.Interfaces
         /// <param name="whitePointPercentile">Percentile for white point (0-100, default 99.95)</param>
         /// <param name="preferLosslessOutput">True if the output PNG should be stored losslessly</param>
         /// <returns>PNG image data as byte array</returns>
-        Task<(byte[] imageData, double pixelSize, double arcSecondsPerPixel)> GenerateStretchedPreviewFromRawAsync(
+        Task<(byte[] ImageData, double Mean, double Median)> GenerateStretchedPreviewFromRawAsync(
             ushort[] rawPixelData, int originalWidth, int originalHeight, int targetWidth, int targetHeight,
             double targetMedian = 0.3, double blackPointPercentile = 0.1, double whitePointPercentile = 99.95,
             bool preferLosslessOutput = false, ushort? stretchBlackPoint = null, ushort? stretchMedian = null,
@@ -153,7 +153,7 @@ namespace Blazor.Services.Core.FITS.Interfaces
         /// percentile logic as <see cref="GenerateStretchedPreviewFromRawAsync"/>.
         /// This enables reusing the exact display normalization for other projections (e.g., interactive crops).
         /// </summary>
-        Task<(ushort stretchBlackPoint, ushort stretchMedian, ushort stretchWhitePoint)> GetStretchRangeFromRawAsync(
+        Task<(ushort BlackPoint, ushort Median, ushort WhitePoint)> GetStretchRangeFromRawAsync(
             ushort[] rawPixelData,
             double blackPointPercentile = 0.1,
             double whitePointPercentile = 99.95);
@@ -165,7 +165,7 @@ namespace Blazor.Services.Core.FITS.Interfaces
         /// This method samples pixels, applies the histogram transfer function, and then takes percentiles of the
         /// stretched values to reproduce the correct display range.
         /// </summary>
-        Task<(float displayMin, float displayMax)> GetStretchedDisplayRangeFromRawAsync(
+        Task<(float Min, float Max)> GetStretchedDisplayRangeFromRawAsync(
             ushort[] rawPixelData,
             double targetMedian = 0.3,
             double blackPointPercentile = 0.1,

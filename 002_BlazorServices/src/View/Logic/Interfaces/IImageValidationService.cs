@@ -1,7 +1,6 @@
 using Shared.Model.DTO.AImage;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
-using Blazor.Services.View.Logic.Images;
 
 namespace Blazor.Services.View.Logic.Interfaces
 {

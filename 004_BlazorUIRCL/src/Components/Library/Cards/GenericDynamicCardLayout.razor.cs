@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using Blazor.Model.ViewModel;
 using Blazor.Services.Api.Settings.Interfaces;
+using Blazor.UI.RCL.Model;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -807,17 +808,17 @@ public class GenericDynamicCardLayout : ApplicationComponentBase, IAsyncDisposab
             .ToList();
 
         // Find where to insert
-        var targetIndex = targetCards.IndexOf(targetCard);
+        var insertIndex = targetCards.IndexOf(targetCard);
         // If the target is not in the filtered list, which happens when it is the source itself,
         // insertion falls back to the top of the column.
-        if (targetIndex < 0) targetIndex = 0;
-        if (!insertBefore) targetIndex++;
+        if (insertIndex < 0) insertIndex = 0;
+        if (!insertBefore) insertIndex++;
 
         // Clamp to valid range
-        if (targetIndex > targetCards.Count) targetIndex = targetCards.Count;
+        if (insertIndex > targetCards.Count) insertIndex = targetCards.Count;
 
         // Insert source card at the target position (preserving column span).
-        targetCards.Insert(targetIndex, sourceCard);
+        targetCards.Insert(insertIndex, sourceCard);
 
         // The column is set after the target list is built. Setting it first would make the moving
         // card appear in that list a second time.

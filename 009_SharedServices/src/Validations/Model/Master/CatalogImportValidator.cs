@@ -2,7 +2,6 @@ using FluentValidation;
 
 using Shared.Services;
 using Shared.Model.DTO.Master;
-using Shared.Services.Localization;
 
 
 namespace Shared.Services.Validations.Model.Master

@@ -4,7 +4,6 @@ using System.IO;
 
 using Shared.Services;
 using Shared.Model.DTO.Settings;
-using Shared.Services.Localization;
 
 
 namespace Shared.Services.Validations.Model.Settings

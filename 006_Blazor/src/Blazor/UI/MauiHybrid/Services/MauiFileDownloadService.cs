@@ -1,5 +1,4 @@
 using Blazor.UI.RCL.Services;
-using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Storage;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel;

@@ -65,7 +65,7 @@ public sealed class MauiFileInteropService : IFileInteropService, IAsyncDisposab
             }
 #else
             await Task.CompletedTask;
-            return null;
+            return (string?)null;
 #endif
         });
     }
@@ -105,7 +105,7 @@ public sealed class MauiFileInteropService : IFileInteropService, IAsyncDisposab
             }
 #else
             await Task.CompletedTask;
-            return null;
+            return (string?)null;
 #endif
         });
     }

@@ -1,0 +1,90 @@
+using System.Security.Claims;
+using Blazor.Model.SessionData;
+using Blazor.UI.RCL.Services.Auth;
+using Blazor.UI.RCL.Services.Diagnostics;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.Extensions.Logging;
+
+namespace Blazor.UI.RCL.Authentication;
+
+/// <summary>
+/// The authentication state of the app, taken from the signed-in user of the auth service. Every
+/// sign-in, restore, refresh or sign-out of that service is passed on to the components.
+/// </summary>
+public class CustomAuthenticationStateProvider : AuthenticationStateProvider, IDisposable
+{
+    private static readonly AuthenticationState Anonymous = new(new ClaimsPrincipal(new ClaimsIdentity()));
+
+    private readonly IAuthService _authService;
+    private readonly SessionData _sessionData;
+    private readonly ILogger<CustomAuthenticationStateProvider> _logger;
+    private readonly IServiceProvider _serviceProvider;
+
+    public CustomAuthenticationStateProvider(
+        IAuthService authService,
+        SessionData sessionData,
+        ILogger<CustomAuthenticationStateProvider> logger,
+        IServiceProvider serviceProvider)
+    {
+        _authService = authService ?? throw new ArgumentNullException(nameof(authService));
+        _sessionData = sessionData ?? throw new ArgumentNullException(nameof(sessionData));
+        _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+        _serviceProvider = serviceProvider ?? throw new ArgumentNullException(nameof(serviceProvider));
+        _authService.AuthenticationStateChanged += OnAuthServiceStateChanged;
+    }
+
+    /// <summary>
+    /// Restores a cached session once (silently), then reads the user's claims. A failure reads as
+    /// signed out.
+    /// </summary>
+    public override async Task<AuthenticationState> GetAuthenticationStateAsync()
+    {
+        try
+        {
+            if (!_authService.IsAuthenticated)
+            {
+                await _authService.TryRestoreSessionAsync();
+            }
+
+            var user = await _authService.GetUserClaimsAsync();
+            LogStartup($"CustomAuthenticationStateProvider resolved authenticated={user?.Identity?.IsAuthenticated ?? false}");
+            return user is null ? Anonymous : new AuthenticationState(user);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Reading the authentication state failed; treating the user as signed out");
+            return Anonymous;
+        }
+    }
+
+    /// <summary>
+    /// Signs the user out of the auth service, drops the user's cached subscription and tells the
+    /// components that nobody is signed in.
+    /// </summary>
+    public async Task LogoutAsync()
+    {
+        LogStartup("CustomAuthenticationStateProvider.LogoutAsync entered");
+        await _authService.SignOutAsync();
+        _sessionData.SetCurrentUserSubscription(null);
+        NotifyAuthenticationStateChanged(Task.FromResult(Anonymous));
+    }
+
+    private void OnAuthServiceStateChanged(object? sender, AuthStateChangedEventArgs e)
+    {
+        NotifyAuthenticationStateChanged(GetAuthenticationStateAsync());
+    }
+
+    private void LogStartup(string message)
+    {
+        _logger.LogInformation("{StartupDiagnosticMessage}", message);
+        if (_serviceProvider.GetService(typeof(IStartupDiagnosticsSink)) is IStartupDiagnosticsSink sink)
+        {
+            sink.Log(message);
+        }
+    }
+
+    public void Dispose()
+    {
+        _authService.AuthenticationStateChanged -= OnAuthServiceStateChanged;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Shared.Model.DTO.Scheduler;
+
+public enum GoalCompletionBehavior
+{
+    Continue,
+    ContinueWithReducedPriority,
+    LowerPriority,
+    Stop
+}

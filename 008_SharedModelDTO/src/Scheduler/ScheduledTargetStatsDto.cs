@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.Scheduler;
+
+public class ScheduledTargetStatsDto
+{
+
+}

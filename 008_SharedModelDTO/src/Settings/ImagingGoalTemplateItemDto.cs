@@ -1,0 +1,14 @@
+using Shared.Model.DTO.Scheduler;
+
+namespace Shared.Model.DTO.Settings;
+
+public class ImagingGoalTemplateItemDto
+{
+    public ExposureTemplateDto? ExposureTemplate { get; set; }
+    public Guid? ExposureTemplateId { get; set; }
+    public double ExposureTimeSeconds { get; set; }
+    public ECameraFilter Filter { get; set; }
+    public int FilterPriority { get; set; }
+    public double GoalExposureCount { get; set; }
+    public bool IsEnabled { get; set; }
+}

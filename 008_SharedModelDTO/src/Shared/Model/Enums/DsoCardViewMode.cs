@@ -1,0 +1,10 @@
+namespace Shared.Model.Enums;
+
+public enum DsoCardViewMode
+{
+    Full,
+    Large,
+    Masonry,
+    Medium,
+    Small
+}

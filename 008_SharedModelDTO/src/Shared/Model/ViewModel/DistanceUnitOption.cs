@@ -1,0 +1,6 @@
+namespace Shared.Model.ViewModel;
+
+public class DistanceUnitOption
+{
+
+}

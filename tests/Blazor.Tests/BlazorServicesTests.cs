@@ -1,0 +1,335 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.Json;
+using Blazor.Model.SessionData;
+using Blazor.Services.Api;
+using Blazor.Services.Api.Admin;
+using Blazor.Services.Api.Client;
+using Blazor.Services.Api.Common;
+using Blazor.Services.Api.DSO;
+using Blazor.Services.Api.Master;
+using Blazor.Services.Api.Targets;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Shared.Model.DTO.Admin;
+using Shared.Model.DTO.ATarget;
+using Shared.Model.DTO.Client;
+using Shared.Model.DTO.DSO;
+using Shared.Model.DTO.Settings;
+using Shared.Model.Enums;
+using Shared.Model.Offline;
+
+namespace Blazor.Tests;
+
+public class BlazorServicesTests
+{
+    /// <summary>
+    /// Records each request (method, path and query, body) and answers with the next queued
+    /// status and JSON body.
+    /// </summary>
+    private sealed class RecordingHandler : HttpMessageHandler
+    {
+        private readonly Queue<(HttpStatusCode Status, string Body)> _answers = new();
+        public List<(HttpMethod Method, string PathAndQuery, string? Body)> Requests { get; } = new();
+
+        public RecordingHandler Answer(HttpStatusCode status, object? body = null)
+        {
+            _answers.Enqueue((status, body == null ? string.Empty : JsonSerializer.Serialize(body)));
+            return this;
+        }
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var body = request.Content == null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
+            Requests.Add((request.Method, request.RequestUri!.PathAndQuery, body));
+            var (status, json) = _answers.Count > 0 ? _answers.Dequeue() : (HttpStatusCode.OK, "null");
+            return new HttpResponseMessage(status)
+            {
+                RequestMessage = request,
+                Content = new StringContent(json, Encoding.UTF8, "application/json")
+            };
+        }
+
+        public HttpClient Client() => new(this) { BaseAddress = new Uri("https://backend.test/") };
+    }
+
+    private static JsonElement Json(string? body) => JsonDocument.Parse(body!).RootElement;
+
+    [Fact]
+    public async Task FilterApiService_lists_by_type_creates_and_maps_missing_and_failing_answers()
+    {
+        var filterId = Guid.NewGuid();
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.OK, new[] { new { id = filterId, name = "Nebulae" } })
+            .Answer(HttpStatusCode.OK, new { id = filterId, name = "Mine" })
+            .Answer(HttpStatusCode.NotFound)
+            .Answer(HttpStatusCode.InternalServerError);
+        var service = new FilterApiService(handler.Client(), NullLogger<FilterApiService>.Instance);
+
+        var listed = await service.GetSavedFiltersAsync(QuickFilterType.SearchFilter);
+        var created = await service.CreateSavedFilterAsync(new CreateSavedFilterDto { Name = "Mine", FilterType = QuickFilterType.CommunityTargets });
+        var missing = await service.GetSavedFilterAsync(filterId);
+        await Assert.ThrowsAsync<ApplicationException>(() => service.DeleteSavedFilterAsync(filterId));
+
+        Assert.Equal(filterId, Assert.Single(listed).Id);
+        Assert.Equal((HttpMethod.Get, $"/api/deepskyobjectsearch/saved-filters?filterType={(int)QuickFilterType.SearchFilter}"),
+            (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+        Assert.Equal(HttpMethod.Post, handler.Requests[1].Method);
+        Assert.Equal("/api/deepskyobjectsearch/saved-filters", handler.Requests[1].PathAndQuery);
+        // Like the saved-filter calls of DeepSkyObjectSearchApiService: names as declared, enums by name.
+        Assert.Equal("Mine", Json(handler.Requests[1].Body).GetProperty("Name").GetString());
+        Assert.Equal("CommunityTargets", Json(handler.Requests[1].Body).GetProperty("FilterType").GetString());
+        Assert.Equal("Mine", created.Name);
+        Assert.Null(missing);
+        Assert.Equal((HttpMethod.Delete, $"/api/deepskyobjectsearch/saved-filters/{filterId}"),
+            (handler.Requests[3].Method, handler.Requests[3].PathAndQuery));
+    }
+
+    [Fact]
+    public async Task DeepSkyObjectSearchApiService_posts_the_filter_and_wraps_an_error_status()
+    {
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.OK, new { totalCount = 2, page = 1, pageSize = 20, results = Array.Empty<object>() })
+            .Answer(HttpStatusCode.BadGateway);
+        var service = new DeepSkyObjectSearchApiService(handler.Client(), NullLogger<DeepSkyObjectSearchApiService>.Instance);
+
+        var response = await service.SearchDeepSkyObjectsAsync(new DeepSkyObjectSearchFilterDto { SearchTerm = "M 31" });
+        var error = await Assert.ThrowsAsync<ApplicationException>(() => service.SearchDeepSkyObjectsAsync(new DeepSkyObjectSearchFilterDto()));
+
+        Assert.Equal(2, response.TotalCount);
+        Assert.Equal((HttpMethod.Post, "/api/DeepSkyObjectSearch/search"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+        Assert.Equal("M 31", Json(handler.Requests[0].Body).GetProperty("searchTerm").GetString());
+        Assert.IsType<HttpRequestException>(error.InnerException);
+    }
+
+    [Fact]
+    public async Task ErrorLogApiService_posts_a_log_and_answers_an_empty_list_when_the_server_fails()
+    {
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.Created)
+            .Answer(HttpStatusCode.InternalServerError);
+        var service = new ErrorLogApiService(handler.Client(), NullLogger<ErrorLogApiService>.Instance);
+
+        await service.LogErrorAsync(new ErrorLogDto { Level = "Error", Message = "boom" });
+        var logs = await service.GetLogsAsync(5);
+
+        Assert.Equal((HttpMethod.Post, "/api/ErrorLogs"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+        Assert.Equal("boom", Json(handler.Requests[0].Body).GetProperty("message").GetString());
+        Assert.Equal("/api/ErrorLogs?count=5", handler.Requests[1].PathAndQuery);
+        Assert.Empty(logs);
+    }
+
+    [Fact]
+    public async Task TargetReminderApiService_saves_a_reminder_and_reads_404_as_no_reminder()
+    {
+        var itemId = Guid.NewGuid();
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.OK, new { id = Guid.NewGuid(), targetListItemId = itemId, customMessage = "Orion rises" })
+            .Answer(HttpStatusCode.NotFound)
+            .Answer(HttpStatusCode.Unauthorized);
+        var service = new TargetReminderApiService(handler.Client());
+
+        var saved = await service.SaveReminderAsync(new TargetReminderDto { TargetListItemId = itemId, CustomMessage = "Orion rises" });
+        var none = await service.GetReminderForTargetAsync(itemId);
+        await Assert.ThrowsAsync<HttpRequestException>(() => service.GetUserRemindersAsync());
+
+        Assert.Equal((HttpMethod.Post, "/api/targetreminder"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+        Assert.Equal(itemId, Json(handler.Requests[0].Body).GetProperty("targetListItemId").GetGuid());
+        Assert.Equal(itemId, saved.TargetListItemId);
+        Assert.Equal($"/api/targetreminder/target/{itemId}", handler.Requests[1].PathAndQuery);
+        Assert.Null(none);
+    }
+
+    [Fact]
+    public async Task SimbadObjectTypeApiService_reads_the_types_and_wraps_an_http_failure()
+    {
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.OK, new[] { new { label = "GxyCl", baseType = "Galaxy" } })
+            .Answer(HttpStatusCode.ServiceUnavailable);
+        var service = new SimbadObjectTypeApiService(handler.Client(), NullLogger<SimbadObjectTypeApiService>.Instance);
+
+        var types = (await service.GetAllObjectTypesAsync()).ToList();
+        var error = await Assert.ThrowsAsync<ApplicationException>(() => service.GetAllObjectTypesAsync());
+
+        Assert.Equal((HttpMethod.Get, "/api/simbad-object-types"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+        Assert.Equal("Galaxy", Assert.Single(types).BaseType);
+        Assert.IsType<HttpRequestException>(error.InnerException);
+    }
+
+    /// <summary>
+    /// An offline store whose readiness the test sets; it answers every search with its one
+    /// response and counts the calls.
+    /// </summary>
+    private sealed class FakeOfflineStore : IIndexedDbDsoService
+    {
+        public bool Ready { get; set; }
+        public int InitializeCalls { get; private set; }
+        public List<DeepSkyObjectSearchFilterDto> Searches { get; } = new();
+        public DeepSkyObjectSearchResponseDto Response { get; } = new() { TotalCount = 7 };
+
+        public Task<bool> InitializeAsync()
+        {
+            InitializeCalls++;
+            return Task.FromResult(Ready);
+        }
+
+        public Task<DeepSkyObjectSearchResponseDto> SearchAsync(DeepSkyObjectSearchFilterDto filterDto)
+        {
+            Searches.Add(filterDto);
+            return Task.FromResult(Response);
+        }
+
+        public IDisposable UseInteractiveJsContext() => throw new NotSupportedException();
+        public Task WarmupAsync() => throw new NotSupportedException();
+        public Task<bool> StoreDsoDataAsync(List<OfflineDeepSkyObject> dsoObjects) => throw new NotSupportedException();
+        public Task<List<OfflineDeepSkyObject>> GetAllDsoObjectsAsync() => throw new NotSupportedException();
+        public Task<OfflineDeepSkyObject> GetByIdAsync(Guid id) => throw new NotSupportedException();
+        public Task<bool> ClearDataAsync() => throw new NotSupportedException();
+        public Task<int> GetCountAsync() => throw new NotSupportedException();
+        public Task<string> GetDatabaseVersionAsync() => throw new NotSupportedException();
+        public Task<bool> SetDatabaseVersionAsync(string version) => throw new NotSupportedException();
+        public Task<bool> EnsureSeasonalObservabilityCacheAsync(DeepSkyObjectSearchFilterDto filterDto, bool forceRefresh = false, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task QueueSeasonalObservabilityCacheBuildAsync(ObservatoryDto observatory, int coverageDays, SeasonalObservabilityBuildOptions? buildOptions = null, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task DeleteSeasonalObservabilityCacheAsync(ObservatoryDto observatory, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task<SeasonalObservabilityCacheInfo> GetSeasonalObservabilityCacheInfoAsync(ObservatoryDto observatory, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public Task<IReadOnlyDictionary<DateTime, SeasonalCachedImagingDay>> GetCachedImagingDayLookupAsync(DeepSkyObjectDto dso, ObservatoryDto observatory, DateTime startDate, DateTime endDate, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+        public IReadOnlyList<DsoPerformanceDiagnosticEntry> GetPerformanceDiagnostics() => throw new NotSupportedException();
+        public void ClearPerformanceDiagnostics() => throw new NotSupportedException();
+        public void CancelSeasonalObservabilityCacheBuild() => throw new NotSupportedException();
+    }
+
+    private static (HybridDsoSearchService Service, FakeOfflineStore Store, RecordingHandler Http) Hybrid(bool storeReady, string? enableOffline)
+    {
+        var http = new RecordingHandler().Answer(HttpStatusCode.OK, new { totalCount = 3, results = Array.Empty<object>() });
+        var store = new FakeOfflineStore { Ready = storeReady };
+        var settings = new Dictionary<string, string?>();
+        if (enableOffline != null)
+        {
+            settings["OfflineDatabase:EnableOfflineDatabase"] = enableOffline;
+        }
+
+        var service = new HybridDsoSearchService(
+            new DeepSkyObjectSearchApiService(http.Client(), NullLogger<DeepSkyObjectSearchApiService>.Instance),
+            store,
+            new ConfigurationBuilder().AddInMemoryCollection(settings).Build(),
+            NullLogger<HybridDsoSearchService>.Instance);
+        return (service, store, http);
+    }
+
+    [Fact]
+    public async Task HybridDsoSearchService_answers_from_the_ready_offline_store_without_calling_the_backend()
+    {
+        var (service, store, http) = Hybrid(storeReady: true, enableOffline: null);
+
+        var response = await service.SearchDeepSkyObjectsAsync(new DeepSkyObjectSearchFilterDto { SearchTerm = "NGC 7000" });
+
+        Assert.Same(store.Response, response);
+        Assert.Equal("NGC 7000", Assert.Single(store.Searches).SearchTerm);
+        Assert.Empty(http.Requests);
+    }
+
+    [Theory]
+    [InlineData(false, null)]
+    [InlineData(true, "false")]
+    public async Task HybridDsoSearchService_goes_online_when_the_store_is_not_ready_or_offline_search_is_off(bool storeReady, string? enableOffline)
+    {
+        var (service, store, http) = Hybrid(storeReady, enableOffline);
+
+        var response = await service.SearchDeepSkyObjectsAsync(new DeepSkyObjectSearchFilterDto { SearchTerm = "M 42" });
+
+        Assert.Equal(3, response.TotalCount);
+        Assert.Empty(store.Searches);
+        Assert.Equal((HttpMethod.Post, "/api/DeepSkyObjectSearch/search"), (http.Requests.Single().Method, http.Requests.Single().PathAndQuery));
+    }
+
+    /// <summary>
+    /// The hub the service connects to; it keeps the access token each connection brought.
+    /// </summary>
+    private sealed class ClientStatusTestHub : Hub
+    {
+        public static readonly List<string?> Tokens = new();
+
+        public override Task OnConnectedAsync()
+        {
+            var http = Context.GetHttpContext()!;
+            lock (Tokens)
+            {
+                Tokens.Add(http.Request.Query["access_token"].FirstOrDefault()
+                           ?? http.Request.Headers.Authorization.FirstOrDefault()?.Replace("Bearer ", string.Empty));
+            }
+
+            return base.OnConnectedAsync();
+        }
+    }
+
+    /// <summary>
+    /// "WebAPI" clients on the test server, signed in the way the app's handlers sign requests in.
+    /// </summary>
+    private sealed class SignedInClientFactory(Uri backend, string token) : IHttpClientFactory
+    {
+        public HttpClient CreateClient(string name) =>
+            new(new BearerHandler(token) { InnerHandler = new HttpClientHandler() }) { BaseAddress = backend };
+
+        private sealed class BearerHandler(string token) : DelegatingHandler
+        {
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                return base.SendAsync(request, cancellationToken);
+            }
+        }
+    }
+
+    [Fact]
+    public async Task ClientStatusSignalRService_raises_its_events_for_hub_messages_and_connects_with_the_access_token()
+    {
+        var builder = WebApplication.CreateBuilder();
+        builder.WebHost.UseUrls("http://127.0.0.1:0");
+        builder.Services.AddSignalR();
+        await using var app = builder.Build();
+        app.MapHub<ClientStatusTestHub>("/" + ClientStatusSignalRService.HubPath);
+        await app.StartAsync();
+        var address = new Uri(app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First() + "/");
+
+        var tokenProvider = new SignalRAccessTokenProvider(new SignedInClientFactory(address, "token-123"));
+        await using var service = new ClientStatusSignalRService(
+            NullLogger<ClientStatusSignalRService>.Instance, new SessionData(), tokenProvider);
+
+        var single = new TaskCompletionSource<ClientStatusDto>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var all = new TaskCompletionSource<List<ClientStatusDto>>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var command = new TaskCompletionSource<Guid>(TaskCreationOptions.RunContinuationsAsynchronously);
+        service.OnClientStatusUpdated += status => single.TrySetResult(status);
+        service.OnAllClientStatusesUpdated += statuses => all.TrySetResult(statuses);
+        service.OnCommandStatusUpdated += (clientId, _) => command.TrySetResult(clientId);
+
+        await service.ConnectAsync();
+        Assert.True(service.IsConnected);
+
+        var clientId = Guid.NewGuid();
+        var hub = app.Services.GetRequiredService<IHubContext<ClientStatusTestHub>>();
+        await hub.Clients.All.SendAsync("ClientStatusUpdated", new ClientStatusDto { ClientLicenseId = clientId, ClientName = "Rig 1" });
+        await hub.Clients.All.SendAsync("AllClientStatusesUpdated", new List<ClientStatusDto> { new() { ClientName = "A" }, new() { ClientName = "B" } });
+        await hub.Clients.All.SendAsync("CommandStatusUpdated", clientId, new CommandStatusUpdateDto());
+
+        var timeout = TimeSpan.FromSeconds(10);
+        var received = await single.Task.WaitAsync(timeout);
+        Assert.Equal(clientId, received.ClientLicenseId);
+        Assert.Equal("Rig 1", received.ClientName);
+        Assert.Equal(new[] { "A", "B" }, (await all.Task.WaitAsync(timeout)).Select(s => s.ClientName));
+        Assert.Equal(clientId, await command.Task.WaitAsync(timeout));
+        lock (ClientStatusTestHub.Tokens)
+        {
+            Assert.Contains("token-123", ClientStatusTestHub.Tokens);
+        }
+
+        await service.DisconnectAsync();
+        Assert.False(service.IsConnected);
+    }
+}
