@@ -47,7 +47,7 @@ public class SchedulerTests
     };
 
     private static ScheduledTargetDto Target(string name, double raHours, double decDegrees, int priority,
-        double goalExposures, double completedExposures = 0) => new()
+        int goalExposures, int completedExposures = 0) => new()
     {
         Id = Guid.NewGuid(),
         Name = name,

@@ -48,7 +48,7 @@ public static class AstroBinOverlayDataFactory
             if (imageFile is null)
                 return null;
 
-            overlayImage.CachedImageDataBase64 = Convert.ToBase64String(imageFile.Value.ImageBytes);
+            overlayImage.CachedImageDataBase64 = Convert.ToBase64String(imageFile.Value.Content);
             overlayImage.CachedImageContentType = imageFile.Value.ContentType;
             // Format may stay null for content types other than png, tif or jpeg;
             // CreateOverlayData then falls back to "png".

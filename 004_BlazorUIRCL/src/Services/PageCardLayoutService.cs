@@ -100,7 +100,7 @@ public class PageCardLayoutService : IPageCardLayoutService
             await _userPreferenceService.SetPreferenceAsync(
                 GetPreferenceKey(pageId),
                 layoutJson,
-                encrypt: true); // Encrypt for privacy
+                true); // Encrypt for privacy
 
             // Notify subscribers of layout change
             await NotifyLayoutChangedAsync(pageId);
@@ -753,7 +753,7 @@ public class PageCardLayoutService : IPageCardLayoutService
             await _userPreferenceService.SetPreferenceAsync(
                 GetCustomViewsKey(pageId),
                 json,
-                encrypt: true);
+                true);
         }
         catch (Exception ex)
         {

@@ -228,7 +228,7 @@ public class SkyAtlasService(UserPreferenceService userPreferenceService) : ISky
         {
             // Save failures are only logged; the caller gets no signal that the settings were not
             // stored.
-            await userPreferenceService.SetPreferenceAsync(SkyAtlasSettingsKey, settings, isPublic: true);
+            await userPreferenceService.SetPreferenceAsync(SkyAtlasSettingsKey, settings, true);
         }
         catch (Exception ex)
         {

@@ -3,10 +3,10 @@ namespace Shared.Model.DTO.Client;
 public class AutofocusReportDto
 {
     public DateTime? CompletedAt { get; set; }
-    public List<WeatherDataPointDto> DataPoints { get; set; } = new();
+    public List<AutofocusDataPointDto> DataPoints { get; set; } = new();
     public string? FailureReason { get; set; }
     public string? Filter { get; set; }
-    public int FinalHfr { get; set; }
+    public double FinalHfr { get; set; }
     public int FinalPosition { get; set; }
     public string? FittingMethod { get; set; }
     public double? RSquared { get; set; }

@@ -2,5 +2,5 @@ namespace Shared.Model.DTO.Client;
 
 public class WeatherDataPointDto
 {
-    public string? Position { get; set; }
+
 }

@@ -4,7 +4,7 @@ namespace Shared.Model.DTO.DSO;
 
 public class DeepSkyObjectDto
 {
-    public Guid? Id { get; set; }
+    public Guid Id { get; set; }
     public string? Identifier { get; set; }
     public string? PrimaryName { get; set; }
     public string? DisplayName { get; set; }

@@ -46,7 +46,7 @@ public class DeepSkyObjectSearchFilterDto
     public bool EnableClustering { get; set; }
     public double ClusteringDistanceDegrees { get; set; }
     public int MaxDSOsPerCluster { get; set; }
-    public List<Guid?> LoadByDsoIds { get; set; } = new();
+    public List<Guid> LoadByDsoIds { get; set; } = new();
     public List<Guid> SkippedDsoIds { get; set; } = new();
 
     /// <summary>
@@ -185,7 +185,7 @@ public class DeepSkyObjectSearchFilterDto
             SearchRadiusDegrees = SearchNearby.SearchRadiusDegrees,
             SortByDistanceAscending = SearchNearby.SortByDistanceAscending
         };
-        copy.LoadByDsoIds = new List<Guid?>(LoadByDsoIds ?? new());
+        copy.LoadByDsoIds = new List<Guid>(LoadByDsoIds ?? new());
         copy.SkippedDsoIds = new List<Guid>(SkippedDsoIds ?? new());
         return copy;
     }

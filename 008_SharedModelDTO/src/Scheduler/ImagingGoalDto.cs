@@ -14,7 +14,7 @@ public class ImagingGoalDto
     public ECameraFilter Filter { get; set; }
     public string? FilterName { get; set; }
     public int FilterPriority { get; set; }
-    public double GoalExposureCount { get; set; }
+    public int GoalExposureCount { get; set; }
     public double GoalTimeHours { get; set; }
     public double GoalTimeMinutes { get; set; }
     public Guid Id { get; set; }
@@ -22,6 +22,6 @@ public class ImagingGoalDto
     public bool IsEnabled { get; set; }
     public Guid PinpointPanelId { get; set; }
     public int Priority { get; set; }
-    public int RemainingTimeMinutes { get; set; }
+    public double RemainingTimeMinutes { get; set; }
     public int ScheduledTimeMinutes { get; set; }
 }

@@ -14,7 +14,7 @@ public class PanelImagingGoalDto
     public ECameraFilter Filter { get; set; }
     public string? FilterName { get; set; }
     public int FilterPriority { get; set; }
-    public double GoalExposureCount { get; set; }
+    public int GoalExposureCount { get; set; }
     public double GoalTimeHours { get; set; }
     public double GoalTimeMinutes { get; set; }
     public Guid Id { get; set; }
@@ -22,7 +22,7 @@ public class PanelImagingGoalDto
     public bool IsCustomGoal { get; set; }
     public bool IsEnabled { get; set; }
     public Guid PinpointPanelId { get; set; }
-    public int RemainingTimeMinutes { get; set; }
+    public double RemainingTimeMinutes { get; set; }
     public Guid ScheduledTargetPanelId { get; set; }
     public int ScheduledTimeMinutes { get; set; }
 }

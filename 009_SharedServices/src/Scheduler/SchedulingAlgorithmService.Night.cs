@@ -229,7 +229,7 @@ namespace Shared.Services.Scheduler
 
                     if (current != null && evaluations[current.Unit].Reason == PlanBlockReason.None)
                     {
-                        if (!ShouldReevaluate(current) || RankedCandidates(evaluations, index).FirstOrDefault().Unit == current.Unit)
+                        if (!ShouldReevaluate(current) || RankedCandidates(evaluations, index, current.Unit).FirstOrDefault().Unit == current.Unit)
                         {
                             if (ShouldReevaluate(current))
                             {
@@ -443,11 +443,6 @@ namespace Shared.Services.Scheduler
                     return (PlanBlockReason.TotalLimit, none);
                 }
 
-                if (InFlipWindow(unit, index))
-                {
-                    return (PlanBlockReason.MeridianFlip, none);
-                }
-
                 var firstFailure = PlanBlockReason.None;
                 var usable = new List<PlanGoal>();
                 foreach (var goal in candidates)
@@ -463,7 +458,12 @@ namespace Shared.Services.Scheduler
                     }
                 }
 
-                return usable.Count > 0 ? (PlanBlockReason.None, usable) : (firstFailure, none);
+                if (usable.Count == 0)
+                {
+                    return (firstFailure, none);
+                }
+
+                return InFlipWindow(unit, index) ? (PlanBlockReason.MeridianFlip, none) : (PlanBlockReason.None, usable);
             }
 
             /// <summary>
@@ -507,7 +507,7 @@ namespace Shared.Services.Scheduler
             /// first. Those whose window is too short are counted as such.
             /// </summary>
             private List<(PlanUnit Unit, PlanScore Score)> RankedCandidates(
-                Dictionary<PlanUnit, (PlanBlockReason Reason, List<PlanGoal> Goals)> evaluations, int index)
+                Dictionary<PlanUnit, (PlanBlockReason Reason, List<PlanGoal> Goals)> evaluations, int index, PlanUnit? running = null)
             {
                 var candidates = new List<(PlanUnit Unit, PlanScore Score)>();
                 foreach (var (unit, evaluation) in evaluations)
@@ -519,7 +519,8 @@ namespace Shared.Services.Scheduler
 
                     var remaining = RemainingMinutes(unit);
                     var required = remaining > 0 ? Math.Min(_config.MinSessionDurationMinutes, remaining) : _config.MinSessionDurationMinutes;
-                    if (required > 0 && ContinuousMinutes(unit, index) < required - 1e-9)
+                    // The running session is not held to the minimum: it has already started.
+                    if (unit != running && required > 0 && ContinuousMinutes(unit, index) < required - 1e-9)
                     {
                         continue;
                     }
@@ -532,19 +533,24 @@ namespace Shared.Services.Scheduler
             }
 
             /// <summary>
-            /// Minutes from the step on during which the unit stays imageable (sky and flip), as far
-            /// as the night goes.
+            /// Imaging minutes from the step on while the unit's sky stays good, as far as the night
+            /// goes; a meridian flip on the way pauses the count.
             /// </summary>
             private double ContinuousMinutes(PlanUnit unit, int index)
             {
                 var minutes = 0.0;
                 for (var i = index; i < _plan.Times.Count; i++)
                 {
-                    if (InFlipWindow(unit, i) || !unit.Goals.Any(g => CheckSky(unit, i, g) == PlanBlockReason.None))
+                    if (!unit.Goals.Any(g => CheckSky(unit, i, g) == PlanBlockReason.None))
                     {
                         break;
                     }
-                    minutes += _plan.StepMinutes(i);
+
+                    // The mount flips and imaging resumes, so the flip pauses the window only.
+                    if (!InFlipWindow(unit, i))
+                    {
+                        minutes += _plan.StepMinutes(i);
+                    }
                 }
                 return minutes;
             }
@@ -747,7 +753,6 @@ namespace Shared.Services.Scheduler
                 goal.CompletedExposures += exposures;
                 session.Steps.Add(new PlanStep(index, goal, exposures));
                 session.Unit.PlannedMinutesTonight += minutes;
-                session.Unit.PlannedMinutesTotal += minutes;
                 _tonightByTarget[session.Unit.TargetId] = _tonightByTarget.GetValueOrDefault(session.Unit.TargetId) + minutes;
                 _plannedMinutesByTarget[session.Unit.TargetId] = _plannedMinutesByTarget.GetValueOrDefault(session.Unit.TargetId) + minutes;
             }
@@ -822,7 +827,10 @@ namespace Shared.Services.Scheduler
                 return "No target available (" + string.Join("; ", parts) + ")";
             }
 
-            private string ReasonText(PlanBlockReason reason) => reason switch
+            private string ReasonText(PlanBlockReason reason) => BlockText(reason, _config.MinSessionDurationMinutes);
+        }
+
+        internal static string BlockText(PlanBlockReason reason, double minSessionMinutes) => reason switch
             {
                 PlanBlockReason.Status => "not schedulable",
                 PlanBlockReason.NoGoals => "no enabled goals",
@@ -832,10 +840,9 @@ namespace Shared.Services.Scheduler
                 PlanBlockReason.MeridianFlip => "meridian flip",
                 PlanBlockReason.NightLimit => "nightly time limit reached",
                 PlanBlockReason.TotalLimit => "total time limit reached",
-                PlanBlockReason.ShortWindow => $"visible for less than the {_config.MinSessionDurationMinutes} min minimum session",
+                PlanBlockReason.ShortWindow => $"visible for less than the {minSessionMinutes} min minimum session",
                 _ => reason.ToString()
             };
-        }
 
         internal static bool IsWeightedMode(PrioritizationMode? mode) => mode is
             PrioritizationMode.Weighted or

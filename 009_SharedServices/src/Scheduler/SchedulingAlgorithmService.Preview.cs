@@ -226,7 +226,7 @@ namespace Shared.Services.Scheduler
                     _ => "Not schedulable"
                 };
                 detail = string.Join("; ", unit.BlockCounts.OrderByDescending(kv => kv.Value)
-                    .Select(kv => $"{kv.Key}: {kv.Value * (plan.Times.Count > 0 ? plan.StepMinutes(0) : 0):F0} min"));
+                    .Select(kv => $"{BlockText(kv.Key, configuration.MinSessionDurationMinutes)}: {kv.Value * (plan.Times.Count > 0 ? plan.StepMinutes(0) : 0):F0} min"));
             }
             else
             {

@@ -69,9 +69,6 @@ namespace Shared.Services.Scheduler
 
         public bool IsDone => Goals.All(g => g.IsDone);
 
-        /// <summary>Minutes planned for this unit in the whole run.</summary>
-        public double PlannedMinutesTotal { get; set; }
-
         // Night data, one entry per time step.
         public List<ChartDataPointDto> Points { get; set; } = new();
         public double[] MinAltitude { get; set; } = Array.Empty<double>();

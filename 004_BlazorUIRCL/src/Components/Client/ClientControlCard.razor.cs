@@ -101,7 +101,7 @@ public partial class ClientControlCard : ApplicationComponentBase
     {
         try
         {
-            var allTargets = await TargetService.GetScheduledTargetsAsync(includeHidden: false);
+            var allTargets = await TargetService.GetScheduledTargetsAsync();
             // A null ObservatoryId or EquipmentId means no filtering on that field.
             _allScheduledTargets = allTargets
                 .Where(t => !ObservatoryId.HasValue || t.ObservatoryId == ObservatoryId.Value)

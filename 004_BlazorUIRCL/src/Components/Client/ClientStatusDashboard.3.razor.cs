@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Blazor.Services.Api.Client.Interfaces;
 using Blazor.UI.RCL.Components.Settings;
 using Blazor.Services.Api.Settings.Interfaces;
-using Blazor.Services.Core.Client.Interfaces;
 using Blazor.Services.Core.Scheduler;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;

@@ -1,16 +1,8 @@
-using Blazor.Model.DTO.AstroManagerPlugin.Lightframe;
-using Blazor.UI.RCL.Components.Client.Rendering;
-using Blazor.UI.RCL.Components.Client.Sequencer;
-using Blazor.UI.RCL.Components.Client.Sequencer.EventManager;
-using Blazor.UI.RCL.Components.Client.Sequencer.Imager;
-using Blazor.UI.RCL.Components.Imager.ImageEditor.Masks;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Shared.Model.DTO.Client;
-using Shared.Model.DTO.Equipment;
 using Shared.Model.DTO.Weather;
-using static Blazor.UI.RCL.Components.Client.Sequencer.BaseContainers;
 
 
 namespace Blazor.UI.RCL.Components.Client

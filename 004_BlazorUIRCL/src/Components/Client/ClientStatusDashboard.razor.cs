@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.JSInterop;
 using Microsoft.Extensions.Logging;
 using Shared.Model.DTO.Client;
-using Shared.Model.DTO.Client.Weather;
 using Syncfusion.Blazor.Inputs;
 using Syncfusion.Blazor.Charts;
 namespace Blazor.UI.RCL.Components.Client

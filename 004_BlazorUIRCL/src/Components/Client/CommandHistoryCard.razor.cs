@@ -93,7 +93,7 @@ namespace Blazor.UI.RCL.Components.Client
                         __builder.OpenElement(18, "span");
                         // The creation time is shown in the observatory's time zone without
                         // seconds, not in the browser's zone.
-                        __builder.AddContent(19, TimezoneHelper.FormatForDisplay(cmd.CreatedAt, ObservatoryTimezone, includeTime: true, includeSeconds: false));
+                        __builder.AddContent(19, TimezoneHelper.FormatForDisplay(cmd.CreatedAt, ObservatoryTimezone, includeSeconds: false));
                         __builder.CloseElement();
                         // Commands that have not completed show no duration.
                         if (cmd.CompletedAt.HasValue)

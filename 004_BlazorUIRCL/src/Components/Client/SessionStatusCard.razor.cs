@@ -441,7 +441,7 @@ public partial class SessionStatusCard
 
             var skippedTargets = await ScheduledTargetService.GetTemporarilySkippedTargetsByEquipmentAsync(
                 EquipmentId.Value,
-                maxCount: 25);
+                take: 25);
             // The list is replaced only after the await succeeds, so a failed fetch leaves the
             // previous entries on screen. The timestamp is not advanced on failure, so the next
             // parameter set tries again.
@@ -512,7 +512,7 @@ public partial class SessionStatusCard
     private string FormatTemporarySkipUntil(DateTime utc)
     {
         var normalized = NormalizeUtc(utc);
-        return TimezoneHelper.FormatForDisplay(normalized, ObservatoryTimezone, includeSeconds: true, includeUtc: false);
+        return TimezoneHelper.FormatForDisplay(normalized, ObservatoryTimezone, includeSeconds: true);
     }
 
     /// <summary>

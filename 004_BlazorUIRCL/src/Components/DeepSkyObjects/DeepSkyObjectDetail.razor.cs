@@ -1,36 +1,20 @@
 using System.Text.Json;
-using AstroManager.Contracts;
-using AstroManager.PluginShared;
 using Blazor.Model;
 using Blazor.Model.ViewModel;
 using Blazor.Services;
-using Blazor.Services.Images;
-using Blazor.UI.RCL.Components.Albums;
 using Blazor.UI.RCL.Components.Common;
 using Blazor.UI.RCL.Components.DeepSkyObjects;
-using Blazor.UI.RCL.Components.Algorithms.Common;
-using Blazor.UI.RCL.Components.Devices.Equipments;
 using Blazor.UI.RCL.Components.Library.Cards;
-using Blazor.UI.RCL.Components.Library.Notifications;
 using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common;
-using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.DSOModule;
-using Blazor.UI.RCL.Components.Pages.NearbyBookmarks;
 using Blazor.UI.RCL.Components.Scheduler;
-using Blazor.UI.RCL.Components.Services;
-using Blazor.UI.RCL.Components.SkyAtlas;
-using Blazor.UI.RCL.Components.SkyPlanner.Common;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.ATarget;
-using Shared.Model.DTO.UserProject;
 using Shared.Services;
-using Shared.Services.Algorithms;
 using Shared.Services.Astronomy;
-using static Blazor.UI.RCL.Services.AssistantService;
-using TargetType = Shared.Model.DTO.ATarget.TargetType;
 
 namespace Blazor.UI.RCL.Components.DeepSkyObjects;
 

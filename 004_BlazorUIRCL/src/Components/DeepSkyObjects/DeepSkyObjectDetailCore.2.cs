@@ -19,19 +19,9 @@ using Blazor.UI.RCL.Services;
 using Blazor.UI.RCL.Components.Common;
 using Blazor.UI.RCL.Components.Library.Cards;
 using Shared.Model.DTO.Settings;
-using Blazor.Model.DeepSkyObjects;
-using Blazor.Model.Tracking;
 using Blazor.Model.SessionData;
-using Blazor.Model.ApiModel;
 using Blazor.Model.ViewModel;
-using PositionInfo = Blazor.Model.ApiModel.PositionInfo;
 using Blazor.Model.Enums;
-using Blazor.Model.Utilities;
-using Blazor.Model.Tracking.SkyAlignment;
-using Blazor.Services.Api.DeepSkyObjects.Interfaces;
-using Blazor.Services.Api.Equipment.Interfaces;
-using Blazor.Services.Api.Images.Interfaces;
-using Blazor.Services.Api.Locations.Interfaces;
 using Blazor.Services.Api.Settings.Interfaces;
 using Blazor.Services.Api.Settings;
 
@@ -625,7 +615,7 @@ namespace Blazor.UI.RCL.Components.DeepSkyObjects
             StateHasChanged();
         }
 
-        private async Task OnSkyAtlasShowTabsChanged(ChangeEventArgs<bool> args)
+        private async Task OnSkyAtlasShowTabsChanged(Syncfusion.Blazor.Buttons.ChangeEventArgs<bool> args)
         {
             await SetSkyAtlasShowSidePanel(args.Checked);
         }

@@ -1,8 +1,6 @@
-using Blazor.Model.ClientService;
 using Blazor.Model.SessionData;
 using Blazor.UI.RCL.Components.Common;
 using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Detail;
-using Blazor.UI.RCL.Models.Interfaces;
 using Blazor.UI.RCL.Services;
 using Blazor.UI.RCL.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
@@ -11,13 +9,9 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Master;
-using Shared.Model.DTO.Projects;
 using Shared.Model.DTO.Settings;
-using Shared.Model.EntityModel;
-using Shared.Model.MasterData;
 using Shared.Services;
 using Shared.Services.Astronomy;
-using Shared.Services.Coordinates;
 using Shared.Services.Helper;
 using Syncfusion.Blazor.Buttons;
 

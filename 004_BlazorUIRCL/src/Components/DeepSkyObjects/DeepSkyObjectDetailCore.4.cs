@@ -1,3 +1,4 @@
+using Blazor.UI.RCL.Model;
 using Blazor.UI.RCL.Services;
 using Blazor.Model.ViewModel;
 using Microsoft.AspNetCore.Components;

@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using Blazor.Model.SessionData;
 using Blazor.Services.Api.Astronomy.Interfaces;
 using Blazor.Services.Api.DSO.Interfaces;
-using Blazor.UI.RCL.CoreUI.Card.DeepSkyObjects;
 using Blazor.UI.RCL.Services;
 using Blazor.UI.RCL.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
@@ -11,12 +10,10 @@ using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
-using Shared.Model.DTO.Equipment;
 using Shared.Model.DTO.Settings;
 using Shared.Services.Astronomy;
 using Shared.Services.Astronomy.Interfaces;
 using Syncfusion.Blazor.Schedule;
-using Blazor.Model.Scheduler;
 
 namespace Blazor.UI.RCL.Components.DeepSkyObjects;
 

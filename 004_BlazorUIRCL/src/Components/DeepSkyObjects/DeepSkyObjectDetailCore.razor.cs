@@ -1,7 +1,5 @@
 using System.Text.Json;
-using Blazor.Services.Services.WebAssembly.DataPortal;
 using Blazor.UI.RCL.Services;
-using Cropper.Blazor.Configuration;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.Configuration;
@@ -11,9 +9,6 @@ using Shared.Model.DTO;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Master;
 using Shared.Model.DTO.Settings;
-using Shared.Model.DTO.Track;
-using Shared.Services.FitsProcessor;
-using Shared.Services.Targets;
 using Syncfusion.Blazor.Buttons;
 
 namespace Blazor.UI.RCL.Components.DeepSkyObjects;

@@ -1,13 +1,9 @@
 #nullable enable
 namespace Blazor.UI.RCL.Components.Scheduler;
 
-using AstroManager.Contracts.Interfaces;
-using Blazor.Services.Projects;
-using Blazor.UI.RCL.Formatters.Scheduler;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
-using Shared.Model.DTO.Projects;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.Enums;
 

@@ -1,7 +1,5 @@
 using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common;
-using Blazor.UI.RCL.Components.Pages.TargetInfo.Common;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Utils;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
@@ -18,7 +16,6 @@ using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Inputs;
 using System.Collections.Concurrent;
 using Blazor.UI.RCL.LocalizationResources;
-using Blazor.Services.Api.Interfaces;
 using Blazor.Services.Api.Scheduler.Interfaces;
 using Blazor.Services.View.Events.Interfaces;
 

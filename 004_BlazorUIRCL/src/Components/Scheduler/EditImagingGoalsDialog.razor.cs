@@ -1,6 +1,4 @@
-using AstroManager.Contracts.Responses.Scheduler;
 using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common;
-using Blazor.UI.RCL.Components.Pages.Login;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;

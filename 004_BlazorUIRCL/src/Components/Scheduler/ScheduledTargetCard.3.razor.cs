@@ -1,12 +1,7 @@
 using Blazor.Model.SessionData;
 using Blazor.Services.Api.Scheduler.Interfaces;
-using Blazor.Services.MessageHub.Interfaces;
 using Blazor.Services.View.Events.Interfaces;
-using Blazor.Services.View.File.Interfaces;
 using Blazor.UI.RCL.Components.Common;
-using Blazor.UI.RCL.Components.Dsos;
-using Blazor.UI.RCL.Components.Sessions;
-using Blazor.UI.RCL.Edit;
 using Blazor.UI.RCL.Helpers;
 using Blazor.UI.RCL.LocalizationResources;
 using Blazor.UI.RCL.Services;

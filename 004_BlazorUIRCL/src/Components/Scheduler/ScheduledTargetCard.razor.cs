@@ -1,15 +1,7 @@
-using Blazor.UI.RCL.Components.Scheduler.Dialogs;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Images;
-using Blazor.UI.RCL.State.Controls.ScheduledTargetCard;
-using Blazor.UI.RCL.State.Controls.TargetCard;
 using Microsoft.AspNetCore.Components;
 using Syncfusion.Blazor.Popups;
-using Shared.Model.DTO.KnownObject;
-using Shared.Model.DTO.AstroImage;
 using Shared.Model.DTO.Scheduler;
-using Shared.Model.Query.KnownObject;
-using static Shared.Helpers.Number.NumberHelper;
 
 namespace Blazor.UI.RCL.Components.Scheduler
 {

@@ -11,7 +11,6 @@ using Blazor.Services.Api;
 using Blazor.Services.Api.Astronomy.Interfaces;
 using Blazor.Services.Api.Scheduler;
 using Blazor.Services.Api.Scheduler.Interfaces;
-using Blazor.Services.Extensions;
 using Blazor.Services.View.Events.Interfaces;
 using Blazor.UI.RCL.LocalizationResources;
 using Blazor.UI.RCL.Services;

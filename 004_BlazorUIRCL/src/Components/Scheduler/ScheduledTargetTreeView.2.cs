@@ -1,11 +1,5 @@
-using Blazor.UI.RCL.Components.Scheduler.Dialogs;
 using Blazor.UI.RCL.Helpers;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Core;
-using Blazor.UI.RCL.Services.Helpers;
-using Blazor.UI.RCL.Services.Helpers.Mapping;
-using Blazor.UI.RCL.Services.ImagingPossibility;
-using Blazor.UI.RCL.Services.Scheduler;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -20,7 +14,6 @@ using Syncfusion.Blazor.Charts;
 using Syncfusion.Blazor.DropDowns;
 using Syncfusion.Blazor.Inputs;
 using Syncfusion.Blazor.Navigations;
-using SchedulerMenuItem = Blazor.UI.RCL.Components.Scheduler.Menus.MenuItem;
 
 namespace Blazor.UI.RCL.Components.Scheduler;
 

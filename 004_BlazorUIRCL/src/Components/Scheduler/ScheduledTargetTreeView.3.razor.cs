@@ -1,7 +1,6 @@
 using Blazor.Model.Enums;
 using Blazor.Services.Api.Scheduler;
 using Blazor.Services.Api.Scheduler.Interfaces;
-using Blazor.UI.RCL.Components.Scheduler.Messier;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Shared.Model.DTO.Scheduler;

@@ -1,11 +1,6 @@
 using Blazor.Model.Enums;
-using Blazor.Model.Interfaces;
 using Blazor.Services.Interfaces;
-using Blazor.UI.RCL.Dialogs;
-using Blazor.UI.RCL.Dialogs.Scheduler;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Navigation;
-using Blazor.UI.RCL.Services.UI;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
@@ -13,7 +8,6 @@ using Shared.Model;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
 using Shared.Model.Enums;
-using Shared.Model.Request;
 using Syncfusion.Blazor.Popups;
 using System.Text.Json;
 

@@ -1,8 +1,4 @@
-using Blazor.Model.Forms.Scheduler;
 using Blazor.Services.Api.Scheduler.Interfaces;
-using Blazor.Services.Reponses.Scheduler.Records;
-using Blazor.Services.Views.Events.Records;
-using Blazor.Services.Views.Events.Records.Scheduler;
 using Blazor.UI.RCL.Services;
 using Microsoft.Extensions.Logging;
 using Shared.Model.DTO.Scheduler;

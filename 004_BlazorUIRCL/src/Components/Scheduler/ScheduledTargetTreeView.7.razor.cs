@@ -1,6 +1,5 @@
 using Blazor.Model;
 using Blazor.Services.Api.Scheduler.Interfaces;
-using Blazor.Services.State.Interfaces;
 using Blazor.Services.View.Events.Interfaces;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
@@ -8,7 +7,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
-using Shared.Model.DTO.Equipment;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
 using Shared.Model.Enums;

@@ -16,9 +16,7 @@ using Shared.Model.Enums;
 using Syncfusion.Blazor.Buttons;
 using Blazor.UI.RCL.Components.Common;
 using Blazor.UI.RCL.Components;
-using Blazor.UI.RCL.Services.Common;
 using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common;
-using Blazor.UI.RCL.Services.Sky_Atlas;
 using Shared.Model.DTO.DSO;
 using Shared.Services.Astronomy;
 

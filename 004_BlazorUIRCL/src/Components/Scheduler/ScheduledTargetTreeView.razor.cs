@@ -1,27 +1,16 @@
 using Blazor.Model;
 using Blazor.Model.Enums;
 using Blazor.Services;
-using Blazor.Services.Configuration;
 using Blazor.UI.RCL.Components.Common;
-using Blazor.UI.RCL.Events;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.API;
-using Blazor.UI.RCL.Services.Authentication;
-using Blazor.UI.RCL.Services.Business.Scheduling;
-using Blazor.UI.RCL.Services.Navigation;
-using Blazor.UI.RCL.Services.Theme;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Http;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
-using Shared.Model.DTO.Imaging;
-using Shared.Model.DTO.Lookup;
-using Shared.Model.DTO.Panels;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.Enums;
-using Shared.Services.API;
 using Syncfusion.Blazor.Buttons;
 using Syncfusion.Blazor.DropDowns;
 using Syncfusion.Blazor.Inputs;
@@ -30,7 +19,6 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
 using static Shared.Model.DTO.Scheduler.ScheduledTargetStatsDto;
-using DataServiceCollectionExtensions = Shared.Services.DataServiceCollectionExtensions;
 
 namespace Blazor.UI.RCL.Components.Scheduler
 {

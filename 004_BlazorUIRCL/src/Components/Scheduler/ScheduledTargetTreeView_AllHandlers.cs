@@ -1,9 +1,5 @@
 using Blazor.UI.RCL.Components.Scheduler;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Helpers;
-using Blazor.UI.RCL.Services.Helpers.Mapping;
-using Blazor.UI.RCL.Services.ImagingPossibility;
-using Blazor.UI.RCL.Services.Scheduler;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

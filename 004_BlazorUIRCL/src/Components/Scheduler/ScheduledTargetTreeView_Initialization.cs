@@ -1,9 +1,4 @@
-using Blazor.UI.RCL.Components.Scheduler.Dialogs;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Helpers;
-using Blazor.UI.RCL.Services.Helpers.Mapping;
-using Blazor.UI.RCL.Services.ImagingPossibility;
-using Blazor.UI.RCL.Services.Scheduler;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Shared.Model.Common;

@@ -1,6 +1,4 @@
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Helpers;
-using Blazor.UI.RCL.Services.ImagingPossibility;
 using Microsoft.Extensions.Logging;
 using Shared.Model.Common;
 using Shared.Model.DTO.Scheduler;

@@ -1,6 +1,4 @@
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Helpers;
-using Blazor.UI.RCL.Services.Scheduler;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Logging;

@@ -1,7 +1,4 @@
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Helpers;
-using Blazor.UI.RCL.Services.ImagingPossibility;
-using Blazor.UI.RCL.Services.Scheduler;
 using Shared.Model.Common;
 using Shared.Model.DTO.Scheduler;
 using Syncfusion.Blazor.Schedule;

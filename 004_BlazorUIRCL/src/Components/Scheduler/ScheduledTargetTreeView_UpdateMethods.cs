@@ -1,10 +1,6 @@
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Helpers;
-using Blazor.UI.RCL.Services.ImagingPossibility;
-using Blazor.UI.RCL.Services.Scheduler;
 using Shared.Model.Common;
 using Shared.Model.DTO;
-using Shared.Model.DTO.Events;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
 using Microsoft.Extensions.DependencyInjection;

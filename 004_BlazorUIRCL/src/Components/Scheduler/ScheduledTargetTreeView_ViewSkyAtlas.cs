@@ -1,7 +1,5 @@
-using Blazor.UI.RCL.Components.Scheduler.Dialogs;
 using Blazor.UI.RCL.Extensions;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Helpers;
 using Shared.Model.Common;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;

@@ -1,12 +1,6 @@
-using AstroManager.PluginShared;
 using Blazor.Model.Enums;
-using Blazor.Service.Interface.Blazor.Common;
-using Blazor.Service.Interface.Blazor.Plugin;
-using Blazor.Services.HttpClients.Blazor.Interface;
 using Blazor.UI.RCL.Components.Common;
 using Blazor.UI.RCL.Components.Dialogs;
-using Blazor.UI.RCL.Components.Image;
-using Blazor.UI.RCL.Models;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.CompilerServices;
@@ -18,22 +12,16 @@ using Microsoft.JSInterop;
 using Shared.Model;
 using Shared.Model.DTO;
 using Shared.Model.DTO.Client;
-using Shared.Model.DTO.Images;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
 using Shared.Model.Enums;
-using Shared.Model.Model;
-using Shared.Model.Services;
-using Shared.Service.Interface.Import;
 using Shared.Services;
 using Ixveto.Blazor.Masonry.Abstract;
 using Syncfusion.Blazor.Buttons;
 using Syncfusion.Blazor.Inputs;
 using System.Web;
 using System.Text.Json;
-using Blazor.UI.RCL.Services.ImageHistory;
 using static Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers;
-using ImageProcessingService = Shared.Services.ImageProcessingService;
 
 namespace Blazor.UI.RCL.Components.Scheduler;
 

@@ -3,8 +3,6 @@ using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Syncfusion.Blazor.Schedule;
 using Syncfusion.Blazor.SplitButtons;
-using Blazor.UI.RCL.Components.Astro;
-using Blazor.UI.RCL.Components.Composite;
 using Blazor.UI.RCL.Extensions;
 using Blazor.UI.RCL.Helpers;
 using Blazor.UI.RCL.Services;

@@ -7,8 +7,6 @@ using Microsoft.Extensions.Localization;
 using Syncfusion.Blazor.DropDowns;
 using Syncfusion.Blazor.Inputs;
 using Syncfusion.Blazor.Buttons;
-using Blazor.Model.UI;
-using Blazor.Services.Services.Astro;
 using Shared.Model.DTO.Client;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Scheduler;

@@ -3,13 +3,10 @@ using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Blazor.Model.Enums;
 using Blazor.UI.RCL.Components.Common;
-using Blazor.UI.RCL.Components.Common.Dialogs;
-using Blazor.UI.RCL.Components.Scheduler.Dialogs;
 using Blazor.UI.RCL.Services;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.Client;
 using Shared.Model.DTO.DSO;
-using Shared.Model.DTO.Goals;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
 using Shared.Services.Astronomy;
@@ -17,8 +14,6 @@ using System.Collections.Concurrent;
 using System.Linq;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.DropDowns;
-using Blazor.Client.RCL;
-using DialogSeverity = Blazor.Client.RCL.DialogSeverity;
 
 namespace Blazor.UI.RCL.Components.Scheduler
 {

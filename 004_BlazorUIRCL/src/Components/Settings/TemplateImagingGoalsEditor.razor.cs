@@ -1,6 +1,5 @@
 using Blazor.UI.RCL.Components.Scheduler;
 using Blazor.UI.RCL.LocalizationResources;
-using Blazor.UI.RCL.Shared;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;

@@ -1,5 +1,4 @@
 using Cropper.Blazor.Services;
-using Cropper.Blazor.Constants;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using System.Text.Json;

@@ -1,12 +1,8 @@
 using Blazor.Model.SessionData;
 using Blazor.Services.Api.Client;
 using Blazor.Services.Api.Client.Interfaces;
-using Blazor.Services.api.General;
 using Blazor.Services.Api.Settings.Interfaces;
-using Blazor.Services.Infrastructure.Interfaces;
 using Blazor.Services.View.Logic.Interfaces;
-using Blazor.Services.View.Navigation.Interface;
-using Blazor.Services.View.State.Interfaces;
 using Blazor.Services.View.Logic;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;

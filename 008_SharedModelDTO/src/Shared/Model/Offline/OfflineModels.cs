@@ -19,6 +19,11 @@ namespace Shared.Model.Offline
         public Guid Id { get; set; }
 
         /// <summary>
+        /// Whether the object is offered in search results; every object is unless marked hidden.
+        /// </summary>
+        public bool IsVisibleInSearch { get; set; } = true;
+
+        /// <summary>
         /// The identifier is required and limited to 50 characters. It defaults to empty instead of
         /// null.
         /// </summary>

@@ -3,7 +3,6 @@ using Blazor.Model.SessionData;
 using Blazor.Model.ViewModel;
 using Blazor.Services.Api.Targets.Interfaces;
 using Blazor.UI.RCL.Components.Common;
-using Blazor.UI.RCL.Components.ConfirmationDialog;
 using Blazor.UI.RCL.Components.Scheduler;
 using Blazor.UI.RCL.LocalizationResources;
 using Blazor.UI.RCL.Services;

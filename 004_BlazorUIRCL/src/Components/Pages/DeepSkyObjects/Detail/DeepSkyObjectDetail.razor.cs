@@ -1,4 +1,3 @@
-using Blazor.Services.DeepSkyObjects;
 using Blazor.UI.RCL.Components.DeepSkyObjects;
 using Blazor.UI.RCL.LocalizationResources;
 using Blazor.UI.RCL.Services;
@@ -25,7 +24,7 @@ public class DeepSkyObjectDetail : ApplicationComponentBase
    [Parameter] public string? DecStr { get; set; }
    [Parameter] public DeepSkyObjectDto? OverwriteDSO { get; set; }
 
-   [Inject] private Model.SessionData.SessionData SessionData { get; set; } = null!;
+   [Inject] private Blazor.Model.SessionData.SessionData SessionData { get; set; } = null!;
    [Inject] private IStringLocalizer<AppRes> localizer { get; set; } = null!;
 
    private DeepSkyObjectDto? _loadedObject;

@@ -1,5 +1,4 @@
 using Blazor.Services;
-using Blazor.Components;
 using Blazor.UI.RCL.Services;
 using Shared.Model.DTO.DSO;
 using Syncfusion.Blazor.DropDowns;
@@ -8,13 +7,11 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
-using Shared.Services.Caching;
 using Syncfusion.Blazor.Calendars;
 using Syncfusion.Blazor.Navigations;
 using Syncfusion.Blazor.Grids;
 using System.ComponentModel.DataAnnotations;
 using FluentValidation;
-using AstroManager.PluginShared;
 
 namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Search;
 

@@ -10,7 +10,6 @@ using Syncfusion.Blazor.DropDowns;
 using Syncfusion.Blazor.Inputs;
 
 using Blazor.Services.View.Helper;
-using Blazor.UI.RCL.Components.Common.Tutorial;
 using Blazor.UI.RCL.LocalizationResources;
 using Blazor.UI.RCL.Services;
 

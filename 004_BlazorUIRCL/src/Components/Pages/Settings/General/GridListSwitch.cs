@@ -30,11 +30,11 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.General
             builder.AddComponentParameter(3, "OnLabel", localizer["Grid"].ToString());
             builder.AddComponentParameter(4, "OffLabel", localizer["List"].ToString());
             // Passing this as receiver re-renders this component after the handler completes.
-            builder.AddComponentParameter(5, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<bool>>(this, OnValueChange));
+            builder.AddComponentParameter(5, "ValueChange", EventCallback.Factory.Create<Syncfusion.Blazor.Buttons.ChangeEventArgs<bool>>(this, OnValueChange));
             builder.CloseComponent();
         }
 
-        private async Task OnValueChange(ChangeEventArgs<bool> args)
+        private async Task OnValueChange(Syncfusion.Blazor.Buttons.ChangeEventArgs<bool> args)
         {
             await CheckedChanged.InvokeAsync(args.Checked);
         }

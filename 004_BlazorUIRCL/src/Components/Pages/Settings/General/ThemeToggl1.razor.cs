@@ -40,8 +40,8 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.General
 
             builder.OpenComponent<SfSwitch<bool>>(4);
             builder.AddComponentParameter(5, "ValueChange",
-                EventCallback.Factory.Create<ChangeEventArgs<bool>>(this,
-                    new Func<ChangeEventArgs<bool>, Task>(OnThemeChanged)));
+                EventCallback.Factory.Create<Syncfusion.Blazor.Buttons.ChangeEventArgs<bool>>(this,
+                    new Func<Syncfusion.Blazor.Buttons.ChangeEventArgs<bool>, Task>(OnThemeChanged)));
             builder.AddComponentParameter(6, "Checked", IsDarkMode);
             builder.AddComponentParameter(7, "CheckedChanged",
                 EventCallback.Factory.Create<bool>(this, new Action<bool>(value => IsDarkMode = value)));
@@ -60,7 +60,7 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.General
             StateHasChanged();
         }
 
-        private async Task OnThemeChanged(ChangeEventArgs<bool> args)
+        private async Task OnThemeChanged(Syncfusion.Blazor.Buttons.ChangeEventArgs<bool> args)
         {
             IsDarkMode = args.Checked;
             var theme = IsDarkMode ? DarkTheme : LightTheme;

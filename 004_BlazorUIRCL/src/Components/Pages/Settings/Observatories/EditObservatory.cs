@@ -8,8 +8,6 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using Syncfusion.Blazor.Inputs;
 using Syncfusion.Blazor.DropDowns;
-using AstroManager.UI.Components.Application;
-using AstroManager.UI.Components.Application.Common;
 using FluentValidation;
 using Blazored.FluentValidation;
 using Syncfusion.Blazor.SplitButtons;

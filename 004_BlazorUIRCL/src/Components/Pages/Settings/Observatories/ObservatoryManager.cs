@@ -1,5 +1,4 @@
 using Blazor.Services.Api.Settings;
-using Blazor.Services.Api.Settings.init;
 using Blazor.Services.Api.Settings.Interfaces;
 using Blazor.Services.View.Helper.Interfaces;
 using Blazor.Services.View.Logic.Interfaces;

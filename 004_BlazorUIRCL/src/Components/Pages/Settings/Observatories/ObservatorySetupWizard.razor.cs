@@ -14,7 +14,6 @@ using Syncfusion.Blazor.Notifications;
 using System.Globalization;
 using Blazor.UI.RCL.Authentication;
 using Blazor.UI.RCL.LocalizationResources;
-using Blazor.Model.Security;
 using Blazor.Model.SessionData;
 using Blazor.Services.View.Helper.Interfaces;
 using Blazor.Services.Api.Settings.Interfaces;

@@ -26,9 +26,7 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.RuntimeSafety
     using Microsoft.AspNetCore.Authorization;
     using Microsoft.Extensions.Localization;
     using Blazor.UI.RCL.LocalizationResources;
-    using Blazor.UI.RCL.Components.Pages.Settings.SoundFX;
     using Blazor.Services.Api.Settings.Interfaces;
-    using Blazor.UI.RCL.Services.Theming;
     using Blazor.UI.RCL.Services;
     using Syncfusion.Blazor.Cards;
     using Syncfusion.Blazor.Charts;

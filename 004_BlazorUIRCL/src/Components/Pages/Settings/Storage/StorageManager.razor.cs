@@ -1,7 +1,6 @@
 using Blazor.Model.SessionData;
 using Blazor.Services.Api.Settings;
 using Blazor.Services.Api.Settings.Interfaces;
-using Blazor.Services.Services;
 using Blazor.Services.View.Logic.Interfaces;
 using Blazor.UI.RCL.Components.Common;
 using Blazor.UI.RCL.Components.Pages.Settings.General;

@@ -1,6 +1,0 @@
-namespace Shared.Model.DTO.AImage;
-
-public class ImageValidationResult
-{
-
-}

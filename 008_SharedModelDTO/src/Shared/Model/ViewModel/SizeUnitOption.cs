@@ -1,6 +1,0 @@
-namespace Shared.Model.ViewModel;
-
-public class SizeUnitOption
-{
-
-}
