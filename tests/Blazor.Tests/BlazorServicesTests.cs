@@ -5,11 +5,17 @@ using System.Text.Json;
 using Blazor.Model.SessionData;
 using Blazor.Services.Api;
 using Blazor.Services.Api.Admin;
+using Blazor.Services.Api.AppInitialization;
+using Blazor.Services.Api.Astronomy;
+using Blazor.Services.Api.ATarget;
+using Blazor.Services.Api.AUser;
 using Blazor.Services.Api.Client;
 using Blazor.Services.Api.Common;
 using Blazor.Services.Api.DSO;
 using Blazor.Services.Api.Master;
+using Blazor.Services.Api.Settings;
 using Blazor.Services.Api.Targets;
+using Blazor.Services.Api.Weather;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -23,6 +29,7 @@ using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Client;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Settings;
+using Shared.Model.DTO.Users;
 using Shared.Model.Enums;
 using Shared.Model.Offline;
 
@@ -161,6 +168,146 @@ public class BlazorServicesTests
         Assert.Equal((HttpMethod.Get, "/api/simbad-object-types"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
         Assert.Equal("Galaxy", Assert.Single(types).BaseType);
         Assert.IsType<HttpRequestException>(error.InnerException);
+    }
+
+    [Fact]
+    public async Task EquipmentApiService_posts_the_equipment_with_enum_names_and_wraps_an_error_status()
+    {
+        var id = Guid.NewGuid();
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.OK, new { id, nameOfEquipment = "Refractor" })
+            .Answer(HttpStatusCode.InternalServerError);
+        var service = new EquipmentApiService(handler.Client(), NullLogger<EquipmentApiService>.Instance);
+
+        var created = await service.CreateEquipmentAsync(new EquipmentDto { NameOfEquipment = "Refractor", Filters = { ECameraFilter.Blue } });
+        var error = await Assert.ThrowsAsync<ApplicationException>(() => service.GetAllEquipmentAsync());
+
+        Assert.Equal((HttpMethod.Post, "/api/equipments"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+        Assert.Equal("Refractor", Json(handler.Requests[0].Body).GetProperty("nameOfEquipment").GetString());
+        Assert.Equal("Blue", Json(handler.Requests[0].Body).GetProperty("filters")[0].GetString());
+        Assert.Equal(id, created!.Id);
+        Assert.Equal((HttpMethod.Get, "/api/equipments"), (handler.Requests[1].Method, handler.Requests[1].PathAndQuery));
+        Assert.IsType<HttpRequestException>(error.InnerException);
+    }
+
+    [Fact]
+    public async Task UserApiService_updates_the_base_data_and_throws_the_servers_message()
+    {
+        var userId = Guid.NewGuid();
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.OK, new { UserId = userId, DisplayName = "Vega" })
+            .Answer(HttpStatusCode.BadRequest, new { errors = new { DisplayName = new[] { "Name is taken." } }, title = "Invalid" });
+        var service = new UserApiService(handler.Client(), NullLogger<UserApiService>.Instance);
+
+        var updated = await service.UpdateUserBaseData(new UserBaseDTO { UserId = userId, DisplayName = "Vega" });
+        var error = await Assert.ThrowsAsync<ApplicationException>(() => service.GetUserBaseData());
+
+        Assert.Equal((HttpMethod.Post, $"/api/Users/{userId}/basedata/update"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+        Assert.Equal("Vega", Json(handler.Requests[0].Body).GetProperty("displayName").GetString());
+        Assert.Equal("Vega", updated.DisplayName);
+        Assert.Equal((HttpMethod.Get, "/api/Users/auth"), (handler.Requests[1].Method, handler.Requests[1].PathAndQuery));
+        Assert.Equal("Name is taken.", error.Message);
+    }
+
+    [Fact]
+    public async Task TelescopiusImportApiService_posts_the_csv_and_turns_an_error_status_into_a_failed_result()
+    {
+        var listId = Guid.NewGuid();
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.OK, new { Success = true, ImportedCount = 2, TargetListId = listId })
+            .Answer(HttpStatusCode.BadRequest, "No rows");
+        var service = new TelescopiusImportApiService(handler.Client());
+
+        var imported = await service.ImportAsync(new TelescopiusImportRequestDto { CsvContent = "Catalogue Entry\nM 31", NewTargetListName = "Autumn" });
+        var failed = await service.ImportAsync(new TelescopiusImportRequestDto { CsvContent = "" });
+
+        Assert.Equal((HttpMethod.Post, "/api/TargetListItem/import/telescopius"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+        Assert.Equal("Autumn", Json(handler.Requests[0].Body).GetProperty("newTargetListName").GetString());
+        Assert.True(imported.Success);
+        Assert.Equal(2, imported.ImportedCount);
+        Assert.False(failed.Success);
+        Assert.Equal("\"No rows\"", failed.ErrorMessage);
+    }
+
+    [Fact]
+    public async Task RemoteCommandApiService_sends_a_command_and_answers_null_when_the_server_refuses()
+    {
+        var clientId = Guid.NewGuid();
+        var commandId = Guid.NewGuid();
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.OK, new { Id = commandId, ClientLicenseId = clientId })
+            .Answer(HttpStatusCode.Forbidden);
+        var service = new RemoteCommandApiService(handler.Client(), NullLogger<RemoteCommandApiService>.Instance);
+
+        var sent = await service.SendCommandAsync(new CreateRemoteCommandDto { ClientLicenseId = clientId, Note = "park", ExpiresInMinutes = 5 });
+        var refused = await service.SendCommandAsync(new CreateRemoteCommandDto { ClientLicenseId = clientId });
+
+        Assert.Equal((HttpMethod.Post, "/api/client/commands"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+        Assert.Equal(clientId, Json(handler.Requests[0].Body).GetProperty("clientLicenseId").GetGuid());
+        Assert.Equal("park", Json(handler.Requests[0].Body).GetProperty("note").GetString());
+        Assert.Equal(commandId, sent!.Id);
+        Assert.Null(refused);
+    }
+
+    [Fact]
+    public async Task WeatherApiService_reads_the_forecast_and_falls_back_to_neutral_days_on_an_error_status()
+    {
+        // Coordinates of their own: the service keeps forecasts in a cache shared by all instances.
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.OK, new { Latitude = 12.3456, Longitude = 7.5, Forecasts = new[] { new { Date = DateTime.UtcNow.Date, CloudCoverPercent = 35.0 } } })
+            .Answer(HttpStatusCode.InternalServerError);
+        var service = new WeatherApiService(handler.Client(), NullLogger<WeatherApiService>.Instance);
+
+        var forecast = await service.GetForecastAsync(12.3456, 7.5, 30);
+        var fallback = await service.GetForecastAsync(-33.8765, 151.25, 3);
+        await service.GetForecastAsync(12.3456, 7.5, 30);
+
+        Assert.Equal((HttpMethod.Get, "/api/weather/forecast?latitude=12.3456&longitude=7.5&days=14"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+        Assert.Equal(35.0, Assert.Single(forecast.Forecasts).CloudCoverPercent);
+        Assert.Equal(3, fallback.Forecasts.Count);
+        Assert.All(fallback.Forecasts, day => Assert.Equal(0, day.CloudCoverPercent));
+        Assert.Equal(2, handler.Requests.Count);
+    }
+
+    [Fact]
+    public async Task AppInitializationApiService_reads_the_bulk_data_and_throws_the_servers_detail()
+    {
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.OK, new { userBaseData = new { displayName = "Deneb" }, dsoCatalogs = new[] { "Messier", "NGC" } })
+            .Answer(HttpStatusCode.ServiceUnavailable, new { title = "Unavailable", detail = "Database is starting." });
+        var service = new AppInitializationApiService(handler.Client(), NullLogger<AppInitializationApiService>.Instance);
+
+        var data = await service.GetBulkInitializationDataAsync();
+        var error = await Assert.ThrowsAsync<ApplicationException>(() => service.GetBulkInitializationDataAsync());
+
+        Assert.Equal((HttpMethod.Get, "/api/AppInitialization/bulk-data"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+        Assert.Equal("Deneb", data.UserBaseData.DisplayName);
+        Assert.Equal(new[] { "Messier", "NGC" }, data.DSOCatalogs);
+        Assert.Equal("Database is starting.", error.Message);
+    }
+
+    [Fact]
+    public async Task AstronomyApiService_loads_the_night_of_the_date_at_the_session_observatory_into_the_session()
+    {
+        var observatory = new ObservatoryDto { Id = Guid.NewGuid(), Name = "Backyard" };
+        var night = new DateTime(2025, 3, 14);
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.OK, new { astronomicalData = new { date = night, moonIlluminatedFraction = 0.97 } });
+        var session = new SessionData();
+        var service = new AstronomyApiService(handler.Client(), NullLogger<AstronomyApiService>.Instance, session);
+
+        await service.LoadSingleAstronomicalDataPointForCurrentObservatoryAndSessionDate(night);
+        Assert.Empty(handler.Requests);
+
+        session.SelectedObservatory = observatory;
+        await service.LoadSingleAstronomicalDataPointForCurrentObservatoryAndSessionDate(night);
+
+        Assert.Equal((HttpMethod.Post, "/api/astronomy/astronomical-data-with-moon-avoidance"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+        Assert.Equal(observatory.Id, Json(handler.Requests[0].Body).GetProperty("observatory").GetProperty("id").GetGuid());
+        Assert.Equal(night, Json(handler.Requests[0].Body).GetProperty("selectedDate").GetDateTime());
+        Assert.Equal(night, session.CurrentAstronomicalData.Date);
+        Assert.Equal(0.97, session.CurrentAstronomicalData.MoonIlluminatedFraction);
+        Assert.False(session.HasDifferentAstroData(night, observatory.Id));
     }
 
     /// <summary>

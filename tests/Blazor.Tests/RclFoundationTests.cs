@@ -8,9 +8,13 @@ using Blazor.Services.Api.Scheduler;
 using Blazor.Services.Api.Subscription;
 using Blazor.Services.Api.Settings;
 using Blazor.Services.Api.Settings.Interfaces;
+using Blazor.UI.RCL.Extensions;
 using Blazor.UI.RCL.Helpers;
 using Blazor.UI.RCL.Services;
 using Blazor.UI.RCL.Services.Auth;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Identity.Client;
 using Microsoft.JSInterop;
@@ -225,6 +229,17 @@ public class RclFoundationTests
         Assert.Equal(2, ignored.Count);
     }
 
+    [Fact]
+    public async Task TargetSearchService_MagnitudeBoundDropsTargetsWithoutMagnitude()
+    {
+        var service = new TargetSearchService(new SessionData(), null!, null!);
+        var targets = new[] { Target("Bright", 3.0), Target("Faint", 12.0), Target("Unknown", null) };
+
+        var result = await service.SearchAndFilterTargetsAsync(targets, new TargetSearchFilterDto { MaxMagnitude = 10, IncludeUnknownMagnitude = true });
+
+        Assert.Equal(new[] { "Bright" }, result.Select(t => t.Name));
+    }
+
     // ---------------------------------------------------------------- scheduler target projection
 
     [Fact]
@@ -241,6 +256,46 @@ public class RclFoundationTests
         Assert.Equal(2, result.TotalPages);
         Assert.Equal(2, result.CurrentPage);
         Assert.Equal(new[] { "T1" }, result.PagedTargets.Select(t => t.Name));
+    }
+
+    // ---------------------------------------------------------------- service registrations
+
+    private sealed class TestNavigation : NavigationManager
+    {
+        public TestNavigation() => Initialize("http://app.test/", "http://app.test/");
+    }
+
+    [Fact]
+    public async Task Registrations_EveryServiceResolvesWithTheHostInfrastructure()
+    {
+        // What the desktop host adds around the four registration calls of Program.AddServices.
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddHttpClient("WebAPI", c => c.BaseAddress = new Uri("http://api.test/"));
+        services.AddSingleton<IJSRuntime, NoJsRuntime>();
+        services.AddSingleton<NavigationManager, TestNavigation>();
+        services.AddSingleton<IConfiguration>(new ConfigurationBuilder().Build());
+        services.AddSingleton<Blazor.Services.Interfaces.IUiThreadDispatcher, Blazor.Services.ImmediateUiThreadDispatcher>();
+        services.AddHttpClientServices().AddLocalServices().AddValidationServices().AddMiscServices();
+
+        await using var provider = services.BuildServiceProvider(new ServiceProviderOptions { ValidateScopes = true });
+        await using var scope = provider.CreateAsyncScope();
+        var failures = new List<string>();
+        foreach (var descriptor in services.Where(d => !d.ServiceType.IsGenericTypeDefinition))
+        {
+            try
+            {
+                scope.ServiceProvider.GetRequiredService(descriptor.ServiceType);
+            }
+            catch (InvalidOperationException ex)
+            {
+                failures.Add($"{descriptor.ServiceType.Name}: {ex.Message}");
+            }
+        }
+
+        Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures));
+        Assert.IsType<ObservatoryApiService>(scope.ServiceProvider.GetRequiredService<IObservatoryApiService>());
+        Assert.Same(provider.GetRequiredService<SchedulerTargetProjectionService>(), scope.ServiceProvider.GetRequiredService<SchedulerTargetProjectionService>());
     }
 
     // ---------------------------------------------------------------- card layout
@@ -284,6 +339,26 @@ public class RclFoundationTests
         Assert.Equal(new[] { "DsoImageCard:0", "CurrentPositionCard:1", "ObjectDetailsCard:2", "AlternativeNamesCard:3" }, Column(1));
         Assert.Equal(new[] { "AltitudeChartCard:0", "SkyAtlasCard:1" }, Column(3));
         Assert.Contains("dsoDetailCardLayout", storage.Values.Keys);
+    }
+
+    // ---------------------------------------------------------------- subscription gate
+
+    [Fact]
+    public void SubscriptionAccess_OnlyAPaidStateOpensPaidRoutes()
+    {
+        var ended = new UserSubscriptionDto { Status = SubscriptionStatusDto.Cancelled, CurrentPeriodEnd = DateTime.UtcNow.AddDays(-1) };
+        var expiredTrial = new UserSubscriptionDto { Status = SubscriptionStatusDto.Trial, TrialEndDate = DateTime.UtcNow.AddDays(-1) };
+        var cancelledInPeriod = new UserSubscriptionDto { Status = SubscriptionStatusDto.Cancelled, CurrentPeriodEnd = DateTime.UtcNow.AddDays(3) };
+
+        Assert.False(SubscriptionFeatureAccess.HasPaidAccess(null));
+        Assert.False(SubscriptionFeatureAccess.HasPaidAccess(ended));
+        Assert.False(SubscriptionFeatureAccess.HasPaidAccess(expiredTrial));
+        Assert.False(SubscriptionFeatureAccess.HasPaidAccess(new UserSubscriptionDto { Status = SubscriptionStatusDto.PastDue }));
+        Assert.True(SubscriptionFeatureAccess.HasPaidAccess(cancelledInPeriod));
+        Assert.False(SubscriptionFeatureAccess.CanCreateAdditionalObservatory(null, currentCount: 1));
+        Assert.True(SubscriptionFeatureAccess.IsAllowedWithoutPaidAccess("/Settings/?tab=1"));
+        Assert.False(SubscriptionFeatureAccess.IsAllowedWithoutPaidAccess("/targets/community/project/42"));
+        Assert.False(SubscriptionFeatureAccess.IsAllowedWithoutPaidAccess("client/sessions"));
     }
 
     // ---------------------------------------------------------------- status and progress helpers

@@ -143,8 +143,7 @@ public class SharedComponentsTests
             }));
     }
 
-
-    [Fact]
+            [Fact]
     public void BugReportDialog_SendsWhatWasTyped()
     {
         using var ctx = new BunitContext();

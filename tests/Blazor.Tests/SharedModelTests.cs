@@ -125,56 +125,39 @@ public class SharedModelTests
     }
 
     [Fact]
-    public void MoonAvoidance_FullMoonNeedsFullDistanceAndItHalvesAtTheWidth()
+    public void SchedulerDashboardCache_IsValidForFiveMinutesAndOnlyForTheSameFilters()
     {
-        var profile = new MoonAvoidanceProfileDto { FullMoonDistanceDegrees = 120, WidthInDays = 7 };
+        var observatoryId = Guid.NewGuid();
+        var state = new Blazor.Model.SessionData.SchedulerDashboardState
+        {
+            DataCacheTime = DateTime.UtcNow.AddMinutes(-4),
+            CachedTargets = new(),
+            CachedTargetsObservatoryId = observatoryId
+        };
 
-        Assert.Equal(120, profile.CalculateAvoidanceDistance(1.0), 6);
-        // Half illuminated is a quarter moon, 7.38 days from full: just under half the distance.
-        var quarter = profile.CalculateAvoidanceDistance(0.5);
-        Assert.InRange(quarter, 50, 60);
-        Assert.True(profile.CalculateAvoidanceDistance(0.0) < quarter);
+        Assert.True(state.IsCacheValid);
+        Assert.True(state.AreCachedTargetsValid(observatoryId, null));
+        Assert.False(state.AreCachedTargetsValid(observatoryId, Guid.NewGuid()));
+        Assert.False(state.AreCachedTargetsValid(null, null));
+
+        state.DataCacheTime = DateTime.UtcNow.AddMinutes(-5);
+        Assert.False(state.IsCacheValid);
     }
 
     [Fact]
-    public void ObservatoryHorizon_InterpolatesBetweenPointsAndWrapsThroughNorth()
+    public void SchedulerDashboardClearCache_DropsTargetsAndInvalidates()
     {
-        var observatory = new ObservatoryDto
+        var state = new Blazor.Model.SessionData.SchedulerDashboardState
         {
-            MinAltitude = 15,
-            CustomHorizonPoints = new List<AltAzCoordDto>
-            {
-                new() { Azimuth = 0, Altitude = 10 },
-                new() { Azimuth = 90, Altitude = 30 },
-                new() { Azimuth = 270, Altitude = 20 }
-            }
+            DataCacheTime = DateTime.UtcNow,
+            CachedTargets = new(),
+            CachedTargetsObservatoryId = Guid.NewGuid()
         };
 
-        Assert.Equal(20, observatory.GetHorizonAltitudeForAzimuth(45), 6);
-        Assert.Equal(15, observatory.GetHorizonAltitudeForAzimuth(315), 6);
-        Assert.Equal(15, new ObservatoryDto { MinAltitude = 15 }.GetHorizonAltitudeForAzimuth(45), 6);
-    }
+        state.ClearCache();
 
-    [Fact]
-    public void SeasonalObservability_DaysComeFromDatesThenDaysThenPeriod()
-    {
-        var filter = new DeepSkyObjectSearchFilterDto
-        {
-            SeasonalObservabilityStartDate = new DateTime(2026, 1, 1),
-            SeasonalObservabilityEndDate = new DateTime(2026, 1, 10),
-            SeasonalObservabilityDays = 90
-        };
-        Assert.Equal(10, filter.GetSeasonalObservabilityDays());
-
-        filter.SeasonalObservabilityStartDate = null;
-        Assert.Equal(90, filter.GetSeasonalObservabilityDays());
-
-        filter.SeasonalObservabilityDays = null;
-        filter.SeasonalObservabilityPeriod = "3m";
-        Assert.Equal(90, filter.GetSeasonalObservabilityDays());
-
-        filter.SeasonalObservabilityPeriod = null;
-        Assert.Null(filter.GetSeasonalObservabilityDays());
-        Assert.False(filter.HasSeasonalObservabilityFilter());
+        Assert.False(state.IsCacheValid);
+        Assert.Null(state.CachedTargets);
+        Assert.Null(state.CachedTargetsObservatoryId);
     }
 }

@@ -434,7 +434,7 @@ public class TelescopeStatusMonitorService : ITelescopeStatusMonitorService, IDi
         {
             "heartbeat.json" => StatusUpdateType.Heartbeat,
             "session_status.json" => StatusUpdateType.SessionStatus,
-            _ when fileName.Contains("final") => StatusUpdateType.SessionComplete,
+            _ when fileName.Contains("final") => StatusUpdateType.SessionCompletion,
             _ => StatusUpdateType.TargetProgress
         };
     }

@@ -369,7 +369,7 @@ public class TargetSearchService : ITargetSearchService
         Shared.Model.DTO.Settings.ObservatoryDto observatory, 
         DateTime observationStart, 
         DateTime observationEnd, 
-        int minObservabilityMinutes,
+        double minObservabilityMinutes,
         TargetSearchFilterDto filter)
     {
         // Sample the observation window at regular intervals

@@ -7,7 +7,7 @@ public class ErrorLogDto
     public string? Message { get; set; }
     public string Source { get; set; } = string.Empty;
     public string? StackTrace { get; set; }
-    public string? Timestamp { get; set; }
+    public DateTime Timestamp { get; set; }
     public string? Url { get; set; }
     public string? UserAgent { get; set; }
     public string? UserId { get; set; }

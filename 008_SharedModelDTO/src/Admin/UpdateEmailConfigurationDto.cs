@@ -6,7 +6,7 @@ public class UpdateEmailConfigurationDto
     public string? Password { get; set; }
     public string? SenderEmail { get; set; }
     public string? SenderName { get; set; }
-    public string SmtpPort { get; set; } = string.Empty;
+    public int SmtpPort { get; set; }
     public string? SmtpServer { get; set; }
     public string? Username { get; set; }
 }

@@ -2,7 +2,7 @@ namespace Shared.Model.DTO.Client;
 
 public class AutofocusReportDto
 {
-    public DateTime? CompletedAt { get; set; }
+    public DateTime CompletedAt { get; set; }
     public List<AutofocusDataPointDto> DataPoints { get; set; } = new();
     public string? FailureReason { get; set; }
     public string? Filter { get; set; }

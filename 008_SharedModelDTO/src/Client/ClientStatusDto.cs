@@ -4,13 +4,13 @@ public class ClientStatusDto
 {
     public List<AutofocusReportDto> AutofocusHistory { get; set; } = new();
     public List<SequenceFileEntryDto>? AvailableSequenceFiles { get; set; }
-    public string? CameraBinning { get; set; }
+    public int? CameraBinning { get; set; }
     public double? CameraTargetTemperature { get; set; }
     public double? CameraTemperature { get; set; }
     public Guid ClientLicenseId { get; set; }
     public string? ClientName { get; set; }
-    public int ClientVersion { get; set; }
-    public string? CoolerPower { get; set; }
+    public string? ClientVersion { get; set; }
+    public double? CoolerPower { get; set; }
     public string? CurrentFilter { get; set; }
     public string? CurrentOperation { get; set; }
     public string? CurrentTarget { get; set; }
@@ -26,18 +26,18 @@ public class ClientStatusDto
     public int? ExposuresCompleted { get; set; }
     public int? ExposuresPlanned { get; set; }
     public List<string> FilterWheelFilters { get; set; } = new();
-    public string? FlatPanelBrightness { get; set; }
+    public int? FlatPanelBrightness { get; set; }
     public string? FlatPanelCoverState { get; set; }
-    public string? FlatPanelLightOn { get; set; }
+    public bool? FlatPanelLightOn { get; set; }
     public bool FlatPanelSupportsOpenClose { get; set; }
-    public string? FocuserPosition { get; set; }
+    public int? FocuserPosition { get; set; }
     public double? FocuserTemperature { get; set; }
     public double? GuidingDecRms { get; set; }
     public double? GuidingRaRms { get; set; }
     public double? GuidingRmsArcsec { get; set; }
     public double GuidingRmsTotal { get; set; }
     public bool HasSchedulerCompatibilityContext { get; set; }
-    public List<string> ImageHistory { get; set; } = new();
+    public List<ImageHistoryItemDto> ImageHistory { get; set; } = new();
     public bool IsCalibrating { get; set; }
     public bool? IsCameraConnected { get; set; }
     public bool? IsCoolerOn { get; set; }
@@ -61,7 +61,7 @@ public class ClientStatusDto
     public bool? IsTracking { get; set; }
     public bool? IsWeatherConnected { get; set; }
     public AutofocusReportDto? LastAutofocusReport { get; set; }
-    public double? LastHeartbeat { get; set; }
+    public DateTime? LastHeartbeat { get; set; }
     public string? LastImageThumbnail { get; set; }
     public DateTime? LastImageTime { get; set; }
     public PlateSolveReportDto? LastPlateSolveReport { get; set; }
@@ -80,7 +80,7 @@ public class ClientStatusDto
     public bool RotatorCanReverse { get; set; }
     public bool RotatorReverse { get; set; }
     public string? SchedulerCompatibilityDetails { get; set; }
-    public int SchedulerCompatibilityMinimumPluginVersion { get; set; }
+    public string? SchedulerCompatibilityMinimumPluginVersion { get; set; }
     public string? SchedulerCompatibilitySummary { get; set; }
     public SchedulerMode SchedulerMode { get; set; }
     public string? SelectedFilter { get; set; }
@@ -89,14 +89,14 @@ public class ClientStatusDto
     public SequenceTreeDto? SequenceTree { get; set; }
     public ClientState State { get; set; }
     public double? WeatherCloudCover { get; set; }
-    public string? WeatherDewPoint { get; set; }
-    public int? WeatherHumidity { get; set; }
-    public string? WeatherPressure { get; set; }
-    public string? WeatherRainRate { get; set; }
-    public string? WeatherSkyQuality { get; set; }
+    public double? WeatherDewPoint { get; set; }
+    public double? WeatherHumidity { get; set; }
+    public double? WeatherPressure { get; set; }
+    public double? WeatherRainRate { get; set; }
+    public double? WeatherSkyQuality { get; set; }
     public double WeatherSkyTemperature { get; set; }
-    public string? WeatherStarFWHM { get; set; }
+    public double? WeatherStarFWHM { get; set; }
     public double? WeatherTemperature { get; set; }
-    public string? WeatherWindDirection { get; set; }
-    public int? WeatherWindSpeed { get; set; }
+    public double? WeatherWindDirection { get; set; }
+    public double? WeatherWindSpeed { get; set; }
 }

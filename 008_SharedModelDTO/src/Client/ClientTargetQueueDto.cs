@@ -6,7 +6,7 @@ public class ClientTargetQueueDto
 {
     public int CompletedExposures { get; set; }
     public double? Declination { get; set; }
-    public List<DeepSkyObjectSearchFilterDto> Filters { get; set; } = new();
+    public List<UpdateSavedFilterDto> Filters { get; set; } = new();
     public Guid Id { get; set; }
     public int ProgressPercent { get; set; }
     public int QueueOrder { get; set; }

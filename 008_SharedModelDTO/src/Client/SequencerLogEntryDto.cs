@@ -6,5 +6,5 @@ public class SequencerLogEntryDto
     public SequencerLogLevel Level { get; set; }
     public string? Message { get; set; }
     public string? TargetName { get; set; }
-    public string? Timestamp { get; set; }
+    public DateTime Timestamp { get; set; }
 }

@@ -11,4 +11,5 @@ public enum StorageSourceSystemDto
     ManualUpload = 3,
     GeneratedPreview = 4,
     GeneratedExport = 5,
+    AstroManager = 6,
 }

@@ -25,7 +25,7 @@ public class DeepSkyObjectSearchFilterDto
     public double? MinDistanceFromMoon { get; set; }
     public double? MaxDistanceFromMoon { get; set; }
     public List<string>? RequiredObservabilityFilters { get; set; } = new();
-    public double? MinObservabilityDurationMinutes { get; set; }
+    public int? MinObservabilityDurationMinutes { get; set; }
     public ObservationWindowDto? ObservationWindow { get; set; }
     public bool UseFastObservabilitySearch { get; set; }
     public string? SeasonalObservabilityPeriod { get; set; }

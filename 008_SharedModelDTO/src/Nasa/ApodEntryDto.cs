@@ -3,7 +3,7 @@ namespace Shared.Model.DTO.Nasa;
 public class ApodEntryDto
 {
     public string? Copyright { get; set; }
-    public DateTime? Date { get; set; }
+    public DateTime Date { get; set; }
     public string? Explanation { get; set; }
     public string? HdUrl { get; set; }
     public string? MediaType { get; set; }

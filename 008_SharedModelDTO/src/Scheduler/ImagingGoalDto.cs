@@ -4,13 +4,13 @@ namespace Shared.Model.DTO.Scheduler;
 
 public class ImagingGoalDto
 {
-    public double CompletedExposures { get; set; }
+    public int CompletedExposures { get; set; }
     public double CompletedTimeHours { get; set; }
     public double CompletedTimeMinutes { get; set; }
     public double CompletionPercentage { get; set; }
     public ExposureTemplateDto ExposureTemplate { get; set; }
     public Guid? ExposureTemplateId { get; set; }
-    public double ExposureTimeSeconds { get; set; }
+    public int ExposureTimeSeconds { get; set; }
     public ECameraFilter Filter { get; set; }
     public string? FilterName { get; set; }
     public int FilterPriority { get; set; }

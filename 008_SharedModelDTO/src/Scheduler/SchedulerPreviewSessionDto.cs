@@ -4,8 +4,8 @@ namespace Shared.Model.DTO.Scheduler;
 
 public class SchedulerPreviewSessionDto
 {
-    public DateTime ActiveEndTimeUtc { get; set; }
-    public DateTime ActiveStartTimeUtc { get; set; }
+    public DateTime? ActiveEndTimeUtc { get; set; }
+    public DateTime? ActiveStartTimeUtc { get; set; }
     public List<AltitudeDataPoint> AltitudeData { get; set; } = new();
     public double AverageAltitude { get; set; }
     public double DecDegrees { get; set; }

@@ -15,11 +15,11 @@ public class SchedulerTargetTemplateDto
     public double? MaxHoursPerNight { get; set; }
     public double MaxMoonPhasePercent { get; set; }
     public int MaxSequenceTimeMinutes { get; set; }
-    public TimeSpan MaxStartTime { get; set; }
+    public TimeSpan? MaxStartTime { get; set; }
     public double? MinAltitude { get; set; }
     public double MinMoonPhasePercent { get; set; }
     public int? MinSessionDurationMinutes { get; set; }
-    public TimeSpan MinStartTime { get; set; }
+    public TimeSpan? MinStartTime { get; set; }
     public string? MoonAvoidanceProfilesJson { get; set; }
     public string Name { get; set; } = string.Empty;
     public bool? UseMoonAvoidance { get; set; }

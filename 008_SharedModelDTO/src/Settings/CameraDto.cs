@@ -11,11 +11,11 @@ public class CameraDto
     public EManualFilterChangeSource ManualFilterChangeSource { get; set; }
     public bool ManualFilterChanges { get; set; }
     /// <summary>Pixel size in micrometres.</summary>
-    public double? PixelSize { get; set; }
+    public double PixelSize { get; set; }
     /// <summary>Sensor width in pixels.</summary>
-    public int? PixelX { get; set; }
+    public int PixelX { get; set; }
     /// <summary>Sensor height in pixels.</summary>
-    public int? PixelY { get; set; }
+    public int PixelY { get; set; }
     public double? QuantumEfficiencyPercent { get; set; }
     public double SkyPA { get; set; }
 }

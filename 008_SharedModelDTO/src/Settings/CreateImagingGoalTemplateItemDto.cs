@@ -6,6 +6,6 @@ public class CreateImagingGoalTemplateItemDto
     public double ExposureTimeSeconds { get; set; }
     public ECameraFilter Filter { get; set; }
     public int FilterPriority { get; set; }
-    public double GoalExposureCount { get; set; }
+    public int GoalExposureCount { get; set; }
     public bool IsEnabled { get; set; }
 }

@@ -2,7 +2,7 @@ namespace Shared.Model.DTO.Settings;
 
 public class EquipmentDto
 {
-    public Guid? Id { get; set; }
+    public Guid Id { get; set; }
     public Guid UserId { get; set; }
     public string? NameOfEquipment { get; set; }
     public CameraDto? Camera { get; set; }
@@ -32,15 +32,15 @@ public class EquipmentDto
     /// Focal length in millimetres after the barlow/reducer factor, or 0 when unknown.
     /// </summary>
     public double EffectiveFocalLength
-        => (Telescope?.FocalLength ?? 0) * (Telescope?.BarlowReducer is > 0 ? Telescope.BarlowReducer.Value : 1.0);
+        => (Telescope?.FocalLength ?? 0) * (Telescope?.BarlowReducer is > 0 ? Telescope.BarlowReducer : 1.0);
 
     /// <summary>Focal ratio (effective focal length / aperture), 0 when unknown.</summary>
     public double FocalRatio
-        => Telescope?.Aperture is > 0 ? EffectiveFocalLength / Telescope.Aperture.Value : 0;
+        => Telescope?.Aperture is > 0 ? EffectiveFocalLength / Telescope.Aperture : 0;
 
     /// <summary>Image scale in arcseconds per pixel, 0 when unknown.</summary>
     public double PixelScale
-        => EffectiveFocalLength > 0 && Camera?.PixelSize is > 0 ? 206.265 * Camera.PixelSize.Value / EffectiveFocalLength : 0;
+        => EffectiveFocalLength > 0 && Camera?.PixelSize is > 0 ? 206.265 * Camera.PixelSize / EffectiveFocalLength : 0;
 
     /// <summary>Field of view as "W' x H'" in arcminutes.</summary>
     public string FOV

@@ -2,7 +2,7 @@ namespace Shared.Model.DTO.Settings;
 
 public class RuntimeSafetyEmailActionConfigDto
 {
-    public string? AdditionalRecipients { get; set; }
+    public List<string> AdditionalRecipients { get; set; } = new();
     public string? BodyTemplate { get; set; }
     public string? SubjectTemplate { get; set; }
 }

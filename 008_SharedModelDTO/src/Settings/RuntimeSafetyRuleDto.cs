@@ -5,8 +5,8 @@ public class RuntimeSafetyRuleDto
     public List<RuntimeSafetyActionConfigDto> ActionConfigs { get; set; } = new();
     public List<SchedulerViolationAction> Actions { get; set; } = new();
     public RuntimeSafetyActivationType ActivationType { get; set; }
-    public double BoolValue { get; set; }
-    public string? ConditionOperator { get; set; }
+    public bool BoolValue { get; set; }
+    public RuntimeSafetyConditionOperator ConditionOperator { get; set; }
     public List<RuntimeSafetyMetricConditionDto> Conditions { get; set; } = new();
     public int CooldownMinutes { get; set; }
     public Guid Id { get; set; }

@@ -3,7 +3,7 @@ namespace Shared.Model.DTO.Settings;
 public class UserFilterMoonAvoidanceAssignmentDto
 {
     public DateTime? CreatedAt { get; set; }
-    public string? FilterDefinition { get; set; }
+    public FilterDefinitionDto? FilterDefinition { get; set; }
     public Guid? FilterDefinitionId { get; set; }
     public string? FilterName { get; set; }
     public Guid Id { get; set; }

@@ -10,5 +10,7 @@ public enum SubscriptionStatusDto
     Active,
     PastDue,
     Canceled,
-    Expired
+    Expired,
+    Trialing,
+    Cancelled
 }

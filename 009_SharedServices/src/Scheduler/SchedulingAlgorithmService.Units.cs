@@ -180,7 +180,7 @@ namespace Shared.Services.Scheduler
         {
             var exposureSeconds = exposureTimeSeconds > 0
                 ? exposureTimeSeconds
-                : template?.ExposureTimeSeconds is double templateSeconds && templateSeconds > 0 ? templateSeconds : 0;
+                : template?.ExposureTimeSeconds is { } templateSeconds && templateSeconds > 0 ? templateSeconds : 0;
             if (exposureSeconds <= 0)
             {
                 return null;

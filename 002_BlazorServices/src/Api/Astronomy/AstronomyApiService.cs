@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using Blazor.Model.SessionData;
 using Blazor.Services.Api.Astronomy.Interfaces;
 using Microsoft.Extensions.Logging;
 using Shared.Model.Common;
@@ -11,15 +12,17 @@ public class AstronomyApiService : IAstronomyApiService
 {
     private readonly HttpClient _httpClient;
     private readonly ILogger<AstronomyApiService> _logger;
+    private readonly SessionData? _sessionData;
     /// <summary>
     /// This is a relative path, resolved against the BaseAddress of the injected HttpClient.
     /// </summary>
     private const string BaseUrl = "api/astronomy";
 
-    public AstronomyApiService(HttpClient httpClient, ILogger<AstronomyApiService> logger)
+    public AstronomyApiService(HttpClient httpClient, ILogger<AstronomyApiService> logger, SessionData? sessionData = null)
     {
         _httpClient = httpClient ?? throw new ArgumentNullException(nameof(httpClient));
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+        _sessionData = sessionData;
     }
 
     public async Task<(double Altitude, double Azimuth)> GetAltitudeAzimuthAsync(
@@ -344,6 +347,23 @@ public class AstronomyApiService : IAstronomyApiService
                 observatory?.Id);
             throw new ApplicationException("Failed to get consolidated astronomical data with moon avoidance", ex);
         }
+    }
+
+    /// <summary>
+    /// Loads the night of the date at the session's observatory, with its moon avoidance data,
+    /// into the session. Without a session or a selected observatory the session keeps its night.
+    /// </summary>
+    public async Task LoadSingleAstronomicalDataPointForCurrentObservatoryAndSessionDate(DateTime date)
+    {
+        var observatory = _sessionData?.SelectedObservatory;
+        if (observatory is null)
+        {
+            return;
+        }
+
+        var data = await GetAstronomicalDataWithMoonAvoidanceAsync(observatory, date);
+        _sessionData!.UpdateAstronomicalDataWithMoonAvoidance(
+            data.AstronomicalData, observatory, data.FilterAssignments, data.AvailableProfiles);
     }
 
     /// <summary>

@@ -13,6 +13,9 @@ namespace Blazor.UI.RCL.Components.AImage;
 
 public partial class ImageImportComponent : ApplicationComponentBase, IAsyncDisposable
 {
+    [Inject] private IStringLocalizer<AppRes> localizer { get; set; } = default!;
+    [Inject] private ReviewImportStatusService ReviewImportStatusService { get; set; } = default!;
+
     /// <summary>
     /// Only sets the flag and does not request a render itself, so the dialog changes on the next
     /// render of this component.

@@ -1,7 +1,5 @@
 using Blazor.Model.AImage;
 using Blazor.UI.RCL.Components.Common;
-using Blazor.UI.RCL.Models;
-using Blazor.UI.RCL.Pages.AImage;
 using Blazor.UI.RCL.Services;
 using Cropper.Blazor.Services;
 using Shared.Model;
@@ -27,9 +25,6 @@ using Syncfusion.Blazor.Popups;
 using Syncfusion.Blazor.ProgressBar;
 using Syncfusion.Blazor.Inputs;
 using Microsoft.JSInterop;
-using Shared.Model.EquipmentConnect;
-using TelescopeProfile = Blazor.Model.TelescopeProfile;
-using PointShort = Blazor.Model.PointShort;
 using Microsoft.Extensions.Logging;
 
 namespace Blazor.UI.RCL.Components.AImage;

@@ -3,24 +3,14 @@ using System;
 using System.Security.Cryptography;
 using System.Text.Json;
 using Blazor.Model;
-using Blazor.Services.Equipment;
-using Blazor.Services.FileManager;
-using Blazor.Services.Scheduler;
-using Blazor.Services.Settings;
 using Blazor.UI.RCL.Components.Common;
-using Blazor.UI.RCL.Components.Gallery.Shared;
 using Blazor.UI.RCL.Components.Scheduler;
-using Blazor.UI.RCL.Components.Targets.Shared;
 using Blazor.UI.RCL.Services;
-using AstroManager.Contracts;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.SignalR.Client;
-using Shared.Model.DTO.Plugin;
 using Shared.Model.DTO.Settings;
-using Shared.Services.Enum;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Inputs;
-using Shared.Model.Dto;
 
 namespace Blazor.UI.RCL.Components.AImage;
 

@@ -129,14 +129,14 @@ namespace Blazor.UI.RCL.Components.Client
         private bool IsGuiderEffectivelyConnected => GuiderStatusHelper.IsEffectivelyConnected(
             isConnected: IsGuiderConnected,
             isGuiding: IsGuiding,
-            guidingRmsArcsec: GuidingRmsArcsec);
+            totalRms: GuidingRmsArcsec);
 
         /// <summary>
         /// Whether guider has active guiding telemetry.
         /// </summary>
         private bool IsGuidingEffectivelyActive => GuiderStatusHelper.HasTelemetry(
             isGuiding: IsGuiding,
-            guidingRmsArcsec: GuidingRmsArcsec);
+            totalRms: GuidingRmsArcsec);
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {

@@ -41,7 +41,7 @@ namespace Blazor.UI.RCL.Components.Client
         private List<ExportModeOption> _exportModeOptions = new()
         {
             new() { Mode = TelescopeExportMode.ScheduledTargets, Name = "Scheduled Targets (Recommended)", Description = "Client calculates next target - flexible, adapts to delays" },
-            new() { Mode = TelescopeExportMode.PreCalculated, Name = "Pre-Calculated Schedule", Description = "Simple follow-the-plan operation" }
+            new() { Mode = TelescopeExportMode.PreCalculatedSchedule, Name = "Pre-Calculated Schedule", Description = "Simple follow-the-plan operation" }
         };
 
         private ExportResult? _exportResult;

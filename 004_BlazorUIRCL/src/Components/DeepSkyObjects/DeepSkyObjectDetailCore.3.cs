@@ -304,7 +304,7 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
             __builder.OpenComponent<SfSwitch<bool>>(6);
             __builder.AddComponentParameter(7, "CssClass", "e-small");
             __builder.AddComponentParameter(8, "Checked", GetSkyAtlasShowSidePanel());
-            __builder.AddComponentParameter(9, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<bool>>(this, OnSkyAtlasShowTabsChanged));
+            __builder.AddComponentParameter(9, "ValueChange", EventCallback.Factory.Create<Syncfusion.Blazor.Buttons.ChangeEventArgs<bool>>(this, OnSkyAtlasShowTabsChanged));
             __builder.CloseComponent();
             __builder.CloseElement();
 

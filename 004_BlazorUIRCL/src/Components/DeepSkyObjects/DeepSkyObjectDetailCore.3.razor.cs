@@ -70,7 +70,7 @@ namespace Blazor.UI.RCL.Components.DeepSkyObjects
             // The request flag is set before loading so that later renders know the user asked for
             // this data.
             _nearbyLoadRequested = true;
-            await LoadNearbyObjects();
+            await LoadNearbyObjectsAsync();
         }
 
         private async Task LoadImagingPossibilitiesOnDemand()

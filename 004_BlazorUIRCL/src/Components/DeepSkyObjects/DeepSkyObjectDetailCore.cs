@@ -295,7 +295,7 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
     {
         if (!UseManualNearbyLoad)
         {
-            _ = RunDeferredLoadAsync(ShouldDelayNearbyObjectsLoad ? 250 : 0, LoadNearbyObjects);
+            _ = RunDeferredLoadAsync(ShouldDelayNearbyObjectsLoad ? 250 : 0, LoadNearbyObjectsAsync);
         }
 
         // In the browser, imaging possibilities never start automatically and wait for an explicit
@@ -353,7 +353,7 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
             }
             if (!UseManualNearbyLoad || _nearbyLoadRequested || nearbyObjects.Any())
             {
-                _ = Task.Run(async () => await LoadNearbyObjects());
+                _ = Task.Run(async () => await LoadNearbyObjectsAsync());
             }
             _ = Task.Run(async () => await RefreshCurrentPosition());
         }

@@ -968,7 +968,7 @@ public partial class EditImagingGoalsDialog : ApplicationComponentBase
             // The footer comes from RenderDialogFooter, not inline. Sequence numbers in a separate
             // fragment only need to be fixed within that fragment; the numbers here continue above
             // 501.
-            dialog.AddAttribute(501, "FooterTemplate", new RenderFragment(RenderDialogFooter));
+            dialog.AddAttribute(501, "FooterTemplate", new RenderFragment(BuildGoalsSection));
             dialog.CloseComponent();
             dialog.AddMarkupContent(555, "\n");
             dialog.OpenComponent<DialogEvents>(556);

@@ -27,11 +27,6 @@ public partial class EditImagingGoalsDialog : ApplicationComponentBase
     [Parameter]
     public EventCallback<ScheduledTargetDto> OnGoalsUpdated { get; set; }
 
-    protected override async Task OnInitializedAsync()
-    {
-        _isMobilePlatform = await PlatformDetectionService.IsMobilePlatformAsync();
-    }
-
     public async Task ShowAsync(
         ScheduledTargetDto target,
         IReadOnlyList<CommunityTargetCollaborationContributionDto>? framingCompareContributors = null,
@@ -117,7 +112,7 @@ public partial class EditImagingGoalsDialog : ApplicationComponentBase
 
     private async Task LoadExposureTemplatesAsync()
     {
-        var templates = await ExposureTemplateService.GetAvailableTemplatesAsync();
+        var templates = await ExposureTemplateService.GetTemplatesAsync();
         _availableTemplates = templates?.ToList() ?? [];
     }
 
@@ -239,7 +234,7 @@ public partial class EditImagingGoalsDialog : ApplicationComponentBase
         StateHasChanged();
     }
 
-    private async Task HandleMosaicToggle(ChangeEventArgs<bool> args)
+    private async Task HandleMosaicToggle(Syncfusion.Blazor.Buttons.ChangeEventArgs<bool> args)
     {
         _isMosaic = args.Checked;
         // Custom panel goals only apply to a mosaic, so turning the mosaic off also turns them
@@ -251,7 +246,7 @@ public partial class EditImagingGoalsDialog : ApplicationComponentBase
         await HandleMosaicConfigChange();
     }
 
-    private void HandleCustomPanelGoalsToggle(ChangeEventArgs<bool> args)
+    private void HandleCustomPanelGoalsToggle(Syncfusion.Blazor.Buttons.ChangeEventArgs<bool> args)
     {
         _useCustomPanelGoals = args.Checked;
         if (_useCustomPanelGoals)
@@ -271,7 +266,7 @@ public partial class EditImagingGoalsDialog : ApplicationComponentBase
             _panelBaseGoalsDict.Clear();
         }
 
-        MarkFramingPreviewDirty(forceReset: false);
+        MarkFramingPreviewDirty(preserveCurrentView: true);
     }
 
     private void LoadPanelCustomGoals()

@@ -160,6 +160,7 @@ public partial class EditImagingGoalsDialog : ApplicationComponentBase
 
     protected override async Task OnInitializedAsync()
     {
+        _isMobilePlatform = await PlatformDetectionService.IsMobilePlatformAsync();
         try
         {
             // Exposure templates are scoped to the target's equipment; none without equipment.

@@ -104,7 +104,7 @@ public partial class ExposureTemplatesContent : ApplicationComponentBase
             MoonAvoidanceProfileId = template.MoonAvoidanceProfileId,
             IsActive = true
         };
-        _dialog?.Open(copy, isCopy: true);
+        _dialog?.Open(copy, duplicateAsNew: true);
     }
 
     private async Task DeleteTemplate(ExposureTemplateDto template)

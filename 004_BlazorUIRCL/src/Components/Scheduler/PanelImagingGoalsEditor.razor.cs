@@ -128,7 +128,7 @@ public class PanelImagingGoalsEditor : ApplicationComponentBase
                     {
                         eventsBuilder.OpenComponent<NumericTextBoxEvents<double>>(45);
                         eventsBuilder.AddComponentParameter(46, "ValueChange",
-                            EventCallback.Factory.Create<ChangeEventArgs<double>>(this, args => UpdateGoalTime(goal, args.Value)));
+                            EventCallback.Factory.Create<Syncfusion.Blazor.Inputs.ChangeEventArgs<double>>(this, args => UpdateGoalTime(goal, args.Value)));
                         eventsBuilder.CloseComponent();
                     }));
                     builder.CloseComponent();
@@ -150,7 +150,7 @@ public class PanelImagingGoalsEditor : ApplicationComponentBase
                     {
                         eventsBuilder.OpenComponent<NumericTextBoxEvents<double>>(61);
                         eventsBuilder.AddComponentParameter(62, "ValueChange",
-                            EventCallback.Factory.Create<ChangeEventArgs<double>>(this, args => UpdateCompletedTime(goal, args.Value)));
+                            EventCallback.Factory.Create<Syncfusion.Blazor.Inputs.ChangeEventArgs<double>>(this, args => UpdateCompletedTime(goal, args.Value)));
                         eventsBuilder.CloseComponent();
                     }));
                     builder.CloseComponent();

@@ -706,7 +706,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 // Uses the session's astronomical date when present, otherwise local now.
                 var currentTime = SessionData.CurrentAstronomicalData?.Date ?? DateTime.Now;
                 _calculatedOppositionDate = await AstronomyService.CalculateNextOppositionDateAsync(
-                    Target.RightAscension,
+                    Target.RightAscension * 15.0, // hours to degrees
                     Target.Declination,
                     currentTime
                 );

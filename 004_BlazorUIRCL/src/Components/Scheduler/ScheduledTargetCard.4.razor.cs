@@ -279,7 +279,7 @@ public partial class ScheduledTargetCard : ApplicationComponentBase
         };
 
         // Store navigation context and current target on session storage
-        SessionData.NavigationContext = new NavigationContext
+        SessionData.NavigationContext = new Blazor.Model.SessionData.NavigationContext
         {
             SourcePage = "Scheduler",
             SourceTitle = "Scheduler",

@@ -56,7 +56,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                     return;
 
                 // Check if another goal with the same new filter already exists for this target
-                var existingGoal = target.ImagingGoals.FirstOrDefault(g => g.FilterName == newFilter && g.ExposureTimeSeconds == goal.ExposureTimeSeconds);
+                var existingGoal = target.ImagingGoals.FirstOrDefault(g => g.Filter == newFilter && g.ExposureTimeSeconds == goal.ExposureTimeSeconds);
 
                 if (existingGoal != null)
                 {
@@ -115,7 +115,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 }
 
                 // Check if another goal with the same new filter already exists for this panel
-                var existingGoal = panel.ImagingGoals.FirstOrDefault(g => g.FilterName == newFilter && g.ExposureTimeSeconds == goal.ExposureTimeSeconds);
+                var existingGoal = panel.ImagingGoals.FirstOrDefault(g => g.Filter == newFilter && g.ExposureTimeSeconds == goal.ExposureTimeSeconds);
                 if (existingGoal != null)
                 {
                     NotificationService.ShowToast(Shared.Model.Common.EToastType.Warning, 

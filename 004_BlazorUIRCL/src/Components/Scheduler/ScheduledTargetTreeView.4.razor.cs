@@ -15,20 +15,14 @@ namespace Blazor.UI.RCL.Components.Scheduler
 {
 	public partial class ScheduledTargetTreeView : ApplicationComponentBase, IAsyncDisposable
 	{
-		// Track which nodes are expanded
-		private HashSet<string> _expandedNodeIds = new();
 
 		#region Target grouping
 
-		[Parameter]
-		public TargetGroupByOption GroupBy { get; set; } = TargetGroupByOption.None;
 
 		#endregion Target grouping
 
 		#region Data
 
-		[Parameter]
-		public ObservatoryDto Observatory { get; set; }
 
 		private void AddPanelStructure(ScheduledTargetDto target, TreeNodeData targetNode,
 			ScheduledTargetPanelDto panel, List<TreeNodeData> treeData)

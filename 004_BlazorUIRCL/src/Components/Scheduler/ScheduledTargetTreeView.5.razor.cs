@@ -100,7 +100,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
             bool isValidDrop = (draggedNode.NodeType, targetNode.NodeType) switch
             {
                 // Targets can be dropped onto group nodes
-                (TreeNodeType.Target, TreeNodeType.GroupNode) => true,
+                (TreeNodeType.Target, TreeNodeType.Group) => true,
                 
                 // Goals can be moved between targets or reordered within target
                 (TreeNodeType.ImagingGoal, TreeNodeType.Target) => true,
@@ -143,7 +143,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
             }
 
             // Handle target drop (would need re-grouping logic)
-            else if (draggedNode.NodeType == TreeNodeType.Target && targetNode.NodeType == TreeNodeType.GroupNode)
+            else if (draggedNode.NodeType == TreeNodeType.Target && targetNode.NodeType == TreeNodeType.Group)
             {
                 Console.WriteLine("Target moved to different group - would require re-grouping logic");
             }
@@ -338,7 +338,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
 
             // The navigation context is set before navigating so the details page can link back to
             // the scheduler.
-            SessionData.NavigationContext = new NavigationContext
+            SessionData.NavigationContext = new Blazor.Model.SessionData.NavigationContext
             {
                 SourcePage = "Scheduler",
                 SourceTitle = "Scheduler",

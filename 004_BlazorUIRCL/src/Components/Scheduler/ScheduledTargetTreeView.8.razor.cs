@@ -20,10 +20,6 @@ namespace Blazor.UI.RCL.Components.Scheduler;
 
 public partial class ScheduledTargetTreeView : ApplicationComponentBase, IAsyncDisposable
 {
-    [Inject] private ILogger<ScheduledTargetTreeView> Logger { get; set; }
-    [Inject] private INotificationEventService NotificationService { get; set; }
-    [Inject] private IScheduledTargetPanelApiService PanelApiService { get; set; }
-    [Inject] private IScheduledTargetApiService ScheduledTargetService { get; set; }
 
     /// <summary>
     /// Handles goal exposure count save event from child components

@@ -92,7 +92,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 // The lambdas below capture this local, so each callback always acts on the node
                 // rendered here.
                 var capturedNode = node;
-                builder.AddComponentParameter(231, "OnSave", EventCallback.Factory.Create<int>(this, (newPriority) => HandlePriorityChangedAsync(capturedNode, newPriority)));
+                builder.AddComponentParameter(231, "OnSave", EventCallback.Factory.Create<int>(this, (newPriority) => HandlePrioritySave(capturedNode.TargetId, newPriority)));
                 builder.CloseComponent();
                 builder.CloseElement();
 
@@ -118,7 +118,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 // Enum.GetName returns null only for a value outside the defined
                 // ScheduledTargetStatus members. In that case an empty string is passed on rather
                 // than null.
-                builder.AddComponentParameter(246, "OnSave", EventCallback.Factory.Create<Shared.Model.Enums.ScheduledTargetStatus>(this, (newStatus) => UpdateTargetStatus(capturedNode, Enum.GetName(newStatus) ?? "")));
+                builder.AddComponentParameter(246, "OnSave", EventCallback.Factory.Create<Shared.Model.Enums.ScheduledTargetStatus>(this, (newStatus) => HandleStatusChanged(capturedNode.TargetId, newStatus)));
                 builder.CloseComponent();
                 builder.CloseElement();
 
@@ -148,7 +148,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 builder.OpenComponent<SfButton>(258);
                 builder.AddComponentParameter(259, "IconCss", "e-icons e-location");
                 builder.AddComponentParameter(260, "CssClass", "am-action-btn am-action-btn--icon-sm");
-                builder.AddComponentParameter(261, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenTargetInSkyAtlas(capturedNode)));
+                builder.AddComponentParameter(261, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ViewInSkyAtlas(capturedNode.TargetId)));
                 builder.AddComponentParameter(262, "Title", "Open in Sky Atlas");
                 builder.CloseComponent();
 
@@ -159,7 +159,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 builder.AddComponentParameter(266, "CssClass", "am-action-btn am-action-btn--icon-sm");
                 // The target's ID and the node are passed separately, and the handler receives
                 // both.
-                builder.AddComponentParameter(267, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => NavigateToViewDetails(node.TargetId, capturedNode)));
+                builder.AddComponentParameter(267, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ViewDsoDetails(node.TargetId)));
                 builder.AddComponentParameter(268, "Title", "View Details");
                 builder.CloseComponent();
 
@@ -173,7 +173,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 // The menu items are rebuilt on every render. The handler gets the chosen action
                 // string along with the node.
                 builder.AddComponentParameter(275, "Items", GetEditMenuItems());
-                builder.AddComponentParameter(276, "OnItemSelected", EventCallback.Factory.Create<string>(this, action => HandleEditMenuSelected(capturedNode, action)));
+                builder.AddComponentParameter(276, "OnItemSelected", EventCallback.Factory.Create<string>(this, action => HandleEditMenuSelected(action, capturedNode.TargetId)));
                 builder.CloseComponent();
 
                 // Captured images button
@@ -181,7 +181,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 builder.OpenComponent<SfButton>(278);
                 builder.AddComponentParameter(279, "IconCss", "e-icons e-image");
                 builder.AddComponentParameter(280, "CssClass", "am-action-btn am-action-btn--primary am-action-btn--icon-sm");
-                builder.AddComponentParameter(281, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => NavigateToCapturedImages(capturedNode)));
+                builder.AddComponentParameter(281, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ViewCapturedImages(capturedNode.TargetId)));
                 builder.AddComponentParameter(282, "Title", "View Captured Images");
                 builder.CloseComponent();
 
@@ -190,7 +190,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 builder.OpenComponent<SfButton>(284);
                 builder.AddComponentParameter(285, "IconCss", "e-icons e-trash");
                 builder.AddComponentParameter(286, "CssClass", "am-action-btn am-action-btn--danger am-action-btn--icon-sm");
-                builder.AddComponentParameter(287, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteTarget(capturedNode)));
+                builder.AddComponentParameter(287, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteTarget(capturedNode.TargetId)));
                 builder.AddComponentParameter(288, "Title", "Delete Target");
                 builder.CloseComponent();
 
@@ -232,7 +232,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 builder.AddComponentParameter(313, "Max", 100);
                 builder.AddComponentParameter(314, "Step", 1);
                 builder.AddComponentParameter(315, "TextClass", "text-xs font-semibold text-gray-900 dark:text-white");
-                builder.AddComponentParameter(316, "OnSave", EventCallback.Factory.Create<int>(this, (newValue) => UpdateTargetRepeatCount(capturedNode, newValue)));
+                builder.AddComponentParameter(316, "OnSave", EventCallback.Factory.Create<int>(this, (newValue) => HandleRepeatCountSave(capturedNode.TargetId, newValue)));
                 builder.CloseComponent();
                 builder.CloseElement();
 
@@ -245,7 +245,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 // The template selector is scoped by EquipmentId and fed from the cached template
                 // list. Clearing it passes a null Guid to the update.
                 builder.AddComponentParameter(323, "Value", node.SchedulerTargetTemplateId);
-                builder.AddComponentParameter(324, "ValueChanged", EventCallback.Factory.Create<Guid?>(this, (newValue) => UpdateTargetTemplate(capturedNode, newValue)));
+                builder.AddComponentParameter(324, "ValueChanged", EventCallback.Factory.Create<Guid?>(this, (newValue) => HandleTargetTemplateChanged(capturedNode.TargetId, newValue)));
                 builder.AddComponentParameter(325, "EquipmentId", node.EquipmentId);
                 builder.AddComponentParameter(326, "Templates", _schedulerTargetTemplates);
                 builder.AddComponentParameter(327, "ShowDetailsButton", true);
@@ -294,7 +294,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                             builder.AddAttribute(337, "class", "flex justify-center py-4");
                             builder.OpenComponent<SfButton>(339);
                             builder.AddComponentParameter(340, "CssClass", "am-action-btn am-action-btn--primary");
-                            builder.AddComponentParameter(341, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await LoadImagingForTarget(targetForChart)));
+                            builder.AddComponentParameter(341, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await HandleLoadImagingPossibilitiesNeeded(targetForChart.Id)));
                             builder.AddAttribute(342, "ChildContent", (RenderFragment)((__builder4) =>
                             {
                                 __builder4.AddMarkupContent(343, "\r\n                                                        Load Imaging\r\n                                                    ");
@@ -316,8 +316,8 @@ namespace Blazor.UI.RCL.Components.Scheduler
                             // The full-year button is shown only when the delegate exists and
                             // returns true for this target.
                             builder.AddComponentParameter(351, "ShowLoadFullYearButton", ShouldShowLoadFullYearButton?.Invoke(node.TargetId) ?? false);
-                            builder.AddComponentParameter(352, "OnLoadFullYear", EventCallback.Factory.Create(this, async () => await LoadFullYearImagingForTarget(targetForChart)));
-                            builder.AddComponentParameter(353, "OnDateSelected", EventCallback.Factory.Create<DateTime>(this, OnTreeImagingDateSelected));
+                            builder.AddComponentParameter(352, "OnLoadFullYear", EventCallback.Factory.Create(this, async () => await HandleLoadFullYear(targetForChart.Id)));
+                            builder.AddComponentParameter(353, "OnDateSelected", EventCallback.Factory.Create<DateTime>(this, date => HandleImagingDateSelected(targetForChart, date)));
                             builder.CloseComponent();
                         }
 
@@ -432,7 +432,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                         builder.OpenComponent<ExposureTemplateSelector>(407);
                         builder.AddComponentParameter(408, "Templates", compatibleTemplates);
                         builder.AddComponentParameter(409, "Value", selectedTemplateId);
-                        builder.AddComponentParameter(410, "ValueChanged", EventCallback.Factory.Create<Guid>(this, (newValue) => UpdateGoalExposureTemplate(node, newValue)));
+                        builder.AddComponentParameter(410, "ValueChanged", EventCallback.Factory.Create<Guid>(this, (newValue) => HandleExposureTemplateChange(node.TargetId, node.PanelId, node.GoalId!, newValue)));
                         builder.AddComponentParameter(411, "ShowDetailsButton", true);
                         builder.CloseComponent();
 
@@ -486,7 +486,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                         builder.AddComponentParameter(433, "Step", 1);
                         builder.AddComponentParameter(434, "TextClass", "text-sm text-gray-600 dark:text-gray-300");
                         var capturedNodeForTotal = node;
-                        builder.AddComponentParameter(435, "OnSave", EventCallback.Factory.Create<int>(this, (newExposures) => UpdateGoalExposures(capturedNodeForTotal, newExposures)));
+                        builder.AddComponentParameter(435, "OnSave", EventCallback.Factory.Create<int>(this, (newExposures) => HandleGoalExposureCountSave(capturedNodeForTotal.PanelId, capturedNodeForTotal.GoalId!, newExposures)));
                         builder.CloseComponent();
                         builder.CloseElement();
                     }
@@ -510,7 +510,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                         builder.AddComponentParameter(445, "Step", 1);
                         builder.AddComponentParameter(446, "TextClass", "text-sm text-gray-600 dark:text-gray-300");
                         var capturedNodeForSave = node;
-                        builder.AddComponentParameter(447, "OnSave", EventCallback.Factory.Create<int>(this, (newExposures) => UpdateGoalCompletedCount(capturedNodeForSave, newExposures)));
+                        builder.AddComponentParameter(447, "OnSave", EventCallback.Factory.Create<int>(this, (newExposures) => HandleCompletedExposuresSave(capturedNodeForSave.TargetId, capturedNodeForSave.GoalId!, newExposures)));
                         builder.CloseComponent();
                         builder.CloseElement();
 
@@ -577,7 +577,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                         builder.AddAttribute(483, "type", "button");
                         builder.AddAttribute(484, "class", "am-tree-node-action");
                         builder.AddAttribute(485, "title", localizer["CopyGoal"]);
-                        builder.AddAttribute(486, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CopyGoal(node)));
+                        builder.AddAttribute(486, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CopyGoal(node.TargetId, node.GoalId)));
                         builder.AddMarkupContent(488, "<i class=\"e-icons e-copy text-sm\"></i>");
                         builder.CloseElement();
 
@@ -587,7 +587,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                         builder.AddAttribute(491, "type", "button");
                         builder.AddAttribute(492, "class", "am-tree-node-action am-tree-node-action--danger");
                         builder.AddAttribute(493, "title", "Delete Goal");
-                        builder.AddAttribute(494, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteGoal(node)));
+                        builder.AddAttribute(494, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ShowGoalDeleteConfirmation(node)));
                         builder.AddMarkupContent(496, "<i class=\"e-icons e-trash text-sm text-red-500\"></i>");
                         builder.CloseElement();
 
@@ -597,7 +597,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                         builder.AddComponentParameter(499, "CssClass", "e-small");
                         builder.AddComponentParameter(500, "Label", node.IsEnabled ? "Disable Goal" : "Enable Goal");
                         builder.AddComponentParameter(501, "Checked", node.IsEnabled);
-                        builder.AddComponentParameter(502, "CheckedChanged", EventCallback.Factory.Create<bool>(this, async (isEnabled) => await ToggleGoalEnabled(node, isEnabled)));
+                        builder.AddComponentParameter(502, "CheckedChanged", EventCallback.Factory.Create<bool>(this, async (isEnabled) => await HandleGoalEnabledChange(node.TargetId, node.GoalId!, isEnabled)));
                         // CheckedExpression points the switch at the same field as Checked. The
                         // switch shows the new state once the toggle handler has changed the node
                         // and the tree re-renders.
@@ -615,7 +615,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                         builder.AddAttribute(509, "type", "button");
                         builder.AddAttribute(510, "class", "am-tree-node-action");
                         builder.AddAttribute(511, "title", localizer["CopyGoal"]);
-                        builder.AddAttribute(512, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CopyPanelGoal(node)));
+                        builder.AddAttribute(512, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CopyGoal(node.TargetId, node.GoalId)));
                         builder.AddMarkupContent(514, "<i class=\"e-icons e-copy text-sm\"></i>");
                         builder.CloseElement();
 
@@ -625,7 +625,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                         builder.AddAttribute(517, "type", "button");
                         builder.AddAttribute(518, "class", "am-tree-node-action am-tree-node-action--danger");
                         builder.AddAttribute(519, "title", "Delete Panel Goal");
-                        builder.AddAttribute(520, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeletePanelGoal(node)));
+                        builder.AddAttribute(520, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ShowGoalDeleteConfirmation(node)));
                         builder.AddMarkupContent(522, "<i class=\"e-icons e-trash text-sm text-red-500\"></i>");
                         builder.CloseElement();
 
@@ -635,7 +635,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                         builder.AddComponentParameter(525, "CssClass", "e-small");
                         builder.AddComponentParameter(526, "Label", node.IsEnabled ? "Disable Goal" : "Enable Goal");
                         builder.AddComponentParameter(527, "Checked", node.IsEnabled);
-                        builder.AddComponentParameter(528, "CheckedChanged", EventCallback.Factory.Create<bool>(this, async (isEnabled) => await TogglePanelGoalEnabled(node, isEnabled)));
+                        builder.AddComponentParameter(528, "CheckedChanged", EventCallback.Factory.Create<bool>(this, async (isEnabled) => await HandlePanelGoalEnabledChange(node.TargetId, node.PanelId, node.GoalId!, isEnabled)));
                         builder.AddComponentParameter(529, "CheckedExpression", (Expression<Func<bool>>)(() => node.IsEnabled));
                         builder.CloseComponent();
                         builder.CloseElement();
@@ -708,7 +708,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                             var capturedNode = node;
                             // The handler receives a double, so it is responsible for turning it
                             // back into the integer order.
-                            builder.AddComponentParameter(569, "OnSave", EventCallback.Factory.Create<double>(this, (newOrder) => UpdatePanelShootingOrder(capturedNode, newOrder)));
+                            builder.AddComponentParameter(569, "OnSave", EventCallback.Factory.Create<double>(this, (newOrder) => HandlePanelShootingOrderSave(capturedNode.TargetId, capturedNode.PanelId, (int)newOrder)));
                             builder.CloseComponent();
                             builder.CloseElement();
                         }
@@ -727,7 +727,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                     builder.AddComponentParameter(577, "Checked", node.PanelIsEnabled);
                     // Disabling a panel is handled separately from its goals. The panel header is
                     // dimmed and struck through, but the goals keep their own enabled state.
-                    builder.AddComponentParameter(578, "CheckedChanged", EventCallback.Factory.Create<bool>(this, async (isEnabled) => await TogglePanelEnabled(node, isEnabled)));
+                    builder.AddComponentParameter(578, "CheckedChanged", EventCallback.Factory.Create<bool>(this, async (isEnabled) => await HandlePanelEnabledChange(node.TargetId, node.PanelId, isEnabled)));
                     builder.AddComponentParameter(579, "CheckedExpression", (Expression<Func<bool>>)(() => node.PanelIsEnabled));
                     builder.CloseComponent();
                     builder.CloseElement();
@@ -770,14 +770,14 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 builder.AddComponentParameter(599, "CssClass", "am-action-btn am-action-btn--primary am-action-btn--icon-sm");
                 // Add and copy act on the panel's ID, so the new or copied goals belong only to
                 // this panel.
-                builder.AddComponentParameter(600, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => AddPanelGoal(node.PanelId)));
+                builder.AddComponentParameter(600, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => AddPanelGoal(node.TargetId, node.PanelId)));
                 builder.AddComponentParameter(601, "Title", "Add Panel Goal");
                 builder.CloseComponent();
 
                 builder.OpenComponent<SfButton>(602);
                 builder.AddComponentParameter(603, "IconCss", "e-icons e-copy");
                 builder.AddComponentParameter(604, "CssClass", "am-action-btn am-action-btn--icon-sm");
-                builder.AddComponentParameter(605, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CopyAllGoalsFromPanel(node.PanelId)));
+                builder.AddComponentParameter(605, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CopyPanelGoals(node.TargetId, node.PanelId)));
                 builder.AddComponentParameter(606, "Title", localizer["CopyAllGoals"]);
                 builder.CloseComponent();
 
@@ -788,7 +788,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                     builder.OpenComponent<SfButton>(607);
                     builder.AddComponentParameter(608, "IconCss", "e-icons e-paste");
                     builder.AddComponentParameter(609, "CssClass", "am-action-btn am-action-btn--primary am-action-btn--icon-sm");
-                    builder.AddComponentParameter(610, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PasteAllGoalsAsPanel(node.PanelId)));
+                    builder.AddComponentParameter(610, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PastePanelGoals(node.TargetId, node.PanelId)));
                     builder.AddComponentParameter(611, "Title", $"{localizer["PasteAllGoals"]} ({_copiedGoals.Count})");
                     builder.CloseComponent();
                 }
@@ -800,14 +800,14 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 builder.AddComponentParameter(614, "CssClass", "am-action-btn am-action-btn--primary am-action-btn--icon-sm");
                 // The container's add button creates a base goal rather than an imaging goal, even
                 // though its title says "Add Imaging Goal".
-                builder.AddComponentParameter(615, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => AddGoal(TreeNodeType.BaseGoal)));
+                builder.AddComponentParameter(615, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => AddGoal(node.TargetId)));
                 builder.AddComponentParameter(616, "Title", "Add Imaging Goal");
                 builder.CloseComponent();
 
                 builder.OpenComponent<SfButton>(617);
                 builder.AddComponentParameter(618, "IconCss", "e-icons e-copy");
                 builder.AddComponentParameter(619, "CssClass", "am-action-btn am-action-btn--icon-sm");
-                builder.AddComponentParameter(620, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CopyAllGoalsFromBase()));
+                builder.AddComponentParameter(620, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CopyAllGoals(node.TargetId)));
                 builder.AddComponentParameter(621, "Title", localizer["CopyAllGoals"]);
                 builder.CloseComponent();
 
@@ -818,7 +818,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                     builder.OpenComponent<SfButton>(622);
                     builder.AddComponentParameter(623, "IconCss", "e-icons e-paste");
                     builder.AddComponentParameter(624, "CssClass", "am-action-btn am-action-btn--primary am-action-btn--icon-sm");
-                    builder.AddComponentParameter(625, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PasteAllGoalsAsBase()));
+                    builder.AddComponentParameter(625, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PasteAllGoals(node.TargetId)));
                     builder.AddComponentParameter(626, "Title", $"{localizer["PasteAllGoals"]} ({_copiedGoals.Count})");
                     builder.CloseComponent();
                 }
@@ -830,7 +830,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 builder.AddComponentParameter(629, "CssClass", "am-action-btn am-action-btn--icon-sm");
                 // This goes to the same captured-images view as the target's image button, using
                 // the group node.
-                builder.AddComponentParameter(630, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => NavigateToCapturedImages(node)));
+                builder.AddComponentParameter(630, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ViewCapturedImages(node.TargetId)));
                 builder.AddComponentParameter(631, "Title", "View Captured Images");
                 builder.CloseComponent();
             }

@@ -26,7 +26,7 @@ public partial class ScheduledTargetTreeView
     private async Task ViewSkyAtlasAsync(Guid targetId)
     {
         // This simply awaits ViewSkyAtlas for the given target.
-        await ViewSkyAtlas(targetId);
+        await ViewInSkyAtlas(targetId);
     }
     #endregion
     #region Image Details Handler

@@ -18,15 +18,6 @@ namespace Blazor.UI.RCL.Components.Scheduler;
 
 public partial class SchedulerTargetsSection : IDisposable
 {
-#pragma warning disable CS8618 // Non-nullable field must contain a value when exiting constructor
-    [Inject] private IScheduledTargetApiService TargetService { get; set; }
-#pragma warning restore CS8618
-    [Inject] private IDeepSkyObjectApiService DsoService { get; set; } = null!;
-    [Inject] private IUserSettingsApiService UserSettingsService { get; set; } = null!;
-    [Inject] private IUserPreferenceService UserPreferenceService { get; set; } = null!;
-    [Inject] private AstroSharedStateService AstroSharedStateService { get; set; } = null!;
-    [Inject] private IImagingPossibilitiesExecutionService ImagingPossibilitiesExecutionService { get; set; } = null!;
-    [Inject] private IMoonAvoidanceProfileApiService MoonAvoidanceProfileApiService { get; set; } = null!;
 
     private async Task FilterAndSortTargetsAsync()
     {

@@ -661,7 +661,7 @@ public partial class SchedulerTargetsSection : ApplicationComponentBase, IDispos
     /// </summary>
     private async Task<string?> GeneratePreviewDataUrlAsync(string filePath)
     {
-        var (imageBytes, _) = await FitsImageService.GenerateStretchedPreviewAsync(
+        var (imageBytes, _, _) = await FitsImageService.GenerateStretchedPreviewAsync(
             filePath,
             1600,
             1600,
@@ -689,7 +689,7 @@ public partial class SchedulerTargetsSection : ApplicationComponentBase, IDispos
 
         // No upscaling — send the image at native resolution so zoom is
         // the user's explicit intent, not an invisible change.
-        var (imageBytes, _) = await FitsImageService.GenerateStretchedPreviewFromRawAsync(
+        var (imageBytes, _, _) = await FitsImageService.GenerateStretchedPreviewFromRawAsync(
             pixels,
             width,
             height,
@@ -887,7 +887,7 @@ public partial class SchedulerTargetsSection : ApplicationComponentBase, IDispos
             var targetId = _targetForAstroBinAssignment.Id;
             // The target is refreshed only on success. The finally block clears the pending target
             // even when assignment throws.
-            var (success, push) = await TargetService.AssignAstroBinImageAsync(targetId, astroBinImageId);
+            var (success, push, _) = await TargetService.AssignAstroBinImageAsync(targetId, astroBinImageId);
             if (success)
             {
                 await RefreshTargets(forceReload: true);

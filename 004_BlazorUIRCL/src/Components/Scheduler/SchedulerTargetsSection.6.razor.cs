@@ -10,6 +10,7 @@ public partial class SchedulerTargetsSection : ApplicationComponentBase, IDispos
 {
     private enum ScheduledTargetSortField
     {
+        None,
         Priority,
         Name,
         Status,

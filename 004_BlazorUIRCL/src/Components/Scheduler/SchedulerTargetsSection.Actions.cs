@@ -150,7 +150,7 @@ public partial class SchedulerTargetsSection
         // The preference save is not awaited, so the toggle takes effect in the UI right away and
         // a failed save is not observed here. The auto-expand handlers further down do await their
         // saves.
-        _ = UserPreferenceService.SetPreferenceAsync(SchedulerTargetsShowChartsKey, value, applyImmediately: true);
+        _ = UserPreferenceService.SetPreferenceAsync(SchedulerTargetsShowChartsKey, value, alsoOnline: true);
 
         if (value && _pagedTargets.Any())
         {
@@ -164,7 +164,7 @@ public partial class SchedulerTargetsSection
     private Task OnShowImagingPossibilitiesChanged(bool value)
     {
         _showImagingPossibilities = value;
-        _ = UserPreferenceService.SetPreferenceAsync(SchedulerTargetsShowImagingPossibilitiesKey, value, applyImmediately: true);
+        _ = UserPreferenceService.SetPreferenceAsync(SchedulerTargetsShowImagingPossibilitiesKey, value, alsoOnline: true);
 
         if (value && _pagedTargets.Any())
         {
@@ -192,7 +192,7 @@ public partial class SchedulerTargetsSection
     private async Task OnAutoExpandChartsDesktopMauiChanged(bool value)
     {
         _autoExpandChartsDesktopMaui = value;
-        await UserPreferenceService.SetPreferenceAsync(SchedulerTargetsAutoExpandChartsDesktopMauiKey, value, applyImmediately: true);
+        await UserPreferenceService.SetPreferenceAsync(SchedulerTargetsAutoExpandChartsDesktopMauiKey, value, alsoOnline: true);
 
         if (value && GetEffectiveShowCharts() && _pagedTargets.Any())
         {
@@ -205,7 +205,7 @@ public partial class SchedulerTargetsSection
     private async Task OnAutoExpandImagingDesktopMauiChanged(bool value)
     {
         _autoExpandImagingDesktopMaui = value;
-        await UserPreferenceService.SetPreferenceAsync(SchedulerTargetsAutoExpandImagingDesktopMauiKey, value, applyImmediately: true);
+        await UserPreferenceService.SetPreferenceAsync(SchedulerTargetsAutoExpandImagingDesktopMauiKey, value, alsoOnline: true);
 
         if (value && GetEffectiveShowImagingPossibilities() && _pagedTargets.Any() && !UseManualImagingLoadInBrowser)
         {
@@ -382,7 +382,7 @@ public partial class SchedulerTargetsSection
         return _selectedTargets.Any() && !IsAllSelected();
     }
 
-    private void HandleSelectAllChanged(ChangeEventArgs<bool> args)
+    private void HandleSelectAllChanged(Syncfusion.Blazor.Buttons.ChangeEventArgs<bool> args)
     {
         if (args.Checked)
         {

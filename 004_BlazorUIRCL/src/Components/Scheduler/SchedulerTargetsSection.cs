@@ -264,6 +264,20 @@ namespace Blazor.UI.RCL.Components.Scheduler
             }
         }
 
+        /// <summary>
+        /// The session's observatory follows the section's selection, so moon and altitude figures
+        /// computed from the session use the same site as the targets shown.
+        /// </summary>
+        private Task SyncAstronomicalContextAsync()
+        {
+            if (SelectedObservatory != null)
+            {
+                SessionData.SelectedObservatory = SelectedObservatory;
+                SessionData.ObservatorySiteElevationMeters = SelectedObservatory.SiteElevationMeters;
+            }
+            return Task.CompletedTask;
+        }
+
         private string BuildCacheKey()
         {
             // The key combines client, observatory, equipment and data source, with "none" for any
@@ -331,7 +345,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
             }
             else
             {
-                if (_currentSortField != SortField.None)
+                if (_currentSortField != ScheduledTargetSortField.None)
                     activeCount++;
 
                 // A descending sort counts as an active filter because ascending is the default.
@@ -454,7 +468,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                     var scopedTargetsTask = useArchivedSource
                         ? TargetService.GetScheduledTargetsByStatusAsync("Archived", true)
                         : TargetService.GetScheduledTargetsByObservatoryAsync(SelectedObservatory.Id, true);
-                    var templatesTask = GetSchedulerTemplatesForSelectedEquipmentAsync();
+                    var templatesTask = LoadSchedulerTargetTemplates();
 
                     // Targets and templates load concurrently. Reading Result after WhenAll does
                     // not block.

@@ -144,14 +144,5 @@ namespace Blazor.UI.RCL.Components.Scheduler
         private string _currentCacheKey = "default";
 
         private ScheduledTargetSortField _currentSortField = ScheduledTargetSortField.None;
-
-        private enum ScheduledTargetSortField
-        {
-            None,
-            TargetName,
-            Priority,
-            CreatedAt,
-            ImagingSessionDate
-        }
     }
 }

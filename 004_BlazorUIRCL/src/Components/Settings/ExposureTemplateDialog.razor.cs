@@ -484,7 +484,7 @@ public class ExposureTemplateDialog : ApplicationComponentBase
         builder.AddComponentParameter(sequence + 2, "ValueExpression", valueExpression);
     }
 
-    public void Open(ExposureTemplateDto? template, bool duplicateAsNew = false)
+    public void Open(ExposureTemplateDto? template = null, bool duplicateAsNew = false)
     {
         // Duplicating copies the template's values but clears _template, so Save goes down the
         // create path and the source template is never updated.

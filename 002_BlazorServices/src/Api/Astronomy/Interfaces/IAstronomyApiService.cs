@@ -46,5 +46,9 @@ namespace Blazor.Services.Api.Astronomy.Interfaces
         /// date.
         /// </summary>
         Task<AstronomicalDataWithMoonAvoidanceDto?> GetAstronomicalDataWithMoonAvoidanceAsync(ObservatoryDto observatory, DateTime selectedDate);
+        /// <summary>
+        /// Loads the night of the date at the session's current observatory into the session.
+        /// </summary>
+        Task LoadSingleAstronomicalDataPointForCurrentObservatoryAndSessionDate(DateTime date);
     }
 }

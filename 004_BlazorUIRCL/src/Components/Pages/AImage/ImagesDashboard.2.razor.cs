@@ -1,7 +1,5 @@
 using Blazor.Model;
-using Blazor.Model.AAuth;
 using Blazor.Model.AImage;
-using Blazor.Model.AImportSettings;
 using Blazor.UI.RCL.Helpers;
 using Blazor.UI.RCL.Services;
 using Cropper.Blazor.Components;

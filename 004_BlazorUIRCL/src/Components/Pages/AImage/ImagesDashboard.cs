@@ -5,19 +5,17 @@ using Blazor.Services.Api.AImage.Interfaces;
 using Blazor.Services.Api.Common.Interfaces;
 using Blazor.Services.Api.CloudStorage.Interfaces;
 using Blazor.Services.Api.Scheduler.Interfaces;
-using Blazor.Services.Util;
-using Blazor.UI.Plugins;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
+using Blazor.UI.RCL.LocalizationResources;
 using Microsoft.JSInterop;
 using Shared.Model.DTO.AImage;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
-using Shared.Services.Interfaces.AImage;
-using Shared.Services.Util;
 using Syncfusion.Blazor.Calendars;
 using Syncfusion.Blazor.Charts;
 using Syncfusion.Blazor.DropDowns;
@@ -29,6 +27,8 @@ namespace Blazor.UI.RCL.Components.Pages.AImage;
 
 public partial class ImagesDashboard : ApplicationComponentBase
 {
+    [Inject] private IStringLocalizer<AppRes> localizer { get; set; } = default!;
+
     private readonly partial struct LibraryBaseCacheSnapshot : IEquatable<LibraryBaseCacheSnapshot>
     {
         /// <summary>

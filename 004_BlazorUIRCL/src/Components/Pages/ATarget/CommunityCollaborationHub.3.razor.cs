@@ -1,6 +1,4 @@
 using System.Text.Json;
-using Blazor.Model.Constants;
-using Blazor.Model.Options;
 using Blazor.Services;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Authorization;

@@ -1,13 +1,9 @@
 using System;
 using System.Net.Http.Json;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Authentication;
-using Blazor.UI.RCL.SignalR;
-using Blazor.UI.RCL.TableTemplates;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Shared.Model.DTO.ATarget;
-using Shared.Utilities;
 
 namespace Blazor.UI.RCL.Components.Pages.ATarget
 {

@@ -12,11 +12,9 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Shared.Utilities.Extensions;
 
 namespace Blazor.UI.RCL.Components.Pages.ATarget
 {
-    [Route("/targets/community/{CommunityTargetId:guid}")]
     public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposable
     {
         /// <summary>

@@ -1,15 +1,10 @@
-using Blazor.Services.IServices;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.CloudStorage;
 using Shared.Model.DTO.Client;
-using Shared.Model.DTO.DeepSkyObject;
 using Shared.Model.DTO.Settings;
-using Shared.Model.DTO.User;
-using Shared.Utility;
-using Shared.Utility._Filters;
 
 namespace Blazor.UI.RCL.Components.Pages.ATarget;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
-using Blazor.UI.RCL.Components.Pages.Scheduler.Common;
 using Blazor.UI.RCL.Services;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Scheduler;

@@ -1,7 +1,3 @@
-using Blazor.Services.Service;
-using Blazor.UI.RCL.Components.Clients;
-using Blazor.UI.RCL.Components.Imports;
-using Blazor.UI.RCL.Components.Shared;
 using Blazor.UI.RCL.Services;
 using Blazored.FluentValidation;
 using Microsoft.AspNetCore.Authorization;
@@ -12,22 +8,18 @@ using Shared.Model.Common;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Client;
 using Shared.Model.DTO.DSO;
-using Shared.Model.DTO.Image.EquipmentSetup;
 using Shared.Model.DTO.Settings;
 using Shared.Services.Helper;
-using Shared.Services.Validators;
 using Syncfusion.Blazor.Cards;
 using Syncfusion.Blazor.DropDowns;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static AstroManager.Contracts.GlobalProperty;
 using static Shared.Model.DTO.Settings.ObservatorySkyQualityHelper;
 
 namespace Blazor.UI.RCL.Components.Pages.ATarget
 {
-    [Route("/targets/community/{CommunityTargetId:guid}")]
     public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposable
     {
         /// <summary>

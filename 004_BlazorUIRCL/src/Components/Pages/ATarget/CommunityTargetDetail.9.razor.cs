@@ -1,7 +1,6 @@
 using Blazor.Model.ViewModel;
 using Blazor.Services.Api.CloudStorage.Interfaces;
 using Blazor.Services.View.Events.Interfaces;
-using Blazor.UI.RCL.CommonScripts;
 using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
@@ -10,7 +9,6 @@ using Microsoft.JSInterop;
 using Shared.Model.Common;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.CloudStorage;
-using Shared.Model.DTO.Collaboration;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Settings;
 using System.Text.Json;

@@ -1,8 +1,6 @@
 using System.Collections.Concurrent;
 using System.Security.Claims;
 using Blazor.Model;
-using AstroManager.Contracts.Services.Social;
-using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.CommonHelpers;
 using Blazor.UI.RCL.Services;
 using Cropper.Blazor.Components;
 using Microsoft.AspNetCore.Authorization;
@@ -219,27 +217,6 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
     /// </summary>
     private CommunityTargetDetailWorkspaceTab _activeWorkspaceTab;
     /// <summary>
-    /// A sealed record, so two snapshots with the same members compare equal by value. Every member
-    /// is nullable because any part of a rig may be missing, and no member is required.
-    /// </summary>
-    private sealed record ApplicantRigSnapshot(
-        Guid? CameraId,
-        string? CameraName,
-        decimal? EffectivePixelSizeArcsec,
-        double? CameraResolutionWidth,
-        double? CameraResolutionHeight,
-        Guid? TelescopeId,
-        string? TelescopeName,
-        decimal? TelescopeFocalLengthMm,
-        decimal? TelescopeFNumber,
-        Guid? FocalReducerId,
-        string? FocalReducerName,
-        decimal? ReducerFactor,
-        Guid? ObservatoryId,
-        string? ObservatoryName,
-        decimal? Latitude,
-        decimal? ElevationMeters);
-    /// <summary>
     /// Which editor a mention refers to. A reply has an extra comment id, kept apart from this
     /// enum.
     /// </summary>
@@ -247,7 +224,8 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
     {
         Comment,
         Reply,
-        ProjectChat
+        ProjectChat,
+        None
     }
     /// <summary>
     /// How an image weblink is entered. FromUrl is the zero value and matches the field's initial
@@ -257,7 +235,10 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
     {
         FromUrl,
         AstroBin,
-        CloudIntegration
+        CloudIntegration,
+        Link,
+        Generic,
+        CloudPreview
     }
     /// <summary>
     /// Tabs inside the collaboration project. LiveFraming comes first and is the default.
@@ -267,7 +248,10 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
         LiveFraming,
         ImagingPlan,
         SharedCaptures,
-        Activity
+        Activity,
+        Fov,
+        MembersAndChat,
+        Progress
     }
     /// <summary>
     /// Top-level workspace tabs. Overview comes first and is the default, so keep it in that
@@ -279,6 +263,10 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
         PlanAndRig,
         RequestedImaging,
         Comunication,
-        Participants
+        Participants,
+        Collaboration,
+        Details,
+        PlanningAndFraming,
+        Discuss
     }
 }

@@ -7,10 +7,8 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using Shared.Model.Common;
-using Shared.Model.DTO.Filter;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Settings;
-using Shared.Model.DTO.Settings.Camera;
 using Ixveto.Blazor.Masonry;
 using Syncfusion.Blazor.Buttons;
 using Syncfusion.Blazor.DropDowns;
@@ -665,6 +663,13 @@ public partial class CommunityTargetResultList : ApplicationComponentBase, IDisp
         PixelScale = 10,
         FovWidth = 11,
         Aperture = 12,
-        SkyPA = 13
+        SkyPA = 13,
+        AddedDate = 14,
+        Total = 15,
+        Imaging = 16,
+        Autofocus = 17,
+        Plate = 18,
+        Observations = 19,
+        Changed = 20
     }
 }

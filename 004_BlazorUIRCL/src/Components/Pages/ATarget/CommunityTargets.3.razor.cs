@@ -4,26 +4,11 @@ using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.DSO;
-using Shared.Model.Extensions;
 
 namespace Blazor.UI.RCL.Components.Pages.ATarget
 {
-    [Microsoft.AspNetCore.Components.Route("/targets/community")]
     public partial class CommunityTargets : ApplicationComponentBase, IDisposable
     {
-        [Inject]
-        private ICommunityTargetApiService CommunityTargetService { get; set; } = null!;
-
-        private readonly CommunityTargetSearchRequestDto _communityRequest = new() { PageSize = 24 };
-        private readonly TargetSearchFilterDto _targetFilter = new();
-        private bool _sortAscending;
-        private int _currentPage;
-        private string? _error;
-        private bool _showMobileFilter;
-        private readonly Dictionary<Guid, List<CommunityTargetDto>> _groupedDuplicateTargetsByLeadId = [];
-        private readonly Dictionary<Guid, int> _groupedDuplicateActiveIndexByLeadId = [];
-        private readonly HashSet<Guid> _openedAllNearbyLeadIds = [];
-        private const double NearbyDuplicateGroupingThresholdDegrees = 0.35;
 
         /// <summary>
         /// Greedy clustering over the list in its given order: each target not yet consumed becomes

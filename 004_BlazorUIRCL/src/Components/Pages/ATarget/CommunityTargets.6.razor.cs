@@ -562,6 +562,10 @@ public partial class CommunityTargets : ApplicationComponentBase, IDisposable
         PixelScale,
         FovWidth,
         Aperture,
-        SkyPA
+        SkyPA,
+        Owner,
+        Popularity,
+        SkyCoverageProgress,
+        AstroBinRelevance
     }
 }

@@ -17,6 +17,7 @@ namespace Blazor.UI.RCL.Components.Pages.ATarget {
 		/// </summary>
 		private readonly CommunityTargetSearchRequestDto _communityRequest = new() {
 			Mode = EUserTargetListMode.Public,
+			PageSize = 24,
 		};
 		private readonly TargetSearchFilterDto _targetFilter = new();
 		private readonly List<CommunityTargetDto> _allTargets = [];
@@ -144,5 +145,9 @@ namespace Blazor.UI.RCL.Components.Pages.ATarget {
 		/// </summary>
 		private int _ungroupedVisibleTargetCount;
 		private int _totalResultCount;
+
+		public void Dispose() {
+			_isDisposed = true;
+		}
 	}
 }

@@ -1,8 +1,4 @@
-using AstroManager.Contracts.Settings;
 using Blazor.Model.ViewModel;
-using Blazor.Services.Auth;
-using Blazor.Services.Auth.Compatibility;
-using Blazor.Services.GoldenRules;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -16,7 +12,6 @@ using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
 using Shared.Model.Enums;
-using SharedServices;
 using Syncfusion.Blazor.Buttons;
 using Syncfusion.Blazor.Calendars;
 using Syncfusion.Blazor.Charts;

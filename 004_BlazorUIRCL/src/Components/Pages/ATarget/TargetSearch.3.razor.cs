@@ -1,12 +1,8 @@
-using Blazor.Model.Options;
 using Blazor.Model.SessionData;
 using Blazor.Model.ViewModel;
-using Blazor.Services.Api.Astro.Interfaces;
 using Blazor.Services.Api.Settings;
 using Blazor.Services.Api.Targets.Interfaces;
-using Blazor.UI.RCL.Components.Shared;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Astronomy;
 using Blazor.UI.RCL.Services.Interfaces;
 using Cropper.Blazor.Extensions;
 using Microsoft.AspNetCore.Components;
@@ -17,7 +13,6 @@ using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Settings;
-using Shared.Model.Module.Equipment.Dto.Equipment;
 using Shared.Services.Astronomy;
 using Syncfusion.Blazor.Notifications;
 using System.Collections.Concurrent;
@@ -457,7 +452,7 @@ public partial class TargetSearch : ApplicationComponentBase
         // back to Sky Atlas or to Bookmarks.
         if (SkyAtlasIntegration)
         {
-            SessionData.NavigationContext = new NavigationContext
+            SessionData.NavigationContext = new Blazor.Model.SessionData.NavigationContext
             {
                 SourcePage = "SkyAtlas",
                 SourceTitle = "Sky Atlas",
@@ -467,7 +462,7 @@ public partial class TargetSearch : ApplicationComponentBase
         }
         else
         {
-            SessionData.NavigationContext = new NavigationContext
+            SessionData.NavigationContext = new Blazor.Model.SessionData.NavigationContext
             {
                 SourcePage = "TargetSearch",
                 SourceTitle = "Bookmarks",

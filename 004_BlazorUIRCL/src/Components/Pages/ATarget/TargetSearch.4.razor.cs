@@ -323,7 +323,7 @@ namespace Blazor.UI.RCL.Components.Pages.ATarget
 
             // Standalone mode - navigate to Sky Atlas
             SessionData.NavigationSource = "TargetSearch";
-            SessionData.NavigationContext = new NavigationContext
+            SessionData.NavigationContext = new Blazor.Model.SessionData.NavigationContext
             {
                 SourcePage = "TargetSearch",
                 SourceTitle = "Bookmarks",
@@ -497,8 +497,8 @@ namespace Blazor.UI.RCL.Components.Pages.ATarget
                 // Fields come from the edited item, overlaid with the request values and the
                 // resolved DSO.
                 TargetListItemDto newItemDto = selectedItemForEdit.DeepCopy(
-                    updates: request,
-                    updatedDeepSkyObject: GetUpdatedDeepSkyObject(request.DeepSkyObjectId)
+                    updateRequest: request,
+                    deepSkyObject: GetUpdatedDeepSkyObject(request.DeepSkyObjectId)
                 );
 
                 await TargetListItemService.CreateTargetListItemAsync(newItemDto);

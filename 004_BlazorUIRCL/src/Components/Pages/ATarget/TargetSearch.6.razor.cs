@@ -1,8 +1,6 @@
-using AstroManager.Contracts.Network.Responses;
 using Blazor.Model.SessionData;
 using Blazor.Model.ViewModel;
 using Blazor.Services.Api.DSO.Interfaces;
-using Blazor.Services.Api.Networking.Interfaces;
 using Blazor.Services.Api.Scheduler.Interfaces;
 using Blazor.Services.Api.Settings;
 using Blazor.Services.Api.Settings.Interfaces;
@@ -18,11 +16,7 @@ using Microsoft.Extensions.Logging;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
-using Shared.Model.DTO.Version;
-using Shared.Model.Requests.Settings;
-using Shared.Model.Responses.Version;
 using Shared.Services.Astronomy.Interfaces;
-using Shared.Services.Version.Interfaces;
 using Syncfusion.Blazor.DropDowns;
 using Syncfusion.Blazor.RichTextEditor;
 

@@ -16,17 +16,8 @@ using Shared.Model;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Common;
 using Shared.Model.DTO.DSO;
-using Shared.Model.DTO.Equipment;
 using Shared.Model.DTO.Settings;
 using Shared.Model.DTO.Astro;
-using Shared.Model.DTO.Mount;
-using Shared.Model.DTO.ATarget.TonightPicks;
-using Shared.Contracts.Enum;
-using Shared.Contracts;
-using Shared.Contracts.BodyOfWork;
-using Shared.Contracts.Constants;
-using Shared.Model.DTO.AstroImageRepository;
-using Microsoft.AspNetCore.WebUtilities;
 using Shared.Services.Astronomy;
 
 namespace Blazor.UI.RCL.Components.Pages.ATarget;

@@ -5,10 +5,14 @@ public enum CoordinateFormat
     ColonSeparated,
     Compact,
     DMS,
-    Decimal,
     DecimalDegrees,
     DegreesMinutesSecondsDetailed,
-    Sexagesimal,
     SpaceSeparated,
-    SymbolsSeparated
+    SymbolsSeparated,
+
+    /// <summary>The coordinate editor's name for DecimalDegrees.</summary>
+    Decimal = DecimalDegrees,
+
+    /// <summary>The coordinate editor's name for ColonSeparated (h:m:s).</summary>
+    Sexagesimal = ColonSeparated
 }

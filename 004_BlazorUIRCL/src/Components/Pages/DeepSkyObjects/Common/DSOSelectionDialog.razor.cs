@@ -184,7 +184,7 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common
                         builder.OpenComponent<SfCheckBox<bool>>(38);
                         builder.AddComponentParameter(39, "Checked", selected);
                         builder.AddComponentParameter(40, "ValueChange",
-                            EventCallback.Factory.Create<ChangeEventArgs<bool>>(this, args => HandleCheckboxChange(dso, args.Checked)));
+                            EventCallback.Factory.Create<Syncfusion.Blazor.Buttons.ChangeEventArgs<bool>>(this, args => HandleCheckboxChange(dso, args.Checked)));
                         builder.CloseComponent();
                     }
 

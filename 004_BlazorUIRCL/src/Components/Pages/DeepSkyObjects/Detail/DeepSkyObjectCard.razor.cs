@@ -216,7 +216,7 @@ public partial class DeepSkyObjectCard : ApplicationComponentBase
             {
                 // Stored in session before NavigateTo, so the context already names this object
                 // when navigation starts.
-                SessionData.NavigationContext = new NavigationContext
+                SessionData.NavigationContext = new Blazor.Model.SessionData.NavigationContext
                 {
                     SourcePage = "DSOSearch",
                     SourceTitle = "Search",

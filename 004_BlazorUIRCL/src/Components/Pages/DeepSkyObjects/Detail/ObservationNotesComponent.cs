@@ -432,7 +432,7 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Detail
                         builder.AddAttribute(133, "class", "text-xs text-gray-500");
                         builder.AddContent(134, (string)localizer["LastUpdated"]);
                         builder.AddContent(135, ": ");
-                        builder.AddContent(136, note.UpdatedAt.ToString("yyyy-MM-dd HH:mm"));
+                        builder.AddContent(136, note.UpdatedAt?.ToString("yyyy-MM-dd HH:mm"));
                         builder.CloseElement();
 
                         builder.CloseElement();

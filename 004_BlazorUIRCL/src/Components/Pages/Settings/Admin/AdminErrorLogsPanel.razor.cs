@@ -45,7 +45,7 @@ public partial class AdminErrorLogsPanel : ApplicationComponentBase
         {
             // At most 500 entries are fetched; with the grid's page size of 20 that is at most 25
             // pages. If the call throws, the previous list stays shown.
-            logs = await ErrorLogService.GetLogsAsync(maxCount: 500);
+            logs = await ErrorLogService.GetLogsAsync(500);
         }
         catch (Exception ex)
         {

@@ -118,7 +118,7 @@ public class AdminLicenseManagement : ApplicationComponentBase
             // error.
             _licenses = await ClientLicenseApi.GetAllLicensesAdminAsync();
             _users = await AdminUserApi.GetUsersAsync();
-            _gradingCriteriaSets = (await ImageGradingCriteriaSetApi.GetAllAsync(includeInactive: false)).ToList();
+            _gradingCriteriaSets = (await ImageGradingCriteriaSetApi.GetAllAsync(false)).ToList();
             // The label is "DisplayName (Email)", or just the email when the display name is
             // blank. Options are sorted by label, so the preselected first user in the create
             // dialog is predictable.
@@ -135,7 +135,7 @@ public class AdminLicenseManagement : ApplicationComponentBase
         }
         catch (Exception ex)
         {
-            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, logError: true);
+            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, true);
         }
         finally
         {
@@ -199,7 +199,7 @@ public class AdminLicenseManagement : ApplicationComponentBase
         }
         catch (Exception ex)
         {
-            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, logError: true);
+            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, true);
         }
     }
 
@@ -226,7 +226,7 @@ public class AdminLicenseManagement : ApplicationComponentBase
         }
         catch (Exception ex)
         {
-            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, logError: true);
+            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, true);
         }
     }
 
@@ -253,7 +253,7 @@ public class AdminLicenseManagement : ApplicationComponentBase
         }
         catch (Exception ex)
         {
-            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, logError: true);
+            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, true);
         }
     }
 
@@ -294,7 +294,7 @@ public class AdminLicenseManagement : ApplicationComponentBase
         }
         catch (Exception ex)
         {
-            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, logError: true);
+            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, true);
         }
     }
 
@@ -311,7 +311,7 @@ public class AdminLicenseManagement : ApplicationComponentBase
         }
         catch (Exception ex)
         {
-            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, logError: true);
+            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, true);
         }
     }
 
@@ -358,7 +358,7 @@ public class AdminLicenseManagement : ApplicationComponentBase
         }
         catch (Exception ex)
         {
-            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, logError: true);
+            await ErrorHandler.HandleErrorAsync(localizer["Error"], string.Empty, ex, true);
         }
     }
 

@@ -142,7 +142,7 @@ private bool IsGridView
                     _userPreferenceService.SetPreferenceAsync<bool>(
                         "isGridView",
                         value: value,
-                        isPublic: true);
+                        true);
                 }
             }
         }

@@ -147,8 +147,8 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.General
             }
 
             await PreferenceService.UpdateCssVariable(
-                cssVariable: type,
-                newColor: cssColor
+                type,
+                cssColor
             );
 
 
@@ -164,7 +164,7 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.General
             await PreferenceService.SetPreferenceAsync<Dictionary<string, string>>(
                 key: "theme-colors",
                 value: colors,
-                syncToServer: true
+                true
             );
 
         }

@@ -66,7 +66,7 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.General
             var theme = IsDarkMode ? DarkTheme : LightTheme;
 
             // The preference is saved first, then the theme is applied to the page.
-            await PreferenceService.SetPreferenceAsync(ThemeKey, theme, syncToServer: true);
+            await PreferenceService.SetPreferenceAsync(ThemeKey, theme, true);
             await PreferenceService.ApplyThemeAsync(IsDarkMode);
 
 

@@ -127,7 +127,7 @@ public class ImageGradingCriteriaPage : ApplicationComponentBase
             _isGridView = value;
             // The view switches at once; this call is not awaited, so the saved preference is not
             // confirmed before the setter returns.
-            UserPreferenceService.SetPreferenceAsync("ImageGradingIsGridView", value, autoSave: true);
+            UserPreferenceService.SetPreferenceAsync("ImageGradingIsGridView", value, true);
         }
     }
 
@@ -192,7 +192,7 @@ public class ImageGradingCriteriaPage : ApplicationComponentBase
             MinScoreForB = 80,
             MinScoreForC = 70,
             MinScoreForD = 60,
-            AutoScoreProfileJson = AstroManagerImageGrading.SerializeProfile(new AstroImageAutoScoreProfile(), indented: true)
+            AutoScoreProfileJson = AstroManagerImageGrading.SerializeProfile(new AstroImageAutoScoreProfile(), true)
         };
 
         if (editDialog != null)

@@ -570,8 +570,8 @@ public class MoonAvoidanceProfileManager : ApplicationComponentBase
                 // same night and only its moon avoidance results are recalculated.
                 var date = sessionData.CurrentAstronomicalData.Date;
                 var data = await astronomyService.GetAstronomicalDataWithMoonAvoidanceAsync(
-                    date,
-                    sessionData.SelectedObservatory.Details.UseUtcTime
+                    sessionData.SelectedObservatory,
+                    date
                 );
 
                 // The session is updated with the new night data, the observatory, the assignments

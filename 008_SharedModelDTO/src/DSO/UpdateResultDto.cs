@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.DSO;
+
+public class UpdateResultDto
+{
+    public int UpdatedCount { get; set; }
+}

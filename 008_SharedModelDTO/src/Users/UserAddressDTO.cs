@@ -1,0 +1,5 @@
+namespace Shared.Model.DTO.Users;
+
+public class UserAddressDTO
+{
+}
