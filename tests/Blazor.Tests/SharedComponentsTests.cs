@@ -143,7 +143,43 @@ public class SharedComponentsTests
             }));
     }
 
-            [Fact]
+    [Fact]
+    public void CoordinateInput_ParsesPastedRaAndDec()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        var changes = new List<(double ra, double dec)>();
+        var cut = RenderCoordinateInput(ctx, 0.0, 0.0, c => changes.Add(c));
+
+        ctx.JSInterop.Setup<string>("navigator.clipboard.readText").SetResult("05:35:17.3\n");
+        cut.FindAll("div.font-mono")[0].TriggerEvent("onpaste", new Microsoft.AspNetCore.Components.Web.ClipboardEventArgs());
+        ctx.JSInterop.Setup<string>("navigator.clipboard.readText").SetResult("-05:23:28");
+        cut.FindAll("div.font-mono")[1].TriggerEvent("onpaste", new Microsoft.AspNetCore.Components.Web.ClipboardEventArgs());
+
+        Assert.Equal(2, changes.Count);
+        Assert.Equal(5 + 35 / 60.0 + 17.3 / 3600.0, changes[0].ra, 4);
+        Assert.Equal(0.0, changes[0].dec, 6);
+        Assert.Equal(5 + 35 / 60.0 + 17.3 / 3600.0, changes[1].ra, 4);
+        Assert.Equal(-(5 + 23 / 60.0 + 28 / 3600.0), changes[1].dec, 4);
+    }
+
+    [Fact]
+    public void CoordinateInput_IgnoresAMalformedPaste()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        var changes = 0;
+        var cut = RenderCoordinateInput(ctx, 5.5, 22.0, _ => changes++);
+        var before = cut.Markup;
+
+        ctx.JSInterop.Setup<string>("navigator.clipboard.readText").SetResult("next to the moon");
+        cut.FindAll("div.font-mono")[0].TriggerEvent("onpaste", new Microsoft.AspNetCore.Components.Web.ClipboardEventArgs());
+
+        Assert.Equal(0, changes);
+        Assert.Equal(before, cut.Markup);
+    }
+
+    [Fact]
     public void BugReportDialog_SendsWhatWasTyped()
     {
         using var ctx = new BunitContext();

@@ -148,7 +148,7 @@ public class ImageStatisticsCard : ApplicationComponentBase
             builder.AddMarkupContent(60, "<span class=\"text-gray-500 dark:text-gray-400\">HFD</span>");
             builder.OpenElement(61, "div");
             builder.AddAttribute(62, "class", "font-medium text-gray-900 dark:text-white");
-            builder.AddContent(63, _summary.AverageHfd?.ToString("F2") ?? "-");
+            builder.AddContent(63, ((double?)_summary.AverageHfd)?.ToString("F2") ?? "-");
             builder.AddContent(64, " px");
             builder.CloseElement();
             builder.CloseElement();
@@ -173,7 +173,7 @@ public class ImageStatisticsCard : ApplicationComponentBase
             builder.AddMarkupContent(79, "<span class=\"text-gray-500 dark:text-gray-400\">Eccentricity</span>");
             builder.OpenElement(80, "div");
             builder.AddAttribute(81, "class", "font-medium text-gray-900 dark:text-white");
-            builder.AddContent(82, _summary.AverageEccentricity?.ToString("F3") ?? "-");
+            builder.AddContent(82, ((double?)_summary.AverageEccentricity)?.ToString("F3") ?? "-");
             builder.CloseElement();
             builder.CloseElement();
 

@@ -1,5 +1,3 @@
-using Blazor.Services.Contracts;
-using Blazor.UI.RCL.Components.Imaging;
 using Blazor.UI.RCL.LocalizationResources;
 using Blazor.UI.RCL.Services;
 using Microsoft.Extensions.Localization;

@@ -11,8 +11,6 @@ using Shared.Model.DTO.Client;
 using Shared.Model.DTO.Master;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
-using Shared.Model.Request.Scheduler;
-using Shared.Model.Request.Client;
 using Blazor.Services.Api.Scheduler.Interfaces;
 using Blazor.Services.Api.Client;
 using Blazor.Services.Api.Settings;
@@ -72,7 +70,7 @@ public partial class NightSchedulePreview : ApplicationComponentBase, IDisposabl
         try
         {
             var targetTask = TargetService.GetScheduledTargetByIdAsync(targetId);
-            var imagesTask = CapturedImageService.GetByTargetAsync(targetId, includeThumbnail: false);
+            var imagesTask = CapturedImageService.GetByTargetAsync(targetId, includeThumbnails: false);
             var microThumbnailsTask = CapturedImageService.GetMicroThumbnailsForTargetAsync(targetId);
 
             // The three requests run concurrently; if any one throws, the card stays open with a
@@ -483,7 +481,7 @@ public partial class NightSchedulePreview : ApplicationComponentBase, IDisposabl
         _editTargetDialogTarget = updatedTarget;
 
         // Reload images and thumbnails after target update
-        var capturedImages = await CapturedImageService.GetByTargetAsync(updatedTarget.Id, includeThumbnail: false);
+        var capturedImages = await CapturedImageService.GetByTargetAsync(updatedTarget.Id, includeThumbnails: false);
         var microThumbnails = await CapturedImageService.GetMicroThumbnailsForTargetAsync(updatedTarget.Id);
         if (capturedImages != null && microThumbnails != null)
         {
@@ -499,7 +497,7 @@ public partial class NightSchedulePreview : ApplicationComponentBase, IDisposabl
         _targetCardImageHistory = capturedImages?.ToImageHistoryItems();
 
         // Regenerating bypasses the cache so the preview reflects the edited target.
-        await GeneratePreview(skipCache: true);
+        await GeneratePreview(forceReload: true);
     }
 
     private Task HandleEditTargetDialogCanceledAsync()
@@ -514,7 +512,7 @@ public partial class NightSchedulePreview : ApplicationComponentBase, IDisposabl
 
         if (_targetCardTarget is not null)
         {
-            var capturedImages = await CapturedImageService.GetByTargetAsync(_targetCardTarget.Id, includeThumbnail: false);
+            var capturedImages = await CapturedImageService.GetByTargetAsync(_targetCardTarget.Id, includeThumbnails: false);
             var microThumbnails = await CapturedImageService.GetMicroThumbnailsForTargetAsync(_targetCardTarget.Id);
 
             if (capturedImages != null && microThumbnails != null)
@@ -531,7 +529,7 @@ public partial class NightSchedulePreview : ApplicationComponentBase, IDisposabl
             _targetCardImageHistory = capturedImages?.ToImageHistoryItems();
         }
 
-        await GeneratePreview(skipCache: true);
+        await GeneratePreview(forceReload: true);
     }
 
     private async Task HandleTargetCardDeleteAsync(Guid targetId)
@@ -544,7 +542,7 @@ public partial class NightSchedulePreview : ApplicationComponentBase, IDisposabl
                 _targetCardDialogVisible = false;
                 _targetCardTarget = null;
                 _targetCardImageHistory = null;
-                await GeneratePreview(skipCache: true);
+                await GeneratePreview(forceReload: true);
             }
         }
         catch (Exception ex)
@@ -578,7 +576,7 @@ public partial class NightSchedulePreview : ApplicationComponentBase, IDisposabl
         {
             _targetCardTarget = await TargetService.GetScheduledTargetByIdAsync(updatedTarget.Id);
         }
-        await GeneratePreview(skipCache: true);
+        await GeneratePreview(forceReload: true);
     }
 
     private void HandleAssignAstroBinImage(ScheduledTargetDto target)
@@ -605,7 +603,7 @@ public partial class NightSchedulePreview : ApplicationComponentBase, IDisposabl
             if (success)
             {
                 // Regenerate preview to reflect the target with updated AstroBinImageId
-                await GeneratePreview(skipCache: true);
+                await GeneratePreview(forceReload: true);
             }
         }
     }

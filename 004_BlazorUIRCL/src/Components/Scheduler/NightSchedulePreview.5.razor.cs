@@ -1,12 +1,9 @@
-using Blazor.Model.Astronomy.Calculator;
-using Blazor.Model.Astronomy.SkyScout;
 using Blazor.Services;
 using Blazor.UI.RCL.LocalizationResources;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
-using Shared.Model.DTO.ProcessPreset;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
 using Shared.Services.Astronomy;
@@ -22,17 +19,6 @@ namespace Blazor.UI.RCL.Components.Scheduler;
 
 public partial class NightSchedulePreview: ApplicationComponentBase, IDisposable
 {
-    /// <summary>
-    /// Whether to collapse the section by default
-    /// </summary>
-    [Parameter]
-    public bool CollapsedByDefault { get; set; } = false;
-
-    /// <summary>
-    /// Gets or sets the application resource localizer
-    /// </summary>
-    [Inject] private IStringLocalizer<AppRes> localizer { get; set; }
-
     /// <summary>
     /// Null until a preview has been loaded. The header checks Success on it before reading
     /// Sessions or Statistics.
@@ -120,15 +106,6 @@ public partial class NightSchedulePreview: ApplicationComponentBase, IDisposable
 
     
     /// <summary>
-    /// This is bound to the accordion's Expanded event. It is intentionally empty, so expanding
-    /// triggers no loading.
-    /// </summary>
-    private void OnAccordionExpanded(ExpandedEventArgs args)
-    {
-        // Accordion is expanded, no action needed
-    }
-
-    /// <summary>
     /// Renders the accordion items and the accordion events
     /// </summary>
     private void BuildAccordionContent(RenderTreeBuilder builder)
@@ -201,7 +178,7 @@ public partial class NightSchedulePreview: ApplicationComponentBase, IDisposable
     /// <summary>
     /// Class to represent a point on the chart
     /// </summary>
-    private class ChartDataPoint
+    private partial class ChartDataPoint
     {
         /// <summary>
         /// X is the time along the night axis and Y is the plotted value, such as altitude for the

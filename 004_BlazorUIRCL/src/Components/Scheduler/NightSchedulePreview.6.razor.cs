@@ -1,15 +1,10 @@
 using Blazor.UI.RCL.Services;
 using Microsoft.Extensions.Localization;
-using Blazor.UI.RCL.Localization;
 using CommonServices = Shared.Services;
 using System.Linq;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO;
-using SerializerService = Blazor.UI.RCL.Services.SerializerService;
 using Microsoft.Extensions.Configuration;
-using AstroManager.Contracts;
-using AstroManager.Contracts.Enums;
-using AstroManager.Contracts.Scheduler;
 using System.Net.Http.Json;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

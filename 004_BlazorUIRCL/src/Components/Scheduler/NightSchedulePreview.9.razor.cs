@@ -29,7 +29,7 @@ public partial class NightSchedulePreview
                 if (_targetCardTarget?.Id == targetId)
                     _targetCardTarget = await TargetService.GetScheduledTargetByIdAsync(targetId);
 
-                await GeneratePreview(forceRegenerate: true);
+                await GeneratePreview(forceReload: true);
             }
         }
         catch (Exception ex)

@@ -33,7 +33,6 @@ namespace Blazor.UI.RCL.Components.Scheduler
 
         [Parameter] public EventCallback<SchedulerPreviewDto> OnPreviewGenerated { get; set; }
 
-        private string _selectedStartTime = "Now";
 
         protected override async Task OnInitializedAsync()
         {
@@ -175,29 +174,6 @@ namespace Blazor.UI.RCL.Components.Scheduler
             {
                 _previewDate = nowPreviewDate;
             }
-        }
-
-        private async Task<MeridianFlipSettingsDto?> GetMeridianFlipSettingsAsync(bool forceReload)
-        {
-            if (forceReload)
-            {
-                // forceReload always bypasses the meridian flip cache.
-                return await SessionData.ReloadMeridianFlipSettingsAsync();
-            }
-
-            // Cached settings count as fresh for five minutes after MeridianFlipCachedAt, compared
-            // in UTC.
-            var cached = SessionData.CachedMeridianFlipSettings is not null &&
-                SessionData.MeridianFlipCachedAt.HasValue &&
-                DateTime.UtcNow - SessionData.MeridianFlipCachedAt.Value < TimeSpan.FromMinutes(5);
-
-            if (cached)
-            {
-                return SessionData.CachedMeridianFlipSettings;
-            }
-
-            // If the cached lookup yields null, the settings are reloaded.
-            return await SessionData.GetCachedMeridianFlipSettingsAsync() ?? await SessionData.ReloadMeridianFlipSettingsAsync();
         }
 
         private async Task LoadConfigurations()
@@ -470,11 +446,11 @@ namespace Blazor.UI.RCL.Components.Scheduler
             {
                 // PHASE 1: Load data in parallel if needed
                 var observatoryTask = (!sameObsEquip || _observatory == null)
-                    ? this.RetryAsync(() => ObservatoryService.GetObservatoryByIdAsync(ObservatoryId.Value), maxRetries: 3, initialDelayMs: 500)
+                    ? this.RetryAsync(() => ObservatoryService.GetObservatoryByIdAsync(ObservatoryId.Value), maxRetries: 3, delayMs: 500)
                     : Task.FromResult(_observatory);
 
                 var equipmentTask = (!sameObsEquip || _equipment == null)
-                    ? this.RetryAsync(() => EquipmentService.GetEquipmentByIdAsync(EquipmentId.Value), maxRetries: 3, initialDelayMs: 500)
+                    ? this.RetryAsync(() => EquipmentService.GetEquipmentByIdAsync(EquipmentId.Value), maxRetries: 3, delayMs: 500)
                     : Task.FromResult(_equipment);
 
                 await Task.WhenAll(observatoryTask, equipmentTask);

@@ -5,18 +5,15 @@ using Microsoft.Extensions.Logging;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.DropDowns;
 using Syncfusion.Blazor.Charts;
-using Blazor.UI.RCL.Components.EditDialogs;
 using Syncfusion.Blazor.Buttons;
 using Blazor.UI.RCL.Components.Dialogs;
 using Blazor.UI.RCL.Services;
 using Shared.Model;
 using Shared.Model.DTO.Scheduler;
-using ObservingsStrings = Shared.Resources.Strings;
 using Shared.Model.DTO.Settings;
 using Shared.Model.DTO.Client;
 using Shared.Services;
 using Syncfusion.Blazor.Lists;
-using DataGrid = Syncfusion.Blazor.Grids.SfDataGrid<Shared.Model.DTO.Scheduler.ScheduledTargetDto>;
 
 namespace Blazor.UI.RCL.Components.Scheduler;
 
@@ -25,7 +22,6 @@ public partial class NightSchedulePreview : ApplicationComponentBase, IDisposabl
     private bool _loading;
     private string? _loadingMessage;
     private string? _error;
-    private SchedulerPreviewDto? _preview;
     /// <summary>
     /// A nullable Guid, so null is a distinct state apart from any real observatory id.
     /// </summary>

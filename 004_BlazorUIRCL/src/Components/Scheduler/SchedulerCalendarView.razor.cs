@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Blazor.Services.Api.Scheduler.Interfaces;
-using Blazor.UI.RCL.Infrastructure.Utilities;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -11,7 +10,6 @@ using Blazor.UI.RCL.Services;
 using Microsoft.Extensions.Localization;
 using Blazor.UI.RCL.LocalizationResources;
 using Shared.Model.DTO.Scheduler;
-using Shared.Model.DTO.Vm;
 using Syncfusion.Blazor.Buttons;
 
 

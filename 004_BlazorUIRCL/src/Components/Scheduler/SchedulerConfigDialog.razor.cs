@@ -160,7 +160,7 @@ public partial class SchedulerConfigDialog
 
             // Only base object types are requested, matching the
             // SessionData.DSOObjectTypesBaseOnly cache checked above.
-            var objectTypes = await DSOSearchService.GetObjectTypesDisplayAsync(baseObjectTypesOnly: true);
+            var objectTypes = await DSOSearchService.GetObjectTypesDisplayAsync(baseTypesOnly: true);
             _objectTypesDisplay = objectTypes.ToList();
         }
         catch (Exception ex)

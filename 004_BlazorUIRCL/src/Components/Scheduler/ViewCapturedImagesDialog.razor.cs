@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using Blazor.UI.RCL.Components.Pages.AImage;
 using Blazor.UI.RCL.Helpers;
-using Blazor.UI.RCL.Models;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

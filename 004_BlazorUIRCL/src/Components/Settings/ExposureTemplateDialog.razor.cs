@@ -501,7 +501,7 @@ public class ExposureTemplateDialog : ApplicationComponentBase
         {
             _name = template.Name;
             _filter = template.Filter;
-            _exposureTime = template.ExposureTimeSeconds;
+            _exposureTime = (int)template.ExposureTimeSeconds;
             _binning = template.Binning;
             _gain = template.Gain;
             _offset = template.Offset;

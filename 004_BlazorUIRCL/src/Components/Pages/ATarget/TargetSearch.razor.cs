@@ -20,7 +20,6 @@ using Syncfusion.Blazor.SplitButtons;
 
 namespace Blazor.UI.RCL.Components.Pages.ATarget;
 
-[Route("/targets/search")]
 public partial class TargetSearch : ApplicationComponentBase
 {
     /// <summary>

@@ -185,7 +185,7 @@ public partial class EditEquipment : ApplicationComponentBase
     private IReadOnlyList<string> MissingMoonAvoidanceFilters
         => Blazor.UI.RCL.Helpers.EquipmentFilterContextHelper.GetMissingMoonAvoidanceFilters(
             Equipment,
-            _moonAvoidanceAssignmentsV2);
+            _moonAvoidanceAssignmentsV2, null);
 
     private IReadOnlyList<string> SuggestedCustomFilters
     {

@@ -178,8 +178,8 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.Observatories
                 builder.AddComponentParameter(28, "Placeholder", localizer["Timezone"].Value);
                 builder.AddComponentParameter(29, "AllowFiltering", false);
                 builder.AddComponentParameter(30, "AllowCustom", false);
-                builder.AddComponentParameter(31, "Created", "OnTimezoneComboBoxCreated");
-                builder.AddComponentParameter(32, "ValueChange", "OnTimezoneChanged");
+                builder.AddComponentParameter(31, "Created", EventCallback.Factory.Create<object>(this, OnTimezoneComboBoxCreated));
+                builder.AddComponentParameter(32, "ValueChange", EventCallback.Factory.Create<Syncfusion.Blazor.DropDowns.ChangeEventArgs<string, TimeZoneInfo>>(this, OnTimezoneChanged));
                 // The combo box works with TimeZoneInfo.Id values, while Observatory.Timezone
                 // holds an IANA id. SelectedTimezoneId translates between the two in both
                 // directions.

@@ -522,7 +522,7 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.Observatories
             // Only listed zones can be chosen, so the value is always an Id from the data source
             // or empty.
             field.AddComponentParameter(194, "AllowCustom", false);
-            field.AddComponentParameter(195, "ValueChange", "OnTimezoneChanged");
+            field.AddComponentParameter(195, "ValueChange", EventCallback.Factory.Create<Syncfusion.Blazor.DropDowns.ChangeEventArgs<string, TimeZoneInfo>>(this, OnTimezoneChanged));
             field.AddComponentParameter(196, "Value", SelectedTimezoneId);
             field.AddComponentParameter(197, "ValueChanged", EventCallback.Factory.Create<string>(this, value => SelectedTimezoneId = value));
             field.AddComponentParameter(198, "ValueExpression", (Expression<Func<string>>)(() => SelectedTimezoneId));

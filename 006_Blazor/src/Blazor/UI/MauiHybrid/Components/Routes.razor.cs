@@ -241,7 +241,7 @@ public class Routes : ApplicationComponentBase, IDisposable
         return SubscriptionFeatureAccess.GetLockedRouteContent(GetCurrentPath(), isGerman);
     }
 
-    public override void Dispose()
+    public void Dispose()
     {
         StartupDiagnostics.Log("Routes.Dispose unsubscribing NavigationManager.LocationChanged");
         NavigationManager.LocationChanged -= OnLocationChanged;

@@ -1,0 +1,99 @@
+using System.Reflection;
+using Blazor.UI.LinuxDesktop;
+using Blazor.UI.RCL.Components.Authentication;
+using Blazor.UI.RCL.Components.Layout;
+using Blazor.UI.RCL.Services;
+using Bunit;
+using Bunit.TestDoubles;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Photino.Blazor;
+
+namespace Blazor.Tests;
+
+/// <summary>
+/// The desktop app's start: its service container, built from Program's own registrations, must
+/// supply every service that the pages and the layout inject (a missing registration otherwise
+/// shows only when the page opens), and the layout must lead to every page.
+/// </summary>
+public class StartupRegistrationTests
+{
+    private static ServiceProvider BuildAppServices()
+    {
+        var appBuilder = PhotinoBlazorAppBuilder.CreateDefault([]);
+        Program.AddServices(appBuilder, Program.BuildConfiguration());
+        // The window is left out: it needs the native library and a display, and no page injects it.
+        return appBuilder.Services.BuildServiceProvider();
+    }
+
+    private static IEnumerable<Type> RoutedPages() =>
+        typeof(MainLayout).Assembly.GetTypes()
+            .Where(type => !type.IsAbstract && typeof(IComponent).IsAssignableFrom(type))
+            .Where(type => type.GetCustomAttributes<RouteAttribute>().Any());
+
+    private static IEnumerable<PropertyInfo> InjectedProperties(Type component)
+    {
+        for (var type = component; type is not null && type != typeof(object); type = type.BaseType)
+        {
+            foreach (var property in type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (property.GetCustomAttribute<InjectAttribute>() is not null)
+                {
+                    yield return property;
+                }
+            }
+        }
+    }
+
+    [Fact]
+    public void EveryPageAndTheLayoutGetTheirInjectedServicesFromTheAppContainer()
+    {
+        using var services = BuildAppServices();
+        using var scope = services.CreateScope();
+        var components = RoutedPages().Append(typeof(MainLayout)).Append(typeof(LoginDisplay)).ToList();
+        Assert.Contains(components, type => type.GetCustomAttributes<RouteAttribute>().Any(route => route.Template == "/"));
+
+        var failures = new List<string>();
+        foreach (var component in components)
+        {
+            foreach (var property in InjectedProperties(component))
+            {
+                var key = property.GetCustomAttribute<InjectAttribute>()!.Key;
+                try
+                {
+                    _ = key is null
+                        ? scope.ServiceProvider.GetRequiredService(property.PropertyType)
+                        : scope.ServiceProvider.GetRequiredKeyedService(property.PropertyType, key);
+                }
+                catch (Exception ex)
+                {
+                    failures.Add($"{component.FullName}.{property.Name} ({property.PropertyType}): {ex.GetBaseException().Message}");
+                }
+            }
+        }
+
+        Assert.True(failures.Count == 0, "Services the app container cannot give:\n" + string.Join("\n", failures));
+    }
+
+    [Fact]
+    public void TheLayoutShowsThePageAndTheUserBoxAndLinksEveryPageThatNeedsNoRouteValue()
+    {
+        using var context = new BunitContext();
+        context.Services.AddLocalization();
+        context.Services.AddSingleton<ISidebarStateService, SidebarStateService>();
+        context.ComponentFactories.AddStub<LoginDisplay>();
+
+        var layout = context.Render<MainLayout>(parameters => parameters
+            .Add(p => p.Body, (RenderFragment)(builder => builder.AddMarkupContent(0, "<p id=\"page\">page</p>"))));
+
+        Assert.NotNull(layout.Find("main #page"));
+        Assert.True(layout.HasComponent<Stub<LoginDisplay>>());
+        var links = layout.FindAll("nav a").Select(a => "/" + a.GetAttribute("href")).ToHashSet(StringComparer.OrdinalIgnoreCase);
+        var unlinked = RoutedPages()
+            .SelectMany(page => page.GetCustomAttributes<RouteAttribute>())
+            .Select(route => route.Template)
+            .Where(template => !template.Contains('{') && !links.Contains(template))
+            .ToList();
+        Assert.True(unlinked.Count == 0, "Pages without a link in the layout: " + string.Join(", ", unlinked));
+    }
+}
