@@ -94,6 +94,8 @@ public class SfDialog : SfBaseComponent
 
     /// <summary>Opens the dialog.</summary>
     public Task ShowAsync() => _shown ? Task.CompletedTask : InvokeAsync(() => OpenAsync(true));
+    // Callers pass whether the dialog should fill the screen (on mobile); the stand-in shows it in place either way.
+    public Task ShowAsync(bool isFullScreen) => ShowAsync();
 
     /// <summary>Closes the dialog.</summary>
     public Task HideAsync() => _shown ? InvokeAsync(() => CloseAsync(true)) : Task.CompletedTask;

@@ -88,7 +88,56 @@ public class SettingsPagesTests
         Assert.Contains("Narrowband wide", post.Body);
     }
 
-        [Fact]
+    [Fact]
+    public async Task Observatory_SavedFromItsEditorIsSentAndListedBack()
+    {
+        using var ctx = new BunitContext();
+        var store = Register(ctx, "/api/observatories");
+        var page = ctx.Render<ObservatoryManager>();
+
+        var editor = page.FindComponent<EditObservatory>();
+        await page.InvokeAsync(() => editor.Instance.OnSave.InvokeAsync(
+            new ObservatoryDto { Name = "Backyard Ridge", Latitude = 47.1, Longitude = 8.2, Timezone = "Europe/Zurich" }));
+
+        page.WaitForAssertion(() => Assert.Contains("Backyard Ridge", page.Markup));
+        var post = Assert.Single(store.Requests, r => r.Method == HttpMethod.Post && r.Path == "/api/observatories");
+        Assert.Contains("Backyard Ridge", post.Body);
+    }
+
+    [Fact]
+    public async Task Equipment_SavedFromItsEditorIsSentAndListedBack()
+    {
+        using var ctx = new BunitContext();
+        var store = Register(ctx, "/api/equipments");
+        var page = ctx.Render<EquipmentManager>();
+
+        var editor = page.FindComponent<EditEquipment>();
+        await page.InvokeAsync(() => editor.Instance.OnSave.InvokeAsync(
+            new EquipmentDto { NameOfEquipment = "Newtonian 200", Camera = new CameraDto { Name = "Mono cam" }, Telescope = new TelescopeDto { NameTelescope = "N200" } }));
+
+        page.WaitForAssertion(() => Assert.Contains("Newtonian 200", page.Markup));
+        var post = Assert.Single(store.Requests, r => r.Method == HttpMethod.Post && r.Path == "/api/equipments");
+        Assert.Contains("Newtonian 200", post.Body);
+    }
+
+    [Fact]
+    public void Observatory_WithTheNameLeftEmptyShowsTheValidationMessageAndSendsNothing()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx, "/api/observatories");
+        var saved = new List<ObservatoryDto>();
+        var dialog = ctx.Render<EditObservatory>(p => p
+            .Add(d => d.Observatory, new ObservatoryDto())
+            .Add(d => d.OnSave, (ObservatoryDto o) => saved.Add(o)));
+        dialog.InvokeAsync(() => dialog.Instance.Show()).Wait();
+
+        dialog.FindAll("button").First(b => b.TextContent.Trim() == "Save Observatory").Click();
+
+        dialog.WaitForAssertion(() => Assert.NotEmpty(dialog.FindAll(".validation-message")));
+        Assert.Empty(saved);
+    }
+
+    [Fact]
     public void Equipment_UnpaidUserWithOneSetupMeetsTheFreeLimit()
     {
         using var ctx = new BunitContext();

@@ -265,4 +265,38 @@ public class SharedComponentsTests
             Assert.True(markup.IndexOf("Horsehead Nebula", StringComparison.Ordinal) < markup.IndexOf("Rosette Nebula", StringComparison.Ordinal));
         });
     }
+
+    [Fact]
+    public void HomeClientOverview_ShowsTheClientsTheBackendReports()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        ctx.Services.AddScoped<Blazor.Services.Api.Client.Interfaces.IRemoteCommandApiService>(sp =>
+            new Blazor.Services.Api.Client.RemoteCommandApiService(
+                sp.GetRequiredService<IHttpClientFactory>().CreateClient("WebAPI"),
+                sp.GetRequiredService<ILogger<Blazor.Services.Api.Client.RemoteCommandApiService>>()));
+        ctx.Services.AddScoped<ICapturedImageApiService>(sp =>
+            new CapturedImageApiService(
+                sp.GetRequiredService<IHttpClientFactory>().CreateClient("WebAPI"),
+                sp.GetRequiredService<ILogger<CapturedImageApiService>>()));
+        backend.Answers["/api/client/commands/clients-status"] = JsonSerializer.Serialize(new object[]
+        {
+            new { clientLicenseId = Guid.NewGuid(), machineName = "ROOFTOP-PC", isOnline = true, isSequenceRunning = true },
+            new { clientLicenseId = Guid.NewGuid(), clientName = "Backyard rig", machineName = "LAPTOP", isOnline = true, isSequenceRunning = true },
+            new { clientLicenseId = Guid.NewGuid(), clientName = "Garage scope", isOnline = false, isSequenceRunning = true }
+        });
+        backend.Answers["/api/scheduler/captured-images/recent-goal-assigned"] = "[]";
+
+        var cut = ctx.Render<HomeClientOverviewSection>();
+
+        cut.WaitForAssertion(() =>
+        {
+            var markup = cut.Markup;
+            Assert.Contains("Backyard rig", markup);
+            Assert.Contains("ROOFTOP-PC", markup);
+            Assert.DoesNotContain("LAPTOP", markup);
+            Assert.DoesNotContain("Garage scope", markup);
+            Assert.True(markup.IndexOf("Backyard rig", StringComparison.Ordinal) < markup.IndexOf("ROOFTOP-PC", StringComparison.Ordinal));
+        });
+    }
 }

@@ -9,5 +9,12 @@ public enum TargetSortByOption
     Name = 1,
     Status = 2,
     Completion = 3,
-    CreatedDate = 4
+    CreatedDate = 4,
+    None = 5,
+    DefaultOrder = 6,
+    OrderByOldest = 7,
+    ByName = Name,
+    ByStatus = Status,
+    ByCompletion = Completion,
+    ByCreated = CreatedDate
 }

@@ -137,6 +137,7 @@ public class TargetSearchResult
     public List<ECameraFilter>? RelevantFilters { get; set; }
     public List<Guid>? ObservatoryIds { get; set; }
     public List<Guid>? EquipmentIds { get; set; }
+    public object? Equipment { get; set; }
 
     // List relationship properties (singular - constraint to one list)
     public Guid TargetListId { get; set; }

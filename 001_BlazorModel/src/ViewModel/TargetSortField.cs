@@ -10,5 +10,10 @@ public enum TargetSortField
     ObjectType = 2,
     Magnitude = 3,
     RightAscension = 4,
-    Declination = 5
+    Declination = 5,
+    Constellation = 6,
+    AutoRank = 7,
+    CurrentAltitude = 8,
+    ISSFavorableDays = 9,
+    Type = ObjectType
 }

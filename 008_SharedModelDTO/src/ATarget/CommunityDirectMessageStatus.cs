@@ -8,7 +8,10 @@ public enum CommunityDirectMessageStatus
     Visible,
     DeletedBySender,
     HiddenByRecipient,
-    RemovedByAdmin
+    RemovedByAdmin,
+    Draft,
+    Removed = RemovedByAdmin,
+    Hidden = HiddenByRecipient
 }
 
 public enum CommunityDirectMessageReportReason

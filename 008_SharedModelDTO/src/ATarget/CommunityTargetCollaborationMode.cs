@@ -4,5 +4,9 @@ public enum CommunityTargetCollaborationMode
 {
     Solo,
     CollaborationReady,
-    Collaborative
+    Collaborative,
+    None = Solo,
+    Off = Solo,
+    Open = CollaborationReady,
+    LookingForCollaborators = CollaborationReady
 }

@@ -5,7 +5,10 @@ public enum CommunityTargetCommentStatus
     Visible,
     DeletedByAuthor,
     HiddenByAdmin,
-    DeletedByAdmin
+    DeletedByAdmin,
+    Active = Visible,
+    Hidden = HiddenByAdmin,
+    Deleted = DeletedByAdmin
 }
 
 public enum CommunityTargetCommentReportReason

@@ -9,5 +9,9 @@ public enum CommunityTargetDsoCoverageState
     LinkedToExistingDso,
     StrongLikelyMatch,
     NoLikelyMatch,
-    NeedsCatalogEntry
+    NeedsCatalogEntry,
+    Pending = Unknown,
+    Linked = LinkedToExistingDso,
+    LikelyCatalogCovered = StrongLikelyMatch,
+    NoMatch = NoLikelyMatch
 }

@@ -28,6 +28,8 @@ public class CommunityTargetSearchRequestDto
     public double? MaxDecDegrees { get; set; }
     public int Skip { get; set; } = 0;
     public int Take { get; set; } = 50;
+    public int PageSize { get => Take; set => Take = value; }
+    public EUserTargetListMode Mode { get; set; }
     public string? SortField { get; set; }
     public bool SortAscending { get; set; }
     public int? MinUpvotes { get; set; }

@@ -5,5 +5,7 @@ public enum CommunityTargetVisibilityState
     Public,
     Private,
     PublicLocked,
-    Archived
+    Archived,
+    DirectCollaboration,
+    PublicTarget = Public
 }

@@ -36,6 +36,7 @@ public class ImageHistoryItemDto
     public double Min { get; set; }
     public int Offset { get; set; }
     public int? PanelNumber { get; set; }
+    public string? PreviewEligibility { get; set; }
     public double PixelScale { get; set; }
     public double? RightAscension { get; set; }
     public string Stats { get; set; } = string.Empty;

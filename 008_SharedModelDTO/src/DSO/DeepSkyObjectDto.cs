@@ -1,8 +1,9 @@
 using Shared.Model.DTO.Master;
+using Shared.Model.DTO.Settings;
 
 namespace Shared.Model.DTO.DSO;
 
-public class DeepSkyObjectDto
+public class DeepSkyObjectDto : IObjHasUserFilterMapProfile
 {
     public Guid Id { get; set; }
     public string? Identifier { get; set; }
@@ -26,6 +27,9 @@ public class DeepSkyObjectDto
     public double? SizeMaxArcmin { get; set; }
     public double? SizeMinArcmin { get; set; }
     public SimbadObjectTypeDto? SimbadObjectType { get; set; }
+    public Dictionary<ECameraFilter, UserFilterMoonAvoidanceProfileDto> UserFilterMap { get; set; } = new();
+
+    public Dictionary<ECameraFilter, UserFilterMoonAvoidanceProfileDto> GetUserFilterMap() => UserFilterMap;
 
     /// <summary>
     /// The display name, followed by the matching name in parentheses when one is given and

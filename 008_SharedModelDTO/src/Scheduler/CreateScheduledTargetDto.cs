@@ -6,7 +6,7 @@ public class CreateScheduledTargetDto
 {
     public double? Declination { get; set; }
     public bool EnableCloudCaptureUploads { get; set; }
-    public Guid? EquipmentId { get; set; }
+    public Guid EquipmentId { get; set; }
     public List<CreateImagingGoalDto> ImagingGoals { get; set; } = new();
     public string? Name { get; set; }
     public string? ObjectType { get; set; }
@@ -16,6 +16,6 @@ public class CreateScheduledTargetDto
     public int RepeatCount { get; set; }
     public double? RightAscension { get; set; }
     public Guid SchedulerTargetTemplateId { get; set; }
-    public Guid SourceTargetListItemId { get; set; }
+    public Guid? SourceTargetListItemId { get; set; }
     public ScheduledTargetStatus Status { get; set; }
 }

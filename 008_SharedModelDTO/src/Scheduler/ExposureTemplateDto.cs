@@ -12,7 +12,7 @@ public class ExposureTemplateDto
     public string? EffectiveFilterName { get; set; }
     public Guid EquipmentId { get; set; }
     public string? EquipmentName { get; set; }
-    public double ExposureTimeSeconds { get; set; }
+    public int ExposureTimeSeconds { get; set; }
     public ECameraFilter Filter { get; set; }
     public Guid FilterDefinitionId { get; set; }
     public string? FilterName { get; set; }

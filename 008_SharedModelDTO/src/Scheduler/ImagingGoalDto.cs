@@ -9,7 +9,7 @@ public class ImagingGoalDto
     public double CompletedTimeMinutes { get; set; }
     public double CompletionPercentage { get; set; }
     public ExposureTemplateDto ExposureTemplate { get; set; }
-    public Guid? ExposureTemplateId { get; set; }
+    public Guid ExposureTemplateId { get; set; }
     public int ExposureTimeSeconds { get; set; }
     public ECameraFilter Filter { get; set; }
     public string? FilterName { get; set; }

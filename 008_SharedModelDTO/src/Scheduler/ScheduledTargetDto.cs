@@ -17,7 +17,7 @@ public class ScheduledTargetDto
     public double Distance { get; set; }
     public DateTime? EffectiveNightDate { get; set; }
     public bool EnableCloudCaptureUploads { get; set; }
-    public Guid? EquipmentId { get; set; }
+    public Guid EquipmentId { get; set; }
     public GoalOrderingMethod GoalOrderingMethod { get; set; }
     public bool HasPanels { get; set; }
     public string HipsImageContentType { get; set; } = string.Empty;
@@ -30,7 +30,7 @@ public class ScheduledTargetDto
     public MosaicPanelOrderingMethod MosaicPanelOrderingMethod { get; set; }
     public int MosaicPanelsX { get; set; }
     public int MosaicPanelsY { get; set; }
-    public string MosaicShootingStrategy { get; set; } = string.Empty;
+    public MosaicShootingStrategy MosaicShootingStrategy { get; set; }
     public bool MosaicUseRotator { get; set; }
     public string? Name { get; set; }
     public string? Notes { get; set; }
@@ -40,9 +40,9 @@ public class ScheduledTargetDto
     public List<ScheduledTargetPanelDto> Panels { get; set; } = new();
     public int Priority { get; set; }
     public List<ECameraFilter>? RelevantFilters { get; set; }
-    public double RepeatCount { get; set; }
+    public int RepeatCount { get; set; }
     public double RightAscension { get; set; }
-    public string? SchedulerTargetTemplate { get; set; }
+    public SchedulerTargetTemplateDto? SchedulerTargetTemplate { get; set; }
     public Guid? SchedulerTargetTemplateId { get; set; }
     public bool ShowImage { get; set; }
     public double? SizeMaxArcmin { get; set; }

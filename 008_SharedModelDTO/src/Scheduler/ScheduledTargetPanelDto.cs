@@ -9,7 +9,7 @@ public class ScheduledTargetPanelDto
     public bool IsEnabled { get; set; }
     public List<PanelImagingGoalDto> PanelGoals { get; set; } = new();
     public string PanelName { get; set; } = string.Empty;
-    public int? PanelNumber { get; set; }
+    public int PanelNumber { get; set; }
     public double RaHours { get; set; }
     public int? ShootingOrder { get; set; }
 }

@@ -13,11 +13,11 @@ public class SchedulerTargetTemplateDto
     public bool IsSystemDefault { get; set; }
     public int? LowerPriorityTo { get; set; }
     public double? MaxHoursPerNight { get; set; }
-    public double MaxMoonPhasePercent { get; set; }
+    public double? MaxMoonPhasePercent { get; set; }
     public int MaxSequenceTimeMinutes { get; set; }
     public TimeSpan? MaxStartTime { get; set; }
     public double? MinAltitude { get; set; }
-    public double MinMoonPhasePercent { get; set; }
+    public double? MinMoonPhasePercent { get; set; }
     public int? MinSessionDurationMinutes { get; set; }
     public TimeSpan? MinStartTime { get; set; }
     public string? MoonAvoidanceProfilesJson { get; set; }

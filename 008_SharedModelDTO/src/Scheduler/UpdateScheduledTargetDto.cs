@@ -18,7 +18,7 @@ public class UpdateScheduledTargetDto
     public MosaicPanelOrderingMethod MosaicPanelOrderingMethod { get; set; }
     public int MosaicPanelsX { get; set; }
     public int MosaicPanelsY { get; set; }
-    public string MosaicShootingStrategy { get; set; } = string.Empty;
+    public MosaicShootingStrategy MosaicShootingStrategy { get; set; }
     public bool MosaicUseRotator { get; set; }
     public string? Name { get; set; }
     public string? Notes { get; set; }
@@ -26,7 +26,7 @@ public class UpdateScheduledTargetDto
     public double? PA { get; set; }
     public int Priority { get; set; }
     public List<ECameraFilter> RelevantFilters { get; set; } = new();
-    public double RepeatCount { get; set; }
+    public int RepeatCount { get; set; }
     public double RightAscension { get; set; }
     public Guid? SchedulerTargetTemplateId { get; set; }
     public bool ShowImage { get; set; }

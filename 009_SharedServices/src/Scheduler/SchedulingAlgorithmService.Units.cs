@@ -54,7 +54,7 @@ namespace Shared.Services.Scheduler
 
                 var enabledPanels = (target.IsMosaic == true ? target.Panels : null)?
                     .Where(p => p.IsEnabled != false)
-                    .OrderBy(p => p.ShootingOrder ?? p.PanelNumber ?? 0)
+                    .OrderBy(p => p.ShootingOrder ?? p.PanelNumber)
                     .ToList();
 
                 if (enabledPanels == null || enabledPanels.Count == 0)

@@ -2,14 +2,11 @@ using Blazor.Model.SessionData;
 using Blazor.Services.Api.Client.Interfaces;
 using Blazor.Services.Api.Settings;
 using Blazor.Services.Api.Scheduler;
-using Blazor.Services.Dialog;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Shared.Model.DTO.Client;
-using Shared.Model.DTO.Client.Sequence;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
-using Shared.Model.Sessions.Server;
 using Syncfusion.Blazor.RichTextEditor;
 using Syncfusion.Blazor.SplitButtons;
 

@@ -1,23 +1,12 @@
 using Blazor.Model.Enums;
-using Blazor.Services.HttpClients.Interfaces;
-using Blazor.UI.RCL.AstroBin.ImageAssignment;
 using Blazor.UI.RCL.Components.Scheduler;
-using Blazor.UI.RCL.Messaging;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.WebSocket;
-using Cropper.Blazor.Models.Types;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
-using Shared.Model.Binding.Scheduler;
-using Shared.Model.DTO.Astrometry;
 using Shared.Model.DTO.Client;
-using Shared.Model.DTO.Equipment;
-using Shared.Model.DTO.ForecastData;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
-using Shared.Model.DTO.SignalR;
 using Shared.Model.Enums;
-using Shared.Services.Geocoding;
 using Syncfusion.Blazor.Buttons;
 using Syncfusion.Blazor.DropDowns;
 using Syncfusion.Blazor.Inputs;
@@ -481,7 +470,7 @@ public partial class SchedulerDashboard : ApplicationComponentBase
         return _selectedTargets.Any() && _selectedTargets.Count < _displayedTargets.Count;
     }
 
-    private void HandleSelectAllChanged(ChangeEventArgs<bool> args)
+    private void HandleSelectAllChanged(Syncfusion.Blazor.Buttons.ChangeEventArgs<bool> args)
     {
         if (args.Checked)
         {

@@ -10,7 +10,6 @@ using Shared.Model.DTO.Settings;
 
 namespace Blazor.UI.RCL.Components.Pages.Scheduler;
 
-[Route("/remote-control-old")]
 public partial class SchedulerDashboard : ApplicationComponentBase
 {
     private bool _loadingTargets;

@@ -120,12 +120,4 @@ public partial class SchedulerDashboard : ApplicationComponentBase
             }
         }
     }
-
-    private enum ScheduledTargetSortField
-    {
-        Priority,
-        Name,
-        Status,
-        CreatedDate
-    }
 }

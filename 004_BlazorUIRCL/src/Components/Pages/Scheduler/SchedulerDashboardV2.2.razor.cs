@@ -1,16 +1,12 @@
 namespace Blazor.UI.RCL.Components.Pages.Scheduler;
 
-using Blazor.Model.Events;
-using Blazor.Services.Events;
 using Blazor.UI.RCL.Components.Common;
-using Blazor.UI.RCL.Components.Modals.Scheduler;
 using Blazor.UI.RCL.Components.Scheduler;
 using Blazor.UI.RCL.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Shared.Model.DTO;
-using Shared.Model.DTO.Equipment;
 using Shared.Model.DTO.Settings;
 using Shared.Model.DTO.Scheduler;
 using Shared.Services;
@@ -20,7 +16,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Blazor.Services;
-using Shared.Listeners;
 using Syncfusion.Blazor.Buttons;
 using Syncfusion.Blazor.Calendars;
 using Syncfusion.Blazor.Inputs;

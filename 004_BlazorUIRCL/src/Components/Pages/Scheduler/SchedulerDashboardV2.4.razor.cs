@@ -1,23 +1,16 @@
-using Blazor.Client.Contracts;
 using Blazor.Model;
 using Blazor.Model.Enums;
 using Blazor.Model.ViewModel;
-using Blazor.Services.SessionStore;
 using Blazor.UI.RCL.Components.Client;
 using Blazor.UI.RCL.Extensions;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Client;
-using Blazor.UI.RCL.Services.ScoreBreakpoints;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
-using Shared.Dto;
-using Shared.Dto.Scheduler;
 using Shared.Model.DTO.Client;
 using Shared.Model.DTO.DSO;
-using Shared.Model.DTO.Remote;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
 using Shared.Services.Astronomy;
@@ -31,7 +24,6 @@ using System.Text.RegularExpressions;
 
 namespace Blazor.UI.RCL.Components.Pages.Scheduler
 {
-    [Route("/remote-control")]
     public partial class SchedulerDashboardV2 : ApplicationComponentBase, IAsyncDisposable
     {
         #region State

@@ -4,20 +4,14 @@ using Blazor.UI.RCL.Components.Client.Equipment;
 using Blazor.UI.RCL.Components.Common;
 using Blazor.UI.RCL.Components.Dialogs;
 using Blazor.UI.RCL.Components.Library.Cards;
-using Blazor.UI.RCL.Components.Library.Cards.Models;
 using Blazor.UI.RCL.Components.Pages.Client;
-using Blazor.UI.RCL.Components.Pages.Tools.ImageGroupingCandidates;
-using Blazor.UI.RCL.Components.ReactiveFilters;
 using Blazor.UI.RCL.Components.Scheduler;
-using Blazor.UI.RCL.Components.Scheduler.Session;
-using Blazor.UI.RCL.Components.Scheduler.TargetCard;
 using Blazor.UI.RCL.Services;
 using FluentValidation;
 using Microsoft.AspNetCore.Authorization;
 using Shared.Model;
 using Shared.Model.DTO;
 using Shared.Model.DTO.Client;
-using Shared.Model.DTO.Plugins;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
 using DTO_PluginEquipment = Shared.Model.DTO.Plugins.Equipment;
@@ -26,32 +20,16 @@ using System.Text.Json;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.JSInterop;
 using Syncfusion.Blazor.Popups;
-using Blazor.UI.RCL.Components.Scheduler.Equipment;
-using Blazor.UI.RCL.Components.Scheduler.FilterScheduling;
-using Blazor.UI.RCL.Components.Scheduler.ImagingPossibilities;
-using Blazor.UI.RCL.Components.Scheduler.Imaging;
-using Blazor.UI.RCL.Components.Scheduler.Weather;
-using Blazor.UI.RCL.Components.Scheduler.Mount;
-using Blazor.UI.RCL.Components.Primitives;
-using Blazor.UI.RCL.Behaviors;
-using Blazor.UI.RCL.Components.Scheduler.Alerts;
-using Blazor.UI.RCL.Components.Scheduler.Sky;
-using Blazor.UI.RCL.Components.Scheduler.Equipment.Display;
-using Blazor.UI.RCL.Components.Scheduler.Logs;
-using Blazor.UI.RCL.Components.Scheduler.Gear;
 using Blazor.Model.Enums;
 using Shared.Model.Enums;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
-using Blazor.UI.RCL.Services.SkyMap;
-using Blazor.UI.RCL.Services.SkyAtlas;
 
 namespace Blazor.UI.RCL.Components.Pages.Scheduler;
 
 /// <summary>
 /// V2 remote-control dashboard.
 /// </summary>
-[Route("/remote-control")]
 public partial class SchedulerDashboardV2 : ApplicationComponentBase, IAsyncDisposable
 {
     private enum ScheduledTargetSortField

@@ -86,7 +86,7 @@ namespace Blazor.UI.RCL.Components.Pages.Settings
             // Clearing the selection keeps a stale edit or delete target from carrying into the
             // add flow.
             _currentConfiguration = null;
-            _dialog?.Open();
+            _dialog?.Open(null);
         }
 
         /// <summary>

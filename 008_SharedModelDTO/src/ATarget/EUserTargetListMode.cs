@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.ATarget;
+
+public enum EUserTargetListMode
+{
+    Public
+}

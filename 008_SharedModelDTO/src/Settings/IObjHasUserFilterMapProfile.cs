@@ -1,0 +1,6 @@
+namespace Shared.Model.DTO.Settings;
+
+public interface IObjHasUserFilterMapProfile
+{
+    Dictionary<ECameraFilter, UserFilterMoonAvoidanceProfileDto> GetUserFilterMap();
+}

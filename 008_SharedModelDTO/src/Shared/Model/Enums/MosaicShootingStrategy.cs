@@ -1,0 +1,8 @@
+namespace Shared.Model.Enums;
+
+public enum MosaicShootingStrategy
+{
+    Parallel,
+    Sequential,
+    SequentialPanels
+}
