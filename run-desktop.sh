@@ -48,6 +48,14 @@ glibc_older_than_2_38() {
     [ "$(printf '%s\n2.38\n' "$version" | sort -V | head -n1)" != "2.38" ]
 }
 
+# The components' utility classes get their stylesheet from the Tailwind CSS command line (npm,
+# Styles/package.json), made before the build so that the library serves it.
+ensure_packages npm npm
+echo "Making the stylesheet..."
+npm install --prefix "$REPO/004_BlazorUIRCL/Styles" --no-audit --no-fund --silent
+"$REPO/004_BlazorUIRCL/Styles/node_modules/.bin/tailwindcss" -i "$REPO/004_BlazorUIRCL/Styles/app.css" \
+    -o "$REPO/004_BlazorUIRCL/wwwroot/css/app.css" --minify
+
 echo "Building the stand-in server and the app..."
 dotnet build "$SERVER_DIR/Server.csproj" -v q -nologo -clp:ErrorsOnly
 dotnet build "$APP_PROJECT" -v q -nologo -clp:ErrorsOnly

@@ -391,6 +391,14 @@ public class ChartTooltipSettings : SfChildTag
     protected override void Register(SfBaseComponent owner) { }
 }
 
+/// <summary>One series point under the pointer, as a shared tooltip template receives them in a list.</summary>
+public class ChartTooltipInfo
+{
+    public object? PointX { get; set; }
+    public object? PointY { get; set; }
+    public string? SeriesName { get; set; }
+}
+
 public class ChartLegendSettings : SfChildTag
 {
     [Parameter] public LegendPosition Position { get; set; }

@@ -139,7 +139,7 @@ public abstract class SfListBase<TValue, TItem> : SfBaseComponent, IListHost, IL
 
     private static TValue? ConvertSafe(object? value)
     {
-        try { return ConvertTo<TValue>(value); } catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException) { return default; }
+        try { return ConvertTo<TValue>(value); } catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException or ArgumentException) { return default; }
     }
 
     /// <summary>Makes the item the chosen one and raises the events.</summary>

@@ -47,6 +47,7 @@ public class SfSchedule<TValue> : SfBaseComponent
     [Parameter] public bool ShowWeekend { get; set; } = true;
 
     private readonly Dictionary<object, Dictionary<string, object>> _attributes = new(ReferenceEqualityComparer.Instance);
+    private ScheduleEvents<TValue>? _boundEvents;
     private DateTime? _shownDate;
     private DateTime Shown => _shownDate ?? SelectedDate;
 
@@ -56,11 +57,18 @@ public class SfSchedule<TValue> : SfBaseComponent
         await BindAsync();
     }
 
+    /// <summary>
+    /// EventRendered is raised once per appointment (again when the events tag changes), so a host
+    /// that re-renders from the callback does not start the binding over and over.
+    /// </summary>
     internal async Task BindAsync()
     {
-        _attributes.Clear();
-        foreach (var item in Items())
+        if (!ReferenceEquals(_boundEvents, Events)) { _attributes.Clear(); _boundEvents = Events; }
+        var items = Items().ToList();
+        foreach (var stale in _attributes.Keys.Where(k => !items.Contains((TValue)k)).ToList()) _attributes.Remove(stale);
+        foreach (var item in items)
         {
+            if (_attributes.ContainsKey(item!)) continue;
             var args = new EventRenderedArgs<TValue> { Data = item };
             if (Events != null) await Events.EventRendered.InvokeAsync(args);
             _attributes[item!] = args.Attributes;

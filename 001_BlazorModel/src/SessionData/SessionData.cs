@@ -116,6 +116,11 @@ public class SessionData
     /// </summary>
     public Func<ObservatoryDto, DateTime, Task<AstronomicalData?>>? AstronomicalDataLoader { get; set; }
 
+    private ConfigUserService? _configUserService;
+
+    /// <summary>The user's planning choices (observation date, last observatory).</summary>
+    public ConfigUserService ConfigUserService => _configUserService ??= new ConfigUserService(this);
+
     public UserSubscriptionDto? CurrentUserSubscription { get; private set; }
 
     /// <summary>

@@ -3,5 +3,6 @@ namespace Shared.Model.DTO.ATarget;
 public enum CommunityGroupChatKind
 {
     Circle,
-    CollaborationProject
+    CollaborationProject,
+    Project = CollaborationProject
 }

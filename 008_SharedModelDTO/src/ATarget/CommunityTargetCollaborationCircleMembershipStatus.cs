@@ -6,5 +6,6 @@ public enum CommunityTargetCollaborationCircleMembershipStatus
     Active,
     Declined,
     Removed,
-    Left
+    Left,
+    Accepted = Active
 }

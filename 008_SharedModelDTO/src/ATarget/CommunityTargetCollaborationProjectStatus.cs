@@ -4,5 +4,7 @@ public enum CommunityTargetCollaborationProjectStatus
 {
     Open,
     Paused,
-    Closed
+    Closed,
+    Recruiting,
+    Completed
 }

@@ -4,5 +4,7 @@ public enum CommunityTargetCollaborationProjectVisibility
 {
     Public,
     TeamOnly,
-    InviteOnly
+    InviteOnly,
+    Community = Public,
+    CirclesOnly = TeamOnly
 }

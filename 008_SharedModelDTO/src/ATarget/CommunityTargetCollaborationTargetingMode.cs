@@ -5,5 +5,11 @@ public enum CommunityTargetCollaborationTargetingMode
     Anyone,
     SelectedCircles,
     TrustedCollaboratorsOnly,
-    ExplicitInvitedUsers
+    ExplicitInvitedUsers,
+    AcceptedGroups = SelectedCircles,
+    Groups = SelectedCircles,
+    TrustedUsers = TrustedCollaboratorsOnly,
+    TrustedOnly = TrustedCollaboratorsOnly,
+    ExplicitInvites = ExplicitInvitedUsers,
+    InvitedOnly = ExplicitInvitedUsers
 }

@@ -17,5 +17,6 @@ public enum CommunityTargetCommentReportReason
     Harassment,
     OffTopic,
     Abuse,
-    Other
+    Other,
+    ContentConcern
 }

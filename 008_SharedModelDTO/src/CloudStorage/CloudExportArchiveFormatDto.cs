@@ -7,4 +7,5 @@ public enum CloudExportArchiveFormatDto
 {
     Zip = 0,
     TarGz = 1,
+    Apf = 2,
 }

@@ -3,7 +3,7 @@ namespace Shared.Model.DTO.Scheduler;
 public class CapturedImageDto
 {
     public double Airmass { get; set; }
-    public double AltitudeDegrees { get; set; }
+    public double? AltitudeDegrees { get; set; }
     public Guid? AstroImageId { get; set; }
     public double AzimuthDegrees { get; set; }
     public double? BackgroundMean { get; set; }
@@ -55,7 +55,7 @@ public class CapturedImageDto
     public double RightAscension { get; set; }
     public Guid? ScheduledTargetId { get; set; }
     public Guid SessionId { get; set; }
-    public string? Snr { get; set; }
+    public double? Snr { get; set; }
     public string? SourcePath { get; set; }
     public string? SourceSystem { get; set; }
     public int? StarCount { get; set; }

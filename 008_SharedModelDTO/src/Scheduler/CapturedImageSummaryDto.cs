@@ -14,6 +14,6 @@ public class CapturedImageSummaryDto
     public DateTime? FirstCaptureDate { get; set; }
     public DateTime? LastCaptureDate { get; set; }
     public int RejectedImages { get; set; }
-    public double TotalImages { get; set; }
+    public int TotalImages { get; set; }
     public double TotalIntegrationMinutes { get; set; }
 }

@@ -15,7 +15,7 @@ public class CreateScheduledTargetDto
     public int? Priority { get; set; }
     public int RepeatCount { get; set; }
     public double? RightAscension { get; set; }
-    public Guid SchedulerTargetTemplateId { get; set; }
+    public Guid? SchedulerTargetTemplateId { get; set; }
     public Guid? SourceTargetListItemId { get; set; }
     public ScheduledTargetStatus Status { get; set; }
 }

@@ -34,6 +34,18 @@ public class EquipmentDto
     public double EffectiveFocalLength
         => (Telescope?.FocalLength ?? 0) * (Telescope?.BarlowReducer is > 0 ? Telescope.BarlowReducer : 1.0);
 
+    /// <summary>Camera model name, as the camera is named; null without a camera.</summary>
+    public string? CameraModel => Camera?.Name;
+
+    /// <summary>Optical tube name, as the telescope is named; null without a telescope.</summary>
+    public string? OpticalTubeModel => Telescope?.NameTelescope;
+
+    /// <summary>Effective focal length in millimetres, null when unknown.</summary>
+    public double? FocalLength => EffectiveFocalLength > 0 ? EffectiveFocalLength : null;
+
+    /// <summary>Telescope aperture in millimetres, null when unknown.</summary>
+    public double? Aperture => Telescope?.Aperture is > 0 ? Telescope.Aperture : null;
+
     /// <summary>Focal ratio (effective focal length / aperture), 0 when unknown.</summary>
     public double FocalRatio
         => Telescope?.Aperture is > 0 ? EffectiveFocalLength / Telescope.Aperture : 0;

@@ -21,7 +21,7 @@ namespace Blazor.UI.RCL.Components.AImage;
 /// <summary>
 /// Astrophotography image importer.
 /// </summary>
-public partial class ImageImportComponent(IServiceProvider _serviceProvider) : ApplicationComponentBase(_serviceProvider), IAsyncDisposable
+public partial class ImageImportComponent(IServiceProvider _serviceProvider) : ApplicationComponentBase, IAsyncDisposable
 {
     /// <summary>
     /// This is a scored alternative to the tiered SuggestEquipment. Every equipment entry is scored
@@ -264,7 +264,7 @@ public partial class ImageImportComponent(IServiceProvider _serviceProvider) : A
 
         if (_createTargetDialog != null)
         {
-            await _createTargetDialog.ShowAsync(initialTargetResult, preferredObservatoryId, preferredEquipmentId, preferredLicenseId, createAsPlan: false, showPlanExportOption: true);
+            await _createTargetDialog.ShowAsync(initialTargetResult, preferredObservatoryId, preferredEquipmentId, preferredLicenseId);
         }
     }
 
@@ -295,7 +295,7 @@ public partial class ImageImportComponent(IServiceProvider _serviceProvider) : A
             var preferredEquipmentId = GetTargetPickerEquipmentPreferenceId(pending);
             var preferredLicenseId = ResolveClientLicenseIdFromSetup(preferredObservatoryId, preferredEquipmentId);
 
-            await _createTargetDialog.ShowAsync(initialTargetResult, preferredObservatoryId, preferredEquipmentId, preferredLicenseId, createAsPlan: false, showPlanExportOption: true);
+            await _createTargetDialog.ShowAsync(initialTargetResult, preferredObservatoryId, preferredEquipmentId, preferredLicenseId);
         }
     }
 

@@ -850,11 +850,11 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
             // preserveExisting keeps fields the request leaves out.
             var updatedItem = selectedNearbyBookmarkForEdit.DeepCopy(
                 request,
-                observatoryLookup: null,
-                equipmentLookup: null,
+                observatories: null,
+                equipment: null,
                 deepSkyObject: GetUpdatedNearbyBookmarkDeepSkyObject(request.DeepSkyObjectId),
-                idOverride: request.Id,
-                preserveExisting: true);
+                newId: request.Id,
+                preserveTimestamps: true);
 
             // These fields are set explicitly after the copy, so the request's list, observatories
             // and equipment always win. The timestamp is recorded in UTC.

@@ -445,7 +445,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
             try
             {
                 // Reviewed subs are excluded from the export.
-                var capturedImages = await CapturedImageService.GetByTargetAsync(target.Id, includeReviewedSubs: false);
+                var capturedImages = await CapturedImageService.GetByTargetAsync(target.Id, includeThumbnails: false);
                 var csv = Blazor.UI.RCL.Helpers.AstroBinExportHelper.BuildCsv(target, capturedImages);
                 var fileName = Blazor.UI.RCL.Helpers.AstroBinExportHelper.BuildFileName(target);
                 // The CSV is encoded as UTF-8 and passed to the downloadFile script as base64

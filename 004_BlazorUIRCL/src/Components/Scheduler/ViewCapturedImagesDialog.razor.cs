@@ -90,7 +90,7 @@ public partial class ViewCapturedImagesDialog : ApplicationComponentBase
         builder.OpenComponent<SfDropDownList<string, string>>(44);
         builder.AddComponentParameter(45, "DataSource", _filterOptions);
         builder.AddComponentParameter(46, "Placeholder", "All Filters");
-        builder.AddComponentParameter(47, "ValueChange", new Action(OnFilterChanged));
+        builder.AddComponentParameter(47, "ValueChange", EventCallback.Factory.Create<Syncfusion.Blazor.DropDowns.ChangeEventArgs<string, string>>(this, OnFilterChanged));
         builder.AddComponentParameter(48, "CssClass", "w-full e-small");
         builder.AddComponentParameter(49, "Value", _selectedFilter);
         builder.AddComponentParameter(50, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _selectedFilter = value));
@@ -103,7 +103,7 @@ public partial class ViewCapturedImagesDialog : ApplicationComponentBase
         builder.AddMarkupContent(55, FieldLabel("Imaging Goal"));
         builder.OpenComponent<SfDropDownList<string, GoalOption>>(56);
         builder.AddComponentParameter(57, "DataSource", _goalOptions);
-        builder.AddComponentParameter(58, "ValueChange", new Action(OnGoalFilterChanged));
+        builder.AddComponentParameter(58, "ValueChange", EventCallback.Factory.Create<Syncfusion.Blazor.DropDowns.ChangeEventArgs<string, GoalOption>>(this, OnGoalFilterChanged));
         builder.AddComponentParameter(59, "CssClass", "w-full e-small");
         builder.AddComponentParameter(60, "Value", _selectedGoalId);
         builder.AddComponentParameter(61, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _selectedGoalId = value));

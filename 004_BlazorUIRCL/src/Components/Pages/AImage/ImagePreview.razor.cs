@@ -7,6 +7,34 @@ namespace Blazor.UI.RCL.Components.Pages.AImage
 {
     public partial class ImagePreview : Blazor.UI.RCL.Services.ApplicationComponentBase, IAsyncDisposable
     {
+        [Parameter] public string? FilePath { get; set; }
+        [Parameter] public Guid? TargetId { get; set; }
+        [Parameter] public bool CompactLayout { get; set; }
+        [Parameter] public bool HideHeading { get; set; }
+        [Parameter] public bool FlatShell { get; set; }
+        [Parameter] public bool PreferFullQuality { get; set; }
+        [Parameter] public bool EnableQuickInspect { get; set; }
+        [Parameter] public ushort[]? SourceRawPixelData { get; set; }
+        [Parameter] public int SourceRawPixelWidth { get; set; }
+        [Parameter] public int SourceRawPixelHeight { get; set; }
+        [Parameter] public string? SourceIdentity { get; set; }
+        [Parameter] public string? ImageSourceOverride { get; set; }
+        [Parameter] public string? ImageSourceOverrideIdentity { get; set; }
+        [Parameter] public bool PreserveViewportOnImageSourceOverrideChange { get; set; }
+        [Parameter] public RenderFragment? TopbarActionsPrefix { get; set; }
+        [Parameter] public ushort[]? CompareSourceRawPixelData { get; set; }
+        [Parameter] public int CompareSourceRawPixelWidth { get; set; }
+        [Parameter] public int CompareSourceRawPixelHeight { get; set; }
+        [Parameter] public string? CompareSourceIdentity { get; set; }
+        [Parameter] public string? PrimaryLabel { get; set; }
+        [Parameter] public string? CompareLabel { get; set; }
+        [Parameter] public string? PrimarySubLabel { get; set; }
+        [Parameter] public string? CompareSubLabel { get; set; }
+        [Parameter] public IReadOnlyList<Blazor.Model.AImage.StarInfo>? DetectedStars { get; set; }
+        [Parameter] public int? DetectedStarsSourceWidth { get; set; }
+        [Parameter] public int? DetectedStarsSourceHeight { get; set; }
+        [Parameter] public EventCallback<Blazor.UI.RCL.Components.Common.ImagePreviewInspectRequest> OnInspectRequested { get; set; }
+
         private bool isLoading;
         private bool isGeneratingStretchedPreview;
         private bool hasError;

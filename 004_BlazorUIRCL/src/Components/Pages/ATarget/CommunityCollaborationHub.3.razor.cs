@@ -276,7 +276,7 @@ public partial class CommunityCollaborationHub : ApplicationComponentBase
     /// current view.
     /// </summary>
     private List<CommunityDirectMessageThreadDto> VisibleDirectMessageThreads =>
-        (_showArchivedDirectMessages || _messageInboxScope == MessageInboxScope.Inbox || _messageInboxScope == MessageInboxScope.PrivateMessages ? AllDirectMessageThreads : [])
+        (_showArchivedDirectMessages || _messageInboxScope == MessageInboxScope.All || _messageInboxScope == MessageInboxScope.PrivateMessages ? AllDirectMessageThreads : [])
         .Where(t => _showArchivedDirectMessages == _archivedDirectMessageThreadIds.Contains(t.Id))
         .Where(t => !_showUnreadOnly || IsThreadUnread(t))
         .ToList();

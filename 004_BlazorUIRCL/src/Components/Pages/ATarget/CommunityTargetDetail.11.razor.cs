@@ -220,12 +220,12 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
 
     private string GetFramingCompareRaLabel()
         => _framingCompareOverlayCoordinates.HasValue
-            ? FormatCommunityTargetRa(_framingCompareOverlayCoordinates.Value.X)
+            ? FormatCommunityTargetRa(_framingCompareOverlayCoordinates.Value.Ra)
             : "--";
 
     private string GetFramingCompareDecLabel()
         => _framingCompareOverlayCoordinates.HasValue
-            ? FormatCommunityTargetDec(_framingCompareOverlayCoordinates.Value.Y)
+            ? FormatCommunityTargetDec(_framingCompareOverlayCoordinates.Value.Dec)
             : "--";
 
     /// <summary>
@@ -236,11 +236,11 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
         try
         {
             await ClipboardService.SetTextAsync(value);
-            NotificationService.ShowToast(EToastType.Success, $"{label} copied to clipboard.", $"Copy {label}", timeOut: 5000);
+            NotificationService.ShowToast(EToastType.Success, $"{label} copied to clipboard.", $"Copy {label}", timeout: 5000);
         }
         catch (Exception ex)
         {
-            NotificationService.ShowToast(EToastType.Error, ex.Message, $"Copy {label}", timeOut: 5000);
+            NotificationService.ShowToast(EToastType.Error, ex.Message, $"Copy {label}", timeout: 5000);
         }
     }
 
@@ -248,7 +248,7 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
         => value.HasValue ? value.Value.ToString("0.0", CultureInfo.CurrentCulture) : "-";
 
     private static string FormatExposureProgress(double currentExposureSeconds, double plannedExposureSeconds)
-        => $"{FormatExposureTotal(currentExposureSeconds, compactSeconds: true)} / {FormatExposureTotal(plannedExposureSeconds)}";
+        => $"{FormatExposureTotal(currentExposureSeconds, zeroAsHours: true)} / {FormatExposureTotal(plannedExposureSeconds)}";
 
     private static string FormatFovDimensions(CommunityTargetDto target)
         => FormatFovDimensions(target.MinFovWidthArcmin, target.MaxFovWidthArcmin, target.MinFovHeightArcmin, target.MaxFovHeightArcmin);

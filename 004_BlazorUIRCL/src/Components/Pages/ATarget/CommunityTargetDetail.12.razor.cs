@@ -113,10 +113,10 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
             // screen. Each framing centre falls back to the target centre when the rig has no
             // position.
             var center = GetCoordinateMidpoint(GetContributorFramingCenter(leftContributor), GetContributorFramingCenter(rightContributor));
-            pseudoTarget.RightAscension = center.Ra;
-            pseudoTarget.Declination = center.Dec;
+            pseudoTarget.RightAscension = center.RightAscensionHours;
+            pseudoTarget.Declination = center.DeclinationDegrees;
 
-            await _collaborationFovSkyAtlas.ApplyScheduledTargetSettings(pseudoTarget, refreshTargets: false, forceFramingSync: true);
+            await _collaborationFovSkyAtlas.ApplyScheduledTargetSettings(pseudoTarget, false, true);
 
             // These are written again after the target settings are applied, so the two comparison
             // overlays carry these values when the map overlays are updated below.

@@ -353,7 +353,7 @@ public partial class CommunityTargetDetail
         // leaving time for the first render to settle.
         await RunDeferredLoadAsync(
             OperatingSystem.IsBrowser() ? 250 : 150,
-            () => EnsurePlanningContextAsync(forcePlanningPreview: false));
+            () => EnsurePlanningContextAsync(loadImagingPossibilities: false));
     }
 
     private async Task HydratePlanningPreviewAfterInitialRenderAsync()
@@ -379,7 +379,7 @@ public partial class CommunityTargetDetail
                 if (_detail is null || _planningImagingPossibilities is not null || _isPlanningImagingLoading)
                     return;
 
-                await EnsurePlanningContextAsync(forcePlanningPreview: true);
+                await EnsurePlanningContextAsync(loadImagingPossibilities: true);
             });
     }
 

@@ -25,7 +25,7 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
 
         return Blazor.UI.RCL.Helpers.EquipmentFilterContextHelper.GetMappedProfilesByNameIncludingUnmapped(
             GetPlanningContextEquipment(),
-            overlayEquipment: null,
+            assignmentsV2: null,
             SessionData.FilterMoonAvoidanceProfiles,
             _detail.Target.RelevantFilters);
     }

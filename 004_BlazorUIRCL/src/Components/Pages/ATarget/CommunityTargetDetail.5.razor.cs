@@ -168,12 +168,10 @@ public partial class CommunityTargetDetail
         var overlayData = AstroBinOverlayDataFactory.CreateOverlayData(
             _framingAstroBinOverlayImage,
             NavigationManager,
-            includeFitsDownloadLink: false,
-            overlayOpacity: 0.78,
-            isVisible: true,
-            inverted: false,
+            useFullQuality: false,
+            opacity: 0.78,
             overlayId: FramingAstroBinOverlayId,
-            fallbackTitle: _framingAstroBinOverlayImage.Title);
+            overlayName: _framingAstroBinOverlayImage.Title);
 
         if (overlayData == null)
         {

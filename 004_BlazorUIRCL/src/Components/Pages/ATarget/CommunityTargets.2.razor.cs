@@ -44,7 +44,7 @@ public partial class CommunityTargets : ApplicationComponentBase, IDisposable
         await SearchAsync();
         // The scroll is only flagged here and done later, after the new rows have rendered.
         QueueScrollResultsToTop();
-        PersistState(clearTarget: false);
+        PersistState();
     }
 
     private async Task GoToPage(int pageNumber)
@@ -93,7 +93,7 @@ public partial class CommunityTargets : ApplicationComponentBase, IDisposable
 
         // Re-clamps the page after the visible set changes, since TotalPages may have shrunk.
         _currentPage = Math.Min(Math.Max(_currentPage, 1), TotalPages);
-        PersistState(clearTarget: false);
+        PersistState();
         StateHasChanged();
     }
 

@@ -57,7 +57,7 @@ namespace Blazor.UI.RCL.Components.Pages.Scheduler
             target => _dsoData.GetValueOrDefault(target.Id);
 
         private Func<ScheduledTargetDto, Shared.Model.DTO.Astro.BatchChartDataResponseDto?> GetChartDataForTargetFunc =>
-            target => GetAdHocChartData(target);
+            target => GetChartDataForTarget(target);
 
 
         private Func<ScheduledTargetDto, List<Shared.Services.Astronomy.DailyImagingPossibility>?> GetImagingPossibilitiesForTargetFunc =>
@@ -171,7 +171,7 @@ namespace Blazor.UI.RCL.Components.Pages.Scheduler
             else
             {
                 // No session storage - load full data from backend
-                var loadDataTask = LoadData();
+                var loadDataTask = LoadDataAsync();
                 await Task.WhenAll(showChartsTask, showImagingTask, viewModeTask, hideImagesTask, loadDataTask);
 
                 _showCharts = showChartsTask.Result;

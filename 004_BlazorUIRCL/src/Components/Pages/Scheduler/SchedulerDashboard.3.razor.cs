@@ -516,7 +516,7 @@ namespace Blazor.UI.RCL.Components.Pages.Scheduler
                 Console.WriteLine("[PERF] Starting GetScheduledTargetsAsync...");
                 // The targets call is filtered by observatory only. Filtering by equipment happens
                 // later in `FilterScheduledTargets`.
-                var targetsTask = TargetService.GetScheduledTargetsByObservatoryAsync(_selectedObservatoryId.Value, includeWeatherData: true);
+                var targetsTask = TargetService.GetScheduledTargetsByObservatoryAsync(_selectedObservatoryId.Value, includeCapturedImagesSummary: true);
 
                 // Load templates in parallel
                 var shouldLoadTemplates = _schedulerTargetTemplates is null;
@@ -647,7 +647,7 @@ namespace Blazor.UI.RCL.Components.Pages.Scheduler
                 {
                 // Passing nulls opens the dialog without the dashboard's current observatory and
                 // equipment.
-                await _createTargetDialog.ShowAsync(null, null);
+                await _createTargetDialog.ShowAsync((Guid?)null, null);
                 }
             }
 

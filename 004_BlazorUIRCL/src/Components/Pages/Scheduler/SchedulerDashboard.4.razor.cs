@@ -339,7 +339,7 @@ public partial class SchedulerDashboard : ApplicationComponentBase
             var (success, _, _) = await TargetService.AssignAstroBinImageAsync(targetId, astroBinImageId);
             if (success)
             {
-                await LoadData();
+                await LoadDataAsync();
                 StateHasChanged();
             }
         }
@@ -362,7 +362,7 @@ public partial class SchedulerDashboard : ApplicationComponentBase
             var success = await TargetService.RemoveAstroBinImageAsync(target.Id);
             if (success)
             {
-                await LoadData();
+                await LoadDataAsync();
                 StateHasChanged();
             }
         }

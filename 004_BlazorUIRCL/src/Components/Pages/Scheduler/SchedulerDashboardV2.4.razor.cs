@@ -1,6 +1,7 @@
 using Blazor.Model;
 using Blazor.Model.Enums;
 using Blazor.Model.ViewModel;
+using Blazor.UI.RCL.Model;
 using Blazor.UI.RCL.Components.Client;
 using Blazor.UI.RCL.Extensions;
 using Blazor.UI.RCL.Services;

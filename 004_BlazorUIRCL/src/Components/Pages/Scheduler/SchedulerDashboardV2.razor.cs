@@ -14,7 +14,6 @@ using Shared.Model.DTO;
 using Shared.Model.DTO.Client;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
-using DTO_PluginEquipment = Shared.Model.DTO.Plugins.Equipment;
 using System.Security.Claims;
 using System.Text.Json;
 using System.ComponentModel.DataAnnotations;

@@ -1092,7 +1092,7 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common
                     var browserSafeImage = await AstroBinApiService.GetBrowserSafeImageAsync(lookupKey);
                     if (browserSafeImage != null)
                     {
-                        workingLayer.CachedImageDataBase64 = Convert.ToBase64String(browserSafeImage.Value.Data);
+                        workingLayer.CachedImageDataBase64 = Convert.ToBase64String(browserSafeImage.Value.Content);
                         workingLayer.CachedImageContentType = browserSafeImage.Value.ContentType;
                         // The format comes from the content type in lower case. For example,
                         // "image/png" gives "png", "image/tiff" gives "tif" and "image/jpeg" gives
@@ -1104,7 +1104,7 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common
                             var ct when !string.IsNullOrWhiteSpace(ct) && (ct.Contains("jpeg") || ct.Contains("jpg")) => "jpg",
                             _ => null
                         };
-                        Console.WriteLine($"[AstroBinDebug] Browser-safe image fetched lookup={lookupKey} bytes={browserSafeImage.Value.Data.Length} contentType={browserSafeImage.Value.ContentType}");
+                        Console.WriteLine($"[AstroBinDebug] Browser-safe image fetched lookup={lookupKey} bytes={browserSafeImage.Value.Content.Length} contentType={browserSafeImage.Value.ContentType}");
                         hasInlineImage = true;
                     }
                     else
@@ -1140,9 +1140,7 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common
                 imageData,
                 NavigationManager,
                 _useFullQuality,
-                _astroBinOpacity,
-                includeRotation: false,
-                allowProxyScene: true) ?? throw new InvalidOperationException($"Unable to create AstroBin overlay data for image {imageData.Id}.");
+                _astroBinOpacity) ?? throw new InvalidOperationException($"Unable to create AstroBin overlay data for image {imageData.Id}.");
         }
 
         private async Task DeleteAstroBinLayer(AstroBinImageDto layer)
@@ -1222,9 +1220,9 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common
                 // Get multiple images from AstroBin (limited by DefaultImageCount constant)
                 var bestImages = await AstroBinApiService.GetBestImagesForSubjectAsync(
                     subject: dsoIdentifier,
-                    maxImages: DefaultImageCount,
-                    equipmentWidth: equipmentWidth,
-                    equipmentHeight: equipmentHeight);
+                    count: DefaultImageCount,
+                    fovWidthDegrees: equipmentWidth,
+                    fovHeightDegrees: equipmentHeight);
 
                 // With no results the method returns before touching the cache, so the First()
                 // call below never sees an empty list.
@@ -2024,9 +2022,9 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common
                 // Limited by DefaultImageCount constant; equipment FOV is passed when available
                 var bestImages = await AstroBinApiService.GetBestImagesForSubjectAsync(
                     subject: dso.Object.Identifier,
-                    maxImages: DefaultImageCount,
-                    equipmentWidth: equipmentWidth,
-                    equipmentHeight: equipmentHeight);
+                    count: DefaultImageCount,
+                    fovWidthDegrees: equipmentWidth,
+                    fovHeightDegrees: equipmentHeight);
 
                 if (!bestImages.Any())
                 {

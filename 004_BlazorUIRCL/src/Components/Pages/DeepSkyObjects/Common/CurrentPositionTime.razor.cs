@@ -755,7 +755,7 @@ public class CurrentPositionTimeComponent : ApplicationComponentBase
         
         if (_createScheduledTargetDialog != null)
         {
-            await _createScheduledTargetDialog.ShowAsync(searchResult, existingTargetId: null, preSelectedImagingPlanTaskTemplateId: null, preSelectedObservationTemplateId: null, autoAddToScheduler: true, showNewBookingDialogAfterCreation: false);
+            await _createScheduledTargetDialog.ShowAsync(searchResult, null, null, null, true, false);
         }
     }
 

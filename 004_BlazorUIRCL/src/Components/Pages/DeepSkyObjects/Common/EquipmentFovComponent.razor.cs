@@ -1782,15 +1782,10 @@ public class EquipmentFovComponent : ApplicationComponentBase
 
         if (_createScheduledTargetDialog != null)
         {
-            // The scheduler always opens in mosaic mode. useMosaicMode is passed as true even when
-            // the overlay has mosaic off.
+            // The dialog opens with the overlay's equipment preselected.
             await _createScheduledTargetDialog.ShowAsync(
                 target: targetSearchResult,
-                imagePlanId: null,
-                equipmentId: equipment.Id,
-                sessionStartTime: null,
-                useMosaicMode: true, // Force mosaic mode when coming from FOV overlay
-                hideMosaicToggle: false // Show the mosaic toggle
+                preSelectedEquipmentId: equipment.Id
             );
         }
     }

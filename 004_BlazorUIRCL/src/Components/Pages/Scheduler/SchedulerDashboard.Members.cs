@@ -1,0 +1,18 @@
+namespace Blazor.UI.RCL.Components.Pages.Scheduler;
+
+public partial class SchedulerDashboard
+{
+    /// <summary>
+    /// Loads the targets of the observatory and equipment the selected client reports, in the
+    /// background after a client change; runs on the renderer so the lists it fills are not
+    /// written from another thread.
+    /// </summary>
+    private Task LoadTargetSafetyDataAsync()
+    {
+        return InvokeAsync(async () =>
+        {
+            await LoadTargetsAsync();
+            StateHasChanged();
+        });
+    }
+}

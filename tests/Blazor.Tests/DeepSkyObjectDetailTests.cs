@@ -1,0 +1,121 @@
+using System.Net;
+using System.Text;
+using System.Text.Json;
+using Blazor.Model.SessionData;
+using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Search;
+using Blazor.UI.RCL.Extensions;
+using Bunit;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Shared.Model.DTO.DSO;
+
+namespace Blazor.Tests;
+
+/// <summary>
+/// The deep-sky object search page rendered with the services the program registers; the backend
+/// is an HttpClient handler the test fills.
+/// </summary>
+public partial class DeepSkyObjectDetailTests
+{
+    private sealed class Backend : HttpMessageHandler
+    {
+        public Dictionary<string, string> Answers { get; } = new();
+        public List<(HttpMethod Method, string Path, string? Body)> Requests { get; } = new();
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var body = request.Content == null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
+            lock (Requests)
+            {
+                Requests.Add((request.Method, request.RequestUri!.AbsolutePath, body));
+            }
+            return Answers.TryGetValue(request.RequestUri!.AbsolutePath, out var json)
+                ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(json, Encoding.UTF8, "application/json") }
+                : new HttpResponseMessage(HttpStatusCode.NotFound);
+        }
+    }
+
+    /// <summary>
+    /// The registration calls of Program.AddServices, with the offline store switched off so the
+    /// hybrid search goes to the backend, and the "WebAPI" client sent to the test's backend.
+    /// </summary>
+    private static Backend Register(BunitContext ctx)
+    {
+        var backend = new Backend();
+        var configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?>
+            {
+                ["BackendUrl"] = "https://backend.test/",
+                ["OfflineDatabase:EnableOfflineDatabase"] = "false",
+                ["Keycloak:ClientId"] = "desktop-client",
+                ["Keycloak:Authority"] = "https://auth.test/realms/test",
+            })
+            .Build();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddSingleton<IConfiguration>(configuration);
+        ctx.Services.AddLogging();
+        ctx.Services.AddLocalization();
+        ctx.Services.AddSingleton<Blazor.Services.Interfaces.IUiThreadDispatcher, Blazor.Services.ImmediateUiThreadDispatcher>();
+        ctx.Services.AddHttpClientServices().AddLocalServices().AddValidationServices().AddMiscServices();
+        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.ISidebarStateService, Blazor.UI.RCL.Services.SidebarStateService>();
+        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.OfflineDatabaseConfigService>();
+        ctx.Services.AddScoped<Blazor.UI.RCL.Services.BackgroundDatabaseInitializationService>();
+        ctx.Services.AddScoped<Blazor.UI.RCL.Services.ISkyAtlasService, Blazor.UI.RCL.Services.SkyAtlasService>();
+        ctx.Services.AddScoped<Blazor.UI.RCL.Services.IFovOverlayService, Blazor.UI.RCL.Services.FovOverlayService>();
+        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Interfaces.IUiThreadDispatcher, Blazor.UI.RCL.Services.ImmediateUiThreadDispatcher>();
+        ctx.Services.AddSingleton<SessionData>();
+        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Auth.IPlatformAuthService, Blazor.UI.LinuxDesktop.Services.LinuxPlatformAuthService>();
+        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Auth.IAuthService>(sp => new Blazor.UI.RCL.Services.Auth.AuthService(
+            sp.GetRequiredService<IConfiguration>(),
+            sp.GetRequiredService<Blazor.UI.RCL.Services.Auth.IPlatformAuthService>(),
+            sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<Blazor.UI.RCL.Services.Auth.AuthService>>(),
+            sp));
+        ctx.Services.AddHttpClient("WebAPI", client => client.BaseAddress = new Uri("https://backend.test/"))
+            .ConfigurePrimaryHttpMessageHandler(() => backend);
+        ctx.Services.AddHttpClient("PublicAPI", client => client.BaseAddress = new Uri("https://backend.test/"))
+            .ConfigurePrimaryHttpMessageHandler(() => backend);
+        return backend;
+    }
+
+    [Fact]
+    public void Search_ByName_ShowsTheObjectTheBackendHolds()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var m31 = new DeepSkyObjectDto
+        {
+            Id = Guid.NewGuid(), Identifier = "M 31", PrimaryName = "M 31", DisplayName = "Andromeda Galaxy",
+            RightAscension = 10.6847, Declination = 41.2688, Constellation = "And",
+        };
+        backend.Answers["/api/DeepSkyObjectSearch/search"] = JsonSerializer.Serialize(new DeepSkyObjectSearchResponseDto
+        {
+            Results = [new DeepSkyObjectSearchResultDto { Object = m31, MatchingName = "M 31" }],
+            TotalCount = 1, TotalPages = 1, Page = 1, PageSize = 20,
+        });
+        // The page searches only once the offline database reports ready, as the background
+        // initialisation does at start.
+        ctx.Services.GetRequiredService<SessionData>().IsOfflineDatabaseAvailable = true;
+
+        var page = ctx.Render<DeepSkyObjectsSearchPage>();
+        page.Find("input[type=search]").Input("M31");
+        page.FindAll("button").First(b => b.TextContent.Trim() == "Search").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Andromeda Galaxy", page.Markup), TimeSpan.FromSeconds(5));
+        var request = backend.Requests.Single(r => r.Path == "/api/DeepSkyObjectSearch/search");
+        Assert.Equal(HttpMethod.Post, request.Method);
+        Assert.Contains("M31", request.Body);
+    }
+
+    [Fact]
+    public void Search_IsBlockedUntilTheOfflineDatabaseIsReady()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+
+        var page = ctx.Render<DeepSkyObjectsSearchPage>();
+        page.Find("input[type=search]").Input("M31");
+        page.FindAll("button").First(b => b.TextContent.Trim() == "Search").Click();
+
+        Assert.DoesNotContain(backend.Requests, r => r.Path == "/api/DeepSkyObjectSearch/search");
+    }
+}
