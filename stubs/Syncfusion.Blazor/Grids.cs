@@ -106,10 +106,18 @@ public class SfGrid<TValue> : SfBaseComponent
     /// <summary>The rows chosen now.</summary>
     public Task<List<TValue>> GetSelectedRecordsAsync() => Task.FromResult(_selected.ToList());
 
+    private IEnumerable<TValue>? _boundSource;
+    private int _boundCount = -1;
+
     protected override async Task OnParametersSetAsync()
     {
         var rows = DataSource?.ToList() ?? new List<TValue>();
         _selected.RemoveAll(s => !rows.Any(r => Equals(r, s)));
+        // Rows are bound (and RowDataBound raised) when the data changes, not on every render of
+        // the owner: the event re-renders the owner, which would set the parameters again.
+        if (ReferenceEquals(_boundSource, DataSource) && _boundCount == rows.Count) return;
+        _boundSource = DataSource;
+        _boundCount = rows.Count;
         await BindRowsAsync(rows);
     }
 

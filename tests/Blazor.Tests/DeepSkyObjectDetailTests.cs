@@ -1,21 +1,26 @@
+using System.Globalization;
 using System.Net;
 using System.Text;
 using System.Text.Json;
 using Blazor.Model.SessionData;
+using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Detail;
 using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Search;
 using Blazor.UI.RCL.Extensions;
 using Bunit;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
+using Shared.Model.DTO.Settings;
 
 namespace Blazor.Tests;
 
 /// <summary>
-/// The deep-sky object search page rendered with the services the program registers; the backend
-/// is an HttpClient handler the test fills.
+/// The deep-sky object search page and the detail routes /object/{ObjectId} and
+/// /object/coordinates/{RaStr}/{DecStr}, rendered with the services the program registers; the
+/// backend is an HttpClient handler the test fills.
 /// </summary>
-public partial class DeepSkyObjectDetailTests
+public class DeepSkyObjectDetailTests
 {
     private sealed class Backend : HttpMessageHandler
     {
@@ -117,5 +122,86 @@ public partial class DeepSkyObjectDetailTests
         page.FindAll("button").First(b => b.TextContent.Trim() == "Search").Click();
 
         Assert.DoesNotContain(backend.Requests, r => r.Path == "/api/DeepSkyObjectSearch/search");
+    }
+
+    private static ObservatoryDto SelectObservatory(BunitContext ctx, DateTime night)
+    {
+        var session = ctx.Services.GetRequiredService<SessionData>();
+        var observatory = new ObservatoryDto { Id = Guid.NewGuid(), Name = "Backyard", Latitude = 50, Longitude = 8, Timezone = "UTC" };
+        session.Observatories = [observatory];
+        session.SetSelectedObservatory(observatory);
+        session.CurrentAstronomicalData = new AstronomicalData { Date = night };
+        return observatory;
+    }
+
+    [Fact]
+    public void Detail_ShowsTheObjectAndItsAltitudeComputedForTheObservatoryAndNight()
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var observatory = SelectObservatory(ctx, new DateTime(2026, 3, 15));
+        var id = Guid.NewGuid();
+        // At declination +90 an object stands at the observatory's latitude whatever the time.
+        var pole = new DeepSkyObjectDto
+        {
+            Id = id, Identifier = "NCP", DisplayName = "Celestial Pole Field", RightAscension = 37.95, Declination = 90, Constellation = "UMi",
+        };
+        backend.Answers[$"/api/deepskyobjects/detail/{id}"] = JsonSerializer.Serialize(new DeepSkyObjectDetailDto
+        {
+            DSO = pole, ChartData = new BatchChartDataResponseDto(),
+        });
+
+        var page = ctx.Render<DeepSkyObjectDetail>(p => p.Add(x => x.ObjectId, id.ToString()));
+
+        page.WaitForAssertion(() => Assert.Contains("Celestial Pole Field", page.Find("h1").TextContent), TimeSpan.FromSeconds(5));
+        // The position card: altitude first, then azimuth.
+        page.WaitForAssertion(() => Assert.Equal("50.0°", page.FindAll("div.text-2xl.font-bold.text-blue-600")[0].TextContent), TimeSpan.FromSeconds(5));
+        var request = backend.Requests.First(r => r.Path == $"/api/deepskyobjects/detail/{id}");
+        Assert.Equal(HttpMethod.Post, request.Method);
+        // The night's chart window (16:00 to 10:00 the next day) at the selected observatory.
+        Assert.Contains("2026-03-15T16:00:00", request.Body);
+        Assert.Contains("2026-03-16T10:00:00", request.Body);
+        Assert.Contains(observatory.Id.ToString(), request.Body);
+    }
+
+    [Fact]
+    public void CoordinatesRoute_ShowsThePositionWithTheConstellationOfTheNearestObject()
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        SelectObservatory(ctx, new DateTime(2026, 1, 10));
+        backend.Answers["/api/DeepSkyObjectSearch/search"] = JsonSerializer.Serialize(new DeepSkyObjectSearchResponseDto
+        {
+            Results = [new DeepSkyObjectSearchResultDto { Object = new DeepSkyObjectDto { Id = Guid.NewGuid(), Identifier = "M 42", Constellation = "Ori" } }],
+            TotalCount = 1, TotalPages = 1, Page = 1, PageSize = 1,
+        });
+
+        var page = ctx.Render<DeepSkyObjectDetail>(p => p
+            .Add(x => x.RaStr, "83.8221")
+            .Add(x => x.DecStr, "-5.3911"));
+
+        page.WaitForAssertion(() => Assert.Contains("Position 83.8221, -5.3911", page.Find("h1").TextContent), TimeSpan.FromSeconds(5));
+        page.WaitForAssertion(() => Assert.Contains("Ori", page.Find(".am-dso-detail-coordinates").TextContent), TimeSpan.FromSeconds(5));
+        // A bare position is not looked up as a catalogued object.
+        Assert.DoesNotContain(backend.Requests, r => r.Path.StartsWith("/api/deepskyobjects/detail/"));
+    }
+
+    [Fact]
+    public void CoordinatesRoute_Malformed_LoadsNoObject()
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        SelectObservatory(ctx, new DateTime(2026, 1, 10));
+
+        var page = ctx.Render<DeepSkyObjectDetail>(p => p
+            .Add(x => x.RaStr, "83h50m")
+            .Add(x => x.DecStr, "-5.3911"));
+
+        page.WaitForAssertion(() => Assert.Contains("NoDataAvailable", page.Markup), TimeSpan.FromSeconds(5));
+        Assert.Equal("Details", page.Find("h1").TextContent.Trim());
+        Assert.DoesNotContain(backend.Requests, r => r.Path.StartsWith("/api/deepskyobjects") || r.Path == "/api/DeepSkyObjectSearch/search");
     }
 }

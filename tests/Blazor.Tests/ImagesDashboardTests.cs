@@ -107,6 +107,35 @@ public sealed class ImagesDashboardTests
         Assert.Contains("1 cloud only", page.Find(".image-library-stats").TextContent);
     }
 
+    [Fact]
+    public async Task A_library_the_backend_cannot_read_reports_the_failure()
+    {
+        await using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        backend.Answer = request =>
+        {
+            if (Is(request, HttpMethod.Get, "/api/astroimage/library"))
+                return (HttpStatusCode.InternalServerError, "{}");
+            if (Is(request, HttpMethod.Post, "/api/notifications"))
+                return (HttpStatusCode.OK, "{}");
+            return null;
+        };
+        var toasts = new List<string>();
+        ctx.Services.GetRequiredService<INotificationEventService>().OnShow += (_, message, _, _) =>
+        {
+            lock (toasts)
+                toasts.Add(message);
+        };
+
+        var page = ctx.Render<ImagesDashboard>();
+
+        page.WaitForAssertion(() =>
+        {
+            lock (toasts)
+                Assert.Contains(toasts, message => message.Contains("Failed to retrieve image library summaries"));
+        }, TimeSpan.FromSeconds(10));
+        Assert.Contains("Import or sync some images", page.Markup);
+    }
 
     [Fact]
     public async Task The_captured_images_dialog_lists_the_targets_captures_from_the_backend()

@@ -173,6 +173,47 @@ public class ScheduledTargetDialogsTests
     };
 
     [Fact]
+    public async Task EditGoalsDialog_SavesTheChangedExposureCount()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var target = TargetWithGoals(20);
+        backend.Answers[(HttpMethod.Put, $"/api/scheduler/targets/{target.Id}")] = _ => JsonSerializer.Serialize(target);
+        var updated = new List<ScheduledTargetDto>();
+        var dialog = ctx.Render<EditImagingGoalsDialog>(p => p
+            .Add(d => d.OnGoalsUpdated, (ScheduledTargetDto t) => updated.Add(t)));
+
+        await dialog.InvokeAsync(() => dialog.Instance.ShowAsync(target));
+        dialog.WaitForAssertion(() => Assert.Contains(dialog.FindAll("input"), i => i.GetAttribute("value") == "20"));
+        dialog.FindAll("input").First(i => i.GetAttribute("value") == "20").Change("45");
+        dialog.FindAll("button").First(b => b.TextContent.Contains("SaveChanges")).Click();
+
+        dialog.WaitForAssertion(() => Assert.Single(updated));
+        var put = Assert.Single(Writes(backend));
+        Assert.Equal(HttpMethod.Put, put.Method);
+        var sent = JsonSerializer.Deserialize<JsonElement>(put.Body!);
+        var goal = Assert.Single(sent.GetProperty("imagingGoals").EnumerateArray());
+        Assert.Equal(45, goal.GetProperty("goalExposureCount").GetInt32());
+        Assert.Equal(target.ImagingGoals[0].Id, goal.GetProperty("id").GetGuid());
+        Assert.Equal(HaTemplate.Id, goal.GetProperty("exposureTemplateId").GetGuid());
+    }
+
+    [Fact]
+    public async Task EditGoalsDialog_WithTwoGoalsOfTheSameFilterAndExposure_ShowsTheMessageAndSendsNothing()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var dialog = ctx.Render<EditImagingGoalsDialog>();
+
+        await dialog.InvokeAsync(() => dialog.Instance.ShowAsync(TargetWithGoals(20, 30)));
+        dialog.WaitForAssertion(() => Assert.Contains(dialog.FindAll("button"), b => b.TextContent.Contains("SaveChanges")));
+        dialog.FindAll("button").First(b => b.TextContent.Contains("SaveChanges")).Click();
+
+        dialog.WaitForAssertion(() => Assert.Contains("Duplicate imaging goals detected", dialog.Markup));
+        Assert.Empty(Writes(backend));
+    }
+
+    [Fact]
     public async Task TargetCard_StatusPickedOnTheCardIsSavedAndReported()
     {
         using var ctx = new BunitContext();

@@ -1,16 +1,23 @@
 using System.Net;
+using System.Reflection;
 using System.Text.Json;
+using Blazor.Services.Api.Client;
+using Blazor.UI.RCL.Components.Client;
+using Blazor.UI.RCL.Components.Pages;
 using Blazor.UI.RCL.Extensions;
 using Blazor.UI.RCL.Services;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Shared.Model.DTO.Client;
 
 namespace Blazor.Tests;
 
 public class SkyAtlasTests
 {
+    private const string SkyAtlasModule = "./_content/Blazor.UI.RCL/js/sky-atlas.js";
+
     /// <summary>Answers GET requests by path with the JSON the test put there; anything else is 404.</summary>
     private sealed class Backend : HttpMessageHandler
     {
@@ -48,6 +55,98 @@ public class SkyAtlasTests
         ctx.Services.AddHttpClientServices().AddLocalServices().AddValidationServices().AddMiscServices();
         ctx.AddAuthorization();
         return backend;
+    }
+
+    [Fact]
+    public void SkyAtlasPage_StartsTheViewerAtTheTargetFromTheAddress()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        var module = ctx.JSInterop.SetupModule(SkyAtlasModule);
+        module.Setup<bool>("initializeSkyAtlas", _ => true).SetResult(true);
+        ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("/sky-atlas?ra=83.8221&dec=-5.3911&name=M%2042");
+
+        var cut = ctx.Render<SkyAtlas>();
+
+        cut.WaitForAssertion(() => Assert.Single(module.Invocations, i => i.Identifier == "initializeSkyAtlas"));
+        var init = module.Invocations.Single(i => i.Identifier == "initializeSkyAtlas");
+        var containerId = Assert.IsType<string>(init.Arguments[0]);
+        Assert.NotNull(cut.Find($"#{containerId}"));
+        using var options = JsonDocument.Parse(JsonSerializer.Serialize(init.Arguments[1]));
+        Assert.Equal(83.8221, options.RootElement.GetProperty("ra").GetDouble(), 4);
+        Assert.Equal(-5.3911, options.RootElement.GetProperty("dec").GetDouble(), 4);
+        cut.WaitForAssertion(() => Assert.Contains("M 42", cut.Markup));
+    }
+
+    [Fact]
+    public void SkyAtlasPage_AViewerThatDoesNotStartIsTriedAgainThenReported()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        var module = ctx.JSInterop.SetupModule(SkyAtlasModule);
+        module.Setup<bool>("initializeSkyAtlas", _ => true).SetResult(false);
+
+        var cut = ctx.Render<SkyAtlas>();
+
+        // The first start and three retries, then the error is shown.
+        cut.WaitForAssertion(() => Assert.Equal(4, module.Invocations.Count(i => i.Identifier == "initializeSkyAtlas")));
+        cut.WaitForAssertion(() => Assert.Contains("SkyAtlasCouldNotBeLoaded", cut.Markup));
+    }
+
+    [Fact]
+    public void SkyAtlas_InSessionModeStartsAtTheMountAndAsksToSlewInHours()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        var module = ctx.JSInterop.SetupModule(SkyAtlasModule);
+        module.Setup<bool>("initializeSkyAtlas", _ => true).SetResult(true);
+        module.Setup<double[]?>("getSkyAtlasCenter", _ => true).SetResult(new[] { 90.0, 20.0 });
+        (double Ra, double Dec, bool Sync)? slew = null;
+
+        var cut = ctx.Render<Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common.SkyAtlasComponent>(p => p
+            .Add(c => c.SessionMode, true)
+            .Add(c => c.ShowSidePanel, false)
+            .Add(c => c.MountRaHours, 5.5)
+            .Add(c => c.MountDec, -5.0)
+            .Add(c => c.FieldOfViewDegrees, 5d)
+            .Add(c => c.OnSlewRequested, args => slew = args));
+
+        cut.WaitForAssertion(() => Assert.Single(module.Invocations, i => i.Identifier == "initializeSkyAtlas"));
+        using var options = JsonDocument.Parse(JsonSerializer.Serialize(module.Invocations.Single(i => i.Identifier == "initializeSkyAtlas").Arguments[1]));
+        Assert.Equal(82.5, options.RootElement.GetProperty("ra").GetDouble(), 6);
+        Assert.Equal(-5.0, options.RootElement.GetProperty("dec").GetDouble(), 6);
+        Assert.Equal(5.0, options.RootElement.GetProperty("fov").GetDouble(), 6);
+
+        cut.Find("button.sky-atlas__slew").Click();
+
+        cut.WaitForAssertion(() => Assert.Equal((6.0, 20.0, false), slew));
+    }
+
+    [Fact]
+    public async Task StatusDashboard_AStatusPushedByTheHubServiceChangesTheShownState()
+    {
+        // The hub service only disposes asynchronously.
+        await using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var licenseId = Guid.NewGuid();
+        var web = new JsonSerializerOptions(JsonSerializerDefaults.Web);
+        backend.Routes["GET /api/client/commands/clients-status"] = JsonSerializer.Serialize(new List<ClientStatusDto>
+        {
+            new() { ClientLicenseId = licenseId, ClientName = "Backyard rig", State = ClientState.Idle }
+        }, web);
+
+        var cut = ctx.Render<ClientStatusDashboard>();
+        cut.WaitForAssertion(() => Assert.Contains("Backyard rig", cut.Markup));
+        Assert.Contains("Idle", cut.Markup);
+        Assert.DoesNotContain("Exposing", cut.Markup);
+
+        // What the hub connection hands to the service for a "ClientStatusUpdated" message.
+        var signalR = ctx.Services.GetRequiredService<IClientStatusSignalRService>();
+        signalR.GetType()
+            .GetMethod("HandleClientStatusUpdated", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .Invoke(signalR, new object[] { new ClientStatusDto { ClientLicenseId = licenseId, ClientName = "Backyard rig", State = ClientState.Exposing } });
+
+        cut.WaitForAssertion(() => Assert.Contains("Exposing", cut.Markup));
     }
 
     [Fact]

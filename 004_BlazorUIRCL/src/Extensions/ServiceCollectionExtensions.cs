@@ -311,6 +311,11 @@ namespace Blazor.UI.RCL.Extensions
                     sp.GetRequiredService<IHttpClientFactory>().CreateClient("WebAPI"),
                     sp.GetRequiredService<ILogger<CapturedImageApiService>>()));
 
+            services.AddScoped<IImageRetrievalService>(sp =>
+                new ImageRetrievalService(
+                    sp.GetRequiredService<IHttpClientFactory>().CreateClient("WebAPI"),
+                    sp.GetRequiredService<ILogger<ImageRetrievalService>>()));
+
             services.AddScoped<IImagingGoalApiService>(sp =>
                 new ImagingGoalApiService(
                     sp.GetRequiredService<IHttpClientFactory>().CreateClient("WebAPI"),
@@ -475,6 +480,7 @@ namespace Blazor.UI.RCL.Extensions
             // Because this is a singleton, a single execution service instance handles projections
             // for the whole container lifetime.
             services.AddSingleton<ISchedulerTargetProjectionExecutionService, SchedulerTargetProjectionExecutionService>();
+            services.AddScoped<ISchedulerChartGenerationService, SchedulerChartGenerationService>();
 
             //FITS file Services
             services.AddScoped<IFitsService, FitsService>();

@@ -621,7 +621,7 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
     private async Task BackToSearch()
     {
         // Navigate back to objects page
-        NavigationManager.NavigateTo("/objects");
+        NavigationManager.NavigateTo("/objects-list");
     }
     
     /// <summary>

@@ -692,7 +692,7 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
                 selectedObject.GetDisplayNameWithMatchingName(), selectedObject.Id);
             
             // Navigate to the selected object's detail page
-            NavigationManager.NavigateTo($"/deep-sky-objects/{selectedObject.Id}");
+            NavigationManager.NavigateTo($"/object/{selectedObject.Id}");
         }
     }
 

@@ -123,7 +123,7 @@ namespace Blazor.UI.RCL.Components.Pages.ATarget
                 // list to match the saved target's EquipmentIds shape expected by the coordinates
                 // list.
                 List<Guid> equipmentIds = isFromScheduler
-                    ? new List<Guid> { scheduledTarget!.EquipmentId.GetValueOrDefault() }
+                    ? new List<Guid> { scheduledTarget!.EquipmentId }
                     : target!.EquipmentIds;
 
                 // Summary cards

@@ -100,9 +100,9 @@ public partial class TargetSearch : ApplicationComponentBase
                 {
                     var tasks = batchData.Select(async item =>
                     {
-                        var possibilities = await ImagingPossibilitiesService.GeneratePossibilitiesAsync(
-                            item.Equipment, item.FilterProfiles, startDate, endDate,
-                            observatory, moonProfiles);
+                        var possibilities = await ImagingPossibilitiesService.CalculateImagingPossibilitiesAsync(
+                            item.Equipment, observatory, startDate, endDate,
+                            item.FilterProfiles, moonProfiles);
                         return (item.Target.Id, possibilities);
                     });
                     return await Task.WhenAll(tasks);
@@ -121,8 +121,8 @@ public partial class TargetSearch : ApplicationComponentBase
                 await Task.WhenAll(batchData.Select(async item =>
                 {
                     var targetId = item.Target.Id;
-                    var possibilities = await ImagingPossibilitiesService.GeneratePossibilitiesAsync(
-                        item.Equipment, item.FilterProfiles, startDate, endDate, observatory, moonProfiles);
+                    var possibilities = await ImagingPossibilitiesService.CalculateImagingPossibilitiesAsync(
+                        item.Equipment, observatory, startDate, endDate, item.FilterProfiles, moonProfiles);
                     _imagingPossibilitiesCache[targetId] = possibilities;
                     _imagingLoadingStates[targetId] = false;
                     await InvokeAsync(StateHasChanged);
@@ -555,7 +555,7 @@ public partial class TargetSearch : ApplicationComponentBase
         // Mobile layouts cannot select details; the request is stored as normal before it is
         // persisted.
         _viewMode = _isMobileLayout && viewMode == "details" ? "normal" : viewMode;
-        await UserPreferenceService.SetPreferenceAsync(BookmarkViewModeKey, _viewMode, syncToBackend: true);
+        await UserPreferenceService.SetPreferenceAsync(BookmarkViewModeKey, _viewMode, alsoOnline: true);
         SavePageState();
         StateHasChanged();
     }
@@ -634,7 +634,7 @@ public partial class TargetSearch : ApplicationComponentBase
     private async Task OnShowChartsChanged(bool value)
     {
         _showCharts = value;
-        await UserPreferenceService.SetPreferenceAsync(ShowChartsKey, value, syncToBackend: true);
+        await UserPreferenceService.SetPreferenceAsync(ShowChartsKey, value, alsoOnline: true);
         // Turning charts off only hides them; data is queued for loading only when they are turned
         // on.
         if (value)
@@ -646,7 +646,7 @@ public partial class TargetSearch : ApplicationComponentBase
     private async Task OnShowImagingPossibilitiesChanged(bool value)
     {
         _showImagingPossibilities = value;
-        await UserPreferenceService.SetPreferenceAsync(ShowImagingPossibilitiesKey, value, syncToBackend: true);
+        await UserPreferenceService.SetPreferenceAsync(ShowImagingPossibilitiesKey, value, alsoOnline: true);
         if (value)
         {
             QueueVisiblePageDataLoads();
@@ -656,7 +656,7 @@ public partial class TargetSearch : ApplicationComponentBase
     private async Task OnAutoExpandChartsDesktopMauiChanged(bool value)
     {
         _autoExpandChartsDesktopMaui = value;
-        await UserPreferenceService.SetPreferenceAsync(AutoExpandChartsDesktopMauiKey, value, syncToBackend: true);
+        await UserPreferenceService.SetPreferenceAsync(AutoExpandChartsDesktopMauiKey, value, alsoOnline: true);
         if (value && GetEffectiveShowCharts())
         {
             QueueVisiblePageDataLoads();
@@ -668,7 +668,7 @@ public partial class TargetSearch : ApplicationComponentBase
     private async Task OnAutoExpandImagingDesktopMauiChanged(bool value)
     {
         _autoExpandImagingDesktopMaui = value;
-        await UserPreferenceService.SetPreferenceAsync(AutoExpandImagingDesktopMauiKey, value, syncToBackend: true);
+        await UserPreferenceService.SetPreferenceAsync(AutoExpandImagingDesktopMauiKey, value, alsoOnline: true);
         if (value && GetEffectiveShowImagingPossibilities())
         {
             QueueVisiblePageDataLoads();

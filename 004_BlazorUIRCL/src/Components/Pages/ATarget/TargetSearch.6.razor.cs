@@ -180,7 +180,7 @@ public partial class TargetSearch : ApplicationComponentBase
         // Show scheduler dialog without pre-existing scheduled target ID and FILTER SUPPORT ENABLED
         if (_createScheduledTargetDialog != null)
         {
-            await _createScheduledTargetDialog.ShowAsync(target, null, null, null, showFilterSupport: true);
+            await _createScheduledTargetDialog.ShowAsync(target, null, null, null);
         }
     }
 

@@ -34,7 +34,10 @@ public partial class SchedulerDashboardV2 : ApplicationComponentBase, IAsyncDisp
     private enum ScheduledTargetSortField
     {
         Name,
-        TargetInTime
+        TargetInTime,
+        Priority,
+        Status,
+        CreatedDate
     }
 
     private SchedulerConfigDialog? _schedulerConfigDialog;

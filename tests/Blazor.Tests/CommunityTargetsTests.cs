@@ -1,0 +1,194 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text;
+using System.Text.Json;
+using Blazor.UI.RCL.Components.Pages.ATarget;
+using Blazor.UI.RCL.Extensions;
+using Bunit;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Shared.Model.DTO.ATarget;
+
+namespace Blazor.Tests;
+
+/// <summary>
+/// The community pages rendered with the app's own registrations; the backend is a handler that
+/// answers from the data the test puts in and keeps what the page posts.
+/// </summary>
+public class CommunityTargetsTests
+{
+    private static readonly JsonSerializerOptions Web = new(JsonSerializerDefaults.Web);
+
+    private sealed class Backend : HttpMessageHandler
+    {
+        public CommunityTargetCollaborationHubDto Hub { get; } = new();
+        public Dictionary<Guid, CommunityTargetDetailDto> Details { get; } = new();
+        public List<(HttpMethod Method, string Path, string? Body)> Requests { get; } = new();
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var path = request.RequestUri!.AbsolutePath.TrimEnd('/');
+            var body = request.Content == null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
+            Requests.Add((request.Method, path, body));
+
+            if (request.Method == HttpMethod.Get && path == "/api/communitytarget/collaboration/hub")
+            {
+                return Json(Hub);
+            }
+
+            foreach (var (id, detail) in Details)
+            {
+                if (request.Method == HttpMethod.Get
+                    && (path == $"/api/communitytarget/public/{id}/detail-core" || path == $"/api/communitytarget/public/{id}/detail"))
+                {
+                    return Json(detail);
+                }
+            }
+
+            foreach (var thread in Hub.DirectMessageThreads)
+            {
+                if (request.Method == HttpMethod.Post && path == $"/api/communitytarget/messages/threads/{thread.Id}/messages" && body != null)
+                {
+                    var sent = JsonSerializer.Deserialize<CommunityDirectMessageSendDto>(body, Web)!;
+                    var message = new CommunityDirectMessageDto
+                    {
+                        Id = Guid.NewGuid(),
+                        ThreadId = thread.Id,
+                        SenderUserName = "me",
+                        Body = sent.Body,
+                        CreatedAt = DateTime.UtcNow
+                    };
+                    thread.Messages.Add(message);
+                    thread.LastMessagePreview = sent.Body;
+                    return Json(message);
+                }
+            }
+
+            return new HttpResponseMessage(HttpStatusCode.NotFound);
+        }
+
+        private static HttpResponseMessage Json<T>(T value) =>
+            new(HttpStatusCode.OK) { Content = new StringContent(JsonSerializer.Serialize(value, Web), Encoding.UTF8, "application/json") };
+    }
+
+    private static Backend Register(BunitContext ctx)
+    {
+        var backend = new Backend();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().Build());
+        ctx.Services.AddLogging();
+        ctx.Services.AddLocalization();
+        ctx.Services.AddHttpClient("WebAPI", c => c.BaseAddress = new Uri("http://api.test/"))
+            .ConfigurePrimaryHttpMessageHandler(() => backend);
+        ctx.Services.AddHttpClient("PublicAPI", c => c.BaseAddress = new Uri("http://api.test/"))
+            .ConfigurePrimaryHttpMessageHandler(() => backend);
+        ctx.Services.AddSingleton<Blazor.Services.Interfaces.IUiThreadDispatcher, Blazor.Services.ImmediateUiThreadDispatcher>();
+        ctx.Services.AddHttpClientServices().AddLocalServices().AddValidationServices().AddMiscServices();
+        return backend;
+    }
+
+    [Fact]
+    public void CollaborationHub_ReplyInAPrivateChatIsPostedAndShownBack()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var threadId = Guid.NewGuid();
+        backend.Hub.DirectMessageThreads.Add(new CommunityDirectMessageThreadDto
+        {
+            Id = threadId,
+            OtherUserId = Guid.NewGuid(),
+            OtherUserName = "vega",
+            OtherUserDisplayName = "Vega Observer",
+            CreatedAt = DateTime.UtcNow.AddDays(-1),
+            LastMessageAt = DateTime.UtcNow.AddHours(-1),
+            Messages =
+            [
+                new CommunityDirectMessageDto { Id = Guid.NewGuid(), ThreadId = threadId, SenderUserName = "vega", Body = "Clear skies tonight?", CreatedAt = DateTime.UtcNow.AddHours(-1) }
+            ]
+        });
+
+        var page = ctx.Render<CommunityCollaborationHub>();
+        page.WaitForAssertion(() => Assert.Contains("Clear skies tonight?", page.Markup));
+
+        page.Find("textarea[placeholder='Write a message']").Input("Forecast looks good, starting at 22:00.");
+        page.FindAll("button").First(b => b.TextContent.Contains("Send Message")).Click();
+
+        page.WaitForAssertion(() =>
+        {
+            var post = Assert.Single(backend.Requests, r => r.Method == HttpMethod.Post);
+            Assert.Equal($"/api/communitytarget/messages/threads/{threadId}/messages", post.Path);
+            Assert.Equal("Forecast looks good, starting at 22:00.", JsonSerializer.Deserialize<CommunityDirectMessageSendDto>(post.Body!, Web)!.Body);
+            Assert.Contains("Forecast looks good, starting at 22:00.", page.Markup);
+        });
+    }
+
+    [Fact]
+    public void CollaborationHub_BlankReplyIsNotPosted()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var threadId = Guid.NewGuid();
+        backend.Hub.DirectMessageThreads.Add(new CommunityDirectMessageThreadDto
+        {
+            Id = threadId,
+            OtherUserName = "vega",
+            LastMessageAt = DateTime.UtcNow,
+            Messages = [new CommunityDirectMessageDto { Id = Guid.NewGuid(), ThreadId = threadId, Body = "Hi", CreatedAt = DateTime.UtcNow }]
+        });
+
+        var page = ctx.Render<CommunityCollaborationHub>();
+        page.WaitForAssertion(() => Assert.Contains("Hi", page.Markup));
+        page.Find("textarea[placeholder='Write a message']").Input("   ");
+        var send = page.FindAll("button").First(b => b.TextContent.Contains("Send Message"));
+        Assert.True(send.HasAttribute("disabled"));
+
+        Assert.DoesNotContain(backend.Requests, r => r.Method == HttpMethod.Post);
+    }
+
+    [Fact]
+    public void CommunityTargetDetail_ShowsTheTargetTheBackendReturns()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var id = Guid.NewGuid();
+        backend.Details[id] = new CommunityTargetDetailDto
+        {
+            Target = new CommunityTargetDto
+            {
+                Id = id,
+                Name = "Heart Nebula wide field",
+                OwnerDisplayName = "Vega Observer",
+                DeepSkyObjectIdentifier = "IC 1805",
+                Constellation = "Cassiopeia",
+                RightAscension = 2.55,
+                Declination = 61.45
+            },
+            ImagingGoals = [new CommunityTargetImagingGoalDto { Id = Guid.NewGuid(), FilterName = "Ha", GoalExposureCount = 40, ExposureTimeSeconds = 300 }],
+            Comments = [new CommunityTargetCommentDto { Id = Guid.NewGuid(), UserDisplayName = "Deneb", Body = "Great framing for a 135 mm lens." }]
+        };
+
+        var page = ctx.Render<CommunityTargetDetail>(p => p.Add(c => c.CommunityTargetId, id));
+
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains("Heart Nebula wide field", page.Find("h1").TextContent);
+            Assert.Contains("Vega Observer", page.Markup);
+            Assert.Contains("IC 1805", page.Markup);
+            Assert.Contains("Ha: 40", page.Markup);
+            Assert.Contains("Great framing for a 135 mm lens.", page.Markup);
+        });
+        Assert.Contains(backend.Requests, r => r.Method == HttpMethod.Get && r.Path == $"/api/communitytarget/public/{id}/detail-core");
+    }
+
+    [Fact]
+    public void CommunityTargetDetail_UnknownTargetShowsNotFound()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+
+        var page = ctx.Render<CommunityTargetDetail>(p => p.Add(c => c.CommunityTargetId, Guid.NewGuid()));
+
+        page.WaitForAssertion(() => Assert.DoesNotContain("Loading", page.Markup));
+        Assert.Empty(page.FindAll("h1"));
+    }
+}

@@ -1,0 +1,125 @@
+using System.Net;
+using System.Text;
+using System.Text.Json;
+using Blazor.Model.Enums;
+using Blazor.Model.SessionData;
+using Blazor.Services.Api.Scheduler.Interfaces;
+using Blazor.Services.Core.Astrometry;
+using Blazor.UI.RCL.Components.Scheduler;
+using Blazor.UI.RCL.Extensions;
+using Bunit;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Shared.Model.DTO.Scheduler;
+using Shared.Model.Enums;
+
+namespace Blazor.Tests;
+
+/// <summary>
+/// The scheduled-target tree, rendered with the services the program registers; the backend is an
+/// HttpClient handler the test fills.
+/// </summary>
+public class ScheduledTargetTreeTests
+{
+    private sealed class Backend : HttpMessageHandler
+    {
+        public Dictionary<string, string> Answers { get; } = new();
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var path = request.RequestUri!.AbsolutePath;
+            return Task.FromResult(request.Method == HttpMethod.Get && Answers.TryGetValue(path, out var answer)
+                ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(answer, Encoding.UTF8, "application/json") }
+                : new HttpResponseMessage(HttpStatusCode.NotFound));
+        }
+
+        public void Get(string path, object value) => Answers[path] = JsonSerializer.Serialize(value);
+    }
+
+    private static Backend Register(BunitContext ctx)
+    {
+        var backend = new Backend();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["BackendUrl"] = "https://backend.test/" })
+            .Build());
+        ctx.Services.AddLogging();
+        ctx.Services.AddLocalization();
+        ctx.Services.AddMemoryCache();
+        ctx.Services.AddSingleton<Blazor.Services.Interfaces.IUiThreadDispatcher, Blazor.Services.ImmediateUiThreadDispatcher>();
+        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Interfaces.IUiThreadDispatcher, Blazor.UI.RCL.Services.ImmediateUiThreadDispatcher>();
+        ctx.Services.AddAstrometryServices();
+        ctx.Services.AddHttpClientServices().AddLocalServices().AddValidationServices().AddMiscServices();
+        ctx.Services.AddSingleton<SessionData>();
+        ctx.Services.AddHttpClient("WebAPI", client => client.BaseAddress = new Uri("https://backend.test/"))
+            .ConfigurePrimaryHttpMessageHandler(() => backend);
+        ctx.Services.AddHttpClient("PublicAPI", client => client.BaseAddress = new Uri("https://backend.test/"))
+            .ConfigurePrimaryHttpMessageHandler(() => backend);
+        backend.Get("/api/scheduler/target-templates", Array.Empty<object>());
+        backend.Get("/api/scheduler/exposure-templates", Array.Empty<object>());
+        return backend;
+    }
+
+    private static ScheduledTargetDto Target(string name, string objectType, ScheduledTargetStatus status, double completion) => new()
+    {
+        Id = Guid.NewGuid(),
+        Name = name,
+        ObjectType = objectType,
+        Status = status,
+        CompletionPercentage = completion,
+        EquipmentId = Guid.NewGuid(),
+        ObservatoryId = Guid.NewGuid(),
+        ImagingGoals = new List<ImagingGoalDto>()
+    };
+
+    [Fact]
+    public async Task Tree_ListsTheTargetsTheBackendHolds()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        backend.Get("/api/scheduler/targets", new[]
+        {
+            Target("Orion Nebula", "Nebula", ScheduledTargetStatus.Active, 10),
+            Target("Andromeda Galaxy", "Galaxy", ScheduledTargetStatus.Active, 60)
+        });
+
+        // The page loads the targets through the target service and hands them to the tree.
+        var targets = await ctx.Services.GetRequiredService<IScheduledTargetApiService>().GetScheduledTargetsAsync();
+        var tree = ctx.Render<ScheduledTargetTreeView>(p => p
+            .Add(t => t.Targets, targets)
+            .Add(t => t.UseExternalControls, true)
+            .Add(t => t.GroupBy, TargetGroupByOption.None));
+
+        tree.WaitForAssertion(() =>
+        {
+            Assert.Contains("Orion Nebula", tree.Markup);
+            Assert.Contains("Andromeda Galaxy", tree.Markup);
+        });
+    }
+
+    [Fact]
+    public void Tree_SearchMatchesNameOrObjectTypeIgnoringCase_AndCompletionRangesAreHalfOpen()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        var targets = new List<ScheduledTargetDto>
+        {
+            Target("Orion Nebula", "Emission Nebula", ScheduledTargetStatus.Active, 25),
+            Target("Veil", "Supernova remnant NEBULA", ScheduledTargetStatus.Active, 24.9),
+            Target("Andromeda Galaxy", "Galaxy", ScheduledTargetStatus.Active, 30)
+        };
+
+        var tree = ctx.Render<ScheduledTargetTreeView>(p => p
+            .Add(t => t.Targets, targets)
+            .Add(t => t.UseExternalControls, true)
+            .Add(t => t.GroupBy, TargetGroupByOption.None)
+            .Add(t => t.SearchText, "nebula")
+            .Add(t => t.CompletionFilter, "25-50%"));
+
+        tree.WaitForAssertion(() => Assert.Contains("Orion Nebula", tree.Markup));
+        // "Veil" matches the search by its object type but sits below the 25% boundary;
+        // Andromeda is in the range but matches neither name nor type.
+        Assert.DoesNotContain("Veil", tree.Markup);
+        Assert.DoesNotContain("Andromeda Galaxy", tree.Markup);
+    }
+}
