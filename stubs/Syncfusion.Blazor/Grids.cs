@@ -106,6 +106,16 @@ public class SfGrid<TValue> : SfBaseComponent
     /// <summary>The rows chosen now.</summary>
     public Task<List<TValue>> GetSelectedRecordsAsync() => Task.FromResult(_selected.ToList());
 
+    /// <summary>The rows chosen now, read at once.</summary>
+    public List<TValue> GetSelectedRecords() => _selected.ToList();
+
+    /// <summary>Unselects every row.</summary>
+    public Task ClearRowSelectionAsync()
+    {
+        _selected.Clear();
+        return InvokeAsync(StateHasChanged);
+    }
+
     private IEnumerable<TValue>? _boundSource;
     private int _boundCount = -1;
 

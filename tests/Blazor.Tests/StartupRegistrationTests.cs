@@ -46,10 +46,11 @@ public class StartupRegistrationTests
     }
 
     [Fact]
-    public void EveryPageAndTheLayoutGetTheirInjectedServicesFromTheAppContainer()
+    public async Task EveryPageAndTheLayoutGetTheirInjectedServicesFromTheAppContainer()
     {
-        using var services = BuildAppServices();
-        using var scope = services.CreateScope();
+        // Some services (the SignalR ones) can only be disposed asynchronously.
+        await using var services = BuildAppServices();
+        await using var scope = services.CreateAsyncScope();
         var components = RoutedPages().Append(typeof(MainLayout)).Append(typeof(LoginDisplay)).ToList();
         Assert.Contains(components, type => type.GetCustomAttributes<RouteAttribute>().Any(route => route.Template == "/"));
 
@@ -73,6 +74,19 @@ public class StartupRegistrationTests
         }
 
         Assert.True(failures.Count == 0, "Services the app container cannot give:\n" + string.Join("\n", failures));
+    }
+
+    [Fact]
+    public async Task TheSessionLoadsTheNightOfADateAtItsObservatoryThroughTheAppsAstronomyService()
+    {
+        await using var services = BuildAppServices();
+        var session = services.GetRequiredService<Blazor.Model.SessionData.SessionData>();
+        session.SelectedObservatory = new Shared.Model.DTO.Settings.ObservatoryDto { Name = "Greenwich", Latitude = 51.48, Longitude = 0, Timezone = "Europe/London" };
+
+        await session.UpdateAstronomicalDataAsync(new DateTime(2026, 1, 10));
+
+        Assert.NotNull(session.CurrentAstronomicalData);
+        Assert.Equal(new DateTime(2026, 1, 10), session.CurrentAstronomicalData!.Date.Date);
     }
 
     [Fact]

@@ -517,6 +517,8 @@ namespace Blazor.UI.RCL.Extensions
             services.AddScoped<IStartupDiagnosticsFileService, UnsupportedStartupDiagnosticsFileService>();
             services.AddScoped<IClipboardService, BrowserClipboardService>();
             services.AddScoped<IPlatformDetectionService, PlatformDetectionService>();
+            services.AddScoped<IImageWindowService, ImageWindowService>();
+            services.AddScoped<IAppEventService, AppEventService>();
 
             // Push notification open handoff
             services.AddSingleton<PushNotificationOpenService>();

@@ -8,6 +8,8 @@ public class ImageGradingCriteriaSetDto
     public Guid Id { get; set; }
     public bool IsActive { get; set; }
     public bool IsDefault { get; set; }
+    public bool UseForInitialCaptureGrading { get; set; }
+    public bool ExcludeFromAssessments { get; set; }
     public int MinScoreForA { get; set; }
     public int MinScoreForB { get; set; }
     public int MinScoreForC { get; set; }

@@ -579,6 +579,69 @@ public class CapturedImageApiService : ICapturedImageApiService
     }
 
     /// <summary>
+    /// Assigns each capture to the goal in turn; the count is of the captures the backend took.
+    /// A goal id that is not a Guid assigns nothing.
+    /// </summary>
+    public async Task<int> AssignImagesToGoalAsync(string imagingGoalId, Guid[] capturedImageIds)
+    {
+        if (!Guid.TryParse(imagingGoalId, out var goalId))
+        {
+            return 0;
+        }
+
+        var assigned = 0;
+        foreach (var capturedImageId in capturedImageIds)
+        {
+            if (await AssignToGoalAsync(capturedImageId, goalId))
+            {
+                assigned++;
+            }
+        }
+
+        return assigned;
+    }
+
+    /// <summary>
+    /// Saves the user's accept/reject decision (and a grade band when given) for one capture and
+    /// returns the capture as the backend now holds it. A failed request throws.
+    /// </summary>
+    public async Task<CapturedImageDto> ApplyManualImageGradeOverrideAsync(Guid capturedImageId, bool accepted, string? gradeBand)
+    {
+        var response = await _httpClient.PutAsJsonAsync(
+            $"api/scheduler/captured-images/{capturedImageId}/manual-override",
+            new { IsAccepted = accepted, GradeBand = gradeBand });
+        response.EnsureSuccessStatusCode();
+        var result = await response.Content.ReadFromJsonAsync<CapturedImageDto>()
+            ?? throw new InvalidOperationException($"No capture came back for {capturedImageId}.");
+        InvalidateTargetCaches(result.ScheduledTargetId);
+        return result;
+    }
+
+    /// <summary>
+    /// Asks the backend to copy the thumbnails of licensed captures onto their target licences;
+    /// the count is of the captures it updated (0 when the request fails).
+    /// </summary>
+    public async Task<int> BackfillLicenseThumbnailsAsync()
+    {
+        try
+        {
+            var response = await _httpClient.PostAsync("api/scheduler/captured-images/backfill-license-thumbnails", null);
+            if (!response.IsSuccessStatusCode)
+            {
+                return 0;
+            }
+
+            var body = await response.Content.ReadAsStringAsync();
+            return int.TryParse(body.Trim(), out var count) ? count : 0;
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Error backfilling licence thumbnails");
+            return 0;
+        }
+    }
+
+    /// <summary>
     /// A cached thumbnail that is still valid skips the request. A fetched blank or null thumbnail
     /// is returned but never cached, so the next call fetches again.
     /// </summary>

@@ -42,7 +42,7 @@ public partial class CapturedImagesDialog : ApplicationComponentBase
             }
 
             // Load lightweight images without FileData (includes MicroThumbnailBase64 for strip)
-            var images = await CapturedImageService.GetByTargetAsync(TargetId, includeFileData: false);
+            var images = await CapturedImageService.GetByTargetAsync(TargetId, includeThumbnails: false);
             // The stopwatch is restarted after this, so the conversion timing below also includes
             // the summary and thumbnail calls.
             Logger.LogDebug("[PERF] GetByTargetAsync took {Ms}ms, returned {Count} images",

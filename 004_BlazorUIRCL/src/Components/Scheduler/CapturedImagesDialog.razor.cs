@@ -819,7 +819,7 @@ public partial class CapturedImagesDialog : ApplicationComponentBase
                 builder.AddAttribute(439, "class", "font-semibold text-green-600");
                 // A null IsAccepted counts as not accepted, so it lands in Rejected. Accepted plus
                 // Rejected always equals the filtered image count.
-                builder.AddContent(440, _filteredImages.Count(i => i.IsAccepted.GetValueOrDefault()));
+                builder.AddContent(440, _filteredImages.Count(i => i.IsAccepted));
                 builder.CloseElement();
                 builder.AddMarkupContent(441, "\n                                        ");
                 builder.AddMarkupContent(442, "<div class=\"text-slate-500 dark:text-slate-400\">Accepted</div>");
@@ -830,7 +830,7 @@ public partial class CapturedImagesDialog : ApplicationComponentBase
                 builder.AddAttribute(445, "class", "text-center");
                 builder.OpenElement(446, "div");
                 builder.AddAttribute(447, "class", "font-semibold text-red-600");
-                builder.AddContent(448, _filteredImages.Count(i => !i.IsAccepted.GetValueOrDefault()));
+                builder.AddContent(448, _filteredImages.Count(i => !i.IsAccepted));
                 builder.CloseElement();
                 builder.AddMarkupContent(449, "\n                                        ");
                 builder.AddMarkupContent(450, "<div class=\"text-slate-500 dark:text-slate-400\">Rejected</div>");

@@ -7,13 +7,12 @@ using Microsoft.AspNetCore.Components.Authorization;
 using System.Text.Json;
 using Shared.Services.Helper;
 using Blazor.Services.Api.Scheduler.Interfaces;
-using Shared.Model.DTO.Mount;
-using Blazor.UI.RCL.Pages.Management.Storage;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Inputs;
 using Blazor.Services.Core.AImage.Interfaces;
 using Blazor.Services.Core.FITS.Interfaces;
 using Blazor.UI.RCL.Services;
+using Blazor.UI.RCL.Helpers;
 
 /// <summary>
 /// Renders a visual grid of captured images with thumbnails, metadata preview, and actions.
@@ -64,25 +63,6 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
     #endregion
 
     #region Grid Event Handlers
-
-    private void OnRowDataBound(RowDataBoundEventArgs<CapturedImageDto> args)
-    {
-        // Only explicitly accepted rows get the highlight. A null value counts as not accepted.
-        if (args.Data?.IsAccepted == true)
-        {
-            args.Row?.AddClass("accepted-capture-row");
-        }
-    }
-
-    private async Task OnRowSelected(global::Syncfusion.Blazor.Grids.RowSelectEventArgs<CapturedImageDto> args)
-    {
-        await RefreshSelectedRowsFromGrid();
-    }
-
-    private async Task OnRowDeselected(global::Syncfusion.Blazor.Grids.RowDeselectEventArgs<CapturedImageDto> args)
-    {
-        await RefreshSelectedRowsFromGrid();
-    }
 
     private async Task RefreshSelectedRowsFromGrid()
     {
@@ -181,12 +161,6 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
             _fullThumbnailBackfillInProgress.Remove(imageId);
             await InvokeAsync(StateHasChanged);
         }
-    }
-
-    private CapturedImageDto? GetPrimarySelectedImage()
-    {
-        // The first selected record is treated as the primary one. An empty selection gives null.
-        return _selectedImages.Count == 0 ? null : _selectedImages[0];
     }
 
     private bool CanRecalculateMetricsForSelection()

@@ -21,8 +21,6 @@ using Microsoft.Extensions.Localization;
 using Shared.Model.DTO.Client;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
-using AstroManager.Contracts;
-using AstroManager.PluginShared;
 using Microsoft.JSInterop;
 using Syncfusion.Blazor.DropDowns;
 using Syncfusion.Blazor.Popups;

@@ -1,15 +1,9 @@
 using System.Text.Json;
-using AstroManager.Contracts;
 using Blazor.UI.RCL.Services;
-using Capture.Raw.Model.DTO;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
-using Shared.Model.DTO.Data;
-using Shared.Model.DTO.ImageProcessing;
-using Shared.Model.DTO.License;
 using Shared.Model.DTO.Scheduler;
-using Shared.Services.ImageProcessing;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Navigations;
 

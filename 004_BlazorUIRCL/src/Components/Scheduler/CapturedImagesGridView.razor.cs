@@ -12,7 +12,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Shared.Model.DTO.Scheduler;
 using Blazor.UI.RCL.Services;
-using Blazor.UI.RCL.Services.Window;
 using Microsoft.Extensions.Http;
 using Syncfusion.Blazor.Grids;
 using System.IO;
@@ -27,14 +26,8 @@ namespace Blazor.UI.RCL.Components.Scheduler;
 /// </summary>
 public partial class CapturedImagesGridView : ApplicationComponentBase
 {
-    // Data
-    private List<GoalOption> _goalOptions = [];
-    private List<GoalOption> _assignableGoals = [];
-    private List<PanelOption> _panelOptions = [];
-
     // Thumbnail overlay state
     private Dictionary<Guid, byte[]> _thumbnailCache = [];
-    private HashSet<Guid> _thumbnailBackfillInProgress = [];
     private bool _isOverlayOpen;
     private string? _overlayTrigger;
     private CapturedImageDto? _overlayTarget;
@@ -60,11 +53,6 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
     // Flag to track if we've warned about cache size
     private bool _hasWarnedAboutFullCache;
 
-    // Reference to the Syncfusion Grid
-    #pragma warning disable S3459, S1144 // Assigned via component ref attribute; used in templates
-    private SfGrid<CapturedImageDto>? _grid;
-    #pragma warning restore S3459, S1144
-
     // Services (injected)
     [Inject] private IHttpClientFactory HttpClientFactory {get; set;} = null!;
     [Inject] private Microsoft.Extensions.Configuration.IConfiguration Configuration {get; set;} = null!;
@@ -72,45 +60,21 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
 
     // Parameters
     [Parameter] public Services.CapturedImageQueryParams? QueryParams {get; set;}
-    [Parameter] public bool IsMosaic {get; set;} = false;
     [Parameter] public EventCallback<List<CapturedImageDto>> OnSelectionChanged {get; set;}
     [Parameter] public bool ShowIntegrationFooter {get; set;} = true;
-    [Parameter] public bool ShowAssignActions {get; set;} = false;
-    /// <summary>Show the full regrade toolbar (criteria + All Captures + active targets). Used on Targets page to avoid duplicate client-only rows on Images page.</summary>
-    [Parameter] public bool ShowRegradeActions {get; set;} = true;
-    [Parameter] public bool EnableManualActions {get; set;} = false;
     [Parameter] public Action<CapturedImageDto>? OnManualOverrideSaved {get; set;}
     /// <summary>When non-null, show Targets-style load control (icon refresh) for active-target regrade.</summary>
     [Parameter] public Guid? ActiveTargetsLoaderId {get; set;}
     [Parameter] public Action<bool>? OnActiveTargetsLoaderLoadingChanged {get; set;}
 
     // State
-    private bool _isMobilePlatform;
-    private bool _showMobileFilters;
-    private bool _showMobileRegradeOptions;
     private bool _hasInitialized;
-    private bool _savingManual;
-    private string? _assignToGoalId;
-    private bool _showDeleteConfirm;
-    private bool _deletingCapture;
-    private bool _recalculatingMetrics;
     private bool _hasNormalizedSelectionThisRender;
-    private string? _metricRecalculationStatus;
-    private bool _showCalibrationOptions;
-    private bool _calibratingCaptures;
-    private bool _keepOriginalVariantDuringCalibration;
-    private string? _calibrationStatus;
-    private bool _regrading;
-    private bool _includeManualOverrides = true;
     private bool _licensingMigrationBurstActive;
 
     // Captured-image grading (criteria sets + automated score / recalculate until user exempts)
     private Shared.Model.Services.SettingsClient? _gradingSettingsClient;
-    private List<Shared.Model.DTO.Settings.ImageGradingCriteriaSetDto> _criteriaSets = [];
-    private Guid? _regradeCriteriaSetId;
-    private string? _regradeStatus;
 
-    private static readonly List<string> _gradeBands = ["A", "B", "C", "D", "F", "Unsloved"];
 
     protected override async Task OnInitializedAsync()
     {
@@ -122,7 +86,7 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
         await LoadGoalOptions();
         await GetSubjectImagesSummary();
         _gradingSettingsClient = new Shared.Model.Services.SettingsClient(
-            HttpClientFactory.CreateClient("API.Settings"));
+            HttpClientFactory.CreateClient("WebAPI"));
         if (EnableManualActions)
             await LoadCriteriaSetsAsync();
         // Always refresh from targetProvider so we see current target/filters
@@ -139,73 +103,6 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
         // properties like ILicensingService still point at the original plugin runtime instance
         // after the client is switched to the local sidecar (see ApplicationComponentBase.OnInitialized).
         base.OnInitialized();
-    }
-
-    protected override async Task OnParametersSetAsync()
-    {
-        if (EnableManualActions && _criteriaSets.Count == 0)
-            await LoadCriteriaSetsAsync();
-        NormalizeManualActionsSelectionState();
-
-        // QueryParams is compared by reference, so a caller that mutates the same instance in
-        // place is not treated as a change; only a new instance clears the list and selection
-        // below.
-        var queryParamsChanged = !ReferenceEquals(QueryParams, _previousQueryParams);
-
-        if (_previousQueryParams != null && QueryParams != null)
-        {
-            // New target or cleared target always resets filters in the view.
-            // This is what the cleared-target reset path expects.
-            if (!string.Equals(_previousQueryParams.TargetName, QueryParams.TargetName, StringComparison.OrdinalIgnoreCase)
-                || _previousQueryParams.TargetName != QueryParams.TargetName)
-            {
-                _selectedImagingGoalDateRangeKey = null;
-                _dateFrom = null;
-                _dateTo = null;
-                _selectedFilter = "All";
-                _selectedPanelNumber = null;
-                _selectedGoalId = string.Empty;
-                _targetLabelOverrides.Clear();
-                _licensedTargetIds.Clear();
-                _stackantTargetIds.Clear();
-                _clientLicenseStatesByTargetId.Clear();
-                _clientContractStatesByTargetId.Clear();
-                _hubLicenseStatesByTargetId.Clear();
-            }
-        }
-
-        // The previous parameters are recorded before the initialization check so the first
-        // post-initialization pass compares against the values seen during startup rather than
-        // against null.
-        _previousQueryParams = QueryParams;
-
-        // Until OnInitializedAsync has finished its own load, parameter updates only record state;
-        // loading here as well would start a second concurrent LoadImages.
-        if (!_hasInitialized)
-        {
-            return;
-        }
-
-        // A new query clears the image lists, selection and per-action status so nothing from the
-        // old target can be acted on while the new page loads.
-        if (queryParamsChanged)
-        {
-            _images = [];
-            _filteredImages = [];
-            SelectedImage = null;
-            _selectedImages = [];
-            _panelOptions = [];
-            _assignToGoalId = null;
-            _showDeleteConfirm = false;
-            _showCalibrationOptions = false;
-            _keepOriginalVariantDuringCalibration = false;
-            _calibrationStatus = null;
-            _metricRecalculationStatus = null;
-        }
-
-        // LoadImagesTask is kept so other code can await the load in flight.
-        LoadImagesTask = LoadImages();
-        await LoadImagesTask;
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
@@ -345,87 +242,6 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
         finally
         {
             _licensingMigrationBurstActive = false;
-        }
-    }
-
-    /// <summary>
-    /// Reloads the current page of captures for the target and rebuilds the filter options, then
-    /// reapplies the view filters. _loading is set and a render is forced first so the spinner
-    /// shows during the request.
-    /// </summary>
-    private async Task LoadImages()
-    {
-        LastRefreshTime = DateTime.Now;
-        _errorMessage = null;
-        _regradeStatus = null;
-        _loading = true;
-        _showDeleteConfirm = false;
-        StateHasChanged();
-
-        try
-        {
-            if (QueryParams != null && CanLoadFromTarget)
-            {
-                // The paging state is read from the grid when it exists. Before the grid is first
-                // rendered, page 1 with a size of 1000 is requested.
-                var (pageNumber, pageSize) = _grid?.GetCurrentViewData() ?? (1, 1000);
-                var (files, totalItems) = await CapturedImagesClient.GetCapturedImagesOptimizedAsync(
-                    targetName: QueryParams.TargetName ?? string.Empty,
-                    filterName: QueryParams.FilterName,
-                    pageNumber: pageNumber,
-                    pageSize: pageSize);
-
-                _totalItems = totalItems;
-                _currentPage = pageNumber;
-                _pageSize = pageSize;
-
-                // Thumbnails are populated and grade scores merged before _images is replaced, so
-                // the grid never renders a half-enriched list.
-                await PopulateThumbnailsAsync(files);
-                _images = await EnrichWithGradeScoresAsync(files);
-                // The thumbnail cache and backfill markers belong to the previous dataset. They
-                // are cleared here along with the cache-full warning flag, so the warning can fire
-                // again for the new data.
-                _thumbnailCache.Clear();
-                _thumbnailBackfillInProgress.Clear();
-                _hasWarnedAboutFullCache = false;
-
-                // Collect unique filters (real ones, not metadata keys)
-                _filterOptions = [.. _images.Select(i => i.Filter).Where(f => !string.IsNullOrWhiteSpace(f)).Distinct().OrderBy(f => f)];
-                if (_filterOptions.Count == 0) _filterOptions = ["All"];
-                // FITS type breakdown (exclude "All" — persisted independently via Settings.Client)
-                _fitsFilterOptions = [.. _filterOptions.Where(f => !string.Equals(f, "All", StringComparison.OrdinalIgnoreCase))];
-
-                // When a target yields no captures, a fallback to the target's date range is
-                // attempted before the license lookups run.
-                if (_images.Count == 0)
-                    await TryFallbackToTargetDateRangeAsync();
-
-                // Load license details for distinct filter types in the current dataset.
-                // Even when the list is empty (non-authenticated / no licenses) we still need to reset stale state.
-                await LoadFilterLicenseLookupsAsync();
-            }
-            else
-            {
-                _images = [];
-                _totalItems = 0;
-                _filterOptions = ["All"];
-                _fitsFilterOptions = [];
-            }
-
-            // Filtering and the selection notification run on both branches, so an unloadable
-            // target still clears the visible list.
-            ApplyFilter();
-            NotifySelectionChanged();
-        }
-        catch (Exception ex)
-        {
-            HandleError(ex);
-        }
-        finally
-        {
-            _loading = false;
-            StateHasChanged();
         }
     }
 
@@ -712,6 +528,7 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
         StateHasChanged();
     }
 
+
     /// <summary>
     /// The accepted highlight is added only to non-alternate rows, so alternating-row striping is
     /// not overridden on the other rows.
@@ -792,6 +609,7 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
         }
         await Task.CompletedTask;
     }
+
 
     /// <summary>
     /// Sends the selected file path to the mosaic integration. Nothing is sent when the capture has
@@ -954,215 +772,6 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
     }
 
     /// <summary>
-    /// True only when something is selected and every selected capture has a .fits or .fit
-    /// extension, case-insensitive. FileName is checked first, then SourcePath, and a capture with
-    /// neither fails the check.
-    /// </summary>
-    private bool CanCalibrateSelection()
-        => _selectedImages.Count > 0 &&
-           _selectedImages.All(img => Path.GetExtension(img.FileName ?? img.SourcePath ?? string.Empty)
-               .Equals(".fits", StringComparison.OrdinalIgnoreCase) ||
-               Path.GetExtension(img.FileName ?? img.SourcePath ?? string.Empty)
-               .Equals(".fit", StringComparison.OrdinalIgnoreCase));
-
-    private async Task CalibrateSelectedAsync()
-    {
-        if (_selectedImages.Count == 0)
-        {
-            _calibrationStatus = "No captures are selected.";
-            return;
-        }
-
-        if (!CanCalibrateSelection())
-        {
-            _calibrationStatus = "Calibration currently supports FITS captures only.";
-            return;
-        }
-
-        // Starting calibration clears the other actions' in-progress and confirmation state, so
-        // only one batch operation's feedback shows at a time.
-        _calibratingCaptures = true;
-        _showCalibrationOptions = false;
-        _manualActionStatus = null;
-        _deletingCapture = false;
-        _showDeleteConfirm = false;
-        _savingManual = false;
-        _metricRecalculationStatus = null;
-        _calibrationStatus = $"Calibrating {_selectedImages.Count} selected capture(s)…";
-        StateHasChanged();
-
-        try
-        {
-
-            var result = await CapturedCalibrationUiService.CalibrateCapturesAsync(
-                _selectedImages,
-                applyMasterCalibration: true,
-                keepOriginalVariant: _keepOriginalVariantDuringCalibration);
-
-            // Three outcomes are reported: nothing matched the query, matches were found but none
-            // calibrated, or some calibrated. Only the last one reloads the list.
-            if (!result.AnyCalibrated && result.MatchedByQuery == 0)
-            {
-                _calibrationStatus = $"No matching captures were prepared. Checked {result.Checked}, skipped {result.Skipped}, failures {result.Failures}.";
-            }
-            else if (!result.AnyCalibrated)
-            {
-                _calibrationStatus = $"No selected captures were calibrated. Checked {result.Checked}, skipped {result.Skipped}, failures {result.Failures}.";
-            }
-            else
-            {
-                var appliedMasterCount = result.Stats.Count(s => s.AppliedMaster);
-                // At most three output names are listed, with the remainder given as a count. For
-                // example, five results read "a, b, c and 2 more".
-                var calibratedNames = result.Stats
-                    .Take(3)
-                    .Select(s => s.OutputPath is { Length: > 0 } outputPath ? Path.GetFileName(outputPath) : s.Req.FileName ?? "capture")
-                    .ToList();
-                var calibratedNameSummary = string.Join(", ", calibratedNames);
-
-                if (result.Stats.Count > calibratedNames.Count)
-                {
-                    calibratedNameSummary += $" and {result.Stats.Count - calibratedNames.Count} more";
-                }
-
-                _calibrationStatus = $"Calibrated {result.Stats.Count} selected captures ({appliedMasterCount} with master calibration). Updated: {calibratedNameSummary}. Checked {result.Checked}, skipped {result.Skipped}, failures {result.Failures}.";
-                LoadImagesTask = LoadImages();
-                await LoadImagesTask;
-            }
-        }
-        catch (Exception ex)
-        {
-            Logger.LogError(ex, "Failed batch calibration for selected captures");
-            _calibrationStatus = $"Calibration failed: {ex.Message}";
-        }
-        finally
-        {
-            _calibratingCaptures = false;
-            StateHasChanged();
-        }
-
-        // The outcome is read back from the status text, so changing the wording of "Calibrated "
-        // or " failed: " changes whether a warning is logged.
-        var calibratedCount = _calibrationStatus?.Contains("Calibrated ") == true ? "ok" : null;
-        if (calibratedCount is null && _calibrationStatus is not null && _calibrationStatus.Contains(" failed: ", StringComparison.OrdinalIgnoreCase))
-        {
-            Logger.LogWarning(null, "Calibration finished with failure state for selected captures.");
-        }
-    }
-
-    private async Task RecalculateMetricsForSelectedAsync()
-    {
-        // A second click while a recalculation is running is ignored.
-        if (_recalculatingMetrics)
-            return;
-
-        if (!CanRecalculateMetricsForSelection())
-        {
-            _metricRecalculationStatus = "Select one or more captures first.";
-            return;
-        }
-
-        var primary = GetPrimarySelectedImage();
-        // The batch requires a primary capture with a real Id. The message names the first
-        // selected capture whose Id is Guid.Empty when there is one.
-        if (primary?.Id == null || primary.Id == Guid.Empty)
-        {
-            var missingId = _selectedImages.FirstOrDefault(img => img.Id == Guid.Empty);
-            _metricRecalculationStatus = missingId != null
-                ? $"Selected capture '{missingId.FileName}' has no valid image id. Refresh and try again."
-                : "The current selection has no valid image id. Refresh and try again.";
-            return;
-        }
-
-        _recalculatingMetrics = true;
-
-        _deletingCapture = false;
-        _showDeleteConfirm = false;
-        _savingManual = false;
-        _calibratingCaptures = false;
-        _showCalibrationOptions = false;
-        _manualActionStatus = null;
-        _calibrationStatus = null;
-        _metricRecalculationStatus = $"Recalculating metrics for {_selectedImages.Count} selected capture(s)…";
-        StateHasChanged();
-
-        try
-        {
-            var recalculatedImages = new List<CapturedImageDto>();
-            var calculatedCount = 0;
-            var skippedMissingCount = 0;
-            var failedCount = 0;
-
-            // Captures are recalculated one request at a time, and captures with an empty Id are
-            // skipped. Each returned image replaces its entry in _images by Id, and the per-result
-            // counters are summed.
-            foreach (var image in _selectedImages.Where(img => img.Id != Guid.Empty))
-            {
-                var request = new RecalculateCapturedImageMetricsRequest
-                {
-                    GetOnly = false,
-                };
-
-                if (!string.IsNullOrWhiteSpace(image.SourcePath))
-                    request.Path = image.SourcePath;
-
-                var result = await CapturedImagesClient.RecalculateImageMetricsAsync(
-                    image.Id,
-                    request);
-
-                foreach (var recalculatedImage in result.Images)
-                {
-                    var index = _images.FindIndex(img => img.Id == recalculatedImage.Id);
-                    if (index >= 0)
-                        _images[index] = recalculatedImage;
-
-                    recalculatedImages.Add(recalculatedImage);
-                }
-
-                calculatedCount += result.CalculatedCount;
-                skippedMissingCount += result.SkippedMissingFileCount;
-                failedCount += result.FailedCount;
-            }
-
-            // The selection is rebuilt from the results only when the result count matches the
-            // selection size; otherwise the existing selection objects are kept.
-            if (recalculatedImages.Count == _selectedImages.Count)
-            {
-                var recalculatedById = recalculatedImages
-                    .GroupBy(img => img.Id)
-                    .Select(g => g.First())
-                    .ToList();
-
-                _selectedImages = _selectedImages
-                    .Select(img => recalculatedById.FirstOrDefault(x => x.Id == img.Id) ?? img)
-                    .ToList();
-
-                SelectedImage = SelectedImage is null
-                    ? null
-                    : recalculatedById.FirstOrDefault(x => x.Id == SelectedImage.Id) ?? SelectedImage;
-            }
-
-            // The short message is used only when nothing failed, nothing was missing and every
-            // selected capture came back.
-            _metricRecalculationStatus = failedCount == 0 && skippedMissingCount == 0 && recalculatedImages.Count == _selectedImages.Count
-                ? $"Recalculated metrics for {calculatedCount} selected capture(s)."
-                : $"Recalculated metrics for {calculatedCount} selected capture(s). Skipped {skippedMissingCount} missing file(s), {failedCount} failure(s).";
-            NotifySelectionChanged();
-
-            await LoadImages();
-        }
-        catch (Exception ex)
-        {
-            Logger.LogError(ex, "Failed to recalculate capture metrics {Ids}", string.Join(',', _selectedImages.Select(img => img.Id)));
-            _metricRecalculationStatus = $"Recalculation failed: {ex.Message}";
-        }
-        finally
-        {
-            _recalculatingMetrics = false;
-            StateHasChanged();
-        }
-    }
-    /// <summary>
     /// Applies accept or reject, plus a grade band when editing grades is allowed, to each distinct
     /// non-empty selected Id. Each call is awaited in turn, so an exception part-way leaves the
     /// earlier captures already saved on the server.
@@ -1271,86 +880,6 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
     private void OnManualGradeBandChanged(ChangeEventArgs e)
         => _manualGradeBand = e.Value?.ToString();
 
-    /// <summary>
-    /// Deletes each distinct non-empty selected Id from the server and from disk. Only ids the
-    /// server reports as deleted are removed locally. If none were deleted, the selection and the
-    /// confirmation are left in place.
-    /// </summary>
-    private async Task DeleteSelectedCaptureAsync()
-    {
-        var target = GetPrimarySelectedImage();
-        if (target is null || _selectedImages.Count == 0)
-        {
-            _manualActionStatus = "No captures are selected.";
-            return;
-        }
-
-        if (!CanEditSelectedCapture)
-        {
-            _manualActionStatus = "This capture source does not allow deletion.";
-            return;
-        }
-
-        _deletingCapture = true;
-        _manualActionStatus = null;
-        StateHasChanged();
-
-        try
-        {
-            var deletedIds = new HashSet<Guid>();
-            var deletedCount = 0;
-
-            foreach (var image in _selectedImages)
-            {
-                if (image.Id == Guid.Empty || deletedIds.Contains(image.Id))
-                    continue;
-
-                var response = await CapturedImagesClient.DeleteCapturedImageAsync(
-                    image.Id,
-                    deleteFromDisk: true);
-
-                if (response.Deleted)
-                {
-                    deletedCount++;
-                    deletedIds.Add(image.Id);
-                }
-            }
-
-            if (deletedCount == 0)
-            {
-                _manualActionStatus = "No captures were deleted.";
-                return;
-            }
-
-            // Deleted rows are removed locally and the filter is reapplied before the reload, so
-            // they disappear even while the reload is pending.
-            _images.RemoveAll(img => deletedIds.Contains(img.Id));
-
-            ApplyFilter();
-
-            _showDeleteConfirm = false;
-            _metricRecalculationStatus = null;
-            SelectedImage = null;
-            _selectedImages.Clear();
-            // target was captured before the selection was cleared, so the single-delete message
-            // still has the file name.
-            _manualActionStatus = deletedCount == 1
-                ? $"Deleted {target.FileName}."
-                : $"Deleted {deletedCount} selected captures.";
-            NotifySelectionChanged();
-            await LoadImages();
-        }
-        catch (Exception ex)
-        {
-            Logger.LogError(ex, "Failed to delete captured selection {CaptureIds}", string.Join(',', _selectedImages.Select(img => img.Id)));
-            _manualActionStatus = $"Delete failed: {ex.Message}";
-        }
-        finally
-        {
-            _deletingCapture = false;
-            StateHasChanged();
-        }
-    }
 
     private bool GetRegradeIncludeManual()
         => EnableManualActions && _includeManualOverrides;

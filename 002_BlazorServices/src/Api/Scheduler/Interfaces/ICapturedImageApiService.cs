@@ -54,6 +54,12 @@ public interface ICapturedImageApiService
 
     Task<bool> AssignToGoalAsync(Guid capturedImageId, Guid imagingGoalId);
 
+    Task<int> AssignImagesToGoalAsync(string imagingGoalId, Guid[] capturedImageIds);
+
+    Task<CapturedImageDto> ApplyManualImageGradeOverrideAsync(Guid capturedImageId, bool accepted, string? gradeBand);
+
+    Task<int> BackfillLicenseThumbnailsAsync();
+
     Task<string?> GetThumbnailAsync(Guid imageId);
 
     Task<CapturedImageDto> UpdateThumbnailsAsync(Guid imageId, CapturedImageThumbnailUpdateDto request);

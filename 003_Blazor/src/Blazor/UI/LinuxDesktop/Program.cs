@@ -106,7 +106,15 @@ static class Program
 
         appBuilder.Services.AddSingleton<AppUpdateService>();
 
-        appBuilder.Services.AddSingleton<Model.SessionData.SessionData>();
+        // The session reloads the night of a date through the astronomy service.
+        appBuilder.Services.AddSingleton(sp => new Model.SessionData.SessionData
+        {
+            AstronomicalDataLoader = async (observatory, date) =>
+            {
+                using var scope = sp.CreateScope();
+                return await scope.ServiceProvider.GetRequiredService<Shared.Services.Astronomy.Interfaces.IAstronomyService>().GetAstronomicalDataAsync(observatory, date);
+            }
+        });
         // A factory is used so AuthService also receives the service provider itself.
         appBuilder.Services.AddSingleton<IAuthService>(sp =>
             new AuthService(

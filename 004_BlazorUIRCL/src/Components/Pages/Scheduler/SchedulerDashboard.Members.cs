@@ -15,4 +15,11 @@ public partial class SchedulerDashboard
             StateHasChanged();
         });
     }
+
+    /// <summary>
+    /// Loads the targets of the default client's observatory and equipment in the background
+    /// during the first load; like LoadTargetSafetyDataAsync it runs on the renderer, since the
+    /// target load filters the lists and asks for a render.
+    /// </summary>
+    private Task LoadScheduledTargetsAsync() => LoadTargetSafetyDataAsync();
 }

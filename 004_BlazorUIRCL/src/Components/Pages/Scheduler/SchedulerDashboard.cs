@@ -68,7 +68,7 @@ public partial class SchedulerDashboard : ApplicationComponentBase
                             {
                                 // Fire-and-forget, so loading targets does not hold up the rest of
                                 // this load. Its exceptions are not observed here.
-                                _ = Task.Run(() => LoadTargetsAsync());
+                                _ = Task.Run(LoadScheduledTargetsAsync);
                             }
                         }
                     }

@@ -169,6 +169,12 @@ public static class MauiProgram
 			{
 				StartupDiagnostics.Log("DI resolving SessionData");
 				var sessionData = new SessionData();
+				// The session reloads the night of a date through the astronomy service.
+				sessionData.AstronomicalDataLoader = async (observatory, date) =>
+				{
+					using var scope = sp.CreateScope();
+					return await scope.ServiceProvider.GetRequiredService<Shared.Services.Astronomy.Interfaces.IAstronomyService>().GetAstronomicalDataAsync(observatory, date);
+				};
 				StartupDiagnostics.Log("DI resolved SessionData");
 				return sessionData;
 			});

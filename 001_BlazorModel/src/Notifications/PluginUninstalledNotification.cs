@@ -1,0 +1,5 @@
+namespace Blazor.Model.Notifications;
+
+public class PluginUninstalledNotification
+{
+}

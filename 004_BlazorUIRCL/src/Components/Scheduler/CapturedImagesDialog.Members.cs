@@ -1,0 +1,933 @@
+using System.Globalization;
+using System.Text.Json;
+using Blazor.Services.Api.CloudStorage.Interfaces;
+using Blazor.Services.Api.Scheduler.Interfaces;
+using Blazor.UI.RCL.Helpers;
+using Blazor.UI.RCL.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.Logging;
+using Shared.Model.DTO.Client;
+using Shared.Model.DTO.CloudStorage;
+using Shared.Model.DTO.Scheduler;
+using Shared.Services.Helper;
+using Syncfusion.Blazor.Popups;
+
+namespace Blazor.UI.RCL.Components.Scheduler;
+
+/// <summary>
+/// The captured images of one target as the backend holds them: a classic list with filters, the
+/// grading grid and the cloud integration previews built from the accepted frames.
+/// </summary>
+public partial class CapturedImagesDialog
+{
+    /// <summary>The backend keeps at most this many saved previews per imaging goal.</summary>
+    private const int MaxIntegrationPreviewsPerGoal = 5;
+
+    [Inject] private ICapturedImageApiService CapturedImageService { get; set; } = default!;
+    [Inject] private IScheduledTargetApiService ScheduledTargetService { get; set; } = default!;
+    [Inject] private ICloudStorageApiService CloudStorageService { get; set; } = default!;
+    [Inject] private Blazor.Model.SessionData.SessionData SessionData { get; set; } = default!;
+    [Inject] private ILogger<CapturedImagesDialog> Logger { get; set; } = default!;
+
+    [Parameter] public bool IsVisible { get; set; }
+    [Parameter] public EventCallback<bool> IsVisibleChanged { get; set; }
+    [Parameter] public Guid TargetId { get; set; }
+    [Parameter] public string? TargetName { get; set; }
+    [Parameter] public List<ImagingGoalDto>? ImagingGoals { get; set; }
+    [Parameter] public List<ScheduledTargetPanelDto>? Panels { get; set; }
+    [Parameter] public bool IsMosaic { get; set; }
+    [Parameter] public List<CapturedImageDto>? InitialCapturedImages { get; set; }
+    [Parameter] public CapturedImageSummaryDto? InitialSummary { get; set; }
+    [Parameter] public int? InitialPanelNumber { get; set; }
+    [Parameter] public string? ObservatoryTimezone { get; set; }
+    [Parameter] public EventCallback<CapturedImageDto> OnCapturedImageClick { get; set; }
+    [Parameter] public EventCallback<ImageHistoryItemDto> OnImageClick { get; set; }
+
+    private sealed class ImagingGoalOption
+    {
+        public Guid? Id { get; set; }
+        public string DisplayName { get; set; } = "";
+    }
+
+    private sealed class GradeOption
+    {
+        public string Id { get; set; } = "";
+        public string DisplayName { get; set; } = "";
+    }
+
+    private sealed class IntegrationPreviewScaleOption
+    {
+        public string Id { get; set; } = "";
+        public string DisplayName { get; set; } = "";
+    }
+
+    private sealed class IntegrationPreviewCalibrationOption
+    {
+        public string Id { get; set; } = "";
+        public string DisplayName { get; set; } = "";
+    }
+
+    private sealed class IntegrationPreviewRejectionOption
+    {
+        public string Id { get; set; } = "";
+        public string DisplayName { get; set; } = "";
+    }
+
+    private sealed class PanelOption
+    {
+        public int Number { get; set; }
+        public string DisplayName { get; set; } = "";
+    }
+
+    /// <summary>What is shown for one saved preview: the linear pixels, or the stored image.</summary>
+    private sealed record IntegrationPreviewSource(IntegrationPreviewLinearDataDto? LinearData, string? ImageDataUrl);
+
+    #region State
+
+    private Guid _loadedTargetId;
+    private bool _isLoading;
+    private CapturedImageSummaryDto? _summary;
+    private string? _resolvedTimezone;
+    private readonly Dictionary<Guid, CapturedImageDto> _capturedImagesById = new();
+    private List<ImageHistoryItemDto> _imageHistory = new();
+    private List<ImageHistoryItemDto> _filteredImages = new();
+    private Guid? _selectedImageId;
+    private readonly HashSet<Guid> _thumbnailBackfillInProgress = new();
+    private Guid? _regradeCriteriaSetId;
+
+    private string _captureViewMode = "classic";
+    private bool _gradingViewInitialized;
+    private bool _showClassicFilters;
+    private List<string> _filterOptions = new() { "All" };
+    private string _selectedFilter = "All";
+    private List<PanelOption> _panelOptions = new();
+    private int? _selectedPanelNumber;
+    private DateTime? _dateFrom;
+    private DateTime? _dateTo;
+    private List<ImagingGoalOption> _goalOptions = new();
+    private Guid? _selectedGoalId;
+
+    private List<IntegrationPreviewDto> _integrationPreviews = new();
+    private bool _integrationPreviewsLoaded;
+    private bool _loadingIntegrationPreviews;
+    private bool _loadingIntegrationPreviewSource;
+    private bool _requestingIntegrationPreview;
+    private bool _cancelingIntegrationPreview;
+    private bool _deletingIntegrationPreview;
+    private bool _integrationPreviewBuilderExpanded;
+    private Guid? _selectedIntegrationPreviewId;
+    private Guid? _comparisonIntegrationPreviewId;
+    private IntegrationPreviewLinearDataDto? _integrationPreviewLinearData;
+    private IntegrationPreviewLinearDataDto? _integrationPreviewComparisonLinearData;
+    private string? _integrationPreviewImageDataUrl;
+    private string? _integrationPreviewStatus;
+    private readonly HashSet<Guid> _expandedIntegrationPreviewIds = new();
+    private readonly Dictionary<Guid, IntegrationPreviewSource> _integrationPreviewSources = new();
+
+    private List<ImagingGoalOption> _integrationPreviewGoalOptions = new();
+    private readonly List<GradeOption> _integrationPreviewGradeOptions =
+    [
+        new() { Id = "", DisplayName = "Any accepted grade" },
+        new() { Id = "50", DisplayName = "50+" },
+        new() { Id = "60", DisplayName = "60+" },
+        new() { Id = "70", DisplayName = "70+" },
+        new() { Id = "80", DisplayName = "80+" },
+        new() { Id = "90", DisplayName = "90+" },
+    ];
+    private readonly List<IntegrationPreviewCalibrationOption> _integrationPreviewCalibrationOptions =
+    [
+        new() { Id = "auto", DisplayName = "Auto (matching masters)" },
+        new() { Id = "none", DisplayName = "None" },
+    ];
+    private readonly List<IntegrationPreviewRejectionOption> _integrationPreviewRejectionOptions =
+    [
+        new() { Id = "none", DisplayName = "None (average)" },
+        new() { Id = "sigmaClip", DisplayName = "Sigma clip" },
+    ];
+    private Guid? _integrationPreviewGoalId;
+    private string _integrationPreviewMinimumGrade = string.Empty;
+    private int _integrationPreviewRequestedFrameCount;
+    private string _integrationPreviewScalePercent = "25";
+    private string _integrationPreviewCalibrationMode = "auto";
+    private string _integrationPreviewRejectionMethod = "sigmaClip";
+    private double _integrationPreviewSigmaClipSigma = 3.0;
+
+    private Guid? IntegrationPreviewGoalValue { get => _integrationPreviewGoalId; set => _integrationPreviewGoalId = value; }
+    private string IntegrationPreviewMinimumGradeValue { get => _integrationPreviewMinimumGrade; set => _integrationPreviewMinimumGrade = value ?? string.Empty; }
+    private int IntegrationPreviewRequestedFrameCountValue { get => _integrationPreviewRequestedFrameCount; set => _integrationPreviewRequestedFrameCount = Math.Max(0, value); }
+    private string IntegrationPreviewScalePercentValue { get => _integrationPreviewScalePercent; set => _integrationPreviewScalePercent = value ?? "25"; }
+    private string IntegrationPreviewCalibrationModeValue { get => _integrationPreviewCalibrationMode; set => _integrationPreviewCalibrationMode = value ?? "auto"; }
+    private string IntegrationPreviewRejectionMethodValue { get => _integrationPreviewRejectionMethod; set => _integrationPreviewRejectionMethod = value ?? "none"; }
+    private double IntegrationPreviewSigmaClipSigmaValue { get => _integrationPreviewSigmaClipSigma; set => _integrationPreviewSigmaClipSigma = Math.Clamp(value, 1, 5); }
+
+    private bool CurrentIsMosaic => IsMosaic;
+
+    private List<ImagingGoalDto>? CurrentImagingGoals => ImagingGoals;
+
+    #endregion
+
+    #region Dialog
+
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        RenderFragment header = headerBuilder =>
+        {
+            headerBuilder.OpenElement(0, "div");
+            headerBuilder.AddAttribute(1, "class", "am-dialog-title");
+            headerBuilder.AddContent(2, string.IsNullOrWhiteSpace(TargetName) ? "Captured Images" : $"Captured Images - {TargetName}");
+            headerBuilder.CloseElement();
+        };
+        RenderFragment templates = templateBuilder =>
+        {
+            templateBuilder.OpenComponent<DialogTemplates>(0);
+            templateBuilder.AddAttribute(1, "Header", header);
+            templateBuilder.AddAttribute(2, "Content", (RenderFragment)(contentBuilder =>
+            {
+                if (IsVisible)
+                {
+                    RenderCapturedImagesContent(contentBuilder);
+                }
+            }));
+            templateBuilder.CloseComponent();
+        };
+
+        builder.OpenComponent<SfDialog>(0);
+        builder.AddComponentParameter(1, "Width", "96%");
+        builder.AddComponentParameter(2, "Height", "92vh");
+        builder.AddComponentParameter(3, "IsModal", true);
+        builder.AddComponentParameter(4, "ShowCloseIcon", true);
+        builder.AddComponentParameter(5, "CssClass", "am-dialog am-settings-dialog captured-images-dialog");
+        builder.AddComponentParameter(6, "Visible", IsVisible);
+        builder.AddComponentParameter(7, "VisibleChanged", EventCallback.Factory.Create<bool>(this, HandleVisibleChangedAsync));
+        builder.AddAttribute(8, "ChildContent", templates);
+        builder.CloseComponent();
+    }
+
+    private async Task HandleVisibleChangedAsync(bool visible)
+    {
+        IsVisible = visible;
+        await IsVisibleChanged.InvokeAsync(visible);
+    }
+
+    protected override async Task OnParametersSetAsync()
+    {
+        if (!IsVisible || TargetId == Guid.Empty)
+        {
+            if (!IsVisible)
+            {
+                _loadedTargetId = Guid.Empty;
+            }
+
+            return;
+        }
+
+        if (_loadedTargetId == TargetId)
+        {
+            return;
+        }
+
+        _loadedTargetId = TargetId;
+        _captureViewMode = "classic";
+        _gradingViewInitialized = false;
+        _selectedImageId = null;
+        _selectedFilter = "All";
+        _selectedPanelNumber = InitialPanelNumber;
+        _selectedGoalId = null;
+        _dateFrom = null;
+        _dateTo = null;
+        _integrationPreviews = new List<IntegrationPreviewDto>();
+        _integrationPreviewsLoaded = false;
+        _integrationPreviewSources.Clear();
+        _selectedIntegrationPreviewId = null;
+        _comparisonIntegrationPreviewId = null;
+        _integrationPreviewLinearData = null;
+        _integrationPreviewComparisonLinearData = null;
+        _integrationPreviewImageDataUrl = null;
+        _integrationPreviewStatus = null;
+
+        // What the caller already holds is shown at once; the backend answer replaces it.
+        _summary = InitialSummary;
+        SetCapturedImages(InitialCapturedImages ?? new List<CapturedImageDto>(), true);
+        ApplyFilters();
+
+        await LoadImagesAsync();
+    }
+
+    #endregion
+
+    #region Classic view
+
+    private void SetCapturedImages(IEnumerable<CapturedImageDto> images, bool rebuildOptions)
+    {
+        _capturedImagesById.Clear();
+        foreach (var image in images)
+        {
+            _capturedImagesById[image.Id] = image;
+        }
+
+        _imageHistory = _capturedImagesById.Values
+            .OrderByDescending(image => image.CapturedAt)
+            .Select(image => image.ToImageHistoryItem())
+            .ToList();
+
+        if (!rebuildOptions)
+        {
+            return;
+        }
+
+        _filterOptions = new List<string> { "All" };
+        _filterOptions.AddRange(_imageHistory
+            .Select(image => image.Filter)
+            .Where(filter => !string.IsNullOrWhiteSpace(filter))
+            .Select(filter => filter!)
+            .Distinct(StringComparer.OrdinalIgnoreCase)
+            .OrderBy(filter => filter, StringComparer.OrdinalIgnoreCase));
+        if (!_filterOptions.Contains(_selectedFilter))
+        {
+            _selectedFilter = "All";
+        }
+
+        _panelOptions = (Panels ?? new List<ScheduledTargetPanelDto>())
+            .Select(panel => panel.PanelNumber)
+            .Concat(_capturedImagesById.Values.Where(image => image.PanelNumber.HasValue).Select(image => image.PanelNumber!.Value))
+            .Distinct()
+            .OrderBy(number => number)
+            .Select(number => new PanelOption
+            {
+                Number = number,
+                DisplayName = Panels?.FirstOrDefault(panel => panel.PanelNumber == number) is { PanelName.Length: > 0 } panel
+                    ? panel.PanelName
+                    : $"Panel {number}"
+            })
+            .ToList();
+
+        var goalOptions = (ImagingGoals ?? new List<ImagingGoalDto>())
+            .Select(goal => new ImagingGoalOption { Id = goal.Id, DisplayName = GetGoalLabel(goal) })
+            .ToList();
+        _goalOptions = goalOptions;
+        _integrationPreviewGoalOptions = goalOptions;
+        if (!goalOptions.Any(option => option.Id == _integrationPreviewGoalId))
+        {
+            // The goal with the most captures is the one a preview is most likely wanted for.
+            _integrationPreviewGoalId = goalOptions
+                .OrderByDescending(option => _capturedImagesById.Values.Count(image => image.ImagingGoalId == option.Id))
+                .Select(option => option.Id)
+                .FirstOrDefault();
+        }
+    }
+
+    private static string GetGoalLabel(ImagingGoalDto goal)
+    {
+        var filter = string.IsNullOrWhiteSpace(goal.FilterName) ? goal.Filter.ToString() : goal.FilterName;
+        return goal.ExposureTimeSeconds > 0 ? $"{filter} {goal.ExposureTimeSeconds}s" : filter;
+    }
+
+    /// <summary>
+    /// Takes the grading criteria set the captures were last graded with, so a regrade starts from
+    /// the same set.
+    /// </summary>
+    private Task TryPrefillRegradeCriteriaSetAsync()
+    {
+        if (_regradeCriteriaSetId is null)
+        {
+            _regradeCriteriaSetId = _capturedImagesById.Values
+                .Where(image => image.GradingCriteriaSetId != Guid.Empty)
+                .GroupBy(image => image.GradingCriteriaSetId)
+                .OrderByDescending(group => group.Count())
+                .Select(group => (Guid?)group.Key)
+                .FirstOrDefault();
+        }
+
+        return Task.CompletedTask;
+    }
+
+    private void ApplyFilters()
+    {
+        IEnumerable<ImageHistoryItemDto> images = _imageHistory;
+        if (!string.IsNullOrWhiteSpace(_selectedFilter) && _selectedFilter != "All")
+        {
+            images = images.Where(image => string.Equals(image.Filter, _selectedFilter, StringComparison.OrdinalIgnoreCase));
+        }
+
+        if (_selectedPanelNumber.HasValue)
+        {
+            images = images.Where(image => image.PanelNumber == _selectedPanelNumber.Value);
+        }
+
+        if (_selectedGoalId.HasValue)
+        {
+            images = images.Where(image => _capturedImagesById.TryGetValue(image.Id, out var capture) && capture.ImagingGoalId == _selectedGoalId.Value);
+        }
+
+        if (_dateFrom.HasValue)
+        {
+            images = images.Where(image => ToDisplayTime(image.CapturedAt).Date >= _dateFrom.Value.Date);
+        }
+
+        if (_dateTo.HasValue)
+        {
+            images = images.Where(image => ToDisplayTime(image.CapturedAt).Date <= _dateTo.Value.Date);
+        }
+
+        _filteredImages = images.ToList();
+    }
+
+    private DateTime ToDisplayTime(DateTime inputTime)
+    {
+        var timezone = _resolvedTimezone ?? ObservatoryTimezone;
+        return string.IsNullOrWhiteSpace(timezone) ? inputTime.ToLocalTime() : TimezoneHelper.ToDisplayTime(inputTime, timezone);
+    }
+
+    private void OnFilterSelectChanged(ChangeEventArgs e)
+    {
+        _selectedFilter = e.Value?.ToString() ?? "All";
+        ApplyFilters();
+    }
+
+    private void OnPanelNativeChanged(ChangeEventArgs e)
+    {
+        _selectedPanelNumber = int.TryParse(e.Value?.ToString(), out var number) ? number : null;
+        ApplyFilters();
+    }
+
+    private void OnGoalNativeChanged(ChangeEventArgs e)
+    {
+        _selectedGoalId = Guid.TryParse(e.Value?.ToString(), out var goalId) ? goalId : null;
+        ApplyFilters();
+    }
+
+    private void OnDateRangeChanged() => ApplyFilters();
+
+    private void ToggleClassicFilters() => _showClassicFilters = !_showClassicFilters;
+
+    private Task ReloadClassicImages() => LoadImagesAsync();
+
+    private void ResetClassicFilters()
+    {
+        _selectedFilter = "All";
+        _selectedPanelNumber = null;
+        _selectedGoalId = null;
+        _dateFrom = null;
+        _dateTo = null;
+        ApplyFilters();
+    }
+
+    private double GetFilteredIntegrationMinutes() => _filteredImages.Sum(image => image.ExposureTime ?? 0) / 60d;
+
+    private static string FormatIntegrationTime(double minutes) => ImageDisplayHelpers.FormatIntegrationTime(minutes * 60d);
+
+    private string GetCaptureViewButtonClass(string mode)
+        => _captureViewMode == mode ? "am-action-btn am-action-btn--primary" : "am-action-btn";
+
+    private async Task SetCaptureViewMode(string mode)
+    {
+        _captureViewMode = mode;
+        if (mode == "grading")
+        {
+            _gradingViewInitialized = true;
+        }
+        else if (mode == "integration" && !_integrationPreviewsLoaded)
+        {
+            await LoadIntegrationPreviewsAsync(false);
+        }
+    }
+
+    private async Task HandleCapturedImageDtoClick(CapturedImageDto image)
+    {
+        _selectedImageId = image.Id;
+        await OnCapturedImageClick.InvokeAsync(image);
+    }
+
+    private async Task HandleImageClick(ImageHistoryItemDto image)
+    {
+        _selectedImageId = image.Id;
+        await OnImageClick.InvokeAsync(image);
+    }
+
+    private async Task HandleChartPointClick(int index)
+    {
+        if (index >= 0 && index < _filteredImages.Count)
+        {
+            await HandleImageClick(_filteredImages[index]);
+        }
+    }
+
+    #endregion
+
+    #region Integration previews: loading and selection
+
+    private async Task LoadIntegrationPreviewsAsync(bool preserveSelection)
+    {
+        if (TargetId == Guid.Empty)
+        {
+            return;
+        }
+
+        _loadingIntegrationPreviews = true;
+        try
+        {
+            _integrationPreviews = (await CloudStorageService.GetIntegrationPreviewsAsync(TargetId, null, 25)).ToList();
+            _integrationPreviewsLoaded = true;
+        }
+        catch (Exception ex)
+        {
+            Logger.LogWarning(ex, "Failed to load integration previews for target {TargetId}", TargetId);
+            _integrationPreviews = new List<IntegrationPreviewDto>();
+            _integrationPreviewStatus = ex.Message;
+        }
+        finally
+        {
+            _loadingIntegrationPreviews = false;
+        }
+
+        var keep = preserveSelection && _selectedIntegrationPreviewId.HasValue
+            && _integrationPreviews.Any(preview => preview.Id == _selectedIntegrationPreviewId.Value);
+        await EnsureSelectedIntegrationPreviewReadyAsync(keep ? _selectedIntegrationPreviewId : GetDefaultGoalIntegrationPreviewId(), keep);
+    }
+
+    private Guid? GetDefaultGoalIntegrationPreviewId()
+    {
+        var goalPreviews = GetSelectedGoalIntegrationPreviews();
+        return (goalPreviews.FirstOrDefault(IsSucceeded) ?? goalPreviews.FirstOrDefault())?.Id;
+    }
+
+    private async Task HandleIntegrationPreviewGoalSelectionChanged()
+    {
+        _comparisonIntegrationPreviewId = null;
+        _integrationPreviewComparisonLinearData = null;
+        _integrationPreviewRequestedFrameCount = 0;
+        _selectedIntegrationPreviewId = null;
+        await EnsureSelectedIntegrationPreviewReadyAsync(GetDefaultGoalIntegrationPreviewId());
+    }
+
+    private Task SelectIntegrationPreviewAsync(Guid previewId, bool preserveCurrentSource)
+        => EnsureSelectedIntegrationPreviewReadyAsync(previewId, preserveCurrentSource);
+
+    /// <summary>Loads a preview's pixels (or, without them, its stored image) once and keeps it.</summary>
+    private async Task<IntegrationPreviewSource> EnsureIntegrationPreviewSourceLoadedAsync(IntegrationPreviewDto preview)
+    {
+        if (_integrationPreviewSources.TryGetValue(preview.Id, out var cached))
+        {
+            return cached;
+        }
+
+        var linear = await CloudStorageService.GetIntegrationPreviewLinearDataAsync(preview.Id);
+        string? dataUrl = null;
+        if (linear == null || linear.PixelData.Length == 0)
+        {
+            linear = null;
+            dataUrl = await CloudStorageService.GetIntegrationPreviewImageDataUrlAsync(preview.Id);
+        }
+
+        var source = new IntegrationPreviewSource(linear, dataUrl);
+        _integrationPreviewSources[preview.Id] = source;
+        return source;
+    }
+
+    private void ApplySelectedIntegrationPreviewSource(IntegrationPreviewDto preview, IntegrationPreviewSource source)
+    {
+        if (_selectedIntegrationPreviewId != preview.Id)
+        {
+            return;
+        }
+
+        _integrationPreviewLinearData = source.LinearData;
+        _integrationPreviewImageDataUrl = source.ImageDataUrl;
+        _integrationPreviewStatus = source.LinearData == null && string.IsNullOrWhiteSpace(source.ImageDataUrl)
+            ? "The preview image could not be loaded."
+            : null;
+    }
+
+    private async Task LoadIntegrationPreviewComparisonSourceAsync()
+    {
+        var comparison = GetComparisonIntegrationPreview();
+        if (comparison == null || !IsSucceeded(comparison))
+        {
+            _integrationPreviewComparisonLinearData = null;
+            return;
+        }
+
+        var source = await EnsureIntegrationPreviewSourceLoadedAsync(comparison);
+        _integrationPreviewComparisonLinearData = source.LinearData;
+    }
+
+    private IntegrationPreviewDto? GetSelectedIntegrationPreview()
+        => (_selectedIntegrationPreviewId.HasValue ? _integrationPreviews.FirstOrDefault(preview => preview.Id == _selectedIntegrationPreviewId.Value) : null)
+           ?? GetSelectedGoalIntegrationPreviews().FirstOrDefault(IsSucceeded)
+           ?? GetSelectedGoalIntegrationPreviews().FirstOrDefault();
+
+    private List<IntegrationPreviewDto> GetSelectedGoalIntegrationPreviews()
+        => _integrationPreviews
+            .Where(preview => _integrationPreviewGoalId is not { } goalId || preview.ImagingGoalId == goalId)
+            .OrderByDescending(preview => preview.RequestedUtc)
+            .ToList();
+
+    private List<IntegrationPreviewDto> GetComparableIntegrationPreviews() => GetSelectedGoalIntegrationPreviews();
+
+    private IntegrationPreviewDto? GetComparisonIntegrationPreview()
+        => _comparisonIntegrationPreviewId.HasValue ? _integrationPreviews.FirstOrDefault(preview => preview.Id == _comparisonIntegrationPreviewId.Value) : null;
+
+    private string GetComparisonIntegrationPreviewStatus()
+    {
+        var comparison = GetComparisonIntegrationPreview();
+        if (comparison == null)
+        {
+            return "No comparison selected.";
+        }
+
+        return _integrationPreviewComparisonLinearData == null
+            ? "Comparison preview data is not loaded."
+            : $"Comparing with {GetIntegrationPreviewCompareLabel(comparison)}.";
+    }
+
+    private bool IsSelectedIntegrationPreview(IntegrationPreviewDto preview) => _selectedIntegrationPreviewId == preview.Id;
+
+    private static bool IsSucceeded(IntegrationPreviewDto preview) => string.Equals(preview.Status, "Succeeded", StringComparison.OrdinalIgnoreCase);
+
+    private static bool IsInProgress(IntegrationPreviewDto preview)
+        => string.Equals(preview.Status, "Queued", StringComparison.OrdinalIgnoreCase)
+           || string.Equals(preview.Status, "Running", StringComparison.OrdinalIgnoreCase)
+           || string.Equals(preview.Status, "Processing", StringComparison.OrdinalIgnoreCase);
+
+    private bool IsIntegrationPreviewDetailsExpanded(Guid previewId) => _expandedIntegrationPreviewIds.Contains(previewId);
+
+    private void ToggleIntegrationPreviewDetails(Guid previewId)
+    {
+        if (!_expandedIntegrationPreviewIds.Remove(previewId))
+        {
+            _expandedIntegrationPreviewIds.Add(previewId);
+        }
+    }
+
+    private bool CanCompareIntegrationPreview(IntegrationPreviewDto preview)
+        => IsSucceeded(preview) && _selectedIntegrationPreviewId.HasValue;
+
+    private string GetIntegrationPreviewCompareButtonClass(IntegrationPreviewDto preview)
+        => _comparisonIntegrationPreviewId == preview.Id ? "am-action-btn am-action-btn--active" : "am-action-btn";
+
+    private string GetIntegrationPreviewCompareButtonLabel(IntegrationPreviewDto preview)
+        => IsSelectedIntegrationPreview(preview) ? "Primary" : _comparisonIntegrationPreviewId == preview.Id ? "Stop compare" : "Compare";
+
+    private async Task ToggleIntegrationPreviewComparisonAsync(Guid previewId)
+    {
+        _comparisonIntegrationPreviewId = _comparisonIntegrationPreviewId == previewId ? null : previewId;
+        _integrationPreviewComparisonLinearData = null;
+        if (_comparisonIntegrationPreviewId == null)
+        {
+            return;
+        }
+
+        _loadingIntegrationPreviewSource = true;
+        try
+        {
+            await LoadIntegrationPreviewComparisonSourceAsync();
+        }
+        catch (Exception ex)
+        {
+            Logger.LogWarning(ex, "Failed to load comparison preview {PreviewId}", previewId);
+            _integrationPreviewStatus = ex.Message;
+            _comparisonIntegrationPreviewId = null;
+        }
+        finally
+        {
+            _loadingIntegrationPreviewSource = false;
+        }
+    }
+
+    private static bool CanCancelIntegrationPreview(IntegrationPreviewDto preview) => IsInProgress(preview);
+
+    private async Task CancelIntegrationPreviewAsync(Guid previewId)
+    {
+        _cancelingIntegrationPreview = true;
+        try
+        {
+            var updated = await CloudStorageService.CancelIntegrationPreviewAsync(previewId);
+            var index = _integrationPreviews.FindIndex(preview => preview.Id == previewId);
+            if (index >= 0 && updated != null)
+            {
+                _integrationPreviews[index] = updated;
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.LogWarning(ex, "Failed to cancel integration preview {PreviewId}", previewId);
+            _integrationPreviewStatus = ex.Message;
+        }
+        finally
+        {
+            _cancelingIntegrationPreview = false;
+        }
+    }
+
+    private static bool CanDeleteIntegrationPreview(IntegrationPreviewDto preview) => !IsInProgress(preview);
+
+    private async Task RequestDeleteIntegrationPreview(Guid previewId)
+    {
+        _deletingIntegrationPreview = true;
+        try
+        {
+            await CloudStorageService.DeleteIntegrationPreviewAsync(previewId);
+            _integrationPreviews.RemoveAll(preview => preview.Id == previewId);
+            _integrationPreviewSources.Remove(previewId);
+            _expandedIntegrationPreviewIds.Remove(previewId);
+            if (_comparisonIntegrationPreviewId == previewId)
+            {
+                _comparisonIntegrationPreviewId = null;
+                _integrationPreviewComparisonLinearData = null;
+            }
+
+            if (_selectedIntegrationPreviewId == previewId)
+            {
+                _selectedIntegrationPreviewId = null;
+                await EnsureSelectedIntegrationPreviewReadyAsync(GetDefaultGoalIntegrationPreviewId());
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.LogWarning(ex, "Failed to delete integration preview {PreviewId}", previewId);
+            _integrationPreviewStatus = ex.Message;
+        }
+        finally
+        {
+            _deletingIntegrationPreview = false;
+        }
+    }
+
+    #endregion
+
+    #region Integration previews: builder
+
+    private List<CapturedImageDto> GetEligibleIntegrationPreviewCaptures()
+    {
+        var goalId = _integrationPreviewGoalId;
+        int? minimumGrade = int.TryParse(_integrationPreviewMinimumGrade, out var grade) ? grade : null;
+        return _capturedImagesById.Values
+            .Where(image => image.IsAccepted && image.IsCloudAvailable)
+            .Where(image => !goalId.HasValue || image.ImagingGoalId == goalId)
+            .Where(image => !minimumGrade.HasValue || (image.GradeScore ?? 0) >= minimumGrade.Value)
+            .ToList();
+    }
+
+    private int GetEligibleIntegrationPreviewCount() => GetEligibleIntegrationPreviewCaptures().Count;
+
+    private int GetResolvedIntegrationPreviewFrameCount()
+    {
+        var eligible = GetEligibleIntegrationPreviewCount();
+        return _integrationPreviewRequestedFrameCount <= 0 ? eligible : Math.Min(_integrationPreviewRequestedFrameCount, eligible);
+    }
+
+    /// <summary>The frames a request would use: the best graded first, newest on ties.</summary>
+    private List<CapturedImageDto> GetResolvedIntegrationPreviewCaptures()
+        => GetEligibleIntegrationPreviewCaptures()
+            .OrderByDescending(image => image.GradeScore ?? 0)
+            .ThenByDescending(image => image.CapturedAt)
+            .Take(GetResolvedIntegrationPreviewFrameCount())
+            .ToList();
+
+    private bool HasPaidCloudPreviewAccess() => SubscriptionFeatureAccess.HasPaidAccess(SessionData.CurrentUserSubscription);
+
+    private bool HasReachedIntegrationPreviewLimit()
+        => _integrationPreviewGoalId.HasValue && GetSelectedGoalIntegrationPreviews().Count >= MaxIntegrationPreviewsPerGoal;
+
+    private int ParseIntegrationPreviewScalePercent()
+        => int.TryParse(_integrationPreviewScalePercent, NumberStyles.Integer, CultureInfo.InvariantCulture, out var scale) ? Math.Clamp(scale, 1, 100) : 25;
+
+    /// <summary>25% is included; larger previews need paid cloud access.</summary>
+    private List<IntegrationPreviewScaleOption> GetAllowedIntegrationPreviewScaleOptions()
+    {
+        var options = new List<IntegrationPreviewScaleOption> { new() { Id = "25", DisplayName = "25%" } };
+        if (HasPaidCloudPreviewAccess())
+        {
+            options.Add(new IntegrationPreviewScaleOption { Id = "50", DisplayName = "50%" });
+            options.Add(new IntegrationPreviewScaleOption { Id = "100", DisplayName = "100%" });
+        }
+
+        return options;
+    }
+
+    private string GetIntegrationPreviewCalibrationAvailabilityText()
+        => "Matching dark and flat masters from the cloud calibration library are applied when available.";
+
+    private string GetSelectedIntegrationPreviewAverageGradeText()
+    {
+        var grades = GetResolvedIntegrationPreviewCaptures().Where(image => image.GradeScore.HasValue).Select(image => image.GradeScore!.Value).ToList();
+        return grades.Count == 0 ? "-" : grades.Average().ToString("0.#", CultureInfo.CurrentCulture);
+    }
+
+    private string GetSelectedIntegrationPreviewExposureText()
+        => FormatIntegrationTime(GetResolvedIntegrationPreviewCaptures().Sum(image => image.ExposureTimeSeconds) / 60d);
+
+    /// <summary>
+    /// Estimated from the seconds per frame of this target's finished previews; unknown until one
+    /// has finished.
+    /// </summary>
+    private string GetIntegrationPreviewEstimateText()
+    {
+        var finished = _integrationPreviews
+            .Where(preview => IsSucceeded(preview) && preview.StartedUtc.HasValue && preview.CompletedUtc.HasValue && preview.UsedCaptureCount > 0)
+            .ToList();
+        if (finished.Count == 0)
+        {
+            return "Unknown";
+        }
+
+        var secondsPerFrame = finished.Average(preview => (preview.CompletedUtc!.Value - preview.StartedUtc!.Value).TotalSeconds / preview.UsedCaptureCount);
+        var seconds = secondsPerFrame * GetResolvedIntegrationPreviewFrameCount();
+        return seconds < 60 ? $"~{Math.Ceiling(seconds):0}s" : $"~{Math.Ceiling(seconds / 60):0} min";
+    }
+
+    private async Task RequestIntegrationPreviewAsync()
+    {
+        var captures = GetResolvedIntegrationPreviewCaptures();
+        if (captures.Count == 0 || HasReachedIntegrationPreviewLimit())
+        {
+            return;
+        }
+
+        _requestingIntegrationPreview = true;
+        _integrationPreviewStatus = null;
+        try
+        {
+            int? minimumGrade = int.TryParse(_integrationPreviewMinimumGrade, out var grade) ? grade : null;
+            var result = await CloudStorageService.RequestIntegrationPreviewAsync(new RequestIntegrationPreviewDto
+            {
+                ScheduledTargetId = TargetId,
+                ImagingGoalId = _integrationPreviewGoalId,
+                AcceptedOnly = true,
+                MinimumGradeScore = minimumGrade,
+                MaxFrameCount = captures.Count,
+                PreviewScalePercent = ParseIntegrationPreviewScalePercent(),
+                RejectionMethod = _integrationPreviewRejectionMethod,
+                SigmaClipSigma = string.Equals(_integrationPreviewRejectionMethod, "sigmaClip", StringComparison.OrdinalIgnoreCase) ? _integrationPreviewSigmaClipSigma : null,
+                IncludedCapturedImageIds = captures.Select(image => image.Id).ToList(),
+                CalibrationMode = _integrationPreviewCalibrationMode
+            });
+            await LoadIntegrationPreviewsAsync(false);
+            if (result.IntegrationPreviewId.HasValue)
+            {
+                await SelectIntegrationPreviewAsync(result.IntegrationPreviewId.Value, false);
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.LogWarning(ex, "Failed to request integration preview for target {TargetId}", TargetId);
+            _integrationPreviewStatus = ex.Message;
+        }
+        finally
+        {
+            _requestingIntegrationPreview = false;
+        }
+    }
+
+    #endregion
+
+    #region Integration previews: labels
+
+    private static string GetIntegrationPreviewCardClass(IntegrationPreviewDto preview)
+        => "w-full text-left rounded-lg p-1 transition hover:bg-white/80 dark:hover:bg-slate-800/60";
+
+    private static string GetIntegrationPreviewStatusBadgeClass(string? status) => (status ?? string.Empty).ToLowerInvariant() switch
+    {
+        "succeeded" => "inline-flex rounded-full bg-green-100 px-2 py-1 text-[11px] font-semibold text-green-700 dark:bg-green-900/40 dark:text-green-300",
+        "failed" => "inline-flex rounded-full bg-red-100 px-2 py-1 text-[11px] font-semibold text-red-700 dark:bg-red-900/40 dark:text-red-300",
+        "cancelled" or "canceled" => "inline-flex rounded-full bg-slate-200 px-2 py-1 text-[11px] font-semibold text-slate-700 dark:bg-slate-800 dark:text-slate-300",
+        _ => "inline-flex rounded-full bg-sky-100 px-2 py-1 text-[11px] font-semibold text-sky-700 dark:bg-sky-900/40 dark:text-sky-300",
+    };
+
+    private string FormatIntegrationPreviewTimestamp(DateTime? utc)
+        => utc.HasValue ? ToDisplayTime(DateTime.SpecifyKind(utc.Value, DateTimeKind.Utc)).ToString("MMM dd HH:mm", CultureInfo.CurrentCulture) : "-";
+
+    private static string GetIntegrationPreviewCompactSummary(IntegrationPreviewDto preview)
+        => $"{preview.FilterName ?? preview.ImagingGoalLabel ?? "All filters"} · {preview.UsedCaptureCount} frames · {FormatIntegrationTime(preview.TotalExposureSeconds / 60d)} · {preview.PreviewScalePercent}%";
+
+    private static string GetIntegrationPreviewFrameProgressLabel(IntegrationPreviewDto preview)
+        => $"{preview.UsedCaptureCount} / {preview.SourceCaptureCount}";
+
+    private static string GetIntegrationPreviewRuntimeLabel(IntegrationPreviewDto preview)
+    {
+        if (!preview.StartedUtc.HasValue)
+        {
+            return "-";
+        }
+
+        var end = preview.CompletedUtc ?? DateTime.UtcNow;
+        var runtime = end - preview.StartedUtc.Value;
+        return runtime.TotalMinutes >= 1 ? $"{(int)runtime.TotalMinutes}m {runtime.Seconds}s" : $"{Math.Max(0, runtime.Seconds)}s";
+    }
+
+    private static string FormatIntegrationPreviewScale(int scalePercent) => $"{scalePercent}% scale";
+
+    private static string GetIntegrationPreviewMinimumGradeLabel(IntegrationPreviewDto preview)
+        => preview.MinimumGradeScore.HasValue ? preview.MinimumGradeScore.Value.ToString(CultureInfo.CurrentCulture) : "any";
+
+    private static string GetIntegrationPreviewCalibrationModeChip(IntegrationPreviewDto preview)
+        => string.Equals(preview.CalibrationMode, "none", StringComparison.OrdinalIgnoreCase) ? "Uncalibrated" : "Auto calibration";
+
+    private static string? ReadCalibrationName(IntegrationPreviewDto preview, string kind)
+    {
+        if (string.IsNullOrWhiteSpace(preview.CalibrationSummaryJson))
+        {
+            return null;
+        }
+
+        try
+        {
+            using var document = JsonDocument.Parse(preview.CalibrationSummaryJson);
+            if (document.RootElement.ValueKind != JsonValueKind.Object)
+            {
+                return null;
+            }
+
+            foreach (var property in document.RootElement.EnumerateObject())
+            {
+                if (property.Name.Contains(kind, StringComparison.OrdinalIgnoreCase)
+                    && property.Value.ValueKind == JsonValueKind.String
+                    && !string.IsNullOrWhiteSpace(property.Value.GetString()))
+                {
+                    return property.Value.GetString();
+                }
+            }
+        }
+        catch (JsonException)
+        {
+        }
+
+        return null;
+    }
+
+    private static bool HasIntegrationPreviewDarkCalibration(IntegrationPreviewDto preview) => ReadCalibrationName(preview, "dark") != null;
+
+    private static string? GetIntegrationPreviewDarkCalibrationName(IntegrationPreviewDto preview) => ReadCalibrationName(preview, "dark");
+
+    private static bool HasIntegrationPreviewFlatCalibration(IntegrationPreviewDto preview) => ReadCalibrationName(preview, "flat") != null;
+
+    private static string? GetIntegrationPreviewFlatCalibrationName(IntegrationPreviewDto preview) => ReadCalibrationName(preview, "flat");
+
+    private static bool ShouldShowIntegrationPreviewNoCalibrationMatch(IntegrationPreviewDto preview)
+        => IsSucceeded(preview)
+           && !string.Equals(preview.CalibrationMode, "none", StringComparison.OrdinalIgnoreCase)
+           && !HasIntegrationPreviewDarkCalibration(preview)
+           && !HasIntegrationPreviewFlatCalibration(preview);
+
+    private static string FormatIntegrationPreviewRejection(string? rejectionMethod, double? sigma)
+        => string.Equals(rejectionMethod, "sigmaClip", StringComparison.OrdinalIgnoreCase)
+            ? $"Sigma clip {(sigma ?? 3.0).ToString("0.0", CultureInfo.CurrentCulture)}"
+            : "No rejection";
+
+    private static string FormatIntegrationPreviewNoise(IntegrationPreviewDto preview)
+        => preview.EstimatedNoisePercent.HasValue
+            ? $"Noise {preview.EstimatedNoisePercent.Value.ToString("0.##", CultureInfo.CurrentCulture)}%"
+            : $"Noise σ {preview.EstimatedNoiseSigma!.Value.ToString("0.##", CultureInfo.CurrentCulture)}";
+
+    private static string? GetIntegrationPreviewLiveStatusDetail(IntegrationPreviewDto preview)
+        => IsInProgress(preview) ? preview.Message : null;
+
+    private string GetIntegrationPreviewCompareLabel(IntegrationPreviewDto? preview)
+        => preview == null ? "Compare" : $"{preview.UsedCaptureCount} frames · {FormatIntegrationPreviewTimestamp(preview.RequestedUtc)}";
+
+    private static string? GetIntegrationPreviewCompareSubLabel(IntegrationPreviewDto? preview)
+        => preview == null ? null : $"{FormatIntegrationTime(preview.TotalExposureSeconds / 60d)} · {preview.PreviewScalePercent}%";
+
+    #endregion
+}

@@ -1,0 +1,55 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Shared.Model.DTO.Settings;
+
+namespace Shared.Model.Services;
+
+/// <summary>
+/// Reads and writes per-user settings as JSON values stored under their key in the user key storage
+/// of the backend ("api/userkeystorage/key/{key}").
+/// </summary>
+public class SettingsClient
+{
+    private const string BaseUrl = "api/userkeystorage";
+    private readonly HttpClient _httpClient;
+
+    public SettingsClient(HttpClient httpClient)
+    {
+        _httpClient = httpClient;
+    }
+
+    /// <summary>The stored value of a key, or default when the key is not stored.</summary>
+    public async Task<T?> GetValueAsync<T>(string key)
+    {
+        var response = await _httpClient.GetAsync($"{BaseUrl}/key/{Uri.EscapeDataString(key)}");
+        if (response.StatusCode == HttpStatusCode.NotFound)
+        {
+            return default;
+        }
+
+        response.EnsureSuccessStatusCode();
+        var stored = await response.Content.ReadFromJsonAsync<UserKeyStorageDTO?>();
+        return string.IsNullOrWhiteSpace(stored?.Value) ? default : JsonSerializer.Deserialize<T>(stored.Value);
+    }
+
+    public async Task SetValueAsync<T>(string key, T value)
+    {
+        var response = await _httpClient.PutAsJsonAsync(
+            $"{BaseUrl}/key/{Uri.EscapeDataString(key)}",
+            new UserKeyStorageDTO { Key = key, Value = JsonSerializer.Serialize(value) });
+        response.EnsureSuccessStatusCode();
+    }
+
+    /// <summary>Forgets the imaging-goal date range the user last picked (stored per client).</summary>
+    public Task ClearImagingGoalDateRangeKeyAsync(Guid clientId)
+        => SetValueAsync<string?>($"ImagingGoalDateRangeKey:{clientId}", null);
+
+    public async Task SaveSettingsAsync(Dictionary<string, object?> settings)
+    {
+        foreach (var (key, value) in settings)
+        {
+            await SetValueAsync(key, value);
+        }
+    }
+}
