@@ -96,6 +96,7 @@ public class StartupRegistrationTests
         context.Services.AddLocalization();
         context.Services.AddSingleton<ISidebarStateService, SidebarStateService>();
         context.ComponentFactories.AddStub<LoginDisplay>();
+        context.AddAuthorization();
 
         var layout = context.Render<MainLayout>(parameters => parameters
             .Add(p => p.Body, (RenderFragment)(builder => builder.AddMarkupContent(0, "<p id=\"page\">page</p>"))));
