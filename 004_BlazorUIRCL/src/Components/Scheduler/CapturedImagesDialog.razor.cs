@@ -22,6 +22,7 @@ using Blazor.UI.RCL.Components.Client;
 using Blazor.UI.RCL.Components.Pages.AImage;
 using System.Linq.Expressions;
 using Shared.Model.DTO.CloudStorage;
+using static Blazor.UI.RCL.Components.Scheduler.IntegrationPreviewLabels;
 
 namespace Blazor.UI.RCL.Components.Scheduler;
 

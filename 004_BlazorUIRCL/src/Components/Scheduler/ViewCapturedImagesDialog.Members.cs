@@ -15,6 +15,7 @@ using Shared.Model.DTO.Settings;
 using Shared.Services.Helper;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Popups;
+using static Blazor.UI.RCL.Components.Scheduler.IntegrationPreviewLabels;
 
 namespace Blazor.UI.RCL.Components.Scheduler;
 
@@ -315,12 +316,6 @@ public partial class ViewCapturedImagesDialog
         return goal == null ? null : GetGoalLabel(goal);
     }
 
-    private static string GetGoalLabel(ImagingGoalDto goal)
-    {
-        var filter = string.IsNullOrWhiteSpace(goal.FilterName) ? goal.Filter.ToString() : goal.FilterName;
-        return goal.ExposureTimeSeconds > 0 ? $"{filter} {goal.ExposureTimeSeconds}s" : filter;
-    }
-
     private static string GetFilterBadgeClass(string? filter) => ImageDisplayHelpers.GetFilterBadgeClass(filter);
 
     private static string GetGradeBadgeClass(string? gradeBand) => (gradeBand ?? string.Empty).Trim().ToUpperInvariant() switch
@@ -529,13 +524,6 @@ public partial class ViewCapturedImagesDialog
 
     private bool IsSelectedIntegrationPreview(IntegrationPreviewDto preview) => _selectedIntegrationPreviewId == preview.Id;
 
-    private static bool IsSucceeded(IntegrationPreviewDto preview) => string.Equals(preview.Status, "Succeeded", StringComparison.OrdinalIgnoreCase);
-
-    private static bool IsInProgress(IntegrationPreviewDto preview)
-        => string.Equals(preview.Status, "Queued", StringComparison.OrdinalIgnoreCase)
-           || string.Equals(preview.Status, "Running", StringComparison.OrdinalIgnoreCase)
-           || string.Equals(preview.Status, "Processing", StringComparison.OrdinalIgnoreCase);
-
     private bool IsIntegrationPreviewDetailsExpanded(Guid previewId) => _expandedIntegrationPreviewIds.Contains(previewId);
 
     private void ToggleIntegrationPreviewDetails(Guid previewId)
@@ -582,8 +570,6 @@ public partial class ViewCapturedImagesDialog
         }
     }
 
-    private static bool CanCancelIntegrationPreview(IntegrationPreviewDto preview) => IsInProgress(preview);
-
     private async Task CancelIntegrationPreviewAsync(Guid previewId)
     {
         _cancelingIntegrationPreview = true;
@@ -606,8 +592,6 @@ public partial class ViewCapturedImagesDialog
             _cancelingIntegrationPreview = false;
         }
     }
-
-    private static bool CanDeleteIntegrationPreview(IntegrationPreviewDto preview) => !IsInProgress(preview);
 
     private async Task RequestDeleteIntegrationPreview(Guid previewId)
     {
@@ -769,104 +753,11 @@ public partial class ViewCapturedImagesDialog
 
     #region Integration previews: labels
 
-    private static string GetIntegrationPreviewCardClass(IntegrationPreviewDto preview)
-        => "w-full text-left rounded-lg p-1 transition hover:bg-white/80 dark:hover:bg-slate-800/60";
-
-    private static string GetIntegrationPreviewStatusBadgeClass(string? status) => (status ?? string.Empty).ToLowerInvariant() switch
-    {
-        "succeeded" => "inline-flex rounded-full bg-green-100 px-2 py-1 text-[11px] font-semibold text-green-700 dark:bg-green-900/40 dark:text-green-300",
-        "failed" => "inline-flex rounded-full bg-red-100 px-2 py-1 text-[11px] font-semibold text-red-700 dark:bg-red-900/40 dark:text-red-300",
-        "cancelled" or "canceled" => "inline-flex rounded-full bg-slate-200 px-2 py-1 text-[11px] font-semibold text-slate-700 dark:bg-slate-800 dark:text-slate-300",
-        _ => "inline-flex rounded-full bg-sky-100 px-2 py-1 text-[11px] font-semibold text-sky-700 dark:bg-sky-900/40 dark:text-sky-300",
-    };
-
     private string FormatIntegrationPreviewTimestamp(DateTime? utc)
         => utc.HasValue ? ToDisplayTime(DateTime.SpecifyKind(utc.Value, DateTimeKind.Utc)).ToString("MMM dd HH:mm", CultureInfo.CurrentCulture) : "-";
 
     private static string GetIntegrationPreviewCompactSummary(IntegrationPreviewDto preview)
         => $"{preview.FilterName ?? preview.ImagingGoalLabel ?? "All filters"} · {preview.UsedCaptureCount} frames · {FormatIntegrationTime(preview.TotalExposureSeconds)} · {preview.PreviewScalePercent}%";
-
-    private static string GetIntegrationPreviewFrameProgressLabel(IntegrationPreviewDto preview)
-        => $"{preview.UsedCaptureCount} / {preview.SourceCaptureCount}";
-
-    private static string GetIntegrationPreviewRuntimeLabel(IntegrationPreviewDto preview)
-    {
-        if (!preview.StartedUtc.HasValue)
-        {
-            return "-";
-        }
-
-        var end = preview.CompletedUtc ?? DateTime.UtcNow;
-        var runtime = end - preview.StartedUtc.Value;
-        return runtime.TotalMinutes >= 1 ? $"{(int)runtime.TotalMinutes}m {runtime.Seconds}s" : $"{Math.Max(0, runtime.Seconds)}s";
-    }
-
-    private static string FormatIntegrationPreviewScale(int scalePercent) => $"{scalePercent}% scale";
-
-    private static string GetIntegrationPreviewMinimumGradeLabel(IntegrationPreviewDto preview)
-        => preview.MinimumGradeScore.HasValue ? preview.MinimumGradeScore.Value.ToString(CultureInfo.CurrentCulture) : "any";
-
-    private static string GetIntegrationPreviewCalibrationModeChip(IntegrationPreviewDto preview)
-        => string.Equals(preview.CalibrationMode, "none", StringComparison.OrdinalIgnoreCase) ? "Uncalibrated" : "Auto calibration";
-
-    private static string? ReadCalibrationName(IntegrationPreviewDto preview, string kind)
-    {
-        if (string.IsNullOrWhiteSpace(preview.CalibrationSummaryJson))
-        {
-            return null;
-        }
-
-        try
-        {
-            using var document = JsonDocument.Parse(preview.CalibrationSummaryJson);
-            if (document.RootElement.ValueKind != JsonValueKind.Object)
-            {
-                return null;
-            }
-
-            foreach (var property in document.RootElement.EnumerateObject())
-            {
-                if (property.Name.Contains(kind, StringComparison.OrdinalIgnoreCase)
-                    && property.Value.ValueKind == JsonValueKind.String
-                    && !string.IsNullOrWhiteSpace(property.Value.GetString()))
-                {
-                    return property.Value.GetString();
-                }
-            }
-        }
-        catch (JsonException)
-        {
-        }
-
-        return null;
-    }
-
-    private static bool HasIntegrationPreviewDarkCalibration(IntegrationPreviewDto preview) => ReadCalibrationName(preview, "dark") != null;
-
-    private static string? GetIntegrationPreviewDarkCalibrationName(IntegrationPreviewDto preview) => ReadCalibrationName(preview, "dark");
-
-    private static bool HasIntegrationPreviewFlatCalibration(IntegrationPreviewDto preview) => ReadCalibrationName(preview, "flat") != null;
-
-    private static string? GetIntegrationPreviewFlatCalibrationName(IntegrationPreviewDto preview) => ReadCalibrationName(preview, "flat");
-
-    private static bool ShouldShowIntegrationPreviewNoCalibrationMatch(IntegrationPreviewDto preview)
-        => IsSucceeded(preview)
-           && !string.Equals(preview.CalibrationMode, "none", StringComparison.OrdinalIgnoreCase)
-           && !HasIntegrationPreviewDarkCalibration(preview)
-           && !HasIntegrationPreviewFlatCalibration(preview);
-
-    private static string FormatIntegrationPreviewRejection(string? rejectionMethod, double? sigma)
-        => string.Equals(rejectionMethod, "sigmaClip", StringComparison.OrdinalIgnoreCase)
-            ? $"Sigma clip {(sigma ?? 3.0).ToString("0.0", CultureInfo.CurrentCulture)}"
-            : "No rejection";
-
-    private static string FormatIntegrationPreviewNoise(IntegrationPreviewDto preview)
-        => preview.EstimatedNoisePercent.HasValue
-            ? $"Noise {preview.EstimatedNoisePercent.Value.ToString("0.##", CultureInfo.CurrentCulture)}%"
-            : $"Noise σ {preview.EstimatedNoiseSigma!.Value.ToString("0.##", CultureInfo.CurrentCulture)}";
-
-    private static string? GetIntegrationPreviewLiveStatusDetail(IntegrationPreviewDto preview)
-        => IsInProgress(preview) ? preview.Message : null;
 
     private string GetIntegrationPreviewCompareLabel(IntegrationPreviewDto? preview)
         => preview == null ? "Compare" : $"{preview.UsedCaptureCount} frames · {FormatIntegrationPreviewTimestamp(preview.RequestedUtc)}";

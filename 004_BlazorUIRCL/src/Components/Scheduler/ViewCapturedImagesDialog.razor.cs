@@ -22,6 +22,7 @@ using Syncfusion.Blazor.Inputs;
 
 using SchedulerServices = Shared.Services.Scheduler;
 using GridTextAlign = Syncfusion.Blazor.Grids.TextAlign;
+using static Blazor.UI.RCL.Components.Scheduler.IntegrationPreviewLabels;
 
 namespace Blazor.UI.RCL.Components.Scheduler;
 
