@@ -804,6 +804,8 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Search
 
             SessionData.OnOfflineDatabaseStatusChanged += OnDatabaseStatusChanged;
             SessionData.OnSeasonalObservabilityCacheStatusChanged += OnSeasonalObservabilityCacheStatusChanged;
+            // A catalogue already in the local store (from an earlier run) makes the search ready.
+            SessionData.IsOfflineDatabaseAvailable = SessionData.IsOfflineDatabaseAvailable || await IndexedDbDsoService.InitializeAsync();
 
             // Check for filter ID from parameter
             if (FilterIdFromUrl.HasValue && FilterIdFromUrl.Value != Guid.Empty)
