@@ -28,6 +28,12 @@ public static class ApiEndpoints
     /// <summary>What tests set for billing routes through /stub/billing.</summary>
     private static readonly ConcurrentDictionary<string, JsonNode> BillingSet = new(StringComparer.OrdinalIgnoreCase);
 
+    /// <summary>
+    /// Seed entries keyed "POST route": what the backend answers to a POST that asks rather than
+    /// stores (a search, a detail with a chart request, an invite join). Such a POST keeps nothing.
+    /// </summary>
+    private static readonly ConcurrentDictionary<string, JsonNode> PostAnswers = new(StringComparer.OrdinalIgnoreCase);
+
     public static ApiRules LoadRules(IConfiguration configuration, string baseDirectory)
     {
         const RegexOptions options = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
@@ -53,6 +59,12 @@ public static class ApiEndpoints
             ?? throw new InvalidOperationException($"Seed file {seedFile} must hold a JSON object of route -> body.");
         foreach (var (route, body) in seed)
         {
+            if (route.StartsWith("POST ", StringComparison.OrdinalIgnoreCase) && body is not null)
+            {
+                PostAnswers[DocumentStore.Normalize(route[5..])] = body.DeepClone();
+                continue;
+            }
+
             var key = DocumentStore.Normalize(route);
             if (rules.IsBilling(key) || rules.IsLicenceCheck(key))
             {
@@ -93,6 +105,29 @@ public static class ApiEndpoints
         app.MapDelete("/stub/billing/{**route}", (string route) =>
             BillingSet.TryRemove(DocumentStore.Normalize(route), out _) ? Results.NoContent() : Results.NotFound());
         app.MapGet("/stub/store", () => Results.Json(store.Routes()));
+
+        // The profile picture: the posted file is kept in the profile as a data URL, which the app
+        // shows as the picture; DELETE clears it. Both answer the profile.
+        app.MapPost("/api/users/profile/image", async (HttpRequest request) =>
+        {
+            var file = request.HasFormContentType ? (await request.ReadFormAsync()).Files.GetFile("file") : null;
+            if (file is null)
+            {
+                return Results.BadRequest("A form file \"file\" is expected");
+            }
+
+            using var data = new MemoryStream();
+            await file.CopyToAsync(data);
+            return Json(SetProfileImage(store, $"data:{file.ContentType};base64,{Convert.ToBase64String(data.ToArray())}"));
+        });
+        app.MapDelete("/api/users/profile/image", () => Json(SetProfileImage(store, null)));
+    }
+
+    private static JsonNode SetProfileImage(DocumentStore store, string? url)
+    {
+        var profile = store.Get("api/users/profile") as JsonObject ?? new JsonObject();
+        profile["profileImageUrl"] = url;
+        return store.Put("api/users/profile", profile, merge: false);
     }
 
     private static async Task<IResult> Handle(HttpContext context, DocumentStore store, ApiRules rules)
@@ -121,6 +156,11 @@ public static class ApiEndpoints
 
             var unpaid = rules.Unpaid.FirstOrDefault(u => u.Match.IsMatch(route));
             return unpaid.Body is null ? Results.NotFound() : Json(unpaid.Body);
+        }
+
+        if (HttpMethods.IsPost(request.Method) && PostAnswers.TryGetValue(route, out var answer))
+        {
+            return Json(answer);
         }
 
         if (HttpMethods.IsGet(request.Method))
@@ -154,6 +194,19 @@ public static class ApiEndpoints
         {
             var kept = store.Post(route, body);
             return Json(kept, StatusCodes.Status201Created);
+        }
+
+        if (HttpMethods.IsPut(request.Method) && body is JsonObject update)
+        {
+            // A PUT updates what is kept, as the app's update DTOs mean it: the fields it sets
+            // replace the kept ones, and a field it leaves null, empty (a list) or out keeps its
+            // kept value.
+            foreach (var name in update.Where(p => p.Value is null or JsonArray { Count: 0 }).Select(p => p.Key).ToList())
+            {
+                update.Remove(name);
+            }
+
+            return Json(store.Put(route, update, merge: true));
         }
 
         return Json(store.Put(route, body, merge: HttpMethods.IsPatch(request.Method)));
