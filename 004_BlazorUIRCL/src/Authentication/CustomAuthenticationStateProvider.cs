@@ -1,8 +1,11 @@
 using System.Security.Claims;
 using Blazor.Model.SessionData;
+using Blazor.Services.Api.AppInitialization.Interfaces;
+using Blazor.Services.View.Logic.Interfaces;
 using Blazor.UI.RCL.Services.Auth;
 using Blazor.UI.RCL.Services.Diagnostics;
 using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
 namespace Blazor.UI.RCL.Authentication;
@@ -19,6 +22,7 @@ public class CustomAuthenticationStateProvider : AuthenticationStateProvider, ID
     private readonly SessionData _sessionData;
     private readonly ILogger<CustomAuthenticationStateProvider> _logger;
     private readonly IServiceProvider _serviceProvider;
+    private Task? _initializationLoad;
 
     public CustomAuthenticationStateProvider(
         IAuthService authService,
@@ -35,7 +39,8 @@ public class CustomAuthenticationStateProvider : AuthenticationStateProvider, ID
 
     /// <summary>
     /// Restores a cached session once (silently), then reads the user's claims. A failure reads as
-    /// signed out.
+    /// signed out. The first signed-in answer starts loading the session's startup data (once per
+    /// sign-in: a signed-out answer lets the next sign-in load it again).
     /// </summary>
     public override async Task<AuthenticationState> GetAuthenticationStateAsync()
     {
@@ -48,6 +53,7 @@ public class CustomAuthenticationStateProvider : AuthenticationStateProvider, ID
 
             var user = await _authService.GetUserClaimsAsync();
             LogStartup($"CustomAuthenticationStateProvider resolved authenticated={user?.Identity?.IsAuthenticated ?? false}");
+            _initializationLoad = user?.Identity?.IsAuthenticated == true ? _initializationLoad ?? LoadInitializationDataAsync() : null;
             return user is null ? Anonymous : new AuthenticationState(user);
         }
         catch (Exception ex)
@@ -67,6 +73,35 @@ public class CustomAuthenticationStateProvider : AuthenticationStateProvider, ID
         await _authService.SignOutAsync();
         _sessionData.SetCurrentUserSubscription(null);
         NotifyAuthenticationStateChanged(Task.FromResult(Anonymous));
+    }
+
+    /// <summary>
+    /// Copies the bulk startup data into the session; a failure shows the service's readable
+    /// message through the error handler.
+    /// </summary>
+    private async Task LoadInitializationDataAsync()
+    {
+        try
+        {
+            var data = await _serviceProvider.GetRequiredService<IAppInitializationApiService>().GetBulkInitializationDataAsync();
+            if (data is null)
+            {
+                return;
+            }
+
+            _sessionData.DSOObjectTypesBaseOnly = data.DSOObjectTypesBaseOnly;
+            _sessionData.Constellations = data.Constellations;
+            _sessionData.TargetTypes = data.TargetTypes;
+            _sessionData.Placeholders = data.Placeholders;
+            _sessionData.WorkingDirectories = data.WorkingDirectories;
+            _sessionData.Equipments = data.Equipments;
+            _sessionData.UpdateObservatories(data.Observatories);
+        }
+        catch (Exception ex)
+        {
+            LogStartup($"CustomAuthenticationStateProvider loading initialization data failed: {ex.Message}");
+            await _serviceProvider.GetRequiredService<IErrorHandlerService>().HandleErrorAsync("Error loading initialization data", ex.Message);
+        }
     }
 
     private void OnAuthServiceStateChanged(object? sender, AuthStateChangedEventArgs e)
