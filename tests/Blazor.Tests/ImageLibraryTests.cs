@@ -1,3 +1,5 @@
+using Microsoft.AspNetCore.Components.Routing;
+using Microsoft.AspNetCore.Components;
 using System.Buffers.Binary;
 using System.Globalization;
 using System.Net;
@@ -196,7 +198,16 @@ public sealed class ImageLibraryTests : IDisposable
             return null;
         };
 
-        var page = ctx.Render<TargetImages>(p => p.Add(x => x.TargetId, _targetId));
+        // Opened by its address, through the router, as a link opens it.
+        ctx.Services.GetRequiredService<NavigationManager>().NavigateTo($"/targets/{_targetId}");
+        var page = ctx.Render<Router>(p => p
+            .Add(r => r.AppAssembly, typeof(TargetImages).Assembly)
+            .Add(r => r.Found, (RouteData route) => builder =>
+            {
+                builder.OpenComponent<RouteView>(0);
+                builder.AddComponentParameter(1, nameof(RouteView.RouteData), route);
+                builder.CloseComponent();
+            }));
 
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count), TimeSpan.FromSeconds(10));
         var rows = page.FindAll("tbody tr").Select(r => r.TextContent).ToList();

@@ -24,7 +24,7 @@ using Microsoft.JSInterop;
 
 namespace Blazor.UI.RCL.Components.Pages.AImage;
 
-[Route("/targets/{targetId:Guid}")]
+[Route("/targets/{targetId:guid}")]
 public class TargetImages : ApplicationComponentBase
 {
     [Inject] private IJSRuntime JSRuntime { get; set; } = null!;
