@@ -42,21 +42,22 @@ public class DsoDatabaseSettingsTests
     }
 
     /// <summary>
-    /// As DeepSkyObjectsTests registers: the offline search switched off, so the search, once the
-    /// page lets it run, goes to the test's backend.
+    /// As DeepSkyObjectsTests registers, with the offline search on: the local store is the
+    /// test's, and its script answers with what the test put there.
     /// </summary>
-    private static Backend Register(BunitContext ctx)
+    private static Backend Register(BunitContext ctx, string storedJson = "")
     {
         var backend = new Backend();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         var stored = 0;
         ctx.JSInterop.AddInvocationHandler(new Js<int>("completeDsoObjectsStore", i => stored = (int)i.Arguments[0]!));
         ctx.JSInterop.AddInvocationHandler(new Js<int>("getDsoObjectCount", _ => stored));
+        ctx.JSInterop.AddInvocationHandler(new Js<string>("getDsoObjects", _ => storedJson));
         ctx.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string?>
             {
                 ["BackendUrl"] = "https://backend.test/",
-                ["OfflineDatabase:EnableOfflineDatabase"] = "false",
+                ["OfflineDatabase:EnableOfflineDatabase"] = "true",
             }).Build());
         ctx.Services.AddLogging();
         ctx.Services.AddLocalization();
@@ -88,17 +89,13 @@ public class DsoDatabaseSettingsTests
     public void Download_FillsTheOfflineStore_AndTheSearchThenRuns()
     {
         using var ctx = new BunitContext();
-        var backend = Register(ctx);
-        backend.Answers["/api/admin/dso-static/dso-data.json"] = JsonSerializer.Serialize(new[]
+        var catalogue = JsonSerializer.Serialize(new[]
         {
             new OfflineDeepSkyObject { Id = Guid.NewGuid(), Identifier = "M 31", RightAscension = 10.68, Declination = 41.27, Constellation = "And", BaseType = "Galaxy", CombinedSearchVector = "M 31 NGC 224 Andromeda Galaxy" },
             new OfflineDeepSkyObject { Id = Guid.NewGuid(), Identifier = "M 42", RightAscension = 83.82, Declination = -5.39, Constellation = "Ori", BaseType = "Nebula", CombinedSearchVector = "M 42 NGC 1976 Orion Nebula" },
         });
-        backend.Answers["/api/DeepSkyObjectSearch/search"] = JsonSerializer.Serialize(new DeepSkyObjectSearchResponseDto
-        {
-            Results = [new DeepSkyObjectSearchResultDto { Object = new DeepSkyObjectDto { Id = Guid.NewGuid(), Identifier = "M 31", DisplayName = "Andromeda Galaxy" }, MatchingName = "M 31" }],
-            TotalCount = 1, TotalPages = 1, Page = 1, PageSize = 20,
-        });
+        var backend = Register(ctx, catalogue);
+        backend.Answers["/api/admin/dso-static/dso-data.json"] = catalogue;
         var session = ctx.Services.GetRequiredService<SessionData>();
 
         var settings = OpenDsoDatabaseTab(ctx);
@@ -109,11 +106,13 @@ public class DsoDatabaseSettingsTests
         Assert.True(session.IsOfflineDatabaseAvailable);
 
         var search = ctx.Render<DeepSkyObjectsSearchPage>();
-        search.Find("input[type=search]").Input("M31");
+        search.Find("input[type=search]").Input("Andromeda");
         search.FindAll("button").First(b => b.TextContent.Trim() == "Search").Click();
 
-        search.WaitForAssertion(() => Assert.Contains("Andromeda Galaxy", search.Markup), TimeSpan.FromSeconds(5));
-        Assert.Contains("/api/DeepSkyObjectSearch/search", backend.Paths);
+        // Found in the local store, without asking the backend.
+        search.WaitForAssertion(() => Assert.Contains("M 31", search.Markup), TimeSpan.FromSeconds(5));
+        Assert.DoesNotContain("M 42", search.Markup);
+        Assert.DoesNotContain("/api/DeepSkyObjectSearch/search", backend.Paths);
     }
 
     [Fact]

@@ -9,10 +9,12 @@ public class DeepSkyObjectSearchFilterDto
     public List<string>? Catalogs { get; set; } = new();
     public List<string>? ObjectTypes { get; set; } = new();
     public List<string>? Constellations { get; set; } = new();
-    /// <summary>Right ascension range [min, max] in hours; min above max wraps through 0h.</summary>
-    public double[]? RaRange { get; set; }
-    /// <summary>Declination range [min, max] in degrees.</summary>
-    public double[]? DecRange { get; set; }
+    /// <summary>Right ascension range [min, max] in hours; min above max wraps through 0h. The full
+    /// 0..24 window, the default, filters nothing.</summary>
+    public double[]? RaRange { get; set; } = [0d, 24d];
+    /// <summary>Declination range [min, max] in degrees; the full -90..90 window, the default,
+    /// filters nothing.</summary>
+    public double[]? DecRange { get; set; } = [-90d, 90d];
     public double? MinMagnitude { get; set; }
     public double? MaxMagnitude { get; set; }
     public double? MinSize { get; set; }
@@ -59,8 +61,8 @@ public class DeepSkyObjectSearchFilterDto
         Catalogs?.Clear();
         ObjectTypes?.Clear();
         Constellations?.Clear();
-        RaRange = null;
-        DecRange = null;
+        RaRange = [0d, 24d];
+        DecRange = [-90d, 90d];
         MinMagnitude = null;
         MaxMagnitude = null;
         MinSize = null;
