@@ -77,9 +77,11 @@ public class ScheduledTargetTreeTests
     {
         using var ctx = new BunitContext();
         var backend = Register(ctx);
+        var orion = Target("Orion Nebula", "Nebula", ScheduledTargetStatus.Active, 10);
+        orion.RightAscension = 5.588;
         backend.Get("/api/scheduler/targets", new[]
         {
-            Target("Orion Nebula", "Nebula", ScheduledTargetStatus.Active, 10),
+            orion,
             Target("Andromeda Galaxy", "Galaxy", ScheduledTargetStatus.Active, 60)
         });
 
@@ -95,6 +97,8 @@ public class ScheduledTargetTreeTests
             Assert.Contains("Orion Nebula", tree.Markup);
             Assert.Contains("Andromeda Galaxy", tree.Markup);
         });
+        // The target holds its RA in hours, and the tree shows it so.
+        Assert.Contains("RA: 5.59h", tree.Markup.Replace("\r\n", "").Replace("  ", ""));
     }
 
     [Fact]

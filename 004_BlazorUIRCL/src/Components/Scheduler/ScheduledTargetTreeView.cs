@@ -201,10 +201,9 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 builder.OpenElement(289, "div");
                 builder.AddAttribute(290, "class", "text-xs text-gray-500 dark:text-gray-400 mb-1");
                 builder.AddMarkupContent(292, "\r\n                                    RA: ");
-                // RA is held in degrees and shown in hours: 360° spans 24h, so it is divided by
-                // 15. For example, 83.82° renders as 5.59h. A null RA renders nothing, but the "h"
-                // suffix still follows.
-                builder.AddContent(293, node.RightAscension.HasValue ? (node.RightAscension.Value / 15.0).ToString("F2") : null);
+                // RA is held in hours, as the target holds it. A null RA renders nothing, but the
+                // "h" suffix still follows.
+                builder.AddContent(293, node.RightAscension?.ToString("F2"));
                 builder.AddContent(294, "h | Dec: ");
                 builder.AddContent(295, node.Declination?.ToString("F2"));
                 builder.AddMarkupContent(296, "° | PA: ");
