@@ -99,6 +99,13 @@ public class ScheduledTargetTreeTests
         });
         // The target holds its RA in hours, and the tree shows it so.
         Assert.Contains("RA: 5.59h", tree.Markup.Replace("\r\n", "").Replace("  ", ""));
+
+        // Its details open at its coordinates, which that page reads in degrees.
+        foreach (var details in tree.FindAll("button[title='View Details']").ToList())
+        {
+            details.Click();
+        }
+        Assert.Contains(ctx.Services.GetRequiredService<Bunit.TestDoubles.BunitNavigationManager>().History, h => h.Uri.Contains("/object/coordinates/83.820000/"));
     }
 
     [Fact]

@@ -331,7 +331,8 @@ namespace Blazor.UI.RCL.Components.Scheduler
             {
                 Id = target.Id,
                 Identifier = target.Name,
-                RightAscension = target.RightAscension,
+                // The target holds hours; a DSO holds degrees.
+                RightAscension = target.RightAscension * 15.0,
                 Declination = target.Declination,
                 SimbadObjectType = new SimbadObjectTypeDto { BaseType = target.ObjectType ?? "Target" }
             };
