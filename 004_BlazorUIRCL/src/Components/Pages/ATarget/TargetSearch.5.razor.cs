@@ -84,7 +84,7 @@ public partial class TargetSearch : ApplicationComponentBase
             var batchData = batch.Select(target => new
             {
                 Target = target,
-                Equipment = target.Equipment as DeepSkyObjectDto,
+                Equipment = GetDSOForTarget(target),
                 FilterProfiles = target.Equipment is DeepSkyObjectDto dso
                     ? ((IObjHasUserFilterMapProfile)dso).GetUserFilterMap()
                     : new Dictionary<ECameraFilter, UserFilterMoonAvoidanceProfileDto>()
