@@ -174,7 +174,7 @@ public abstract class SfListBase<TValue, TItem> : SfBaseComponent, IListHost, IL
         if (hasValue && ValueTemplate != null) builder.AddContent(0, ValueTemplate(item!));
         else if (hasValue && ItemTemplateOrTag != null && string.IsNullOrEmpty(TextField)) builder.AddContent(1, ItemTemplateOrTag(item!));
         else if (hasValue) builder.AddContent(2, ItemText(item!));
-        else if (!Equals(Value, default(TValue))) builder.AddContent(3, Value?.ToString());
+        else if (!Equals(Value, default(TValue))) builder.AddContent(3, Value is TItem valueItem ? ItemText(valueItem) : Value?.ToString());
         else builder.AddContent(4, Placeholder);
     }
 
