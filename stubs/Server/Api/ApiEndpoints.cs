@@ -30,7 +30,8 @@ public static class ApiEndpoints
 
     /// <summary>
     /// Seed entries keyed "POST route": what the backend answers to a POST that asks rather than
-    /// stores (a search, a detail with a chart request, an invite join). Such a POST keeps nothing.
+    /// stores (a search, a detail with a chart request, an invite join), or a { "$ref": "route" }
+    /// to answer with the document there. Such a POST keeps nothing.
     /// </summary>
     private static readonly ConcurrentDictionary<string, JsonNode> PostAnswers = new(StringComparer.OrdinalIgnoreCase);
 
@@ -160,7 +161,8 @@ public static class ApiEndpoints
 
         if (HttpMethods.IsPost(request.Method) && PostAnswers.TryGetValue(route, out var answer))
         {
-            return Json(answer);
+            var answered = DocumentStore.Reference(answer) is { } target ? store.Get(target) : answer;
+            return answered is null ? Results.NotFound() : Json(answered);
         }
 
         if (HttpMethods.IsGet(request.Method))

@@ -1,5 +1,7 @@
 // Stand-in for the backend web API's data: a plain in-memory store of JSON documents kept under
 // their routes. A route holding an array is a collection; "collection/{id}" is one of its items.
+// A seed entry { "$ref": "route" } makes its route (and its items) the document at that route, so
+// the backend's several views of one collection read and write the same data.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -15,14 +17,38 @@ public sealed class DocumentStore
 
     private readonly object _gate = new();
     private readonly Dictionary<string, JsonNode> _documents = new(StringComparer.OrdinalIgnoreCase);
+    private readonly Dictionary<string, string> _aliases = new(StringComparer.OrdinalIgnoreCase);
 
     public static string Normalize(string route) => route.Trim().Trim('/');
+
+    /// <summary>The route a { "$ref": "route" } body names, or null for any other body.</summary>
+    public static string? Reference(JsonNode? body) =>
+        body is JsonObject { Count: 1 } o && o["$ref"] is JsonValue v && v.TryGetValue<string>(out var target) ? Normalize(target) : null;
+
+    /// <summary>The route a request reads and writes: an alias, or an item of one, goes to its target.</summary>
+    private string Resolve(string route)
+    {
+        route = Normalize(route);
+        if (_aliases.TryGetValue(route, out var target))
+        {
+            return target;
+        }
+
+        var slash = route.LastIndexOf('/');
+        return slash > 0 && _aliases.TryGetValue(route[..slash], out var parent) ? parent + route[slash..] : route;
+    }
 
     /// <summary>Keeps a document as given (a seed entry): arrays become collections.</summary>
     public void Seed(string route, JsonNode body)
     {
         lock (_gate)
         {
+            if (Reference(body) is { } target)
+            {
+                _aliases[Normalize(route)] = target;
+                return;
+            }
+
             if (body is JsonArray array)
             {
                 foreach (var item in array.OfType<JsonObject>())
@@ -41,9 +67,9 @@ public sealed class DocumentStore
     /// <summary>The document at the route, or the item of the collection one level up.</summary>
     public JsonNode? Get(string route)
     {
-        route = Normalize(route);
         lock (_gate)
         {
+            route = Resolve(route);
             if (_documents.TryGetValue(route, out var document))
             {
                 return document.DeepClone();
@@ -60,9 +86,9 @@ public sealed class DocumentStore
     /// </summary>
     public JsonNode Post(string route, JsonNode body)
     {
-        route = Normalize(route);
         lock (_gate)
         {
+            route = Resolve(route);
             _documents.TryGetValue(route, out var existing);
             if (existing is not null and not JsonArray)
             {
@@ -94,9 +120,9 @@ public sealed class DocumentStore
     /// </summary>
     public JsonNode Put(string route, JsonNode body, bool merge)
     {
-        route = Normalize(route);
         lock (_gate)
         {
+            route = Resolve(route);
             var slash = route.LastIndexOf('/');
             var parent = slash > 0 ? route[..slash] : string.Empty;
             var lastSegment = route[(slash + 1)..];
@@ -145,9 +171,9 @@ public sealed class DocumentStore
     /// <summary>Removes the document, or the item from its collection; false when neither is kept.</summary>
     public bool Delete(string route)
     {
-        route = Normalize(route);
         lock (_gate)
         {
+            route = Resolve(route);
             if (_documents.Remove(route))
             {
                 return true;
