@@ -168,4 +168,31 @@ public class RemoteControlDashboardTests
         Assert.Equal(EquipmentId, sent.GetProperty("equipmentId").GetGuid());
         Assert.Equal(ObservatoryId, sent.GetProperty("observatoryId").GetGuid());
     }
+
+    [Fact]
+    public async Task DeleteOnACard_AndYes_DeletesTheTargetAtTheBackend_AndReloadsTheTargets()
+    {
+        await using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var targetId = Guid.NewGuid();
+        var targetsPath = $"/api/scheduler/targets/by-observatory/{ObservatoryId}";
+        backend.Get("/api/observatories", new[] { new ObservatoryDto { Id = ObservatoryId, Name = "Backyard" } });
+        backend.Get("/api/equipments", new[] { new EquipmentDto { Id = EquipmentId, NameOfEquipment = "Refractor" } });
+        backend.Get("/api/client/commands/clients-status-lite", new[]
+        {
+            new ClientStatusDto { ClientLicenseId = ClientId, ClientName = "Rig One", IsOnline = true, ObservatoryId = ObservatoryId, EquipmentId = EquipmentId }
+        });
+        backend.Get(targetsPath, new[] { new ScheduledTargetDto { Id = targetId, Name = "Orion Nebula", ObservatoryId = ObservatoryId, EquipmentId = EquipmentId, ImagingGoals = new() } });
+
+        var page = ctx.Render<SchedulerDashboardV2>();
+        page.WaitForAssertion(() => Assert.Contains("Rig One", page.Markup));
+        page.FindAll("button").First(b => b.TextContent.Trim() == "Targets").Click();
+        page.WaitForAssertion(() => Assert.Contains("Orion Nebula", page.Markup));
+        page.Find("button[title='Delete']").Click();
+        backend.Get(targetsPath, Array.Empty<ScheduledTargetDto>());
+        await page.FindAll("button").First(b => b.TextContent.Trim() == "Yes").ClickAsync(new());
+
+        Assert.Contains($"/api/scheduler/targets/{targetId}", backend.Requests);
+        page.WaitForAssertion(() => Assert.DoesNotContain("Orion Nebula", page.Markup));
+    }
 }

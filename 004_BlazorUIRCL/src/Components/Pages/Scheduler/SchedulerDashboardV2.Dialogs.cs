@@ -35,6 +35,7 @@ public partial class SchedulerDashboardV2
         builder.OpenComponent<DialogYesNo>(9);
         builder.AddComponentParameter(10, "Target", "body");
         builder.AddComponentParameter(11, "Content", _deleteConfirmMessage);
+        builder.AddComponentParameter(41, "OnClose", EventCallback.Factory.Create<bool>(this, HandleDeleteConfirm));
         builder.AddComponentReferenceCapture(12, value => _deleteConfirmDialog = (DialogYesNo)value);
         builder.CloseComponent();
 
@@ -72,10 +73,12 @@ public partial class SchedulerDashboardV2
         builder.CloseComponent();
 
         builder.OpenComponent<AssignAstroBinImageDialog>(37);
+        builder.AddComponentParameter(42, "OnAssign", EventCallback.Factory.Create<string>(this, HandleAstroBinImageAssigned));
         builder.AddComponentReferenceCapture(38, value => _astroBinDialog = (AssignAstroBinImageDialog)value);
         builder.CloseComponent();
 
         builder.OpenComponent<FilterMappingDialog>(39);
+        builder.AddComponentParameter(43, "OnSaved", EventCallback.Factory.Create<Guid>(this, HandleFilterMappingsSaved));
         builder.AddComponentReferenceCapture(40, value => _filterMappingDialog = (FilterMappingDialog)value);
         builder.CloseComponent();
     };

@@ -377,6 +377,26 @@ public partial class SchedulerDashboardV2
         _deleteConfirmDialog?.Show();
     }
 
+    private async Task HandleDeleteConfirm(bool confirmed)
+    {
+        try
+        {
+            if (confirmed && _targetToDeleteId != Guid.Empty)
+            {
+                await TargetService.DeleteScheduledTargetAsync(_targetToDeleteId);
+                await LoadTargetsAsync();
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.LogWarning(ex, "Failed to delete target {TargetId}", _targetToDeleteId);
+        }
+        finally
+        {
+            _targetToDeleteId = Guid.Empty;
+        }
+    }
+
     private async Task ShowCreateTargetDialog()
     {
         if (_createTargetDialog != null)
@@ -437,6 +457,27 @@ public partial class SchedulerDashboardV2
     {
         _targetForAstroBinAssignment = target;
         _astroBinDialog?.Show();
+    }
+
+    private async Task HandleAstroBinImageAssigned(string astroBinImageId)
+    {
+        if (_targetForAstroBinAssignment == null)
+            return;
+
+        try
+        {
+            var (success, _, _) = await TargetService.AssignAstroBinImageAsync(_targetForAstroBinAssignment.Id, astroBinImageId);
+            if (success)
+                await LoadTargetsAsync();
+        }
+        catch (Exception ex)
+        {
+            Logger.LogWarning(ex, "Failed to assign AstroBin image to {TargetId}", _targetForAstroBinAssignment.Id);
+        }
+        finally
+        {
+            _targetForAstroBinAssignment = null;
+        }
     }
 
     private Task HandleImagingDateSelected((ScheduledTargetDto Target, DateTime SelectedDate) args)
@@ -644,6 +685,13 @@ public partial class SchedulerDashboardV2
             await _filterMappingDialog.ShowAsync(_selectedEquipment.Id, _selectedClient?.FilterWheelFilters, _selectedEquipment.NinaReportedFilterNames,
                 _selectedClient?.SelectedFilter, _selectedClient?.CurrentFilter);
         }
+    }
+
+    /// <summary>Reads the equipment again, so the saved mappings clear the missing-mapping warning.</summary>
+    private async Task HandleFilterMappingsSaved(Guid equipmentId)
+    {
+        _allEquipment = (await EquipmentService.GetAllEquipmentAsync())?.ToList() ?? _allEquipment;
+        _selectedEquipment = _allEquipment.FirstOrDefault(e => e.Id == equipmentId) ?? _selectedEquipment;
     }
 
     private async Task RefreshSelectedClientSequenceStatusAsync(Guid clientId)
