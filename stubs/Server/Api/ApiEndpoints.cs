@@ -30,9 +30,11 @@ public static class ApiEndpoints
 
     /// <summary>
     /// Seed entries keyed "POST route": what the backend answers to a POST that asks rather than
-    /// stores (a search, a detail with a chart request, an invite join), or a { "$ref": "route" }
+    /// stores, or a { "$ref": "route" }
     /// to answer with the document there. Such a POST keeps nothing.
     /// </summary>
+    private static readonly Regex JoinRoute = new("/join/([^/]+)$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+
     private static readonly ConcurrentDictionary<string, JsonNode> PostAnswers = new(StringComparer.OrdinalIgnoreCase);
 
     public static ApiRules LoadRules(IConfiguration configuration, string baseDirectory)
@@ -165,10 +167,25 @@ public static class ApiEndpoints
             return answered is null ? Results.NotFound() : Json(answered);
         }
 
+        if (HttpMethods.IsPost(request.Method) && JoinRoute.Match(route) is { Success: true } join)
+        {
+            // An invite join answers the kept project or circle that holds the invite code.
+            var code = Uri.UnescapeDataString(join.Groups[1].Value);
+            var holder = store.Find(o => o.Any(p => string.Equals(p.Key, "inviteCode", StringComparison.OrdinalIgnoreCase) &&
+                                                    p.Value is JsonValue v && v.TryGetValue<string>(out var c) && string.Equals(c, code, StringComparison.OrdinalIgnoreCase)));
+            return holder is null ? Results.NotFound() : Json(holder);
+        }
+
         if (HttpMethods.IsGet(request.Method))
         {
             var document = store.Get(route);
-            return document is null ? Results.NotFound() : Json(document);
+            // A "count" route beside a collection answers how many of its items the query keeps.
+            if (document is null && route.EndsWith("/count", StringComparison.OrdinalIgnoreCase) && store.Get(route[..^6]) is JsonArray counted)
+            {
+                return Json(JsonValue.Create(Query(counted, request.Query, page: false).Count));
+            }
+
+            return document is null ? Results.NotFound() : Json(document is JsonArray list ? Query(list, request.Query, page: true) : document);
         }
 
         if (HttpMethods.IsDelete(request.Method))
@@ -212,6 +229,31 @@ public static class ApiEndpoints
         }
 
         return Json(store.Put(route, body, merge: HttpMethods.IsPatch(request.Method)));
+    }
+
+    /// <summary>
+    /// The items of a collection a GET's query keeps: with a search text (searchText, searchTerm or
+    /// query) those any of whose string fields hold it, ignoring case; paged by skip and take, or by
+    /// pageNumber (or page) and pageSize.
+    /// </summary>
+    private static JsonArray Query(JsonArray items, IQueryCollection query, bool page)
+    {
+        var text = new[] { "searchText", "searchTerm", "query" }.Select(k => query[k].ToString()).FirstOrDefault(t => t.Length > 0);
+        var kept = items.Where(i => text is null || (i is JsonObject o && o.Any(p =>
+            p.Value is JsonValue v && v.TryGetValue<string>(out var s) && s.Contains(text, StringComparison.OrdinalIgnoreCase))));
+        if (page)
+        {
+            int Number(params string[] keys) => keys.Select(k => int.TryParse(query[k], out var n) ? n : -1).FirstOrDefault(n => n >= 0, -1);
+            var (skip, take, size) = (Number("skip"), Number("take"), Number("pageSize"));
+            if (size > 0)
+            {
+                (skip, take) = ((Math.Max(1, Number("pageNumber", "page")) - 1) * size, size);
+            }
+
+            kept = kept.Skip(Math.Max(0, skip)).Take(take >= 0 ? take : int.MaxValue);
+        }
+
+        return new JsonArray(kept.Select(i => i?.DeepClone()).ToArray());
     }
 
     private static async Task<JsonNode?> ReadBody(HttpRequest request)

@@ -1,0 +1,153 @@
+// Stand-in for the backend web API's computed routes: the astronomy routes answer through the
+// project's own AASharpAstronomyService (009) with 008's request and response types, and the DSO
+// detail, the online DSO search and the image import's batch are computed from the kept documents.
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Shared.Model.DTO.AImage;
+using Shared.Model.DTO.Astro;
+using Shared.Model.DTO.DSO;
+using Shared.Model.DTO.Master;
+using Shared.Model.DTO.Settings;
+using Shared.Model.Offline;
+using Shared.Services.Astronomy;
+
+namespace StubServer.Api;
+
+public static class ComputedEndpoints
+{
+    /// <summary>The deep-sky catalogue: the offline download's route, which the seed also names as api/deepskyobjects.</summary>
+    private const string Catalogue = "api/admin/dso-static/dso-data.json";
+
+    private static readonly JsonSerializerOptions Web = new(JsonSerializerDefaults.Web);
+
+    /// <summary>The body of POST api/astronomy/astronomical-data-with-moon-avoidance.</summary>
+    private sealed record NightRequest(ObservatoryDto Observatory, DateTime SelectedDate);
+
+    public static void MapComputed(this WebApplication app, DocumentStore store)
+    {
+        var astronomy = new AASharpAstronomyService(app.Services.GetRequiredService<ILogger<AASharpAstronomyService>>());
+
+        app.MapPost("/api/astronomy/batch-chart-data", (BatchChartDataRequestDto request) => astronomy.GetBatchChartDataAsync(request));
+        app.MapPost("/api/astronomy/opposition/next", (NextOppositionRequestDto request) =>
+            astronomy.CalculateNextOppositionDateAsync(request.RightAscension, request.Declination, request.FromDate));
+        app.MapPost("/api/astronomy/moon/position", (MoonPositionRequestDto request) =>
+            astronomy.GetMoonPositionAsync(request.Latitude, request.Longitude, request.Height, request.DateTime));
+        app.MapPost("/api/astronomy/astronomical-data-with-moon-avoidance", async (NightRequest request) => new AstronomicalDataWithMoonAvoidanceDto
+        {
+            AstronomicalData = await astronomy.GetAstronomicalDataAsync(request.Observatory, request.SelectedDate),
+            FilterAssignments = Read<List<UserFilterMoonAvoidanceAssignmentDto>>(store, "api/moonavoidanceprofiles/filter-assignments") ?? [],
+            AvailableProfiles = Read<List<MoonAvoidanceProfileDto>>(store, "api/moonavoidanceprofiles") ?? []
+        });
+
+        // The detail of a kept catalogue object, with its chart for the posted night and its next opposition.
+        app.MapPost("/api/deepskyobjects/detail/{id:guid}", async (Guid id, BatchChartDataRequestDto request) =>
+        {
+            if (store.Get($"api/deepskyobjects/{id}") is not { } item)
+            {
+                return Results.NotFound();
+            }
+
+            var dso = ToDto(item);
+            (request.Id, request.RightAscension, request.Declination) = (id, dso.RightAscension, dso.Declination);
+            return Results.Json(new DeepSkyObjectDetailDto
+            {
+                DSO = dso,
+                ChartData = await astronomy.GetBatchChartDataAsync(request),
+                NextOppositionDate = await astronomy.CalculateNextOppositionDateAsync(dso.RightAscension, dso.Declination, request.StartTime)
+            });
+        });
+
+        // The online search: the offline search's filters on the kept catalogue, one page of it,
+        // with the charts of that page when asked for.
+        app.MapPost("/api/DeepSkyObjectSearch/search", async (DeepSkyObjectSearchFilterDto filter) =>
+        {
+            var items = (store.Get(Catalogue) as JsonArray ?? []).OfType<JsonObject>().ToList();
+            var matches = items.Where(i => Matches(i.Deserialize<OfflineDeepSkyObject>(Web)!, filter)).Select(ToDto).ToList();
+            var page = Math.Max(1, filter.Page);
+            var pageSize = Math.Clamp(filter.PageSize, 1, 200000);
+            var results = new List<DeepSkyObjectSearchResultDto>();
+            foreach (var dso in matches.Skip(pageSize * (page - 1)).Take(pageSize))
+            {
+                results.Add(new DeepSkyObjectSearchResultDto
+                {
+                    Object = dso,
+                    MatchingName = dso.Identifier,
+                    MatchPriority = dso.Popularity ?? 0,
+                    OppositionDate = await astronomy.CalculateNextOppositionDateAsync(dso.RightAscension, dso.Declination, filter.ChartDataRequest?.StartTime ?? DateTime.Today)
+                });
+            }
+
+            var chart = filter.ChartDataRequest;
+            return new DeepSkyObjectSearchResponseDto
+            {
+                Results = results,
+                TotalCount = matches.Count,
+                Page = page,
+                PageSize = pageSize,
+                TotalPages = (int)Math.Ceiling(matches.Count / (double)pageSize),
+                SearchId = filter.SearchId,
+                ChartData = filter.IncludeChartData && chart?.Observatory is not null
+                    ? await astronomy.GetBatchChartDataForMultipleDsosAsync(results.Select(r => r.Object.Id).ToList(),
+                        results.Select(r => r.Object.RightAscension).ToList(), results.Select(r => r.Object.Declination).ToList(),
+                        chart.Observatory, chart.StartTime, chart.EndTime, chart.TimeStep)
+                    : []
+            };
+        });
+
+        // The import's batch: each image joins the image collection, which the library and target images read.
+        app.MapPost("/api/astroimage/batch", (AstroImageBatchCreateRequestDto request) =>
+        {
+            foreach (var image in request.Images)
+            {
+                store.Post("api/astroimage", JsonSerializer.SerializeToNode(image, Web)!);
+            }
+
+            return new AstroImageBatchCreateResultDto { CreatedImages = request.Images };
+        });
+    }
+
+    private static T? Read<T>(DocumentStore store, string route) => store.Get(route) is { } node ? node.Deserialize<T>(Web) : default;
+
+    /// <summary>A catalogue object as the detail and search show it; its base type names its object type.</summary>
+    private static DeepSkyObjectDto ToDto(JsonNode item)
+    {
+        var dso = item.Deserialize<DeepSkyObjectDto>(Web)!;
+        dso.SimbadObjectType ??= new SimbadObjectTypeDto { BaseType = (string?)item["baseType"] ?? string.Empty };
+        return dso;
+    }
+
+    /// <summary>
+    /// The filters the offline search reads: search text (spaces and case ignored), catalogues,
+    /// object types, constellations, the RA window in hours (wrapping through 0h) and Dec window,
+    /// magnitude, size and popularity, less the skipped objects.
+    /// </summary>
+    private static bool Matches(OfflineDeepSkyObject dso, DeepSkyObjectSearchFilterDto filter)
+    {
+        static string Squash(string? text) => (text ?? string.Empty).Replace(" ", string.Empty);
+        static bool AnyOf(List<string>? list, Func<string, bool> match) => list is not { Count: > 0 } || list.Any(match);
+        static bool InRange(double? value, double? min, double? max, bool includeUnknown) =>
+            value is null or 0d ? includeUnknown || (min is null && max is null) : (min is null || value >= min) && (max is null || value <= max);
+
+        var names = $" {dso.Identifier} {dso.CombinedSearchVector} ";
+        var (ra, dec) = (filter.RaRange ?? [0d, 24d], filter.DecRange ?? [-90d, 90d]);
+        var inRa = ra[0] > ra[1]
+            ? dso.RightAscension >= ra[0] * 15d || dso.RightAscension <= ra[1] * 15d
+            : dso.RightAscension >= ra[0] * 15d && dso.RightAscension <= ra[1] * 15d;
+        var popularity = dso.Popularity ?? -1;
+        return Squash(names).Contains(Squash(filter.SearchTerm), StringComparison.OrdinalIgnoreCase)
+               && AnyOf(filter.Catalogs, c => names.Contains($" {c} ", StringComparison.OrdinalIgnoreCase) || dso.Identifier.StartsWith(c, StringComparison.OrdinalIgnoreCase))
+               && AnyOf(filter.ObjectTypes, t => string.Equals(t, dso.BaseType, StringComparison.OrdinalIgnoreCase))
+               && AnyOf(filter.Constellations, c => string.Equals(c, dso.Constellation, StringComparison.OrdinalIgnoreCase))
+               && inRa && dso.Declination >= dec[0] && dso.Declination <= dec[1]
+               && InRange(dso.MagnitudeV, filter.MinMagnitude, filter.MaxMagnitude, filter.IncludeUnknownMagnitude)
+               && InRange(dso.SizeMaxArcmin, filter.MinSize, filter.MaxSize, filter.IncludeUnknownSize)
+               && filter.PopularityFilter switch
+               {
+                   PopularityLevel.Low => popularity is >= 0 and < 100,
+                   PopularityLevel.Medium => popularity is >= 100 and < 400,
+                   PopularityLevel.High => popularity >= 400,
+                   _ => true
+               }
+               && !filter.SkippedDsoIds.Contains(dso.Id);
+    }
+}
