@@ -90,7 +90,11 @@ export PATH="$REPO/stubs:$PATH"
 run_in_root=""
 if glibc_older_than_2_38; then
     run_in_root=1
-    if [ ! -e "$TRIXIE_ROOT/usr/lib/x86_64-linux-gnu/libwebkit2gtk-4.1.so.0" ]; then
+    # The root's WebKitGTK lies in the machine's own multiarch directory (x86_64-linux-gnu,
+    # aarch64-linux-gnu, ...).
+    ensure_packages dpkg-architecture dpkg-dev
+    webkit_library="$TRIXIE_ROOT/usr/lib/$(dpkg-architecture -qDEB_HOST_MULTIARCH)/libwebkit2gtk-4.1.so.0"
+    if [ ! -e "$webkit_library" ]; then
         ensure_packages debootstrap debootstrap
         echo "Making the Debian 13 root in $TRIXIE_ROOT (once; this takes a while)..."
         # Some desktop packages fail to configure here and debootstrap then exits non-zero, yet
@@ -98,7 +102,7 @@ if glibc_older_than_2_38; then
         debootstrap --variant=minbase \
             --include=libwebkit2gtk-4.1-0,libnotify4,dbus-user-session,python3-minimal,ca-certificates \
             trixie "$TRIXIE_ROOT" || true
-        if [ ! -e "$TRIXIE_ROOT/usr/lib/x86_64-linux-gnu/libwebkit2gtk-4.1.so.0" ]; then
+        if [ ! -e "$webkit_library" ]; then
             echo "The Debian 13 root in $TRIXIE_ROOT has no WebKitGTK 4.1." >&2
             exit 1
         fi
