@@ -116,6 +116,31 @@ public class DsoDatabaseSettingsTests
     }
 
     [Fact]
+    public void Search_WithAConstellationChosenInTheFilter_FindsOnlyItsObjects()
+    {
+        using var ctx = new BunitContext();
+        var catalogue = JsonSerializer.Serialize(new[]
+        {
+            new OfflineDeepSkyObject { Id = Guid.NewGuid(), Identifier = "M 31", RightAscension = 10.68, Declination = 41.27, Constellation = "And", BaseType = "Galaxy", CombinedSearchVector = "M 31" },
+            new OfflineDeepSkyObject { Id = Guid.NewGuid(), Identifier = "NGC 7000", RightAscension = 314.7, Declination = 44.3, Constellation = "Cyg", BaseType = "Nebula", CombinedSearchVector = "NGC 7000" },
+        });
+        Register(ctx, catalogue).Answers["/api/admin/dso-static/dso-data.json"] = catalogue;
+        ctx.Services.GetRequiredService<SessionData>().DSOConstellationsDisplay = [new() { Label = "Andromeda", Value = "And" }, new() { Label = "Cygnus", Value = "Cyg" }];
+        var settings = OpenDsoDatabaseTab(ctx);
+        settings.WaitForAssertion(() => Assert.NotEmpty(settings.FindAll(".dso-database-status")));
+        settings.FindAll("button").First(b => b.TextContent.Trim() == "DownloadDSODatabase").Click();
+        settings.WaitForAssertion(() => Assert.Contains("OfflineDatabaseAvailable", settings.Find(".dso-database-status").TextContent));
+
+        var search = ctx.Render<DeepSkyObjectsSearchPage>();
+        search.FindAll("button.e-input").First(b => b.TextContent.Trim() == "Constellations").Click();
+        search.FindAll("li[role=option]").First(o => o.TextContent == "Cygnus").Click();
+        search.FindAll("button").First(b => b.TextContent.Trim() == "Search").Click();
+
+        search.WaitForAssertion(() => Assert.Contains("NGC 7000", search.Markup), TimeSpan.FromSeconds(5));
+        Assert.DoesNotContain("M 31", search.Markup);
+    }
+
+    [Fact]
     public void Download_WithoutACatalogueOnTheBackend_ShowsTheErrorAndLeavesTheDatabaseUnavailable()
     {
         using var ctx = new BunitContext();

@@ -79,6 +79,10 @@ public class SessionData
 
     public List<TargetTypeDto>? TargetTypes { get; set; }
 
+    public List<string>? DSOCatalogs { get; set; }
+
+    public List<ConstellationDisplayDto>? DSOConstellationsDisplay { get; set; }
+
     public List<ObjectTypeDisplayDto>? DSOObjectTypesBaseOnly { get; set; }
 
     public IEnumerable<ConstellationDto>? Constellations { get; set; }

@@ -89,6 +89,8 @@ public class CustomAuthenticationStateProvider : AuthenticationStateProvider, ID
                 return;
             }
 
+            _sessionData.DSOCatalogs = data.DSOCatalogs;
+            _sessionData.DSOConstellationsDisplay = data.DSOConstellationsDisplay;
             _sessionData.DSOObjectTypesBaseOnly = data.DSOObjectTypesBaseOnly;
             _sessionData.Constellations = data.Constellations;
             _sessionData.TargetTypes = data.TargetTypes;
