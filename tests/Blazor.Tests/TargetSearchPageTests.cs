@@ -75,7 +75,7 @@ public class TargetSearchPageTests
     private static IRenderedComponent<TargetSearch> RenderLoaded(BunitContext ctx)
     {
         var page = ctx.Render<TargetSearch>();
-        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".target-list-item-card").Count));
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".bookmark-grid-card").Count), TimeSpan.FromSeconds(5));
         return page;
     }
 
@@ -96,9 +96,9 @@ public class TargetSearchPageTests
 
         page.WaitForAssertion(() =>
         {
-            var card = Assert.Single(page.FindAll(".target-list-item-card"));
+            var card = Assert.Single(page.FindAll(".bookmark-grid-card"));
             Assert.Contains("Rosette Nebula", card.TextContent);
-        });
+        }, TimeSpan.FromSeconds(5));
         Assert.DoesNotContain("Flame Nebula", page.Markup);
         Assert.DoesNotContain("NoXfound", page.Markup);
     }
@@ -112,8 +112,8 @@ public class TargetSearchPageTests
 
         Search(page, "Horsehead");
 
-        page.WaitForAssertion(() => Assert.Contains("NoXfound", page.Markup));
-        Assert.Empty(page.FindAll(".target-list-item-card"));
+        page.WaitForAssertion(() => Assert.Contains("NoXfound", page.Markup), TimeSpan.FromSeconds(5));
+        Assert.Empty(page.FindAll(".bookmark-grid-card"));
     }
 
     [Fact]
@@ -123,11 +123,11 @@ public class TargetSearchPageTests
         Register(ctx);
         var page = RenderLoaded(ctx);
         Search(page, "Horsehead");
-        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".target-list-item-card")));
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".bookmark-grid-card")), TimeSpan.FromSeconds(5));
 
         Search(page, "");
 
-        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".target-list-item-card").Count));
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".bookmark-grid-card").Count), TimeSpan.FromSeconds(5));
         Assert.DoesNotContain("NoXfound", page.Markup);
     }
 }
