@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using Bunit;
 
 namespace Blazor.Tests;
 
