@@ -2,11 +2,15 @@ using System.Net;
 using System.Security.Claims;
 using Blazor.Model.SessionData;
 using Blazor.Services.View.Events.Interfaces;
+using Blazor.UI.LinuxDesktop;
 using Blazor.UI.RCL.Authentication;
+using Blazor.UI.RCL.Components.Authentication;
+using Blazor.UI.RCL.Components.Pages.Scheduler;
 using Blazor.UI.RCL.Extensions;
 using Blazor.UI.RCL.Services;
 using Blazor.UI.RCL.Services.Auth;
 using Bunit;
+using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.Configuration;
@@ -18,7 +22,8 @@ namespace Blazor.Tests;
 
 /// <summary>
 /// The session's startup data: after sign-in the authentication state provider (which both heads
-/// register) loads the bulk initialization data once and copies it into SessionData.
+/// register) loads the bulk initialization data once and copies it into SessionData; the desktop
+/// app loads the user's subscription and holds the paid routes behind it.
 /// </summary>
 public class AppInitializationTests
 {
@@ -134,5 +139,30 @@ public class AppInitializationTests
         cut.WaitForAssertion(() => Assert.Equal(new[] { "The catalogue database is offline." }, toasts));
         Assert.Contains("POST /api/notifications", backend.Requests);
         Assert.Null(session.DSOObjectTypesBaseOnly);
+    }
+
+    [Fact]
+    public void TheDesktopAppHoldsRemoteControlBehindTheLockedPanelUntilTheSubscriptionIsPaid()
+    {
+        using var ctx = new BunitContext();
+        var (backend, _) = Register(ctx);
+        backend.Routes["GET /api/subscription"] = (HttpStatusCode.OK, """{ "status": 0 }""");
+        ctx.AddAuthorization().SetAuthorized("observer");
+        ctx.Services.AddSingleton<ISidebarStateService, SidebarStateService>();
+        ctx.ComponentFactories.AddStub<LoginDisplay>();
+        ctx.ComponentFactories.AddStub<SchedulerDashboardV2>();
+        var navigation = ctx.Services.GetRequiredService<NavigationManager>();
+        navigation.NavigateTo("/remote-control");
+
+        var app = ctx.Render<App>();
+
+        app.WaitForAssertion(() => Assert.Equal("Remote Control requires a subscription", app.Find("main h2").TextContent));
+        Assert.False(app.HasComponent<Stub<SchedulerDashboardV2>>());
+
+        backend.Routes["GET /api/subscription"] = (HttpStatusCode.OK, """{ "status": 2 }""");
+        navigation.NavigateTo("/remote-control");
+
+        app.WaitForAssertion(() => Assert.True(app.HasComponent<Stub<SchedulerDashboardV2>>()));
+        Assert.Empty(app.FindAll("main h2"));
     }
 }
