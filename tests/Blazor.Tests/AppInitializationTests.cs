@@ -147,7 +147,7 @@ public class AppInitializationTests
         using var ctx = new BunitContext();
         var (backend, _) = Register(ctx);
         backend.Routes["GET /api/subscription"] = (HttpStatusCode.OK, """{ "status": 0 }""");
-        ctx.AddAuthorization().SetAuthorized("observer");
+        var authorization = ctx.AddAuthorization();
         ctx.Services.AddSingleton<ISidebarStateService, SidebarStateService>();
         ctx.ComponentFactories.AddStub<LoginDisplay>();
         ctx.ComponentFactories.AddStub<SchedulerDashboardV2>();
@@ -155,6 +155,8 @@ public class AppInitializationTests
         navigation.NavigateTo("/remote-control");
 
         var app = ctx.Render<App>();
+        // Signing in on the page loads the subscription and checks the route with it.
+        authorization.SetAuthorized("observer");
 
         app.WaitForAssertion(() => Assert.Equal("Remote Control requires a subscription", app.Find("main h2").TextContent));
         Assert.False(app.HasComponent<Stub<SchedulerDashboardV2>>());

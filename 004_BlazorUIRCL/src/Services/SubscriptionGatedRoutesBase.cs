@@ -9,9 +9,10 @@ namespace Blazor.UI.RCL.Services;
 
 /// <summary>
 /// Base of each head's router component: for a signed-in user it loads the subscription into
-/// SessionData and, on each navigation to a route that SubscriptionFeatureAccess does not allow
-/// without paid access, shows the locked panel inside MainLayout instead of the page. Anonymous
-/// users and allowed routes pass; a failed check fails open.
+/// SessionData (after each sign-in, and on an open route when none is loaded yet) and, on each
+/// navigation to a route that SubscriptionFeatureAccess does not allow without paid access, shows
+/// the locked panel inside MainLayout instead of the page. Anonymous users and allowed routes pass;
+/// a failed check fails open.
 /// </summary>
 public abstract class SubscriptionGatedRoutesBase : ApplicationComponentBase, IDisposable
 {
@@ -108,6 +109,7 @@ public abstract class SubscriptionGatedRoutesBase : ApplicationComponentBase, ID
     {
         Log("Routes.OnInitializedAsync entered");
         NavigationManager.LocationChanged += OnLocationChanged;
+        AuthenticationStateProvider.AuthenticationStateChanged += OnAuthenticationStateChanged;
         Log("Routes.OnInitializedAsync subscribed to NavigationManager.LocationChanged");
         await EvaluateSubscriptionGateAsync();
         Log("Routes.OnInitializedAsync completed");
@@ -116,24 +118,38 @@ public abstract class SubscriptionGatedRoutesBase : ApplicationComponentBase, ID
     private async void OnLocationChanged(object? sender, LocationChangedEventArgs e)
     {
         Log($"Routes.OnLocationChanged triggered uri={e.Location}");
-        await InvokeAsync(EvaluateSubscriptionGateAsync);
+        await InvokeAsync(() => EvaluateSubscriptionGateAsync());
     }
 
-    private async Task EvaluateSubscriptionGateAsync()
+    /// <summary>
+    /// A sign-in (also a renewed one) loads the subscription again and checks the route with it;
+    /// the page stays while that runs.
+    /// </summary>
+    private async void OnAuthenticationStateChanged(Task<AuthenticationState> state)
+    {
+        Log("Routes.OnAuthenticationStateChanged triggered");
+        await InvokeAsync(() => EvaluateSubscriptionGateAsync(reloadSubscription: true));
+    }
+
+    private async Task EvaluateSubscriptionGateAsync(bool reloadSubscription = false)
     {
         try
         {
             var currentPath = GetCurrentPath();
             Log($"Routes.EvaluateSubscriptionGateAsync entered path='{currentPath}'");
-            _subscriptionGateChecked = false;
-            _routeBlockedBySubscription = false;
-            Log("Routes subscription gate reset");
+            if (!reloadSubscription)
+            {
+                _subscriptionGateChecked = false;
+                _routeBlockedBySubscription = false;
+                Log("Routes subscription gate reset");
+            }
 
             Log("Routes awaiting AuthenticationStateProvider.GetAuthenticationStateAsync()");
             var authState = await AuthenticationStateProvider.GetAuthenticationStateAsync();
             Log($"Routes auth state resolved authenticated={authState.User.Identity?.IsAuthenticated ?? false} user={authState.User.Identity?.Name ?? "(anonymous)"}");
             if (authState.User.Identity?.IsAuthenticated != true)
             {
+                _routeBlockedBySubscription = false;
                 _subscriptionGateChecked = true;
                 Log("Routes subscription gate opened for anonymous user");
                 return;
@@ -142,7 +158,7 @@ public abstract class SubscriptionGatedRoutesBase : ApplicationComponentBase, ID
             if (SubscriptionFeatureAccess.IsAllowedWithoutPaidAccess(currentPath, false))
             {
                 // The open pages that show by the subscription (Home) read the session's copy.
-                if (!SessionData.HasLoadedSubscription)
+                if (reloadSubscription || !SessionData.HasLoadedSubscription)
                 {
                     await TryGetSubscriptionAsync();
                 }
@@ -216,5 +232,6 @@ public abstract class SubscriptionGatedRoutesBase : ApplicationComponentBase, ID
     {
         Log("Routes.Dispose unsubscribing NavigationManager.LocationChanged");
         NavigationManager.LocationChanged -= OnLocationChanged;
+        AuthenticationStateProvider.AuthenticationStateChanged -= OnAuthenticationStateChanged;
     }
 }
