@@ -49,12 +49,15 @@ glibc_older_than_2_38() {
 }
 
 # The components' utility classes get their stylesheet from the Tailwind CSS command line (npm,
-# Styles/package.json), made before the build so that the library serves it.
+# Styles/package.json), made before the build so that the library serves it; the sky atlas viewer
+# (aladin-lite, from the same package.json) is put where the library serves it too.
 ensure_packages npm npm
 echo "Making the stylesheet..."
 npm install --prefix "$REPO/004_BlazorUIRCL/Styles" --no-audit --no-fund --silent
 "$REPO/004_BlazorUIRCL/Styles/node_modules/.bin/tailwindcss" -i "$REPO/004_BlazorUIRCL/Styles/app.css" \
     -o "$REPO/004_BlazorUIRCL/wwwroot/css/app.css" --minify
+install -D -m 644 "$REPO/004_BlazorUIRCL/Styles/node_modules/aladin-lite/dist/aladin.js" \
+    "$REPO/004_BlazorUIRCL/wwwroot/lib/aladin-lite/aladin.js"
 
 echo "Building the stand-in server and the app..."
 dotnet build "$SERVER_DIR/Server.csproj" -v q -nologo -clp:ErrorsOnly
@@ -100,7 +103,7 @@ if glibc_older_than_2_38; then
         # Some desktop packages fail to configure here and debootstrap then exits non-zero, yet
         # the libraries are unpacked and enough: the library decides, not the exit status.
         debootstrap --variant=minbase \
-            --include=libwebkit2gtk-4.1-0,libnotify4,dbus-user-session,python3-minimal,ca-certificates \
+            --include=libwebkit2gtk-4.1-0,libnotify4,dbus-user-session,python3-minimal,ca-certificates,libgl1-mesa-dri,libegl-mesa0 \
             trixie "$TRIXIE_ROOT" || true
         if [ ! -e "$webkit_library" ]; then
             echo "The Debian 13 root in $TRIXIE_ROOT has no WebKitGTK 4.1." >&2

@@ -1,8 +1,11 @@
 // Plain atlas viewer for the sky atlas demo page (imported as an ES module).
-// The viewer script comes from its published address; this page only loads it and starts one
-// viewer in the given container.
+// The local version is the aladin-lite package's ES module, which the start puts beside this
+// script's folder (lib/aladin-lite); the others come from their published address. This page only
+// loads one and starts one viewer in the given container.
 
 const STABLE_VERSION = '3.6.5';
+const LOCAL_VERSION = '3.8.2';
+const LOCAL_URL = new URL('../lib/aladin-lite/aladin.js', import.meta.url).href;
 const JQUERY_URL = 'https://code.jquery.com/jquery-1.12.1.min.js';
 const SURVEY = 'P/DSS2/color';
 const TARGET = '10.6847083 41.26875';
@@ -11,12 +14,18 @@ const FOV = 4;
 const loadedScripts = new Map(); // url -> Promise
 
 function buildUrl(version) {
+    if (version === LOCAL_VERSION) {
+        return LOCAL_URL;
+    }
     return `https://aladin.cds.unistra.fr/AladinLite/api/v3/${version || STABLE_VERSION}/aladin.js`;
 }
 
 function loadScript(url) {
     if (!loadedScripts.has(url)) {
-        loadedScripts.set(url, new Promise((resolve, reject) => {
+        loadedScripts.set(url, url === LOCAL_URL ? import(url).then(module => { window.A = module.default; }, err => {
+            loadedScripts.delete(url);
+            throw new Error(`Could not load ${url}: ${err.message}`);
+        }) : new Promise((resolve, reject) => {
             const script = document.createElement('script');
             script.src = url;
             script.async = true;

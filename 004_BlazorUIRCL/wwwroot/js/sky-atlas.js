@@ -1,25 +1,18 @@
 // Sky atlas viewer (imported as an ES module by the sky atlas component).
-// The viewer script comes from its published address; one viewer is kept on each container
-// element (aladinInstance), where app.js finds it for the image overlays.
+// The viewer is the aladin-lite package's ES module, which the start puts beside this script's
+// folder (lib/aladin-lite); it is kept as window.A, where app.js finds it for the image overlays,
+// and one viewer is kept on each container element (aladinInstance).
 
-const VIEWER_URL = 'https://aladin.cds.unistra.fr/AladinLite/api/v3/3.6.5/aladin.js';
+const VIEWER_URL = new URL('../lib/aladin-lite/aladin.js', import.meta.url).href;
 const DEFAULT_SURVEY = 'P/DSS2/color';
 
 let viewerScript = null;
 
 function loadViewerScript() {
     if (!viewerScript) {
-        viewerScript = new Promise((resolve, reject) => {
-            const script = document.createElement('script');
-            script.src = VIEWER_URL;
-            script.async = true;
-            script.onload = () => resolve();
-            script.onerror = () => {
-                viewerScript = null;
-                script.remove();
-                reject(new Error(`Could not load ${VIEWER_URL}`));
-            };
-            document.head.appendChild(script);
+        viewerScript = import(VIEWER_URL).then(module => { window.A = module.default; }, err => {
+            viewerScript = null;
+            throw new Error(`Could not load ${VIEWER_URL}: ${err.message}`);
         });
     }
     return viewerScript;

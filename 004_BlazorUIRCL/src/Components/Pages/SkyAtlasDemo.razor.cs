@@ -13,6 +13,9 @@ public partial class SkyAtlasDemo : ApplicationComponentBase, IAsyncDisposable
 {
     private const string StableVersion = "3.6.5";
     private const string BetaVersion = "v3.7.1-beta";
+    /// <summary>The aladin-lite package the start puts beside the library's scripts (Styles/package.json).</summary>
+    private const string LocalVersion = "3.8.2";
+    private const string LocalBuildUrl = "./_content/Blazor.UI.RCL/lib/aladin-lite/aladin.js";
 
     [Inject] private IJSRuntime JSRuntime { get; set; } = null!;
     [Inject] private IStringLocalizer<AppRes> localizer { get; set; } = null!;
@@ -22,7 +25,7 @@ public partial class SkyAtlasDemo : ApplicationComponentBase, IAsyncDisposable
     /// viewer touches only this page's container.
     /// </summary>
     private readonly string _containerId = $"aladin-v3-demo-{Guid.NewGuid():N}";
-    private string _selectedVersion = BetaVersion;
+    private string _selectedVersion = LocalVersion;
     private IJSObjectReference? _module;
     private DemoResult? _result;
     private bool _isLoading;
@@ -141,9 +144,9 @@ public partial class SkyAtlasDemo : ApplicationComponentBase, IAsyncDisposable
     private sealed class DemoResult
     {
         public bool Success { get; set; }
-        public string Version { get; set; } = BetaVersion;
+        public string Version { get; set; } = LocalVersion;
         public string Message { get; set; } = "Not initialized";
-        public string BuildUrl { get; set; } = "https://aladin.cds.unistra.fr/AladinLite/api/v3/3.6.5/aladin.js";
+        public string BuildUrl { get; set; } = LocalBuildUrl;
         public string JqueryUrl { get; set; } = "https://code.jquery.com/jquery-1.12.1.min.js";
         public string Survey { get; set; } = "P/DSS2/color";
         public string Target { get; set; } = "10.6847083 41.26875";
