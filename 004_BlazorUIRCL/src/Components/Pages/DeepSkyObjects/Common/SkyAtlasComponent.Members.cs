@@ -259,6 +259,7 @@ public partial class SkyAtlasComponent : ApplicationComponentBase, IDisposable, 
             await UpdateEquipmentOverlaysOnMap();
         }
 
+        await UpdateBookmarkMarkersAsync();
         await OnInteractiveReady.InvokeAsync();
         StateHasChanged();
     }
@@ -552,11 +553,8 @@ public partial class SkyAtlasComponent : ApplicationComponentBase, IDisposable, 
         await UpdateEquipmentOverlaysOnMap();
     }
 
-    private async Task HandleBookmarkPaginationChanged()
-    {
-        _visibleBookmarkResults = Array.Empty<TargetSearchResult>();
-        await UpdateBookmarkMarkersAsync();
-    }
+    // TargetSearch reports the new page's results just before the page change.
+    private Task HandleBookmarkPaginationChanged() => UpdateBookmarkMarkersAsync();
 
     private async Task HandleBookmarkVisibleResultsChanged(IReadOnlyList<TargetSearchResult> results)
     {
