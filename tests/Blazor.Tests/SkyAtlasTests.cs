@@ -58,12 +58,10 @@ public class SkyAtlasTests
     }
 
     [Fact]
-    public void SkyAtlasPage_StartsTheViewerAtTheBookmarkFromTheAddressWithItsMarker()
+    public void SkyAtlasPage_StartsTheViewerAtTheTargetFromTheAddress()
     {
         using var ctx = new BunitContext();
-        var backend = Register(ctx);
-        backend.Routes["GET /api/targetlist"] = "[]";
-        backend.Routes["GET /api/targetlist/items/all"] = """[{ "id": "b1000031-0000-4000-8000-000000000031", "name": "M 42", "rightAscension": 5.58814, "declination": -5.3911 }]""";
+        Register(ctx);
         var module = ctx.JSInterop.SetupModule(SkyAtlasModule);
         module.Setup<bool>("initializeSkyAtlas", _ => true).SetResult(true);
         ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("/sky-atlas?ra=83.8221&dec=-5.3911&name=M%2042");
@@ -78,14 +76,6 @@ public class SkyAtlasTests
         Assert.Equal(83.8221, options.RootElement.GetProperty("ra").GetDouble(), 4);
         Assert.Equal(-5.3911, options.RootElement.GetProperty("dec").GetDouble(), 4);
         cut.WaitForAssertion(() => Assert.Contains("M 42", cut.Markup));
-        // The bookmarks load while the viewer starts; its last markers are the bookmark's, in degrees.
-        cut.WaitForAssertion(() =>
-        {
-            using var markers = JsonDocument.Parse(JsonSerializer.Serialize(module.Invocations.Last(i => i.Identifier == "setSkyAtlasMarkers").Arguments[1]));
-            var marker = Assert.Single(markers.RootElement.EnumerateArray());
-            Assert.Equal("M 42", marker.GetProperty("name").GetString());
-            Assert.Equal(83.8221, marker.GetProperty("ra").GetDouble(), 3);
-        });
     }
 
     [Fact]

@@ -130,4 +130,24 @@ public class TargetSearchPageTests
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".bookmark-grid-card").Count), TimeSpan.FromSeconds(5));
         Assert.DoesNotContain("NoXfound", page.Markup);
     }
+
+    [Fact]
+    public void SkyAtlasPage_MarksTheBookmarksOnceTheViewerHasStarted()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        ctx.Services.AddScoped<IClipboardService, BrowserClipboardService>();
+        var module = ctx.JSInterop.SetupModule("./_content/Blazor.UI.RCL/js/sky-atlas.js");
+        module.Setup<bool>("initializeSkyAtlas", _ => true).SetResult(true);
+
+        var atlas = ctx.Render<Blazor.UI.RCL.Components.Pages.SkyAtlas>();
+
+        // The last markers drawn are the bookmarks', right ascension in degrees.
+        atlas.WaitForAssertion(() =>
+        {
+            using var markers = JsonDocument.Parse(JsonSerializer.Serialize(module.Invocations.Last(i => i.Identifier == "setSkyAtlasMarkers").Arguments[1]));
+            Assert.Equal(new[] { "Flame Nebula", "Rosette Nebula" }, markers.RootElement.EnumerateArray().Select(m => m.GetProperty("name").GetString()));
+            Assert.Equal(85.2, markers.RootElement[0].GetProperty("ra").GetDouble(), 6);
+        });
+    }
 }
