@@ -101,9 +101,10 @@ if glibc_older_than_2_38; then
         ensure_packages debootstrap debootstrap
         echo "Making the Debian 13 root in $TRIXIE_ROOT (once; this takes a while)..."
         # Some desktop packages fail to configure here and debootstrap then exits non-zero, yet
-        # the libraries are unpacked and enough: the library decides, not the exit status.
+        # the libraries are unpacked and enough: the library decides, not the exit status. The
+        # sign-in's xdg-open stand-in needs python3's whole standard library (html, http).
         debootstrap --variant=minbase \
-            --include=libwebkit2gtk-4.1-0,libnotify4,dbus-user-session,python3-minimal,ca-certificates,libgl1-mesa-dri,libegl-mesa0 \
+            --include=libwebkit2gtk-4.1-0,libnotify4,dbus-user-session,python3,ca-certificates,libgl1-mesa-dri,libegl-mesa0 \
             trixie "$TRIXIE_ROOT" || true
         if [ ! -e "$webkit_library" ]; then
             echo "The Debian 13 root in $TRIXIE_ROOT has no WebKitGTK 4.1." >&2
