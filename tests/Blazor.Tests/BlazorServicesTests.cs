@@ -134,6 +134,20 @@ public class BlazorServicesTests
     }
 
     [Fact]
+    public async Task UserPreferenceService_reads_a_stored_value_and_the_default_when_the_backend_refuses()
+    {
+        var handler = new RecordingHandler()
+            .Answer(HttpStatusCode.OK, new { key = "view-mode", value = "\"tree\"" })
+            .Answer(HttpStatusCode.Unauthorized);
+        var preferences = new UserPreferenceService(new UserKeyStorageApiService(handler.Client(), NullLogger<UserKeyStorageApiService>.Instance), null!);
+
+        Assert.Equal("tree", await preferences.GetPreferenceAsync("view-mode", "cards"));
+        // A signed-out page reads its preferences before any sign-in: the default, not a failure.
+        Assert.Equal("cards", await preferences.GetPreferenceAsync("sort", "cards"));
+        Assert.Equal("/api/userkeystorage/key/sort", handler.Requests[1].PathAndQuery);
+    }
+
+    [Fact]
     public async Task TargetReminderApiService_saves_a_reminder_and_reads_404_as_no_reminder()
     {
         var itemId = Guid.NewGuid();

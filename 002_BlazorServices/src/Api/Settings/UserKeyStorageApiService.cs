@@ -33,12 +33,18 @@ public class UserKeyStorageApiService : IUserKeyStorageApiService
     public async Task<UserKeyStorageDTO?> GetByKeyAsync(string key)
     {
         var response = await _httpClient.GetAsync($"{BaseUrl}/key/{Uri.EscapeDataString(key)}");
-        if (response.StatusCode == HttpStatusCode.NotFound)
+        if (!response.IsSuccessStatusCode)
         {
+            // A failed read (signed out, server error) counts as no entry, as the other settings
+            // services of this folder answer a failed call with their fallback.
+            if (response.StatusCode != HttpStatusCode.NotFound)
+            {
+                _logger.LogWarning("Reading key {Key} failed with {StatusCode}", key, response.StatusCode);
+            }
+
             return null;
         }
 
-        response.EnsureSuccessStatusCode();
         return await response.Content.ReadFromJsonAsync<UserKeyStorageDTO?>();
     }
 
