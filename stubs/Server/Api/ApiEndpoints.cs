@@ -219,12 +219,21 @@ public static class ApiEndpoints
         {
             // A PUT updates what is kept, as the app's update DTOs mean it: the fields it sets
             // replace the kept ones, and a field it leaves null, empty (a list) or out keeps its
-            // kept value.
-            foreach (var name in update.Where(p => p.Value is null or JsonArray { Count: 0 }).Select(p => p.Key).ToList())
+            // kept value; so do the fields of the listed items that carry a kept item's id.
+            static void DropUnset(JsonObject sent)
             {
-                update.Remove(name);
+                foreach (var name in sent.Where(p => p.Value is null or JsonArray { Count: 0 }).Select(p => p.Key).ToList())
+                {
+                    sent.Remove(name);
+                }
+
+                foreach (var item in sent.Select(p => p.Value).OfType<JsonArray>().SelectMany(a => a).OfType<JsonObject>())
+                {
+                    DropUnset(item);
+                }
             }
 
+            DropUnset(update);
             return Json(store.Put(route, update, merge: true));
         }
 

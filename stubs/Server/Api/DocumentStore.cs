@@ -291,12 +291,18 @@ public sealed class DocumentStore
 
     private static bool LooksLikeId(string segment) => Guid.TryParse(segment, out _) || long.TryParse(segment, out _);
 
+    /// <summary>The patch's fields over the kept ones; a listed item that carries a kept item's id merges into it.</summary>
     private static JsonObject Merge(JsonObject kept, JsonObject patch)
     {
         var merged = (JsonObject)kept.DeepClone();
         foreach (var (name, value) in patch)
         {
-            merged[name] = value?.DeepClone();
+            merged[name] = value is JsonArray list && merged[name] is JsonArray keptList
+                ? new JsonArray(list.Select(i => i is JsonObject item && IdText(item) is { } id &&
+                                                 keptList.OfType<JsonObject>().FirstOrDefault(k => string.Equals(IdText(k), id, StringComparison.OrdinalIgnoreCase)) is { } keptItem
+                    ? Merge(keptItem, item)
+                    : i?.DeepClone()).ToArray())
+                : value?.DeepClone();
         }
 
         return merged;
