@@ -4,10 +4,12 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Shared.Model.DTO.AImage;
+using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Master;
 using Shared.Model.DTO.Settings;
+using Shared.Model.DTO.Scheduler;
 using Shared.Model.Offline;
 using Shared.Services.Astronomy;
 
@@ -22,6 +24,10 @@ public static class ComputedEndpoints
 
     /// <summary>The body of POST api/astronomy/astronomical-data-with-moon-avoidance.</summary>
     private sealed record NightRequest(ObservatoryDto Observatory, DateTime SelectedDate);
+
+    /// <summary>The body of POST api/targetlistitem/from-dso and .../from-coordinates (RA in degrees).</summary>
+    private sealed record ListItemRequest(Guid? DsoId, string? Name, double RightAscension, double Declination,
+        List<Guid> TargetListIds, int Priority, string? Notes, string? Description);
 
     public static void MapComputed(this WebApplication app, DocumentStore store)
     {
@@ -103,6 +109,72 @@ public static class ComputedEndpoints
             }
 
             return new AstroImageBatchCreateResultDto { CreatedImages = request.Images };
+        });
+
+        // Captured images: the bulk upsert keeps (or replaces) each image in the collection the
+        // library reads; a scheduled target's routes read that target's images, paged.
+        const string captured = "api/scheduler/captured-images";
+        app.MapPost("/api/scheduler/captured-images/bulk-upsert", (CapturedImageBulkUpsertRequestDto request) =>
+        {
+            foreach (var image in request.Images)
+            {
+                image.Id = image.Id == Guid.Empty ? Guid.NewGuid() : image.Id;
+                store.Put($"{captured}/{image.Id}", JsonSerializer.SerializeToNode(image, Web)!, merge: false);
+            }
+
+            return new CapturedImageBulkUpsertResultDto { SavedImages = request.Images };
+        });
+        Func<Guid, int?, int?, List<CapturedImageDto>> targetImages = (targetId, skip, take) =>
+            (Read<List<CapturedImageDto>>(store, captured) ?? []).Where(i => i.ScheduledTargetId == targetId)
+            .Skip(skip ?? 0).Take(take ?? int.MaxValue).ToList();
+        app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}", targetImages);
+        app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/all", targetImages);
+
+        // The target-list "add" jobs: each named list gets an item built from the request (and the
+        // kept catalogue object for from-dso), kept in the item collection the lists read.
+        Func<ListItemRequest, IResult> addToLists = request =>
+        {
+            var dso = request.DsoId is { } dsoId && store.Get($"{Catalogue}/{dsoId}") is { } kept ? ToDto(kept) : null;
+            if (request.DsoId is not null && dso is null)
+            {
+                return Results.NotFound();
+            }
+
+            var lists = Read<List<TargetListDto>>(store, "api/targetlist") ?? [];
+            var items = request.TargetListIds.Select(listId => new TargetListItemDto
+            {
+                Id = Guid.NewGuid(),
+                UserId = lists.FirstOrDefault(l => l.Id == listId)?.UserId ?? Guid.Empty,
+                TargetListId = listId,
+                TargetListName = lists.FirstOrDefault(l => l.Id == listId)?.Name,
+                Name = dso?.Identifier ?? request.Name ?? string.Empty,
+                RightAscension = (dso?.RightAscension ?? request.RightAscension) / 15d,
+                Declination = dso?.Declination ?? request.Declination,
+                Description = request.Description,
+                ObjectType = dso?.SimbadObjectType?.BaseType,
+                MagnitudeV = dso?.MagnitudeV,
+                Distance = dso?.Distance,
+                SizeMinArcmin = dso?.SizeMinArcmin,
+                SizeMaxArcmin = dso?.SizeMaxArcmin,
+                PA = dso?.PositionAngle,
+                DeepSkyObject = dso,
+                Priority = request.Priority,
+                Notes = request.Notes,
+                CreatedAt = DateTime.UtcNow
+            }).ToList();
+            store.Post("api/targetlistitem", JsonSerializer.SerializeToNode(items, Web)!);
+            return Results.Json(items);
+        };
+        app.MapPost("/api/targetlistitem/from-dso", addToLists);
+        app.MapPost("/api/targetlistitem/from-coordinates", addToLists);
+
+        // The target lists, each with the count of the kept items it holds.
+        app.MapGet("/api/targetlist", () =>
+        {
+            var items = Read<List<TargetListItemDto>>(store, "api/targetlistitem") ?? [];
+            var lists = Read<List<TargetListDto>>(store, "api/targetlist") ?? [];
+            lists.ForEach(l => l.ItemCount = items.Count(i => i.TargetListId == l.Id));
+            return lists;
         });
     }
 
