@@ -1,6 +1,7 @@
 // Stand-in for the backend web API's computed routes: the astronomy routes answer through the
 // project's own AASharpAstronomyService (009) with 008's request and response types, and the DSO
-// detail, the online DSO search and the image import's batch are computed from the kept documents.
+// detail, the online DSO search, the image import's batch and captured frames, the target-list add
+// routes and the lists' item counts are computed from the kept documents.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Shared.Model.DTO.AImage;
