@@ -131,6 +131,52 @@ public static class ComputedEndpoints
         app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}", targetImages);
         app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/all", targetImages);
 
+        // Direct messages: a new chat (or the kept chat with that user, unless a new one is asked
+        // for) takes the first message and a reply joins its chat, kept in the chats the hub names.
+        const string chats = "api/communitytarget/messages/threads";
+        Func<HttpContext, CommunityDirectMessageThreadDto, string, CommunityDirectMessageDto> addMessage = (context, chat, body) =>
+        {
+            var message = new CommunityDirectMessageDto
+            {
+                Id = Guid.NewGuid(),
+                ThreadId = chat.Id,
+                SenderUserId = Guid.TryParse(context.User.FindFirst("sub")?.Value, out var sender) ? sender : Guid.Empty,
+                SenderUserName = (string?)store.Get("api/users/profile")?["userName"],
+                Body = body,
+                IsSentByCurrentUser = true,
+                CreatedAt = DateTime.UtcNow
+            };
+            chat.Messages.Add(message);
+            (chat.LastMessageAt, chat.LastMessagePreview) = (message.CreatedAt, message.Body);
+            store.Put($"{chats}/{chat.Id}", JsonSerializer.SerializeToNode(chat, Web)!, merge: false);
+            return message;
+        };
+        app.MapPost("/api/communitytarget/messages/threads", (HttpContext context, CommunityDirectMessageThreadCreateDto request) =>
+        {
+            if (store.Get($"api/communitytarget/users/{request.RecipientUserName}") is not { } user || Read<Guid?>(user, "userId") is not { } userId)
+            {
+                return Results.NotFound();
+            }
+
+            var chat = (request.ForceNewThread ? null : Read<List<CommunityDirectMessageThreadDto>>(store, chats)?.FirstOrDefault(c => c.OtherUserId == userId))
+                       ?? new CommunityDirectMessageThreadDto
+                       {
+                           Id = Guid.NewGuid(),
+                           OtherUserId = userId,
+                           OtherUserName = (string?)user["userName"],
+                           OtherUserDisplayName = (string?)user["publicLabel"],
+                           CommunityTargetId = request.CommunityTargetId,
+                           CollaborationProjectId = request.CollaborationProjectId,
+                           CreatedAt = DateTime.UtcNow
+                       };
+            addMessage(context, chat, request.MessageBody);
+            return Results.Json(chat);
+        });
+        app.MapPost("/api/communitytarget/messages/threads/{threadId:guid}/messages", (HttpContext context, Guid threadId, CommunityDirectMessageSendDto request) =>
+            Read<CommunityDirectMessageThreadDto>(store, $"{chats}/{threadId}") is { } chat
+                ? Results.Json(addMessage(context, chat, request.Body))
+                : Results.NotFound());
+
         // The target-list "add" jobs: each named list gets an item built from the request (and the
         // kept catalogue object for from-dso), kept in the item collection the lists read.
         Func<ListItemRequest, IResult> addToLists = request =>
@@ -180,6 +226,8 @@ public static class ComputedEndpoints
     }
 
     private static T? Read<T>(DocumentStore store, string route) => store.Get(route) is { } node ? node.Deserialize<T>(Web) : default;
+
+    private static T? Read<T>(JsonNode document, string field) => document[field] is { } node ? node.Deserialize<T>(Web) : default;
 
     /// <summary>A catalogue object as the detail and search show it; its base type names its object type.</summary>
     private static DeepSkyObjectDto ToDto(JsonNode item)

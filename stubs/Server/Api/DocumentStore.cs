@@ -1,7 +1,8 @@
 // Stand-in for the backend web API's data: a plain in-memory store of JSON documents kept under
 // their routes. A route holding an array is a collection; "collection/{id}" is one of its items.
 // A seed entry { "$ref": "route" } makes its route (and its items) the document at that route, so
-// the backend's several views of one collection read and write the same data.
+// the backend's several views of one collection read and write the same data; nested in a
+// document, it stands for the document at that route.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -72,7 +73,7 @@ public sealed class DocumentStore
             route = Resolve(route);
             if (_documents.TryGetValue(route, out var document))
             {
-                return document.DeepClone();
+                return Expand(document.DeepClone());
             }
 
             return FindItem(route, out var collection, out var index) ? collection![index]!.DeepClone() : null;
@@ -211,6 +212,25 @@ public sealed class DocumentStore
         {
             return _documents.Keys.OrderBy(k => k, StringComparer.OrdinalIgnoreCase).ToList();
         }
+    }
+
+    /// <summary>A document's nested { "$ref": "route" } objects stand for the documents at those routes.</summary>
+    private JsonNode Expand(JsonNode node)
+    {
+        var children = node switch { JsonObject o => o.Select(p => p.Value), JsonArray a => a, _ => [] };
+        foreach (var child in children.OfType<JsonNode>().ToList())
+        {
+            if (Reference(child) is { } target && _documents.TryGetValue(Resolve(target), out var referenced))
+            {
+                child.ReplaceWith(referenced.DeepClone());
+            }
+            else
+            {
+                Expand(child);
+            }
+        }
+
+        return node;
     }
 
     private bool FindItem(string route, out JsonArray? collection, out int index)
