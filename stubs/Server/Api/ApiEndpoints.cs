@@ -28,13 +28,14 @@ public static class ApiEndpoints
     /// <summary>What tests set for billing routes through /stub/billing.</summary>
     private static readonly ConcurrentDictionary<string, JsonNode> BillingSet = new(StringComparer.OrdinalIgnoreCase);
 
-    /// <summary>
-    /// Seed entries keyed "POST route": what the backend answers to a POST that asks rather than
-    /// stores, or a { "$ref": "route" }
-    /// to answer with the document there. Such a POST keeps nothing.
-    /// </summary>
+    /// <summary>An invite join: POST .../join/{code}.</summary>
     private static readonly Regex JoinRoute = new("/join/([^/]+)$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
+    /// <summary>
+    /// Seed entries keyed "POST route": what the backend answers to a POST that asks rather than
+    /// stores, or a { "$ref": "route" } to answer with the document there. Such a POST keeps
+    /// nothing.
+    /// </summary>
     private static readonly ConcurrentDictionary<string, JsonNode> PostAnswers = new(StringComparer.OrdinalIgnoreCase);
 
     public static ApiRules LoadRules(IConfiguration configuration, string baseDirectory)
