@@ -690,7 +690,7 @@ namespace Blazor.Services.Api
         /// Spaces in the catalogue name become underscores before comparing, so "Sh 2" is matched
         /// as the single term "sh_2" among the whitespace-split vector terms.
         /// </summary>
-        private bool HasExactCatalogMatch(string searchVector, string catalog)
+        private static bool HasExactCatalogMatch(string searchVector, string catalog)
         {
             if (string.IsNullOrEmpty(searchVector) || string.IsNullOrEmpty(catalog))
                 return false;

@@ -569,7 +569,7 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
         return false;
     }
 
-    private bool MatchesNativeFastFilters(
+    internal static bool MatchesNativeFastFilters(
         OfflineDeepSkyObject dso,
         DeepSkyObjectSearchFilterDto filterDto,
         HashSet<string>? catalogs,

@@ -12,6 +12,7 @@ using Shared.Model.DTO.Master;
 using Shared.Model.DTO.Settings;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.Offline;
+using Blazor.Services.Api;
 using Shared.Services.Astronomy;
 
 namespace StubServer.Api;
@@ -238,37 +239,18 @@ public static class ComputedEndpoints
     }
 
     /// <summary>
-    /// The filters the offline search reads: search text (spaces and case ignored), catalogues,
-    /// object types, constellations, the RA window in hours (wrapping through 0h) and Dec window,
-    /// magnitude, size and popularity, less the skipped objects.
+    /// The offline search's filters (catalogues, object types, constellations, the RA and Dec
+    /// windows, magnitude, size and popularity) and the search text (spaces and case ignored), less
+    /// the skipped objects.
     /// </summary>
     private static bool Matches(OfflineDeepSkyObject dso, DeepSkyObjectSearchFilterDto filter)
     {
         static string Squash(string? text) => (text ?? string.Empty).Replace(" ", string.Empty);
-        static bool AnyOf(List<string>? list, Func<string, bool> match) => list is not { Count: > 0 } || list.Any(match);
-        static bool InRange(double? value, double? min, double? max, bool includeUnknown) =>
-            value is null or 0d ? includeUnknown || (min is null && max is null) : (min is null || value >= min) && (max is null || value <= max);
+        static HashSet<string>? Set(List<string>? list) => list is { Count: > 0 } ? list.ToHashSet(StringComparer.OrdinalIgnoreCase) : null;
 
-        var names = $" {dso.Identifier} {dso.CombinedSearchVector} ";
-        var (ra, dec) = (filter.RaRange ?? [0d, 24d], filter.DecRange ?? [-90d, 90d]);
-        var inRa = ra[0] > ra[1]
-            ? dso.RightAscension >= ra[0] * 15d || dso.RightAscension <= ra[1] * 15d
-            : dso.RightAscension >= ra[0] * 15d && dso.RightAscension <= ra[1] * 15d;
-        var popularity = dso.Popularity ?? -1;
-        return Squash(names).Contains(Squash(filter.SearchTerm), StringComparison.OrdinalIgnoreCase)
-               && AnyOf(filter.Catalogs, c => names.Contains($" {c} ", StringComparison.OrdinalIgnoreCase) || dso.Identifier.StartsWith(c, StringComparison.OrdinalIgnoreCase))
-               && AnyOf(filter.ObjectTypes, t => string.Equals(t, dso.BaseType, StringComparison.OrdinalIgnoreCase))
-               && AnyOf(filter.Constellations, c => string.Equals(c, dso.Constellation, StringComparison.OrdinalIgnoreCase))
-               && inRa && dso.Declination >= dec[0] && dso.Declination <= dec[1]
-               && InRange(dso.MagnitudeV, filter.MinMagnitude, filter.MaxMagnitude, filter.IncludeUnknownMagnitude)
-               && InRange(dso.SizeMaxArcmin, filter.MinSize, filter.MaxSize, filter.IncludeUnknownSize)
-               && filter.PopularityFilter switch
-               {
-                   PopularityLevel.Low => popularity is >= 0 and < 100,
-                   PopularityLevel.Medium => popularity is >= 100 and < 400,
-                   PopularityLevel.High => popularity >= 400,
-                   _ => true
-               }
+        (filter.RaRange, filter.DecRange) = (filter.RaRange ?? [0d, 24d], filter.DecRange ?? [-90d, 90d]);
+        return Squash($"{dso.Identifier}{dso.CombinedSearchVector}").Contains(Squash(filter.SearchTerm), StringComparison.OrdinalIgnoreCase)
+               && IndexedDbDsoService.MatchesNativeFastFilters(dso, filter, Set(filter.Catalogs), Set(filter.ObjectTypes), Set(filter.Constellations))
                && !filter.SkippedDsoIds.Contains(dso.Id);
     }
 }
