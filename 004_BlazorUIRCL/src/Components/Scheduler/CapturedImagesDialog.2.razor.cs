@@ -6,7 +6,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Blazor.UI.RCL.Components.Scheduler;
 
-public partial class CapturedImagesDialog : ApplicationComponentBase
+public partial class CapturedImagesDialog : IntegrationPreviewDialogBase
 {
     private async Task LoadImagesAsync()
     {

@@ -26,7 +26,7 @@ using static Blazor.UI.RCL.Components.Scheduler.IntegrationPreviewLabels;
 
 namespace Blazor.UI.RCL.Components.Scheduler;
 
-public partial class CapturedImagesDialog : ApplicationComponentBase
+public partial class CapturedImagesDialog : IntegrationPreviewDialogBase
 {
     /// <summary>
     /// Renders the dialog body in one of three states: a spinner while _isLoading, the three views

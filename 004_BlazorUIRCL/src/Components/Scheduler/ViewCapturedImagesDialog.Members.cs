@@ -25,19 +25,13 @@ namespace Blazor.UI.RCL.Components.Scheduler;
 /// </summary>
 public partial class ViewCapturedImagesDialog
 {
-    /// <summary>The backend keeps at most this many saved previews per imaging goal.</summary>
-    private const int MaxIntegrationPreviewsPerGoal = 5;
-
     [Inject] private ICapturedImageApiService CapturedImageService { get; set; } = default!;
     [Inject] private IImagingGoalApiService ImagingGoalService { get; set; } = default!;
     [Inject] private IImageGradingCriteriaSetApiService GradingCriteriaSetService { get; set; } = default!;
-    [Inject] private ICloudStorageApiService CloudStorageService { get; set; } = default!;
-    [Inject] private Blazor.Model.SessionData.SessionData SessionData { get; set; } = default!;
     [Inject] private ILogger<ViewCapturedImagesDialog> Logger { get; set; } = default!;
 
     [Parameter] public bool IsVisible { get; set; }
     [Parameter] public EventCallback<bool> IsVisibleChanged { get; set; }
-    [Parameter] public Guid TargetId { get; set; }
     [Parameter] public string? TargetName { get; set; }
     [Parameter] public string? ObservatoryTimezone { get; set; }
 
@@ -76,21 +70,6 @@ public partial class ViewCapturedImagesDialog
     private string? _regradeStatus;
     private Guid? _clientLicenseIdForTarget;
 
-    private List<IntegrationPreviewDto> _integrationPreviews = new();
-    private bool _loadingIntegrationPreviews;
-    private bool _loadingIntegrationPreviewSource;
-    private bool _requestingIntegrationPreview;
-    private bool _cancelingIntegrationPreview;
-    private bool _deletingIntegrationPreview;
-    private bool _integrationPreviewBuilderExpanded;
-    private Guid? _selectedIntegrationPreviewId;
-    private Guid? _comparisonIntegrationPreviewId;
-    private IntegrationPreviewLinearDataDto? _integrationPreviewLinearData;
-    private IntegrationPreviewLinearDataDto? _integrationPreviewComparisonLinearData;
-    private string? _integrationPreviewImageDataUrl;
-    private string? _integrationPreviewStatus;
-    private readonly HashSet<Guid> _expandedIntegrationPreviewIds = new();
-
     private List<GoalOption> _integrationPreviewGoalOptions = new();
     private readonly List<GradeOption> _integrationPreviewGradeOptions =
     [
@@ -112,20 +91,12 @@ public partial class ViewCapturedImagesDialog
         new() { Id = "sigmaClip", Name = "Sigma clip" },
     ];
     private string _integrationPreviewGoalId = string.Empty;
-    private string _integrationPreviewMinimumGrade = string.Empty;
-    private int _integrationPreviewRequestedFrameCount;
-    private string _integrationPreviewScalePercent = "25";
-    private string _integrationPreviewCalibrationMode = "auto";
-    private string _integrationPreviewRejectionMethod = "sigmaClip";
-    private double _integrationPreviewSigmaClipSigma = 3.0;
 
     private string IntegrationPreviewGoalValue { get => _integrationPreviewGoalId; set => _integrationPreviewGoalId = value ?? string.Empty; }
-    private string IntegrationPreviewMinimumGradeValue { get => _integrationPreviewMinimumGrade; set => _integrationPreviewMinimumGrade = value ?? string.Empty; }
-    private int IntegrationPreviewRequestedFrameCountValue { get => _integrationPreviewRequestedFrameCount; set => _integrationPreviewRequestedFrameCount = Math.Max(0, value); }
-    private string IntegrationPreviewScalePercentValue { get => _integrationPreviewScalePercent; set => _integrationPreviewScalePercent = value ?? "25"; }
-    private string IntegrationPreviewCalibrationModeValue { get => _integrationPreviewCalibrationMode; set => _integrationPreviewCalibrationMode = value ?? "auto"; }
-    private string IntegrationPreviewRejectionMethodValue { get => _integrationPreviewRejectionMethod; set => _integrationPreviewRejectionMethod = value ?? "none"; }
-    private double IntegrationPreviewSigmaClipSigmaValue { get => _integrationPreviewSigmaClipSigma; set => _integrationPreviewSigmaClipSigma = Math.Clamp(value, 1, 5); }
+
+    private protected override IEnumerable<CapturedImageDto> IntegrationPreviewCandidateCaptures => _images;
+
+    private protected override ILogger IntegrationPreviewLogger => Logger;
 
     #endregion
 
@@ -307,7 +278,7 @@ public partial class ViewCapturedImagesDialog
         }
     }
 
-    private DateTime ToDisplayTime(DateTime inputTime)
+    private protected override DateTime ToDisplayTime(DateTime inputTime)
         => string.IsNullOrWhiteSpace(ObservatoryTimezone) ? inputTime.ToLocalTime() : TimezoneHelper.ToDisplayTime(inputTime, ObservatoryTimezone);
 
     private string? GetGoalName(Guid? goalId)
@@ -404,9 +375,9 @@ public partial class ViewCapturedImagesDialog
 
     #region Integration previews: loading and selection
 
-    private Guid? SelectedIntegrationGoalId => Guid.TryParse(_integrationPreviewGoalId, out var goalId) ? goalId : null;
+    private protected override Guid? SelectedIntegrationGoalId => Guid.TryParse(_integrationPreviewGoalId, out var goalId) ? goalId : null;
 
-    private async Task LoadIntegrationPreviewsAsync(bool preserveSelection)
+    private protected override async Task LoadIntegrationPreviewsAsync(bool preserveSelection)
     {
         if (TargetId == Guid.Empty)
         {
@@ -447,7 +418,7 @@ public partial class ViewCapturedImagesDialog
         await SelectIntegrationPreviewAsync(first?.Id, false);
     }
 
-    private async Task SelectIntegrationPreviewAsync(Guid? previewId, bool preserveCurrentSource)
+    private protected override async Task SelectIntegrationPreviewAsync(Guid? previewId, bool preserveCurrentSource)
     {
         _selectedIntegrationPreviewId = previewId;
         if (_comparisonIntegrationPreviewId == previewId)
@@ -497,51 +468,6 @@ public partial class ViewCapturedImagesDialog
 
     private IntegrationPreviewDto? GetSelectedIntegrationPreview()
         => _selectedIntegrationPreviewId.HasValue ? _integrationPreviews.FirstOrDefault(preview => preview.Id == _selectedIntegrationPreviewId.Value) : null;
-
-    private List<IntegrationPreviewDto> GetSelectedGoalIntegrationPreviews()
-        => _integrationPreviews
-            .Where(preview => SelectedIntegrationGoalId is not { } goalId || preview.ImagingGoalId == goalId)
-            .OrderByDescending(preview => preview.RequestedUtc)
-            .ToList();
-
-    private List<IntegrationPreviewDto> GetComparableIntegrationPreviews() => GetSelectedGoalIntegrationPreviews();
-
-    private IntegrationPreviewDto? GetComparisonIntegrationPreview()
-        => _comparisonIntegrationPreviewId.HasValue ? _integrationPreviews.FirstOrDefault(preview => preview.Id == _comparisonIntegrationPreviewId.Value) : null;
-
-    private string GetComparisonIntegrationPreviewStatus()
-    {
-        var comparison = GetComparisonIntegrationPreview();
-        if (comparison == null)
-        {
-            return "No comparison selected.";
-        }
-
-        return _integrationPreviewComparisonLinearData == null
-            ? "Comparison preview data is not loaded."
-            : $"Comparing with {GetIntegrationPreviewCompareLabel(comparison)}.";
-    }
-
-    private bool IsSelectedIntegrationPreview(IntegrationPreviewDto preview) => _selectedIntegrationPreviewId == preview.Id;
-
-    private bool IsIntegrationPreviewDetailsExpanded(Guid previewId) => _expandedIntegrationPreviewIds.Contains(previewId);
-
-    private void ToggleIntegrationPreviewDetails(Guid previewId)
-    {
-        if (!_expandedIntegrationPreviewIds.Remove(previewId))
-        {
-            _expandedIntegrationPreviewIds.Add(previewId);
-        }
-    }
-
-    private bool CanCompareIntegrationPreview(IntegrationPreviewDto preview)
-        => IsSucceeded(preview) && _selectedIntegrationPreviewId.HasValue;
-
-    private string GetIntegrationPreviewCompareButtonClass(IntegrationPreviewDto preview)
-        => _comparisonIntegrationPreviewId == preview.Id ? "am-action-btn am-action-btn--active" : "am-action-btn";
-
-    private string GetIntegrationPreviewCompareButtonLabel(IntegrationPreviewDto preview)
-        => IsSelectedIntegrationPreview(preview) ? "Primary" : _comparisonIntegrationPreviewId == preview.Id ? "Stop compare" : "Compare";
 
     private async Task ToggleIntegrationPreviewComparisonAsync(Guid previewId)
     {
@@ -627,41 +553,6 @@ public partial class ViewCapturedImagesDialog
 
     #region Integration previews: builder
 
-    private List<CapturedImageDto> GetEligibleIntegrationPreviewCaptures()
-    {
-        var goalId = SelectedIntegrationGoalId;
-        int? minimumGrade = int.TryParse(_integrationPreviewMinimumGrade, out var grade) ? grade : null;
-        return _images
-            .Where(image => image.IsAccepted && image.IsCloudAvailable)
-            .Where(image => !goalId.HasValue || image.ImagingGoalId == goalId)
-            .Where(image => !minimumGrade.HasValue || (image.GradeScore ?? 0) >= minimumGrade.Value)
-            .ToList();
-    }
-
-    private int GetEligibleIntegrationPreviewCount() => GetEligibleIntegrationPreviewCaptures().Count;
-
-    private int GetResolvedIntegrationPreviewFrameCount()
-    {
-        var eligible = GetEligibleIntegrationPreviewCount();
-        return _integrationPreviewRequestedFrameCount <= 0 ? eligible : Math.Min(_integrationPreviewRequestedFrameCount, eligible);
-    }
-
-    /// <summary>The frames a request would use: the best graded first, newest on ties.</summary>
-    private List<CapturedImageDto> GetResolvedIntegrationPreviewCaptures()
-        => GetEligibleIntegrationPreviewCaptures()
-            .OrderByDescending(image => image.GradeScore ?? 0)
-            .ThenByDescending(image => image.CapturedAt)
-            .Take(GetResolvedIntegrationPreviewFrameCount())
-            .ToList();
-
-    private bool HasPaidCloudPreviewAccess() => SubscriptionFeatureAccess.HasPaidAccess(SessionData.CurrentUserSubscription);
-
-    private bool HasReachedIntegrationPreviewLimit()
-        => SelectedIntegrationGoalId.HasValue && GetSelectedGoalIntegrationPreviews().Count >= MaxIntegrationPreviewsPerGoal;
-
-    private int ParseIntegrationPreviewScalePercent()
-        => int.TryParse(_integrationPreviewScalePercent, NumberStyles.Integer, CultureInfo.InvariantCulture, out var scale) ? Math.Clamp(scale, 1, 100) : 25;
-
     /// <summary>25% is included; larger previews need paid cloud access.</summary>
     private List<GoalOption> GetAllowedIntegrationPreviewScaleOptions()
     {
@@ -674,96 +565,6 @@ public partial class ViewCapturedImagesDialog
 
         return options;
     }
-
-    private string GetIntegrationPreviewCalibrationAvailabilityText()
-        => "Matching dark and flat masters from the cloud calibration library are applied when available.";
-
-    private string GetSelectedIntegrationPreviewAverageGradeText()
-    {
-        var grades = GetResolvedIntegrationPreviewCaptures().Where(image => image.GradeScore.HasValue).Select(image => image.GradeScore!.Value).ToList();
-        return grades.Count == 0 ? "-" : grades.Average().ToString("0.#", CultureInfo.CurrentCulture);
-    }
-
-    private string GetSelectedIntegrationPreviewExposureText()
-        => FormatIntegrationTime(GetResolvedIntegrationPreviewCaptures().Sum(image => image.ExposureTimeSeconds));
-
-    /// <summary>
-    /// Estimated from the seconds per frame of this target's finished previews; unknown until one
-    /// has finished.
-    /// </summary>
-    private string GetIntegrationPreviewEstimateText()
-    {
-        var finished = _integrationPreviews
-            .Where(preview => IsSucceeded(preview) && preview.StartedUtc.HasValue && preview.CompletedUtc.HasValue && preview.UsedCaptureCount > 0)
-            .ToList();
-        if (finished.Count == 0)
-        {
-            return "Unknown";
-        }
-
-        var secondsPerFrame = finished.Average(preview => (preview.CompletedUtc!.Value - preview.StartedUtc!.Value).TotalSeconds / preview.UsedCaptureCount);
-        var seconds = secondsPerFrame * GetResolvedIntegrationPreviewFrameCount();
-        return seconds < 60 ? $"~{Math.Ceiling(seconds):0}s" : $"~{Math.Ceiling(seconds / 60):0} min";
-    }
-
-    private async Task RequestIntegrationPreviewAsync()
-    {
-        var captures = GetResolvedIntegrationPreviewCaptures();
-        if (captures.Count == 0 || HasReachedIntegrationPreviewLimit())
-        {
-            return;
-        }
-
-        _requestingIntegrationPreview = true;
-        _integrationPreviewStatus = null;
-        try
-        {
-            int? minimumGrade = int.TryParse(_integrationPreviewMinimumGrade, out var grade) ? grade : null;
-            var result = await CloudStorageService.RequestIntegrationPreviewAsync(new RequestIntegrationPreviewDto
-            {
-                ScheduledTargetId = TargetId,
-                ImagingGoalId = SelectedIntegrationGoalId,
-                AcceptedOnly = true,
-                MinimumGradeScore = minimumGrade,
-                MaxFrameCount = captures.Count,
-                PreviewScalePercent = ParseIntegrationPreviewScalePercent(),
-                RejectionMethod = _integrationPreviewRejectionMethod,
-                SigmaClipSigma = string.Equals(_integrationPreviewRejectionMethod, "sigmaClip", StringComparison.OrdinalIgnoreCase) ? _integrationPreviewSigmaClipSigma : null,
-                IncludedCapturedImageIds = captures.Select(image => image.Id).ToList(),
-                CalibrationMode = _integrationPreviewCalibrationMode
-            });
-            await LoadIntegrationPreviewsAsync(false);
-            if (result.IntegrationPreviewId.HasValue)
-            {
-                await SelectIntegrationPreviewAsync(result.IntegrationPreviewId, false);
-            }
-        }
-        catch (Exception ex)
-        {
-            Logger.LogWarning(ex, "Failed to request integration preview for target {TargetId}", TargetId);
-            _integrationPreviewStatus = ex.Message;
-        }
-        finally
-        {
-            _requestingIntegrationPreview = false;
-        }
-    }
-
-    #endregion
-
-    #region Integration previews: labels
-
-    private string FormatIntegrationPreviewTimestamp(DateTime? utc)
-        => utc.HasValue ? ToDisplayTime(DateTime.SpecifyKind(utc.Value, DateTimeKind.Utc)).ToString("MMM dd HH:mm", CultureInfo.CurrentCulture) : "-";
-
-    private static string GetIntegrationPreviewCompactSummary(IntegrationPreviewDto preview)
-        => $"{preview.FilterName ?? preview.ImagingGoalLabel ?? "All filters"} · {preview.UsedCaptureCount} frames · {FormatIntegrationTime(preview.TotalExposureSeconds)} · {preview.PreviewScalePercent}%";
-
-    private string GetIntegrationPreviewCompareLabel(IntegrationPreviewDto? preview)
-        => preview == null ? "Compare" : $"{preview.UsedCaptureCount} frames · {FormatIntegrationPreviewTimestamp(preview.RequestedUtc)}";
-
-    private static string? GetIntegrationPreviewCompareSubLabel(IntegrationPreviewDto? preview)
-        => preview == null ? null : $"{FormatIntegrationTime(preview.TotalExposureSeconds)} · {preview.PreviewScalePercent}%";
 
     #endregion
 }

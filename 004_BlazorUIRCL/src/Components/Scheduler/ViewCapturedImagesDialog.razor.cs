@@ -26,7 +26,7 @@ using static Blazor.UI.RCL.Components.Scheduler.IntegrationPreviewLabels;
 
 namespace Blazor.UI.RCL.Components.Scheduler;
 
-public partial class ViewCapturedImagesDialog : ApplicationComponentBase
+public partial class ViewCapturedImagesDialog : IntegrationPreviewDialogBase
 {
     private const string ToolbarCardClass = "rounded-2xl border border-slate-200/80 bg-white/75 p-3 shadow-sm dark:border-slate-700/70 dark:bg-slate-900/45";
     private const string BuilderSelectClass = "am-select-control am-select-control--compact am-select-control--dialog w-full";
