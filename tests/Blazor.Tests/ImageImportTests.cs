@@ -131,7 +131,7 @@ public sealed class ImageImportTests : IDisposable
         var stars = int.Parse(Regex.Match(metrics, @"Stars (\d+)").Groups[1].Value, CultureInfo.InvariantCulture);
         Assert.InRange(stars, 4, 8);
         var hfr = double.Parse(Regex.Match(metrics, @"HFR ([\d.]+) px").Groups[1].Value, CultureInfo.InvariantCulture);
-        Assert.InRange(hfr, 1.0, 4.0);
+        Assert.InRange(hfr, 3.0, 5.0);
 
         importer.Find("button.image-import-review-process").Click();
         importer.WaitForAssertion(() => Assert.Single(backend.Sent(HttpMethod.Post, "/api/scheduler/captured-images/bulk-upsert")), TimeSpan.FromSeconds(20));
@@ -152,6 +152,8 @@ public sealed class ImageImportTests : IDisposable
         var link = Assert.Single(links.Images);
         Assert.Equal(image.Id, link.AstroImageId);
         Assert.Equal(stars, link.StarCount);
+        // It keeps the analysis' HFD as shown, as recalculate-metrics keeps it.
+        Assert.Equal(hfr, link.HfdPixels!.Value, 2);
 
         // The processed frame leaves the review.
         importer.WaitForAssertion(() => Assert.Empty(importer.FindAll(".image-import-review-row")));

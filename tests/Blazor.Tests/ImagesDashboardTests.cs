@@ -69,7 +69,7 @@ public sealed class ImagesDashboardTests
         var joined = new CapturedImageDto
         {
             Id = Guid.NewGuid(), AstroImageId = image.Id, ScheduledTargetId = targetId, FileName = image.FileName,
-            Filter = "L", ExposureTimeSeconds = 300, StarCount = 812, IsCloudAvailable = true,
+            Filter = "L", ExposureTimeSeconds = 300, StarCount = 812, HfdPixels = 3.4, IsCloudAvailable = true,
             CapturedAt = image.CaptureDate
         };
         var cloudOnly = new CapturedImageDto
@@ -102,6 +102,8 @@ public sealed class ImagesDashboardTests
         // The local image is joined with its capture: metrics come from the capture.
         Assert.Contains("M31_L_0001.fits", rows[1]);
         Assert.Contains("812", rows[1]);
+        // The HFR column shows the kept HfdPixels, as the other capture views do.
+        Assert.Contains("3.40", rows[1]);
         Assert.Contains("Missing locally", rows[1]);
         Assert.Contains("2 images", page.Find(".image-library-stats").TextContent);
         Assert.Contains("1 cloud only", page.Find(".image-library-stats").TextContent);

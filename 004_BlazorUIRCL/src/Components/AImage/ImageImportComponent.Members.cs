@@ -731,7 +731,7 @@ public partial class ImageImportComponent
     private static void ApplyAnalysis(PendingImageImport pending, ImageAnalysisResult analysis, int width, int height)
     {
         pending.StarCount = analysis.StarCount;
-        pending.HfdPixels = analysis.StarCount > 0 ? analysis.AverageHfd / 2.0 : null;
+        pending.HfdPixels = analysis.StarCount > 0 ? analysis.AverageHfd : null;
         pending.FwhmPixels = analysis.StarCount > 0 ? analysis.AverageFwhm : null;
         pending.AverageEccentricity = analysis.StarCount > 0 ? analysis.AverageEccentricity : null;
         pending.SignalToNoiseRatio = analysis.SignalToNoiseRatio;
