@@ -1,9 +1,11 @@
 // Stand-in for the backend web API's computed routes: the astronomy routes answer through the
 // project's own AASharpAstronomyService (009) with 008's request and response types, and the DSO
 // detail, the online DSO search, the image import's batch and captured frames, the target-list add
-// routes and the lists' item counts are computed from the kept documents.
+// routes and the lists' item counts are computed from the kept documents, and so are the filter
+// moon profiles (each filter of the kept equipment with the profile kept for it).
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
 using Shared.Model.DTO.AImage;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Astro;
@@ -24,6 +26,15 @@ public static class ComputedEndpoints
 
     private static readonly JsonSerializerOptions Web = new(JsonSerializerDefaults.Web);
 
+    /// <summary>Web, with enums also by name, as the app writes them (equipment filters, posted assignments).</summary>
+    private static readonly JsonSerializerOptions WebEnumNames = new(Web) { Converters = { new JsonStringEnumConverter() } };
+
+    /// <summary>The route whose document keeps the filter moon profiles: FilterProfile pairs.</summary>
+    private const string FilterProfiles = "api/moonavoidanceprofiles/filter-assignments-v2";
+
+    /// <summary>A kept filter moon profile: the filter's name and its profile's id.</summary>
+    private sealed record FilterProfile(string FilterName, Guid ProfileId);
+
     /// <summary>The body of POST api/astronomy/astronomical-data-with-moon-avoidance.</summary>
     private sealed record NightRequest(ObservatoryDto Observatory, DateTime SelectedDate);
 
@@ -43,9 +54,27 @@ public static class ComputedEndpoints
         app.MapPost("/api/astronomy/astronomical-data-with-moon-avoidance", async (NightRequest request) => new AstronomicalDataWithMoonAvoidanceDto
         {
             AstronomicalData = await astronomy.GetAstronomicalDataAsync(request.Observatory, request.SelectedDate),
-            FilterAssignments = Read<List<UserFilterMoonAvoidanceAssignmentDto>>(store, "api/moonavoidanceprofiles/filter-assignments") ?? [],
+            FilterAssignments = FilterAssignments(store).Where(a => a.MoonAvoidanceProfile is not null).ToList(),
             AvailableProfiles = Read<List<MoonAvoidanceProfileDto>>(store, "api/moonavoidanceprofiles") ?? []
         });
+
+        // Filter moon profiles: the v2 routes answer every filter of the kept equipment with its
+        // kept profile and keep the posted profile ids (an empty id drops the filter's); the v1
+        // route answers the filters that have a profile.
+        app.MapGet("/api/moonavoidanceprofiles/filter-assignments-v2", () => FilterAssignments(store));
+        app.MapPost("/api/moonavoidanceprofiles/filter-assignments-v2", async (HttpRequest request) =>
+        {
+            var posted = (await request.ReadFromJsonAsync<List<UserFilterMoonAvoidanceAssignmentDto>>(WebEnumNames) ?? [])
+                .Select(a => new FilterProfile(a.FilterName ?? a.StandardFilter?.ToString() ?? string.Empty, a.MoonAvoidanceProfileId)).ToList();
+            var kept = (Read<List<FilterProfile>>(store, FilterProfiles) ?? [])
+                .Where(k => !posted.Any(p => string.Equals(p.FilterName, k.FilterName, StringComparison.OrdinalIgnoreCase)))
+                .Concat(posted.Where(p => p.ProfileId != Guid.Empty)).ToList();
+            store.Put(FilterProfiles, JsonSerializer.SerializeToNode(kept, Web)!, merge: false);
+            return FilterAssignments(store);
+        });
+        app.MapGet("/api/moonavoidanceprofiles/filter-assignments", () => FilterAssignments(store)
+            .Where(a => a.MoonAvoidanceProfile is not null)
+            .Select(a => new UserFilterMoonAvoidanceProfileDto { StandardFilter = a.StandardFilter, MoonAvoidanceProfile = a.MoonAvoidanceProfile }));
 
         // The detail of a kept catalogue object, with its chart for the posted night and its next opposition.
         app.MapPost("/api/deepskyobjects/detail/{id:guid}", async (Guid id, BatchChartDataRequestDto request) =>
@@ -229,6 +258,35 @@ public static class ComputedEndpoints
     private static T? Read<T>(DocumentStore store, string route) => store.Get(route) is { } node ? node.Deserialize<T>(Web) : default;
 
     private static T? Read<T>(JsonNode document, string field) => document[field] is { } node ? node.Deserialize<T>(Web) : default;
+
+    /// <summary>
+    /// One entry for each filter the kept equipment names (its assigned filters, else its plain
+    /// filter list), by name, with the kept profile for that name or an empty profile id.
+    /// </summary>
+    private static List<UserFilterMoonAvoidanceAssignmentDto> FilterAssignments(DocumentStore store)
+    {
+        static string Name(EquipmentFilterAssignmentDto f) => f.FilterDefinition?.Name ?? f.FilterName ?? f.StandardFilter?.ToString() ?? string.Empty;
+
+        var kept = Read<List<FilterProfile>>(store, FilterProfiles) ?? [];
+        var profiles = Read<List<MoonAvoidanceProfileDto>>(store, "api/moonavoidanceprofiles") ?? [];
+        return (store.Get("api/equipments")?.Deserialize<List<EquipmentDto>>(WebEnumNames) ?? [])
+            .SelectMany(e => e.AssignedFilters is { Count: > 0 } assigned ? assigned
+                : (e.Filters ?? []).Select(f => new EquipmentFilterAssignmentDto { StandardFilter = f, FilterName = f.ToString() }))
+            .DistinctBy(Name, StringComparer.OrdinalIgnoreCase)
+            .Select(filter =>
+            {
+                var profile = profiles.FirstOrDefault(p => kept.Any(k => k.ProfileId == p.Id && string.Equals(k.FilterName, Name(filter), StringComparison.OrdinalIgnoreCase)));
+                return new UserFilterMoonAvoidanceAssignmentDto
+                {
+                    FilterName = Name(filter),
+                    StandardFilter = filter.StandardFilter,
+                    FilterDefinitionId = filter.FilterDefinitionId,
+                    FilterDefinition = filter.FilterDefinition,
+                    MoonAvoidanceProfileId = profile?.Id ?? Guid.Empty,
+                    MoonAvoidanceProfile = profile
+                };
+            }).ToList();
+    }
 
     /// <summary>A catalogue object as the detail and search show it; its base type names its object type.</summary>
     private static DeepSkyObjectDto ToDto(JsonNode item)
