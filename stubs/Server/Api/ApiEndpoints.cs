@@ -218,27 +218,34 @@ public static class ApiEndpoints
 
         if (HttpMethods.IsPut(request.Method) && body is JsonObject update)
         {
-            // A PUT updates what is kept, as the app's update DTOs mean it: the fields it sets
-            // replace the kept ones, and a field it leaves null, empty (a list) or out keeps its
-            // kept value; so do the fields of the listed items that carry a kept item's id.
-            static void DropUnset(JsonObject sent)
-            {
-                foreach (var name in sent.Where(p => p.Value is null or JsonArray { Count: 0 }).Select(p => p.Key).ToList())
-                {
-                    sent.Remove(name);
-                }
-
-                foreach (var item in sent.Select(p => p.Value).OfType<JsonArray>().SelectMany(a => a).OfType<JsonObject>())
-                {
-                    DropUnset(item);
-                }
-            }
-
-            DropUnset(update);
-            return Json(store.Put(route, update, merge: true));
+            return Json(Update(store, route, update));
         }
 
         return Json(store.Put(route, body, merge: HttpMethods.IsPatch(request.Method)));
+    }
+
+    /// <summary>
+    /// A PUT updates what is kept, as the app's update DTOs mean it: the fields it sets replace
+    /// the kept ones, and a field it leaves null, empty (a list) or out keeps its kept value; so do
+    /// the fields of the listed items that carry a kept item's id.
+    /// </summary>
+    internal static JsonNode Update(DocumentStore store, string route, JsonObject update)
+    {
+        static void DropUnset(JsonObject sent)
+        {
+            foreach (var name in sent.Where(p => p.Value is null or JsonArray { Count: 0 }).Select(p => p.Key).ToList())
+            {
+                sent.Remove(name);
+            }
+
+            foreach (var item in sent.Select(p => p.Value).OfType<JsonArray>().SelectMany(a => a).OfType<JsonObject>())
+            {
+                DropUnset(item);
+            }
+        }
+
+        DropUnset(update);
+        return store.Put(route, update, merge: true);
     }
 
     /// <summary>
