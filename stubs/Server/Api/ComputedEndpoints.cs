@@ -1,7 +1,8 @@
 // Stand-in for the backend web API's computed routes: the astronomy routes answer through the
 // project's own AASharpAstronomyService (009) with 008's request and response types, and the DSO
 // detail, the online DSO search, the image import's batch and captured frames, the target-list add
-// routes and the lists' item counts are computed from the kept documents.
+// routes and the lists' item counts, and the scheduled targets' goals (filled from their exposure
+// templates) are computed from the kept documents.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Shared.Model.DTO.AImage;
@@ -132,6 +133,14 @@ public static class ComputedEndpoints
         app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}", targetImages);
         app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/all", targetImages);
 
+        // Scheduled targets: a kept (posted or updated) target's goals and its panels' goals are
+        // filled as the backend keeps them.
+        const string targets = "api/scheduler/targets";
+        app.MapPost("/api/scheduler/targets", (JsonObject target) =>
+            Results.Json(store.Post(targets, FillGoals(store, target)), statusCode: StatusCodes.Status201Created));
+        app.MapPut("/api/scheduler/targets/{id:guid}", (Guid id, JsonObject target) =>
+            Results.Json(ApiEndpoints.Update(store, $"{targets}/{id}", FillGoals(store, target))));
+
         // Direct messages: a new chat (or the kept chat with that user, unless a new one is asked
         // for) takes the first message and a reply joins its chat, kept in the chats the hub names.
         const string chats = "api/communitytarget/messages/threads";
@@ -252,5 +261,40 @@ public static class ComputedEndpoints
         return Squash($"{dso.Identifier}{dso.CombinedSearchVector}").Contains(Squash(filter.SearchTerm), StringComparison.OrdinalIgnoreCase)
                && IndexedDbDsoService.MatchesNativeFastFilters(dso, filter, Set(filter.Catalogs), Set(filter.ObjectTypes), Set(filter.Constellations))
                && !filter.SkippedDsoIds.Contains(dso.Id);
+    }
+
+    /// <summary>A target's imaging goals, then its panels' goals with the panel's number.</summary>
+    private static IEnumerable<(JsonObject Goal, int? Panel)> Goals(JsonNode target) =>
+        (target["imagingGoals"] as JsonArray ?? []).OfType<JsonObject>().Select(g => (g, (int?)null))
+        .Concat((target["panels"] as JsonArray ?? []).OfType<JsonObject>().SelectMany(p =>
+            new[] { p["imagingGoals"], p["panelGoals"] }.OfType<JsonArray>().SelectMany(a => a).OfType<JsonObject>()
+                .Select(g => (g, Read<int?>(p, "panelNumber")))));
+
+    /// <summary>
+    /// A target's goals as the backend keeps them: each without an id gets one, and one naming a kept
+    /// exposure template carries it, with its filter, filter name, exposure time and goal time.
+    /// </summary>
+    private static JsonObject FillGoals(DocumentStore store, JsonObject target)
+    {
+        foreach (var (goal, _) in Goals(target))
+        {
+            if ((Read<Guid?>(goal, "id") ?? Guid.Empty) == Guid.Empty)
+            {
+                goal["id"] = Guid.NewGuid();
+            }
+
+            if (Read<Guid?>(goal, "exposureTemplateId") is { } templateId && templateId != Guid.Empty &&
+                Read<ExposureTemplateDto>(store, $"api/scheduler/exposure-templates/{templateId}") is { } template)
+            {
+                var goalMinutes = (Read<int?>(goal, "goalExposureCount") ?? 0) * template.ExposureTimeSeconds / 60d;
+                goal["exposureTemplate"] = JsonSerializer.SerializeToNode(template, Web);
+                goal["filter"] = (int)template.Filter;
+                goal["filterName"] = new[] { template.FilterName, template.EffectiveFilterName }.FirstOrDefault(n => !string.IsNullOrEmpty(n)) ?? template.Filter.ToString();
+                goal["exposureTimeSeconds"] = template.ExposureTimeSeconds;
+                (goal["goalTimeMinutes"], goal["goalTimeHours"]) = (goalMinutes, goalMinutes / 60d);
+            }
+        }
+
+        return target;
     }
 }
