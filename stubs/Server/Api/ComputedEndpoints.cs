@@ -2,7 +2,7 @@
 // project's own AASharpAstronomyService (009) with 008's request and response types, and the DSO
 // detail, the online DSO search, the image import's batch and captured frames, the target-list add
 // routes and the lists' item counts, and the scheduled targets' goals (filled from their exposure
-// templates) are computed from the kept documents.
+// templates) and their progress from the frames are computed from the kept documents.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Shared.Model.DTO.AImage;
@@ -125,21 +125,62 @@ public static class ComputedEndpoints
                 store.Put($"{captured}/{image.Id}", JsonSerializer.SerializeToNode(image, Web)!, merge: false);
             }
 
+            foreach (var targetId in request.RecalculateGoalProgress ? request.Images.Select(i => i.ScheduledTargetId).OfType<Guid>().Distinct() : [])
+            {
+                RecalculateGoalProgress(targetId);
+            }
+
             return new CapturedImageBulkUpsertResultDto { SavedImages = request.Images };
         });
+        List<CapturedImageDto> TargetFrames(Guid targetId) =>
+            (Read<List<CapturedImageDto>>(store, captured) ?? []).Where(i => i.ScheduledTargetId == targetId).ToList();
         Func<Guid, int?, int?, List<CapturedImageDto>> targetImages = (targetId, skip, take) =>
-            (Read<List<CapturedImageDto>>(store, captured) ?? []).Where(i => i.ScheduledTargetId == targetId)
-            .Skip(skip ?? 0).Take(take ?? int.MaxValue).ToList();
+            TargetFrames(targetId).Skip(skip ?? 0).Take(take ?? int.MaxValue).ToList();
         app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}", targetImages);
         app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/all", targetImages);
 
         // Scheduled targets: a kept (posted or updated) target's goals and its panels' goals are
-        // filled as the backend keeps them.
+        // filled as the backend keeps them; a target's goal progress is counted from its accepted
+        // frames, after a bulk upsert that asks for it too.
         const string targets = "api/scheduler/targets";
         app.MapPost("/api/scheduler/targets", (JsonObject target) =>
             Results.Json(store.Post(targets, FillGoals(store, target)), statusCode: StatusCodes.Status201Created));
         app.MapPut("/api/scheduler/targets/{id:guid}", (Guid id, JsonObject target) =>
             Results.Json(ApiEndpoints.Update(store, $"{targets}/{id}", FillGoals(store, target))));
+        JsonNode? RecalculateGoalProgress(Guid targetId)
+        {
+            if (store.Get($"{targets}/{targetId}") is not { } target)
+            {
+                return null;
+            }
+
+            var frames = TargetFrames(targetId).Where(f => f.IsAccepted).ToList();
+            var repeat = Math.Max(1, Read<int?>(target, "repeatCount") ?? 1);
+            var (completed, required) = (0, 0);
+            foreach (var (node, panel) in Goals(target))
+            {
+                var goal = node.Deserialize<ImagingGoalDto>(Web)!;
+                var taken = frames.Where(f => (panel is null || f.PanelNumber == panel) && CountsFor(f, goal)).ToList();
+                var goalCount = goal.GoalExposureCount * repeat;
+                var minutes = taken.Sum(f => f.ExposureTimeSeconds) / 60d;
+                node["completedExposures"] = taken.Count;
+                node["completedTimeMinutes"] = minutes;
+                node["completedTimeHours"] = minutes / 60d;
+                node["remainingTimeMinutes"] = Math.Max(0, goalCount - taken.Count) * goal.ExposureTimeSeconds / 60d;
+                node["completionPercentage"] = goalCount > 0 ? Math.Min(100d, Math.Round(100d * taken.Count / goalCount, 1)) : 0d;
+                node["isCompleted"] = goalCount > 0 && taken.Count >= goalCount;
+                if (panel is null && goal.IsEnabled)
+                {
+                    (completed, required) = (completed + Math.Min(taken.Count, goalCount), required + goalCount);
+                }
+            }
+
+            target["completionPercentage"] = required > 0 ? Math.Round(100d * completed / required, 1) : 0d;
+            return store.Put($"{targets}/{targetId}", target, merge: false);
+        }
+
+        app.MapPost("/api/scheduler/captured-images/recalculate-goal-progress", (Guid targetId) =>
+            RecalculateGoalProgress(targetId) is { } target ? Results.Json(target) : Results.NotFound());
 
         // Direct messages: a new chat (or the kept chat with that user, unless a new one is asked
         // for) takes the first message and a reply joins its chat, kept in the chats the hub names.
@@ -297,4 +338,12 @@ public static class ComputedEndpoints
 
         return target;
     }
+
+    /// <summary>A frame counts for a goal of its filter (the goal's filter name or standard filter) and exposure time.</summary>
+    private static bool CountsFor(CapturedImageDto frame, ImagingGoalDto goal) =>
+        Math.Abs(frame.ExposureTimeSeconds - goal.ExposureTimeSeconds) < 0.5 &&
+        new[] { goal.FilterName, goal.Filter.ToString() }.Contains(FilterOf(frame), StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>A frame's filter as the goals name it.</summary>
+    private static string FilterOf(CapturedImageDto frame) => string.IsNullOrEmpty(frame.FilterName) ? frame.Filter : frame.FilterName;
 }
