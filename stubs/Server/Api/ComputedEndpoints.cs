@@ -2,7 +2,9 @@
 // project's own AASharpAstronomyService (009) with 008's request and response types, and the DSO
 // detail, the online DSO search, the image import's batch and captured frames, the target-list add
 // routes and the lists' item counts, and the scheduled targets' goals (filled from their exposure
-// templates) and their progress from the frames are computed from the kept documents.
+// templates), their progress from the frames and a target's frame summary and micro thumbnails are
+// computed from the kept documents.
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Shared.Model.DTO.AImage;
@@ -141,7 +143,8 @@ public static class ComputedEndpoints
 
         // Scheduled targets: a kept (posted or updated) target's goals and its panels' goals are
         // filled as the backend keeps them; a target's goal progress is counted from its accepted
-        // frames, after a bulk upsert that asks for it too.
+        // frames, after a bulk upsert that asks for it too; a target's frames are summed, and their
+        // micro thumbnails answered by frame id.
         const string targets = "api/scheduler/targets";
         app.MapPost("/api/scheduler/targets", (JsonObject target) =>
             Results.Json(store.Post(targets, FillGoals(store, target)), statusCode: StatusCodes.Status201Created));
@@ -181,6 +184,38 @@ public static class ComputedEndpoints
 
         app.MapPost("/api/scheduler/captured-images/recalculate-goal-progress", (Guid targetId) =>
             RecalculateGoalProgress(targetId) is { } target ? Results.Json(target) : Results.NotFound());
+        app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/summary", (Guid targetId) =>
+        {
+            var frames = TargetFrames(targetId);
+            var accepted = frames.Where(f => f.IsAccepted).ToList();
+            return new CapturedImageSummaryDto
+            {
+                TotalImages = frames.Count,
+                AcceptedImages = accepted.Count,
+                RejectedImages = frames.Count - accepted.Count,
+                TotalIntegrationMinutes = accepted.Sum(f => f.ExposureTimeSeconds) / 60d,
+                AverageFwhm = accepted.Select(Fwhm).Average(),
+                BestFwhm = accepted.Select(Fwhm).Min(),
+                AverageHfd = accepted.Select(f => f.HfdPixels).Average() ?? 0,
+                AverageSnr = accepted.Select(f => f.Snr).Average(),
+                AverageStarCount = accepted.Select(f => f.StarCount).Average() is { } stars ? (int)Math.Round(stars) : null,
+                AverageEccentricity = accepted.Select(f => f.Eccentricity).Average() ?? 0,
+                AverageGuidingRmsArcsec = accepted.Select(f => f.GuidingRmsArcsec).Average() ?? 0,
+                FirstCaptureDate = frames.Select(f => (DateTime?)f.CapturedAt).Min(),
+                LastCaptureDate = frames.Select(f => (DateTime?)f.CapturedAt).Max(),
+                FilterStats = frames.GroupBy(FilterOf, StringComparer.OrdinalIgnoreCase).Select(g => new CapturedImageFilterStatsDto
+                {
+                    Filter = g.Key,
+                    ImageCount = g.Count(),
+                    AcceptedCount = g.Count(f => f.IsAccepted),
+                    IntegrationMinutes = g.Where(f => f.IsAccepted).Sum(f => f.ExposureTimeSeconds) / 60d,
+                    AverageFwhm = g.Where(f => f.IsAccepted).Select(Fwhm).Average()
+                }).ToList()
+            };
+        });
+        app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/micro-thumbnails", (Guid targetId) =>
+            TargetFrames(targetId).Where(f => !string.IsNullOrEmpty(f.MicroThumbnailBase64))
+                .ToDictionary(f => f.Id, f => f.MicroThumbnailBase64!));
 
         // Direct messages: a new chat (or the kept chat with that user, unless a new one is asked
         // for) takes the first message and a reply joins its chat, kept in the chats the hub names.
@@ -344,6 +379,9 @@ public static class ComputedEndpoints
         Math.Abs(frame.ExposureTimeSeconds - goal.ExposureTimeSeconds) < 0.5 &&
         new[] { goal.FilterName, goal.Filter.ToString() }.Contains(FilterOf(frame), StringComparer.OrdinalIgnoreCase);
 
-    /// <summary>A frame's filter as the goals name it.</summary>
+    /// <summary>A frame's filter as the summary and the goals name it.</summary>
     private static string FilterOf(CapturedImageDto frame) => string.IsNullOrEmpty(frame.FilterName) ? frame.Filter : frame.FilterName;
+
+    private static double? Fwhm(CapturedImageDto frame) =>
+        double.TryParse(frame.FwhmArcsec, NumberStyles.Float, CultureInfo.InvariantCulture, out var fwhm) ? fwhm : null;
 }
