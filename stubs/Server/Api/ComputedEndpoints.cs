@@ -1,8 +1,11 @@
 // Stand-in for the backend web API's computed routes: the astronomy routes answer through the
 // project's own AASharpAstronomyService (009) with 008's request and response types, and the DSO
 // detail, the online DSO search, the image import's batch and captured frames, the target-list add
-// routes and the lists' item counts are computed from the kept documents, and so are the filter
-// moon profiles (each filter of the kept equipment with the profile kept for it).
+// routes and the lists' item counts, the scheduled targets' goals (filled from their exposure
+// templates), their progress from the frames and a target's frame summary and micro thumbnails
+// are computed from the kept documents, and so are the filter moon profiles (each filter of the
+// kept equipment with the profile kept for it).
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
@@ -153,13 +156,95 @@ public static class ComputedEndpoints
                 store.Put($"{captured}/{image.Id}", JsonSerializer.SerializeToNode(image, Web)!, merge: false);
             }
 
+            foreach (var targetId in request.RecalculateGoalProgress ? request.Images.Select(i => i.ScheduledTargetId).OfType<Guid>().Distinct() : [])
+            {
+                RecalculateGoalProgress(targetId);
+            }
+
             return new CapturedImageBulkUpsertResultDto { SavedImages = request.Images };
         });
+        List<CapturedImageDto> TargetFrames(Guid targetId) =>
+            (Read<List<CapturedImageDto>>(store, captured) ?? []).Where(i => i.ScheduledTargetId == targetId).ToList();
         Func<Guid, int?, int?, List<CapturedImageDto>> targetImages = (targetId, skip, take) =>
-            (Read<List<CapturedImageDto>>(store, captured) ?? []).Where(i => i.ScheduledTargetId == targetId)
-            .Skip(skip ?? 0).Take(take ?? int.MaxValue).ToList();
+            TargetFrames(targetId).Skip(skip ?? 0).Take(take ?? int.MaxValue).ToList();
         app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}", targetImages);
         app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/all", targetImages);
+
+        // Scheduled targets: a kept (posted or updated) target's goals and its panels' goals are
+        // filled as the backend keeps them; a target's goal progress is counted from its accepted
+        // frames, after a bulk upsert that asks for it too; a target's frames are summed, and their
+        // micro thumbnails answered by frame id.
+        const string targets = "api/scheduler/targets";
+        app.MapPost("/api/scheduler/targets", (JsonObject target) =>
+            Results.Json(store.Post(targets, FillGoals(store, target)), statusCode: StatusCodes.Status201Created));
+        app.MapPut("/api/scheduler/targets/{id:guid}", (Guid id, JsonObject target) =>
+            Results.Json(ApiEndpoints.Update(store, $"{targets}/{id}", FillGoals(store, target))));
+        JsonNode? RecalculateGoalProgress(Guid targetId)
+        {
+            if (store.Get($"{targets}/{targetId}") is not { } target)
+            {
+                return null;
+            }
+
+            var frames = TargetFrames(targetId).Where(f => f.IsAccepted).ToList();
+            var repeat = Math.Max(1, Read<int?>(target, "repeatCount") ?? 1);
+            var (completed, required) = (0, 0);
+            foreach (var (node, panel) in Goals(target))
+            {
+                var goal = node.Deserialize<ImagingGoalDto>(Web)!;
+                var taken = frames.Where(f => (panel is null || f.PanelNumber == panel) && CountsFor(f, goal)).ToList();
+                var goalCount = goal.GoalExposureCount * repeat;
+                var minutes = taken.Sum(f => f.ExposureTimeSeconds) / 60d;
+                node["completedExposures"] = taken.Count;
+                node["completedTimeMinutes"] = minutes;
+                node["completedTimeHours"] = minutes / 60d;
+                node["remainingTimeMinutes"] = Math.Max(0, goalCount - taken.Count) * goal.ExposureTimeSeconds / 60d;
+                node["completionPercentage"] = goalCount > 0 ? Math.Min(100d, Math.Round(100d * taken.Count / goalCount, 1)) : 0d;
+                node["isCompleted"] = goalCount > 0 && taken.Count >= goalCount;
+                if (panel is null && goal.IsEnabled)
+                {
+                    (completed, required) = (completed + Math.Min(taken.Count, goalCount), required + goalCount);
+                }
+            }
+
+            target["completionPercentage"] = required > 0 ? Math.Round(100d * completed / required, 1) : 0d;
+            return store.Put($"{targets}/{targetId}", target, merge: false);
+        }
+
+        app.MapPost("/api/scheduler/captured-images/recalculate-goal-progress", (Guid targetId) =>
+            RecalculateGoalProgress(targetId) is { } target ? Results.Json(target) : Results.NotFound());
+        app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/summary", (Guid targetId) =>
+        {
+            var frames = TargetFrames(targetId);
+            var accepted = frames.Where(f => f.IsAccepted).ToList();
+            return new CapturedImageSummaryDto
+            {
+                TotalImages = frames.Count,
+                AcceptedImages = accepted.Count,
+                RejectedImages = frames.Count - accepted.Count,
+                TotalIntegrationMinutes = accepted.Sum(f => f.ExposureTimeSeconds) / 60d,
+                AverageFwhm = accepted.Select(Fwhm).Average(),
+                BestFwhm = accepted.Select(Fwhm).Min(),
+                AverageHfd = accepted.Select(f => f.HfdPixels).Average() ?? 0,
+                AverageSnr = accepted.Select(f => f.Snr).Average(),
+                AverageStarCount = accepted.Select(f => f.StarCount).Average() is { } stars ? (int)Math.Round(stars) : null,
+                AverageEccentricity = accepted.Select(f => f.Eccentricity).Average() ?? 0,
+                AverageGuidingRmsArcsec = accepted.Select(f => f.GuidingRmsArcsec).Average() ?? 0,
+                FirstCaptureDate = frames.Select(f => (DateTime?)f.CapturedAt).Min(),
+                LastCaptureDate = frames.Select(f => (DateTime?)f.CapturedAt).Max(),
+                FilterStats = frames.GroupBy(FilterOf, StringComparer.OrdinalIgnoreCase).Select(g => new CapturedImageFilterStatsDto
+                {
+                    Filter = g.Key,
+                    ImageCount = g.Count(),
+                    AcceptedCount = g.Count(f => f.IsAccepted),
+                    IntegrationMinutes = g.Where(f => f.IsAccepted).Sum(f => f.ExposureTimeSeconds) / 60d,
+                    AverageFwhm = g.Where(f => f.IsAccepted).Select(Fwhm).Average()
+                }).ToList()
+            };
+        });
+        app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/micro-thumbnails", (Guid targetId) =>
+            TargetFrames(targetId).Where(f => !string.IsNullOrEmpty(f.MicroThumbnailBase64))
+                .ToDictionary(f => f.Id, f => f.MicroThumbnailBase64!));
 
         // Direct messages: a new chat (or the kept chat with that user, unless a new one is asked
         // for) takes the first message and a reply joins its chat, kept in the chats the hub names.
@@ -311,4 +396,50 @@ public static class ComputedEndpoints
                && IndexedDbDsoService.MatchesNativeFastFilters(dso, filter, Set(filter.Catalogs), Set(filter.ObjectTypes), Set(filter.Constellations))
                && !filter.SkippedDsoIds.Contains(dso.Id);
     }
+
+    /// <summary>A target's imaging goals, then its panels' goals with the panel's number.</summary>
+    private static IEnumerable<(JsonObject Goal, int? Panel)> Goals(JsonNode target) =>
+        (target["imagingGoals"] as JsonArray ?? []).OfType<JsonObject>().Select(g => (g, (int?)null))
+        .Concat((target["panels"] as JsonArray ?? []).OfType<JsonObject>().SelectMany(p =>
+            new[] { p["imagingGoals"], p["panelGoals"] }.OfType<JsonArray>().SelectMany(a => a).OfType<JsonObject>()
+                .Select(g => (g, Read<int?>(p, "panelNumber")))));
+
+    /// <summary>
+    /// A target's goals as the backend keeps them: each without an id gets one, and one naming a kept
+    /// exposure template carries it, with its filter, filter name, exposure time and goal time.
+    /// </summary>
+    private static JsonObject FillGoals(DocumentStore store, JsonObject target)
+    {
+        foreach (var (goal, _) in Goals(target))
+        {
+            if ((Read<Guid?>(goal, "id") ?? Guid.Empty) == Guid.Empty)
+            {
+                goal["id"] = Guid.NewGuid();
+            }
+
+            if (Read<Guid?>(goal, "exposureTemplateId") is { } templateId && templateId != Guid.Empty &&
+                Read<ExposureTemplateDto>(store, $"api/scheduler/exposure-templates/{templateId}") is { } template)
+            {
+                var goalMinutes = (Read<int?>(goal, "goalExposureCount") ?? 0) * template.ExposureTimeSeconds / 60d;
+                goal["exposureTemplate"] = JsonSerializer.SerializeToNode(template, Web);
+                goal["filter"] = (int)template.Filter;
+                goal["filterName"] = new[] { template.FilterName, template.EffectiveFilterName }.FirstOrDefault(n => !string.IsNullOrEmpty(n)) ?? template.Filter.ToString();
+                goal["exposureTimeSeconds"] = template.ExposureTimeSeconds;
+                (goal["goalTimeMinutes"], goal["goalTimeHours"]) = (goalMinutes, goalMinutes / 60d);
+            }
+        }
+
+        return target;
+    }
+
+    /// <summary>A frame counts for a goal of its filter (the goal's filter name or standard filter) and exposure time.</summary>
+    private static bool CountsFor(CapturedImageDto frame, ImagingGoalDto goal) =>
+        Math.Abs(frame.ExposureTimeSeconds - goal.ExposureTimeSeconds) < 0.5 &&
+        new[] { goal.FilterName, goal.Filter.ToString() }.Contains(FilterOf(frame), StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>A frame's filter as the summary and the goals name it.</summary>
+    private static string FilterOf(CapturedImageDto frame) => string.IsNullOrEmpty(frame.FilterName) ? frame.Filter : frame.FilterName;
+
+    private static double? Fwhm(CapturedImageDto frame) =>
+        double.TryParse(frame.FwhmArcsec, NumberStyles.Float, CultureInfo.InvariantCulture, out var fwhm) ? fwhm : null;
 }
