@@ -176,7 +176,11 @@ public static class ComputedEndpoints
         // micro thumbnails answered by frame id.
         const string targets = "api/scheduler/targets";
         app.MapPost("/api/scheduler/targets", (JsonObject target) =>
-            Results.Json(store.Post(targets, FillGoals(store, target)), statusCode: StatusCodes.Status201Created));
+        {
+            // A new target is taken at least once, as 004's card and tree count a repeat count of 0.
+            target["repeatCount"] = Math.Max(1, Read<int?>(target, "repeatCount") ?? 1);
+            return Results.Json(store.Post(targets, FillGoals(store, target)), statusCode: StatusCodes.Status201Created);
+        });
         app.MapPut("/api/scheduler/targets/{id:guid}", (Guid id, JsonObject target) =>
             Results.Json(ApiEndpoints.Update(store, $"{targets}/{id}", FillGoals(store, target))));
         JsonNode? RecalculateGoalProgress(Guid targetId)
@@ -245,6 +249,19 @@ public static class ComputedEndpoints
         app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/micro-thumbnails", (Guid targetId) =>
             TargetFrames(targetId).Where(f => !string.IsNullOrEmpty(f.MicroThumbnailBase64))
                 .ToDictionary(f => f.Id, f => f.MicroThumbnailBase64!));
+
+        // A frame's thumbnails (the import's and the grid's backfill) are kept on the frame, which it answers.
+        app.MapPut("/api/scheduler/captured-images/{id:guid}/thumbnails", (Guid id, CapturedImageThumbnailUpdateDto request) =>
+        {
+            if (Read<CapturedImageDto>(store, $"{captured}/{id}") is not { } frame)
+            {
+                return Results.NotFound();
+            }
+
+            (frame.ThumbnailBase64, frame.MicroThumbnailBase64) = (request.ThumbnailBase64, request.MicroThumbnailBase64);
+            store.Put($"{captured}/{id}", JsonSerializer.SerializeToNode(frame, Web)!, merge: false);
+            return Results.Json(frame);
+        });
 
         // Direct messages: a new chat (or the kept chat with that user, unless a new one is asked
         // for) takes the first message and a reply joins its chat, kept in the chats the hub names.
