@@ -2,10 +2,12 @@ using System.Net;
 using System.Text;
 using System.Text.Json;
 using Blazor.Services.View.Events.Interfaces;
+using Blazor.UI.RCL.Components.Common;
 using Blazor.UI.RCL.Components.Pages.AImage;
 using Blazor.UI.RCL.Components.Scheduler;
 using Blazor.UI.RCL.Extensions;
 using Bunit;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Shared.Model.DTO.AImage;
@@ -192,5 +194,29 @@ public sealed class ImagesDashboardTests
         // Only the accepted frame counts towards integration.
         Assert.Contains("5m", dialog.Markup);
         Assert.DoesNotContain("10m", dialog.Markup);
+    }
+
+    [Fact]
+    public async Task The_preview_shows_given_pixels_at_their_size_and_a_click_asks_to_inspect_there()
+    {
+        await using var ctx = new BunitContext();
+        Register(ctx);
+        ctx.JSInterop.Setup<JsonElement>("getElementRect", _ => true)
+            .SetResult(JsonSerializer.SerializeToElement(new { left = 0, top = 0, width = 64, height = 48 }));
+        var pixels = Enumerable.Range(0, 64 * 48).Select(i => (ushort)(1000 + i % 97 * 10)).ToArray();
+        ImagePreviewInspectRequest? asked = null;
+
+        var preview = ctx.Render<ImagePreview>(p => p
+            .Add(x => x.SourceRawPixelData, pixels).Add(x => x.SourceRawPixelWidth, 64).Add(x => x.SourceRawPixelHeight, 48)
+            .Add(x => x.SourceIdentity, "frame").Add(x => x.PreferFullQuality, true).Add(x => x.EnableQuickInspect, true)
+            .Add(x => x.OnInspectRequested, request => asked = request));
+
+        var image = preview.WaitForElement("img[src^='data:image/png']");
+        var info = SixLabors.ImageSharp.Image.Identify(Convert.FromBase64String(image.GetAttribute("src")!.Split(',')[1]));
+        Assert.Equal((64, 48), (info.Width, info.Height));
+        image.MouseDown(new MouseEventArgs { ClientX = 16, ClientY = 36 });
+        await image.ClickAsync(new MouseEventArgs { ClientX = 16, ClientY = 36 });
+        Assert.Equal(new ImagePreviewInspectRequest(0.25, 0.75), asked);
+        preview.WaitForAssertion(() => Assert.Contains($"16, 35 = {pixels[35 * 64 + 16]} ADU", preview.Markup));
     }
 }

@@ -5,7 +5,8 @@ namespace Blazor.UI.RCL.Components.Pages.AImage
     /// </summary>
     public enum ZoomMode
     {
-        FIT
+        FIT,
+        ONE_TO_ONE
     }
 
     /// <summary>
@@ -13,7 +14,8 @@ namespace Blazor.UI.RCL.Components.Pages.AImage
     /// </summary>
     public enum StretchPreset
     {
-        STANDARD
+        STANDARD,
+        AGGRESSIVE
     }
 
     /// <summary>
