@@ -56,7 +56,7 @@ namespace Blazor.UI.RCL.Components.Pages.AImage
             _loadCts?.Cancel();
             _loadCts = new CancellationTokenSource();
             var token = _loadCts.Token;
-            isLoading = true;
+            isLoading = string.IsNullOrEmpty(ImageSourceOverride);
             hasError = false;
 
             var (pixels, width, height) = SourceRawPixelData is { Length: > 0 }
