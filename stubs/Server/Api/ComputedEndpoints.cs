@@ -263,6 +263,12 @@ public static class ComputedEndpoints
             return Results.Json(frame);
         });
 
+        // A scheduled target's kept sessions, and the kept imaging goal sets of an equipment (and those of none).
+        app.MapGet("/api/scheduler/sessions/target/{targetId:guid}", (Guid targetId) =>
+            (Read<List<ScheduledSessionDto>>(store, "api/scheduler/sessions") ?? []).Where(s => s.ScheduledTargetId == targetId));
+        app.MapGet("/api/ImagingGoalTemplate/by-equipment/{equipmentId:guid}", (Guid equipmentId) =>
+            (Read<List<ImagingGoalTemplateDto>>(store, "api/ImagingGoalTemplate") ?? []).Where(t => t.EquipmentId is null || t.EquipmentId == equipmentId));
+
         // Direct messages: a new chat (or the kept chat with that user, unless a new one is asked
         // for) takes the first message and a reply joins its chat, kept in the chats the hub names.
         const string chats = "api/communitytarget/messages/threads";
