@@ -38,6 +38,10 @@ public static class ComputedEndpoints
     /// <summary>A kept filter moon profile: the filter's name and its profile's id.</summary>
     private sealed record FilterProfile(string FilterName, Guid ProfileId);
 
+    /// <summary>What a kept scheduled target's mosaic panels are built from (RA in hours).</summary>
+    private sealed record MosaicTarget(Guid Id, Guid EquipmentId, double? RightAscension, double? Declination, bool IsMosaic, int MosaicPanelsX,
+        int MosaicPanelsY, double MosaicOverlapPercent, double? PA, bool MosaicUseRotator, List<ImagingGoalDto>? ImagingGoals);
+
     /// <summary>The body of POST api/astronomy/astronomical-data-with-moon-avoidance.</summary>
     private sealed record NightRequest(ObservatoryDto Observatory, DateTime SelectedDate);
 
@@ -179,10 +183,115 @@ public static class ComputedEndpoints
         {
             // A new target is taken at least once, as 004's card and tree count a repeat count of 0.
             target["repeatCount"] = Math.Max(1, Read<int?>(target, "repeatCount") ?? 1);
+            target["pa"] ??= target["positionAngle"]?.DeepClone();
             return Results.Json(store.Post(targets, FillGoals(store, target)), statusCode: StatusCodes.Status201Created);
         });
         app.MapPut("/api/scheduler/targets/{id:guid}", (Guid id, JsonObject target) =>
-            Results.Json(ApiEndpoints.Update(store, $"{targets}/{id}", FillGoals(store, target))));
+            Results.Json(Panelled((JsonObject)ApiEndpoints.Update(store, $"{targets}/{id}", FillGoals(store, target)), regenerate: false)));
+
+        // A kept mosaic target gets its panels built when their count differs from X × Y (always on
+        // regenerate-panels): the centres from 009's mosaic calculation over the kept equipment's
+        // field, each panel with copies of the target's goals.
+        JsonNode Panelled(JsonObject target, bool regenerate)
+        {
+            var mosaic = target.Deserialize<MosaicTarget>(WebEnumNames)!;
+            if (!mosaic.IsMosaic || (!regenerate && (target["panels"] as JsonArray)?.Count == mosaic.MosaicPanelsX * mosaic.MosaicPanelsY))
+            {
+                return target;
+            }
+
+            var equipment = store.Get($"api/equipments/{mosaic.EquipmentId}")?.Deserialize<EquipmentDto>(WebEnumNames) ?? new EquipmentDto();
+            var frames = TargetFrames(mosaic.Id);
+            var panels = new MosaicCalculationService().CalculateMosaicPanelsFromEquipment((mosaic.RightAscension ?? 0) * 15, mosaic.Declination ?? 0, equipment,
+                    mosaic.MosaicPanelsX, mosaic.MosaicPanelsY, mosaic.MosaicOverlapPercent, mosaic.PA ?? 0, mosaic.MosaicUseRotator)
+                .Select(p => (Number: p.Index + 1, Id: Guid.NewGuid(), p.RA, p.Dec)).Select(p => new ScheduledTargetPanelDto
+                {
+                    Id = p.Id,
+                    PanelNumber = p.Number,
+                    PanelName = $"Panel {p.Number}",
+                    RaHours = p.RA / 15,
+                    DecDegrees = p.Dec,
+                    IsEnabled = true,
+                    ShootingOrder = p.Number,
+                    CapturedImageCount = frames.Count(f => f.PanelNumber == p.Number),
+                    ImagingGoals = (mosaic.ImagingGoals ?? []).Select(g => new PanelImagingGoalDto
+                    {
+                        Id = Guid.NewGuid(),
+                        ScheduledTargetPanelId = p.Id,
+                        ExposureTemplateId = g.ExposureTemplateId,
+                        ExposureTimeSeconds = g.ExposureTimeSeconds,
+                        Filter = g.Filter,
+                        FilterName = g.FilterName,
+                        FilterPriority = g.FilterPriority,
+                        GoalExposureCount = g.GoalExposureCount,
+                        GoalTimeMinutes = g.GoalTimeMinutes,
+                        GoalTimeHours = g.GoalTimeHours,
+                        IsEnabled = g.IsEnabled
+                    }).ToList()
+                }).ToList();
+            (target["panels"], target["hasPanels"]) = (JsonSerializer.SerializeToNode(panels, Web), panels.Count > 0);
+            return store.Put($"{targets}/{mosaic.Id}", FillGoals(store, target), merge: false);
+        }
+
+        app.MapPost("/api/scheduler/targets/{id:guid}/regenerate-panels", (Guid id) =>
+            store.Get($"{targets}/{id}") is JsonObject target ? Results.Json(Panelled(target, regenerate: true)) : Results.NotFound());
+
+        // The app's panel edits change the kept panel in its target: its custom goals (its base
+        // goals kept), its base goals' counts, its enabled flag and shooting order.
+        static IEnumerable<JsonObject> PanelsOf(JsonNode target) => (target["panels"] as JsonArray ?? []).OfType<JsonObject>();
+        IResult EditPanels(JsonObject? target, Action<Guid, JsonObject> edit)
+        {
+            if (target is null)
+            {
+                return Results.NotFound();
+            }
+
+            foreach (var panel in PanelsOf(target))
+            {
+                edit(Read<Guid>(panel, "id"), panel);
+            }
+
+            return Results.Json(store.Put($"{targets}/{Read<Guid>(target, "id")}", FillGoals(store, target), merge: false));
+        }
+
+        JsonObject? PanelTarget(Guid panelId) =>
+            (store.Get(targets) as JsonArray ?? []).OfType<JsonObject>().FirstOrDefault(t => PanelsOf(t).Any(p => Read<Guid>(p, "id") == panelId));
+        static void SetProperties(JsonObject panel, UpdatePanelPropertiesDto properties) =>
+            (panel["isEnabled"], panel["shootingOrder"]) = (properties.IsEnabled, properties.ShootingOrder);
+        static void SetCustomGoals(Guid panelId, JsonObject panel, List<PanelImagingGoalDto> goals)
+        {
+            goals.ForEach(g => (g.IsCustomGoal, g.ScheduledTargetPanelId) = (true, panelId));
+            panel["imagingGoals"] = new JsonArray((panel["imagingGoals"] as JsonArray ?? []).OfType<JsonObject>()
+                .Where(g => Read<bool?>(g, "isCustomGoal") != true).Select(g => g.DeepClone())
+                .Concat(goals.Select(g => JsonSerializer.SerializeToNode(g, Web))).ToArray());
+        }
+
+        app.MapPut("/api/scheduler/targets/panels/{panelId:guid}/custom-goals", (Guid panelId, List<PanelImagingGoalDto> goals) =>
+            EditPanels(PanelTarget(panelId), (id, panel) => { if (id == panelId) SetCustomGoals(id, panel, goals); }));
+        app.MapPut("/api/scheduler/targets/panels/{panelId:guid}/properties", (Guid panelId, UpdatePanelPropertiesDto properties) =>
+            EditPanels(PanelTarget(panelId), (id, panel) => { if (id == panelId) SetProperties(panel, properties); }));
+        app.MapPut("/api/scheduler/targets/{targetId:guid}/panels/bulk-update", (Guid targetId, BulkPanelUpdateDto update) =>
+            EditPanels(store.Get($"{targets}/{targetId}") as JsonObject, (id, panel) =>
+            {
+                if (update.PanelProperties.TryGetValue(id, out var properties))
+                {
+                    SetProperties(panel, properties);
+                }
+
+                if (update.CustomGoals.TryGetValue(id, out var goals))
+                {
+                    SetCustomGoals(id, panel, goals);
+                }
+
+                foreach (var goal in update.BaseGoalCompletion.GetValueOrDefault(id) ?? [])
+                {
+                    if ((panel["imagingGoals"] as JsonArray ?? []).OfType<JsonObject>().FirstOrDefault(g => Read<Guid>(g, "id") == goal.Id) is { } kept)
+                    {
+                        (kept["goalExposureCount"], kept["completedExposures"], kept["isEnabled"]) = (goal.GoalExposureCount, goal.CompletedExposures, goal.IsEnabled);
+                    }
+                }
+            }));
+
         JsonNode? RecalculateGoalProgress(Guid targetId)
         {
             if (store.Get($"{targets}/{targetId}") is not { } target)
@@ -268,6 +377,21 @@ public static class ComputedEndpoints
             (Read<List<ScheduledSessionDto>>(store, "api/scheduler/sessions") ?? []).Where(s => s.ScheduledTargetId == targetId));
         app.MapGet("/api/ImagingGoalTemplate/by-equipment/{equipmentId:guid}", (Guid equipmentId) =>
             (Read<List<ImagingGoalTemplateDto>>(store, "api/ImagingGoalTemplate") ?? []).Where(t => t.EquipmentId is null || t.EquipmentId == equipmentId));
+
+        // The home page's clients (the kept ones, as the lite route has them) and its recent
+        // captures: the kept frames of scheduled targets, newest first.
+        app.MapGet("/api/client/commands/clients-status", () => Results.Json(store.Get("api/client/commands/clients-status-lite") ?? new JsonArray()));
+        app.MapGet("/api/scheduler/captured-images/recent-goal-assigned", (int? count, bool? includeThumbnails) =>
+            (Read<List<CapturedImageDto>>(store, captured) ?? []).Where(f => f.ScheduledTargetId is { } id && id != Guid.Empty)
+                .OrderByDescending(f => f.CapturedAt).Take(count ?? 12).Select(f =>
+                {
+                    if (includeThumbnails == false)
+                    {
+                        (f.ThumbnailBase64, f.MicroThumbnailBase64) = (null, null);
+                    }
+
+                    return f;
+                }));
 
         // Direct messages: a new chat (or the kept chat with that user, unless a new one is asked
         // for) takes the first message and a reply joins its chat, kept in the chats the hub names.
