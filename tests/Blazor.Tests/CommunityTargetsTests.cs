@@ -43,6 +43,14 @@ public class CommunityTargetsTests
                 {
                     return Json(detail);
                 }
+
+                if (request.Method == HttpMethod.Post && path == $"/api/communitytarget/{id}/comments" && body != null)
+                {
+                    var posted = JsonSerializer.Deserialize<CommunityTargetCommentUpsertDto>(body, Web)!;
+                    var comment = new CommunityTargetCommentDto { Id = Guid.NewGuid(), CommunityTargetId = id, UserName = "me", Body = posted.Body, CreatedAt = DateTime.UtcNow };
+                    detail.Comments.Add(comment);
+                    return Json(comment);
+                }
             }
 
             foreach (var thread in Hub.DirectMessageThreads)
@@ -163,8 +171,7 @@ public class CommunityTargetsTests
                 RightAscension = 2.55,
                 Declination = 61.45
             },
-            ImagingGoals = [new CommunityTargetImagingGoalDto { Id = Guid.NewGuid(), FilterName = "Ha", GoalExposureCount = 40, ExposureTimeSeconds = 300 }],
-            Comments = [new CommunityTargetCommentDto { Id = Guid.NewGuid(), UserDisplayName = "Deneb", Body = "Great framing for a 135 mm lens." }]
+            ImagingGoals = [new CommunityTargetImagingGoalDto { Id = Guid.NewGuid(), FilterName = "Ha", GoalExposureCount = 40, ExposureTimeSeconds = 300 }]
         };
 
         var page = ctx.Render<CommunityTargetDetail>(p => p.Add(c => c.CommunityTargetId, id));
@@ -175,9 +182,29 @@ public class CommunityTargetsTests
             Assert.Contains("Vega Observer", page.Markup);
             Assert.Contains("IC 1805", page.Markup);
             Assert.Contains("Ha: 40", page.Markup);
-            Assert.Contains("Great framing for a 135 mm lens.", page.Markup);
         });
         Assert.Contains(backend.Requests, r => r.Method == HttpMethod.Get && r.Path == $"/api/communitytarget/public/{id}/detail-core");
+    }
+
+    [Fact]
+    public void CommunityTargetDetail_CommentWithAMentionIsPostedAndListed()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var id = Guid.NewGuid();
+        backend.Details[id] = new CommunityTargetDetailDto { Target = new CommunityTargetDto { Id = id, Name = "M 31" } };
+
+        var page = ctx.Render<CommunityTargetDetail>(p => p.Add(c => c.CommunityTargetId, id).Add(c => c.Workspace, "discuss"));
+        page.WaitForElement("textarea[placeholder='Write a comment']").Input("Clear skies @stellar-sam");
+        page.FindAll("button").First(b => b.TextContent == "Post comment").Click();
+
+        page.WaitForAssertion(() =>
+        {
+            var post = Assert.Single(backend.Requests, r => r.Method == HttpMethod.Post);
+            Assert.Equal($"/api/communitytarget/{id}/comments", post.Path);
+            Assert.Equal("Clear skies @stellar-sam", JsonSerializer.Deserialize<CommunityTargetCommentUpsertDto>(post.Body!, Web)!.Body);
+            Assert.Equal("@stellar-sam", page.Find(".community-comment__mention").TextContent);
+        });
     }
 
     [Fact]

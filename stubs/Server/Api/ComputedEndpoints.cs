@@ -4,12 +4,14 @@
 // routes and the lists' item counts, the scheduled targets' goals (filled from their exposure
 // templates), their progress from the frames and a target's frame summary and micro thumbnails
 // are computed from the kept documents, and so are the filter moon profiles (each filter of the
-// kept equipment with the profile kept for it).
+// kept equipment with the profile kept for it) and a community target's detail (the signed-in
+// user's flags, its upvotes, follow settings, comments and image links kept in it).
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using Shared.Model.DTO.AImage;
+using Shared.Model.DTO.CloudStorage;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
@@ -308,6 +310,134 @@ public static class ComputedEndpoints
             Read<CommunityDirectMessageThreadDto>(store, $"{chats}/{threadId}") is { } chat
                 ? Results.Json(addMessage(context, chat, request.Body))
                 : Results.NotFound());
+
+        // Community target detail: the kept detail-core document answers with the signed-in user's
+        // flags (owner, own comments and links, who may reply or report); upvotes, follow settings,
+        // comments (replies, reports, deletion), image links, published cloud previews and the owner's
+        // settings are kept in it, and the mention search answers the kept public profiles.
+        const string community = "api/communitytarget";
+        Func<HttpContext, Guid> me = context => Guid.TryParse(context.User.FindFirst("sub")?.Value, out var sub) ? sub : Guid.Empty;
+        Func<Func<CommunityTargetDetailDto, bool>, Func<CommunityTargetDetailDto, object?>, IResult> changeDetail = (match, change) =>
+        {
+            foreach (var route in store.Routes().Where(r => r.StartsWith($"{community}/public/") && r.EndsWith("/detail-core")))
+            {
+                if (Read<CommunityTargetDetailDto>(store, route) is { } detail && match(detail) && change(detail) is { } answer)
+                {
+                    var target = detail.Target;
+                    (target.CommentCount, target.AstroBinLinkCount) = (detail.Comments.Count(c => c.Status == CommunityTargetCommentStatus.Active), detail.AstroBinLinks.Count);
+                    store.Put(route, JsonSerializer.SerializeToNode(detail, Web)!, merge: false);
+                    if (store.Get($"{community}/public/{target.Id}") is not null)
+                    {
+                        store.Put($"{community}/public/{target.Id}", new JsonObject { ["upvoteCount"] = target.UpvoteCount, ["commentCount"] = target.CommentCount,
+                            ["astroBinLinkCount"] = target.AstroBinLinkCount, ["isUpvotedByCurrentUser"] = target.IsUpvotedByCurrentUser, ["isFollowedByCurrentUser"] = target.IsFollowedByCurrentUser }, merge: true);
+                    }
+
+                    return Results.Json(answer);
+                }
+            }
+
+            return Results.NotFound();
+        };
+        Func<HttpContext, string?, string?, CommunityTargetAstroBinLinkDto, CommunityTargetAstroBinLinkDto> fillLink = (context, url, imageUrl, link) =>
+        {
+            (link.AstroBinUrl, link.ImageUrl, link.ThumbnailUrl, link.FullscreenImageUrl, link.IsPreviewable) = (url ?? string.Empty, imageUrl, imageUrl, imageUrl, imageUrl is not null);
+            link.AstroBinImageId = Uri.TryCreate(url, UriKind.Absolute, out var uri) && uri.Host.Contains("astrobin.com") ? uri.AbsolutePath.Trim('/').Split('/')[0] : null;
+            (link.AddedByUserId, link.AddedByUserName, link.AddedByDisplayName) = (me(context), context.User.FindFirst("preferred_username")?.Value, context.User.FindFirst("name")?.Value);
+            return link;
+        };
+        app.MapGet("/api/communitytarget/public/{id:guid}/detail-core", (HttpContext context, Guid id) =>
+        {
+            if (Read<CommunityTargetDetailDto>(store, $"{community}/public/{id}/detail-core") is not { } detail)
+            {
+                return Results.NotFound();
+            }
+
+            var user = me(context);
+            detail.Target.IsOwnedByCurrentUser = detail.Target.OwnerUserId == user;
+            foreach (var comment in detail.Comments)
+            {
+                comment.IsOwnedByCurrentUser = comment.UserId == user;
+                (comment.CanEdit, comment.CanReply) = (comment.IsOwnedByCurrentUser && comment.Status == CommunityTargetCommentStatus.Active, comment.Status == CommunityTargetCommentStatus.Active);
+                comment.CanReport = !comment.IsOwnedByCurrentUser && !comment.IsReportedByCurrentUser;
+                comment.ReplyCount = detail.Comments.Count(c => c.ParentCommentId == comment.Id);
+            }
+
+            detail.AstroBinLinks.ForEach(link => link.IsOwnedByCurrentUser = link.AddedByUserId == user);
+            return Results.Json(detail);
+        });
+        app.MapPost("/api/communitytarget/{id:guid}/upvotes/toggle", (Guid id) => changeDetail(d => d.Target.Id == id, d =>
+        {
+            d.Target.IsUpvotedByCurrentUser = !d.Target.IsUpvotedByCurrentUser;
+            d.Target.UpvoteCount = Math.Max(0, d.Target.UpvoteCount + (d.Target.IsUpvotedByCurrentUser ? 1 : -1));
+            return d.Target;
+        }));
+        app.MapPut("/api/communitytarget/{id:guid}/follow", (Guid id, CommunityTargetFollowSettingsDto request) => changeDetail(d => d.Target.Id == id, d =>
+        {
+            (d.MyFollowSettings, d.Target.IsFollowedByCurrentUser, request.CommunityTargetId) = (request, request.IsFollowing, id);
+            return request;
+        }));
+        app.MapPost("/api/communitytarget/{id:guid}/comments", (HttpContext context, Guid id, CommunityTargetCommentUpsertDto request) => changeDetail(d => d.Target.Id == id, d =>
+        {
+            var parent = d.Comments.FirstOrDefault(c => c.Id == request.ParentCommentId);
+            var comment = new CommunityTargetCommentDto
+            {
+                Id = Guid.NewGuid(), CommunityTargetId = id, ParentCommentId = parent?.Id, UserId = me(context), Body = request.Body, CreatedAt = DateTime.UtcNow,
+                UserName = context.User.FindFirst("preferred_username")?.Value, UserDisplayName = context.User.FindFirst("name")?.Value,
+                ParentCommentUserName = parent?.UserName, ParentCommentUserDisplayName = parent?.UserDisplayName
+            };
+            d.Comments.Add(comment);
+            return comment;
+        }));
+        app.MapDelete("/api/communitytarget/comments/{commentId:guid}", (Guid commentId) => changeDetail(d => d.Comments.Any(c => c.Id == commentId), d =>
+        {
+            var comment = d.Comments.First(c => c.Id == commentId);
+            comment.Status = CommunityTargetCommentStatus.DeletedByAuthor;
+            return comment;
+        }));
+        app.MapPost("/api/communitytarget/comments/{commentId:guid}/reports", (Guid commentId) => changeDetail(d => d.Comments.Any(c => c.Id == commentId), d =>
+        {
+            var comment = d.Comments.First(c => c.Id == commentId);
+            (comment.IsReportedByCurrentUser, comment.ReportCount) = (true, comment.ReportCount + 1);
+            return comment;
+        }));
+        app.MapPost("/api/communitytarget/{id:guid}/astrobin-links", (HttpContext context, Guid id, CommunityTargetAstroBinLinkCreateDto request) => changeDetail(d => d.Target.Id == id, d =>
+        {
+            var link = fillLink(context, request.ReferenceUrl ?? request.AstroBinUrl, request.ImageUrl, new CommunityTargetAstroBinLinkDto { Id = Guid.NewGuid(), CommunityTargetId = id, CreatedAt = DateTime.UtcNow });
+            d.AstroBinLinks.Add(link);
+            return link;
+        }));
+        app.MapPut("/api/communitytarget/astrobin-links/{linkId:guid}", (HttpContext context, Guid linkId, CommunityTargetAstroBinLinkUpdateDto request) =>
+            changeDetail(d => d.AstroBinLinks.Any(l => l.Id == linkId), d => fillLink(context, request.ReferenceUrl ?? request.AstroBinUrl, request.ImageUrl, d.AstroBinLinks.First(l => l.Id == linkId))));
+        app.MapPost("/api/communitytarget/astrobin-links/{linkId:guid}/preferred", (Guid linkId) => changeDetail(d => d.AstroBinLinks.Any(l => l.Id == linkId), d =>
+        {
+            d.AstroBinLinks.ForEach(l => l.IsPreferredCardPreview = l.Id == linkId);
+            return d.AstroBinLinks.First(l => l.Id == linkId);
+        }));
+        app.MapDelete("/api/communitytarget/astrobin-links/{linkId:guid}", (Guid linkId) =>
+            changeDetail(d => d.AstroBinLinks.Any(l => l.Id == linkId), d => d.AstroBinLinks.RemoveAll(l => l.Id == linkId)));
+        app.MapPost("/api/communitytarget/{id:guid}/integration-previews/publish", (HttpContext context, Guid id, PublishIntegrationPreviewToCommunityTargetDto request) =>
+            Read<IntegrationPreviewDto>(store, $"api/cloud-storage/integration-previews/{request.IntegrationPreviewId}") is { } preview
+                ? changeDetail(d => d.Target.Id == id, d =>
+                {
+                    var link = fillLink(context, null, null, new CommunityTargetAstroBinLinkDto { Id = Guid.NewGuid(), CommunityTargetId = id, CreatedAt = DateTime.UtcNow });
+                    (link.SourceIntegrationPreviewId, link.Title) = (preview.Id, request.TitleOverride ?? preview.FilterName ?? preview.ImagingGoalLabel);
+                    d.AstroBinLinks.ForEach(l => l.IsPreferredCardPreview = l.IsPreferredCardPreview && !request.SetAsPreferredPreview);
+                    (link.IsPreferredCardPreview, link.IsPreviewable) = (request.SetAsPreferredPreview, true);
+                    d.AstroBinLinks.Add(link);
+                    return link;
+                })
+                : Results.NotFound());
+        app.MapPut("/api/communitytarget/by-scheduled-target/{scheduledTargetId:guid}", (Guid scheduledTargetId, CommunityTargetUpsertDto request) =>
+            changeDetail(d => d.Target.ScheduledTargetId == scheduledTargetId, d =>
+            {
+                (d.Target.VisibilityState, d.Target.CollaborationMode, d.Target.PublicDescriptionOverride) = (request.VisibilityState, request.CollaborationMode, request.PublicDescriptionOverride);
+                return d.Target;
+            }));
+        app.MapGet("/api/communitytarget/users/suggestions", (string? query, int? take) => store.Routes()
+            .Where(r => r.StartsWith($"{community}/users/") && r.Count(c => c == '/') == 3)
+            .Select(r => Read<CommunityPublicUserLookupDto>(store, r)!)
+            .Where(u => u is not null && new[] { u.UserName, u.PublicLabel }.Any(n => n?.Contains(query ?? string.Empty, StringComparison.OrdinalIgnoreCase) == true))
+            .Take(take ?? 8));
 
         // The target-list "add" jobs: each named list gets an item built from the request (and the
         // kept catalogue object for from-dso), kept in the item collection the lists read.

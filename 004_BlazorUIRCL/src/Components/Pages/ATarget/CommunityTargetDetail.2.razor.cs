@@ -759,12 +759,12 @@ public partial class CommunityTargetDetail
         if (!CanCurrentUserAddAstroBinLinks())
             return;
 
-        // Link mode sends only the reference URL with no image URL; the other mode sends the
-        // reference and preview URLs.
-        var referenceUrl = _imageWeblinkInputMode == ImageWeblinkInputMode.Link
+        // AstroBin and Link modes send only the URL typed there with no image URL; the other
+        // modes send the reference and preview URLs.
+        var referenceUrl = _imageWeblinkInputMode is ImageWeblinkInputMode.Link or ImageWeblinkInputMode.AstroBin
             ? _astroBinImageUrl
             : _imageReferenceUrl;
-        var imageUrl = _imageWeblinkInputMode == ImageWeblinkInputMode.Link
+        var imageUrl = _imageWeblinkInputMode is ImageWeblinkInputMode.Link or ImageWeblinkInputMode.AstroBin
             ? null
             : _imagePreviewUrl;
         if (string.IsNullOrWhiteSpace(referenceUrl))
