@@ -5,6 +5,7 @@ using System.Text.Json;
 using Blazor.UI.RCL.Components.Pages.ATarget;
 using Blazor.UI.RCL.Extensions;
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Shared.Model.DTO.ATarget;
@@ -24,12 +25,14 @@ public class CommunityTargetsTests
         public CommunityTargetCollaborationHubDto Hub { get; } = new();
         public Dictionary<Guid, CommunityTargetDetailDto> Details { get; } = new();
         public List<(HttpMethod Method, string Path, string? Body)> Requests { get; } = new();
+        public List<string> Queries { get; } = new();
 
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             var path = request.RequestUri!.AbsolutePath.TrimEnd('/');
             var body = request.Content == null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
             Requests.Add((request.Method, path, body));
+            Queries.Add(request.RequestUri.PathAndQuery);
 
             if (request.Method == HttpMethod.Get && path == "/api/communitytarget/collaboration/hub")
             {
@@ -190,5 +193,17 @@ public class CommunityTargetsTests
 
         page.WaitForAssertion(() => Assert.DoesNotContain("Loading", page.Markup));
         Assert.Empty(page.FindAll("h1"));
+    }
+
+    [Fact]
+    public void CommunityTargets_MineQuerySearchesOwnTargetsOnly()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("/targets/community?mine=true");
+
+        ctx.Render<CommunityTargets>();
+
+        Assert.Contains(backend.Queries, q => q.StartsWith("/api/communitytarget/public?") && q.Contains("onlyOwnTargets=true"));
     }
 }

@@ -4,7 +4,7 @@
 // routes and the lists' item counts, the scheduled targets' goals (filled from their exposure
 // templates), their progress from the frames and a target's frame summary and micro thumbnails
 // are computed from the kept documents, and so are the filter moon profiles (each filter of the
-// kept equipment with the profile kept for it).
+// kept equipment with the profile kept for it), and the community target search.
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -308,6 +308,46 @@ public static class ComputedEndpoints
             Read<CommunityDirectMessageThreadDto>(store, $"{chats}/{threadId}") is { } chat
                 ? Results.Json(addMessage(context, chat, request.Body))
                 : Results.NotFound());
+
+        // The community search: the kept public targets its query keeps (the scopes against the
+        // signed-in user, the community and object filters), sorted, paged and counted, each with
+        // whether the user owns it.
+        app.MapGet("/api/communitytarget/public", (HttpContext context) =>
+        {
+            var query = context.Request.Query;
+            var me = Guid.TryParse(context.User.FindFirst("sub")?.Value, out var sub) ? sub : Guid.Empty;
+            var text = query["searchText"].ToString();
+            bool Flag(string key) => query[key] == "true";
+            double Number(string key, double otherwise) => double.TryParse(query[key], CultureInfo.InvariantCulture, out var n) ? n : otherwise;
+            bool Within(double? value, string min, string max, string unknown) =>
+                value is { } v ? v >= Number(min, double.MinValue) && v <= Number(max, double.MaxValue) : query[unknown] != "false";
+            bool AnyOf(string key, string? value) => query[key].Count == 0 || query[key].Contains(value, StringComparer.OrdinalIgnoreCase);
+            var kept = (Read<List<CommunityTargetDto>>(store, "api/communitytarget/public") ?? []).Where(t =>
+                (text.Length == 0 || new[] { t.Name, t.Description, t.DeepSkyObjectIdentifier, t.OwnerUserName, t.OwnerDisplayName }.Any(s => s?.Contains(text, StringComparison.OrdinalIgnoreCase) == true))
+                && AnyOf("ownerUserName", t.OwnerUserName) && AnyOf("objectTypes", t.ObjectType) && AnyOf("catalogs", t.DeepSkyObjectIdentifier?.Split(' ')[0])
+                && (!Flag("onlyOwnTargets") || t.OwnerUserId == me) && (!Flag("excludeOwnTargets") || t.OwnerUserId != me)
+                && (!Flag("openCollaborationOnly") || t.HasOpenCollaborationProject) && (!Flag("followedTargetsOnly") || t.IsFollowedByCurrentUser)
+                && (!Flag("mosaicOnly") || t.IsMosaic) && t.UpvoteCount >= Number("minUpvotes", 0) && t.CommentCount >= Number("minComments", 0)
+                && t.AstroBinLinkCount >= Number("minAstroBinLinks", 0)
+                && Within(t.MagnitudeV, "minMagnitude", "maxMagnitude", "includeUnknownMagnitude") && Within(t.SizeMaxArcmin, "minSize", "maxSize", "includeUnknownSize")
+                && Within(t.RightAscension, "minRaHours", "maxRaHours", string.Empty) && Within(t.Declination, "minDecDegrees", "maxDecDegrees", string.Empty)).ToList();
+            Func<CommunityTargetDto, object?> key = query["sortField"].ToString() switch
+            {
+                "Name" => t => t.Name,
+                "Owner" => t => t.OwnerDisplayName ?? t.OwnerUserName,
+                "Popularity" => t => t.UpvoteCount,
+                "SkyCoverageProgress" => t => t.PlannedExposureTotalSeconds > 0 ? t.CurrentExposureTotalSeconds / t.PlannedExposureTotalSeconds : 0d,
+                "AstroBinRelevance" => t => t.AstroBinLinkCount,
+                _ => t => t.LastCommunityActivityAt ?? t.CreatedAt
+            };
+            kept.ForEach(t => t.IsOwnedByCurrentUser = t.OwnerUserId == me);
+            return new CommunityTargetSearchResponseDto
+            {
+                Items = (Flag("sortAscending") ? kept.OrderBy(key) : kept.OrderByDescending(key)).ThenBy(t => t.Name)
+                    .Skip((int)Number("skip", 0)).Take((int)Number("take", int.MaxValue)).ToList(),
+                TotalCount = kept.Count
+            };
+        });
 
         // The target-list "add" jobs: each named list gets an item built from the request (and the
         // kept catalogue object for from-dso), kept in the item collection the lists read.

@@ -1,4 +1,6 @@
 using Blazor.UI.RCL.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.JSInterop;
 using Shared.Model.DTO.ATarget;
 
 namespace Blazor.UI.RCL.Components.Pages.ATarget;
@@ -16,10 +18,66 @@ public partial class CommunityTargets : ApplicationComponentBase, IDisposable
     /// </summary>
     private IReadOnlyList<CommunityTargetDto> CurrentPageTargets => _visibleTargets;
 
+    /// <summary>
+    /// ?mine=true, where MyCommunityTargets forwards, opens the Mine scope.
+    /// </summary>
+    [SupplyParameterFromQuery(Name = "mine")]
+    public bool? MineQuery { get; set; }
+
     protected override async Task OnInitializedAsync()
     {
         RestoreState();
+        _availableCatalogs = SessionData.DSOCatalogs ?? [];
         await LoadSavedFiltersAsync();
+    }
+
+    /// <summary>
+    /// Searches when the page opens, and again only when the mine query changes.
+    /// </summary>
+    protected override async Task OnParametersSetAsync()
+    {
+        if (_hasLoadedFromRoute && MineQuery == _lastAppliedMineQuery)
+        {
+            return;
+        }
+
+        _hasLoadedFromRoute = true;
+        _lastAppliedMineQuery = MineQuery;
+        await (MineQuery == true ? ShowMyTargetsOnlyAsync() : SearchAsync());
+    }
+
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        if (_pendingScrollResultsToTop)
+        {
+            _pendingScrollResultsToTop = false;
+            await JSRuntime.InvokeVoidAsync("eval", "document.getElementById('community-results')?.scrollIntoView()");
+        }
+    }
+
+    private async Task ShowAllTargetsAsync()
+    {
+        _communityRequest.OnlyOwnTargets = _communityRequest.ExcludeOwnTargets = _communityRequest.OpenCollaborationOnly = _communityRequest.FollowedCreatorsOnly = false;
+        _currentPage = 1;
+        await SearchAsync();
+    }
+
+    private async Task ToggleSortDirectionAsync()
+    {
+        _sortAscending = !_sortAscending;
+        _currentPage = 1;
+        await SearchAsync();
+    }
+
+    /// <summary>
+    /// Clears every filter input and the scope, keeping the sort, and searches again.
+    /// </summary>
+    private async Task ResetFiltersAsync()
+    {
+        _minMagnitudeText = _maxMagnitudeText = _minSizeText = _maxSizeText = _minFocalLengthText = _maxFocalLengthText = _minApertureText = _maxApertureText =
+            _minPixelSizeText = _maxPixelSizeText = _minPixelScaleText = _maxPixelScaleText = _minFovWidthText = _maxFovWidthText = _minSkyPAText = _maxSkyPAText = string.Empty;
+        ApplyStateFilter(new TargetSearchFilterDto());
+        _currentPage = 1;
         await SearchAsync();
     }
 
