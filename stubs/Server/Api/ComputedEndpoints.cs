@@ -310,8 +310,8 @@ public static class ComputedEndpoints
                 : Results.NotFound());
 
         // The community search: the kept public targets its query keeps (the scopes against the
-        // signed-in user, the community and object filters), sorted, paged and counted, each with
-        // whether the user owns it.
+        // signed-in user, the community, object, camera filter and equipment filters), sorted,
+        // paged and counted, each with whether the user owns it.
         app.MapGet("/api/communitytarget/public", (HttpContext context) =>
         {
             var query = context.Request.Query;
@@ -322,6 +322,8 @@ public static class ComputedEndpoints
             bool Within(double? value, string min, string max, string unknown) =>
                 value is { } v ? v >= Number(min, double.MinValue) && v <= Number(max, double.MaxValue) : query[unknown] != "false";
             bool AnyOf(string key, string? value) => query[key].Count == 0 || query[key].Contains(value, StringComparer.OrdinalIgnoreCase);
+            bool Metric(double? value, string name) =>
+                (query["min" + name].Count == 0 && query["max" + name].Count == 0) || (value is not null && Within(value, "min" + name, "max" + name, string.Empty));
             var kept = (Read<List<CommunityTargetDto>>(store, "api/communitytarget/public") ?? []).Where(t =>
                 (text.Length == 0 || new[] { t.Name, t.Description, t.DeepSkyObjectIdentifier, t.OwnerUserName, t.OwnerDisplayName }.Any(s => s?.Contains(text, StringComparison.OrdinalIgnoreCase) == true))
                 && AnyOf("ownerUserName", t.OwnerUserName) && AnyOf("objectTypes", t.ObjectType) && AnyOf("catalogs", t.DeepSkyObjectIdentifier?.Split(' ')[0])
@@ -330,7 +332,11 @@ public static class ComputedEndpoints
                 && (!Flag("mosaicOnly") || t.IsMosaic) && t.UpvoteCount >= Number("minUpvotes", 0) && t.CommentCount >= Number("minComments", 0)
                 && t.AstroBinLinkCount >= Number("minAstroBinLinks", 0)
                 && Within(t.MagnitudeV, "minMagnitude", "maxMagnitude", "includeUnknownMagnitude") && Within(t.SizeMaxArcmin, "minSize", "maxSize", "includeUnknownSize")
-                && Within(t.RightAscension, "minRaHours", "maxRaHours", string.Empty) && Within(t.Declination, "minDecDegrees", "maxDecDegrees", string.Empty)).ToList();
+                && Within(t.RightAscension, "minRaHours", "maxRaHours", string.Empty) && Within(t.Declination, "minDecDegrees", "maxDecDegrees", string.Empty)
+                && (query["cameraFilters"].Count == 0 || t.RelevantFilters.Any(f => AnyOf("cameraFilters", f.ToString())))
+                && new[] { (t.MaxFocalLengthMm, "FocalLengthMm"), (t.MaxApertureMm, "ApertureMm"), (t.MaxPixelSizeMicrons, "PixelSizeMicrons"),
+                    (t.MaxPixelScaleArcsecPerPixel, "PixelScaleArcsecPerPixel"), (t.MaxFovWidthArcmin, "FovWidthArcmin"), (t.MaxSkyPADegrees, "SkyPADegrees") }
+                    .All(m => Metric(m.Item1, m.Item2))).ToList();
             Func<CommunityTargetDto, object?> key = query["sortField"].ToString() switch
             {
                 "Name" => t => t.Name,
