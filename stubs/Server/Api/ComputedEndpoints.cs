@@ -4,12 +4,14 @@
 // routes and the lists' item counts, the scheduled targets' goals (filled from their exposure
 // templates), their progress from the frames and a target's frame summary and micro thumbnails
 // are computed from the kept documents, and so are the filter moon profiles (each filter of the
-// kept equipment with the profile kept for it).
+// kept equipment with the profile kept for it), and the AstroBin searches from the kept image
+// documents.
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using Shared.Model.DTO.AImage;
+using Shared.Model.DTO.AstroBin;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Astro;
 using Shared.Model.DTO.DSO;
@@ -346,6 +348,36 @@ public static class ComputedEndpoints
         };
         app.MapPost("/api/targetlistitem/from-dso", addToLists);
         app.MapPost("/api/targetlistitem/from-coordinates", addToLists);
+
+        // AstroBin: the kept image documents, searched by position (within the radius in degrees)
+        // and by subject (or title), looked up by id or hash; an image's file is a plain
+        // placeholder of its size.
+        List<AstroBinImageDto> Images() => Read<List<AstroBinImageDto>>(store, "api/astrobin/images") ?? [];
+        AstroBinImageDto? Image(string key) => Images().FirstOrDefault(i => i.Id.ToString() == key || i.Hash == key);
+        IEnumerable<AstroBinImageDto> About(string subject) => Images().Where(i =>
+            i.Subjects.Append(i.Title).Any(s => s.Replace(" ", string.Empty).Contains(subject.Replace(" ", string.Empty), StringComparison.OrdinalIgnoreCase)));
+        app.MapGet("/api/astrobin/search/coordinates", (double ra, double dec, double? radius, int? limit) => new AstroBinSearchResponseDto
+        {
+            Objects = Images().Where(i => i.RightAscension is { } r && i.Declination is { } d &&
+                astronomy.CalculateAngularDistanceAsync(ra, dec, r, d).Result <= (radius ?? 1d)).Take(limit ?? 20).ToList()
+        });
+        app.MapGet("/api/astrobin/search/subject", (string subject, int? limit) => new AstroBinSearchResponseDto { Objects = About(subject).Take(limit ?? 20).ToList() });
+        app.MapGet("/api/astrobin/best-images/{subject}", (string subject, int? count) => About(subject).Take(count ?? 1).ToList());
+        app.MapPost("/api/astrobin/get-image", (AstroBinImageRequestDto request) =>
+            Image(request.ImageId) is { } image ? Results.Json(image) : Results.NotFound());
+        app.MapGet("/api/astrobin/image-file/{id}", (string id) =>
+        {
+            if (Image(id) is not { } image)
+            {
+                return Results.NotFound();
+            }
+
+            using var placeholder = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(
+                image.Width ?? 800, image.Height ?? 600, new SixLabors.ImageSharp.PixelFormats.Rgba32(0x1e, 0x29, 0x3b));
+            using var png = new MemoryStream();
+            SixLabors.ImageSharp.ImageExtensions.SaveAsPng(placeholder, png);
+            return Results.File(png.ToArray(), "image/png");
+        });
 
         // The target lists, each with the count of the kept items it holds.
         app.MapGet("/api/targetlist", () =>

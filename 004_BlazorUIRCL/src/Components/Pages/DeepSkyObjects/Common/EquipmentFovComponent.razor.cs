@@ -1520,13 +1520,13 @@ public class EquipmentFovComponent : ApplicationComponentBase
                 double totalMosaicWidthArcmin = fovResult.Width * equipment.MosaicPanelsX;
                 double totalMosaicHeightArcmin = fovResult.Height * equipment.MosaicPanelsY;
                 double mosaicDiagonalArcmin = Math.Max(totalMosaicWidthArcmin, totalMosaicHeightArcmin);
-                requiredFovArcmin = (mosaicDiagonalArcmin / 60.0) * 1.5; // 50% buffer for mosaic
+                requiredFovArcmin = mosaicDiagonalArcmin * 1.5; // 50% buffer for mosaic
             }
             else
             {
                 // For single equipment, use the larger FOV dimension
                 double diagonalArcmin = Math.Max(fovResult.Width, fovResult.Height);
-                requiredFovArcmin = (diagonalArcmin / 60.0) * 1.5; // 50% buffer
+                requiredFovArcmin = diagonalArcmin * 1.5; // 50% buffer
             }
 
             await OnGoToCoordinatesWithFov.InvokeAsync((equipment.LockedRA, equipment.LockedDec, requiredFovArcmin));

@@ -3,6 +3,7 @@ using Blazor.Model.ViewModel;
 using Blazor.Services.Api.Client;
 using Blazor.Services.Api.Scheduler.Interfaces;
 using Blazor.Services.Api.Settings.Interfaces;
+using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Search;
 using Blazor.UI.RCL.Helpers;
 using Blazor.UI.RCL.LocalizationResources;
 using Blazor.UI.RCL.Services;
@@ -34,6 +35,7 @@ public partial class SkyAtlasComponent : ApplicationComponentBase, IDisposable, 
     [Inject] private IObservatoryApiService ObservatoryApiService { get; set; } = default!;
     [Inject] private IClientLicenseApiService ClientLicenseApiService { get; set; } = default!;
     [Inject] private IImagingPossibilitiesExecutionService ImagingPossibilitiesExecutionService { get; set; } = default!;
+    [Inject] private IEquipmentApiService EquipmentApiService { get; set; } = default!;
 
     /// <summary>
     /// Field of view of the atlas in degrees when it opens.
@@ -305,7 +307,7 @@ public partial class SkyAtlasComponent : ApplicationComponentBase, IDisposable, 
             __builder.OpenElement(3, "aside");
             __builder.AddAttribute(4, "class", "sky-atlas__side-panel flex-shrink-0 min-h-0 border-r border-gray-200 dark:border-gray-700");
             __builder.AddAttribute(5, "style", $"width: {DefaultDesktopSidePanelWidthRem.ToString(CultureInfo.InvariantCulture)}rem;");
-            __builder.AddContent(6, RenderTargetsPanel());
+            __builder.AddContent(6, RenderSidePanel());
             __builder.CloseElement();
         }
 
@@ -340,6 +342,7 @@ public partial class SkyAtlasComponent : ApplicationComponentBase, IDisposable, 
             __builder.AddContent(28, L("SlewToCenter"));
             __builder.CloseElement();
         }
+        __builder.AddContent(29, RenderToolbarAndPanels());
         __builder.OpenElement(20, "div");
         __builder.AddAttribute(21, "id", _aladinDivId);
         __builder.AddAttribute(22, "class", "sky-atlas__aladin w-full h-full");
@@ -352,6 +355,138 @@ public partial class SkyAtlasComponent : ApplicationComponentBase, IDisposable, 
     }
 
     private string L(string key) => localizer[key];
+
+    private bool CanUseAdvancedFeatures => SubscriptionFeatureAccess.CanUseSkyAtlasAdvancedFeatures(SessionData.CurrentUserSubscription);
+
+    /// <summary>
+    /// The side panel's tabs: the targets panel and the DSO search.
+    /// </summary>
+    private RenderFragment RenderSidePanel() => __builder =>
+    {
+        __builder.OpenElement(0, "div");
+        __builder.AddAttribute(1, "class", "flex h-full min-h-0 flex-col");
+        __builder.OpenElement(2, "div");
+        __builder.AddAttribute(3, "class", "flex flex-shrink-0 gap-1 p-2 border-b border-gray-200 dark:border-gray-700");
+        foreach (var (index, label) in new[] { (0, "Targets"), (1, "DSOSearch") })
+        {
+            __builder.OpenElement(4, "button");
+            __builder.AddAttribute(5, "type", "button");
+            __builder.AddAttribute(6, "class", GetSkyAtlasTabClass(index));
+            __builder.AddAttribute(7, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _skyAtlasTabIndex = index));
+            __builder.AddContent(8, L(label));
+            __builder.CloseElement();
+        }
+        __builder.CloseElement();
+        __builder.OpenElement(9, "div");
+        __builder.AddAttribute(10, "class", "flex-1 min-h-0");
+        __builder.AddContent(11, _skyAtlasTabIndex == 0
+            ? RenderTargetsPanel()
+            : RenderDsoSearch(search => _sidePanelDsoSearchComponent = search));
+        __builder.CloseElement();
+        __builder.CloseElement();
+    };
+
+    private RenderFragment RenderDsoSearch(Action<DeepSkyObjectsSearch> capture) => __builder =>
+    {
+        __builder.OpenComponent<DeepSkyObjectsSearch>(0);
+        __builder.AddComponentParameter(1, "SkyAtlasIntegration", true);
+        __builder.AddComponentParameter(2, "HideFilterSidebar", true);
+        __builder.AddComponentParameter(3, "SingleColumnView", true);
+        __builder.AddComponentParameter(4, "OnClickDSO", EventCallback.Factory.Create<DeepSkyObjectDto>(this, CenterInViewer));
+        __builder.AddComponentParameter(5, "OnCenterDSO", EventCallback.Factory.Create<DeepSkyObjectDto>(this, CenterInViewer));
+        __builder.AddComponentParameter(6, "OnDetailsDSO", EventCallback.Factory.Create<DeepSkyObjectDto>(this, ViewObjectDetails));
+        __builder.AddComponentReferenceCapture(7, value => capture((DeepSkyObjectsSearch)value));
+        __builder.CloseComponent();
+    };
+
+    /// <summary>
+    /// The toolbar over the viewer that opens and closes the search popup and the layer panels,
+    /// and the panels it opened.
+    /// </summary>
+    private RenderFragment RenderToolbarAndPanels() => __builder =>
+    {
+        __builder.OpenElement(0, "div");
+        __builder.AddAttribute(1, "class", "sky-atlas__toolbar absolute left-3 top-10 z-20 flex flex-wrap gap-2");
+        RenderToggle(__builder, 2, "search", "SearchDSO", _showSearchPopup, () => _showSearchPopup = !_showSearchPopup);
+        RenderToggle(__builder, 3, "equipment", "EquipmentFov", _showEquipmentFovLayerPopup, () => _showEquipmentFovLayerPopup = !_showEquipmentFovLayerPopup);
+        RenderToggle(__builder, 4, "astrobin", "AstroBin", _showAstroBinLayerPopup, () => _showAstroBinLayerPopup = !_showAstroBinLayerPopup, !CanUseAdvancedFeatures);
+        RenderToggle(__builder, 5, "position", "CurrentPosition", _showCurrentPositionPopup, () => _showCurrentPositionPopup = !_showCurrentPositionPopup);
+        __builder.CloseElement();
+
+        if (_showSearchPopup)
+        {
+            __builder.OpenElement(6, "div");
+            __builder.AddAttribute(7, "class", "sky-atlas__search-popup absolute inset-x-3 top-20 bottom-12 z-30 flex flex-col rounded-lg border border-gray-200 bg-white shadow-lg dark:border-gray-700 dark:bg-slate-900");
+            __builder.AddContent(8, RenderDsoSearch(search => _popupDsoSearchComponent = search));
+            __builder.CloseElement();
+        }
+
+        if (!_showEquipmentFovLayerPopup && !(_showAstroBinLayerPopup && CanUseAdvancedFeatures) && !_showCurrentPositionPopup)
+        {
+            return;
+        }
+
+        __builder.OpenElement(9, "div");
+        __builder.AddAttribute(10, "class", "sky-atlas__layers absolute right-3 top-10 bottom-12 z-20 flex w-96 max-w-[90%] flex-col gap-2 overflow-y-auto rounded-lg border border-gray-200 bg-white/95 shadow-lg dark:border-gray-700 dark:bg-slate-900/95");
+        if (_showEquipmentFovLayerPopup)
+        {
+            __builder.OpenComponent<EquipmentFovComponent>(11);
+            __builder.AddComponentParameter(12, "EquipmentOverlays", (SessionData.Equipments ?? new List<EquipmentDto>()).Where(e => e.ShowAsOverlay).ToList());
+            __builder.AddComponentParameter(13, "AllowPaidActions", CanUseAdvancedFeatures);
+            __builder.AddComponentParameter(14, "OnAddEquipmentAsOverlay", EventCallback.Factory.Create<EquipmentDto>(this, e => SetEquipmentOverlayAsync(e, true, true)));
+            __builder.AddComponentParameter(15, "OnRemoveEquipmentOverlay", EventCallback.Factory.Create<EquipmentDto>(this, e => SetEquipmentOverlayAsync(e, false, false)));
+            __builder.AddComponentParameter(16, "OnToggleEquipmentOverlayVisibility", EventCallback.Factory.Create<EquipmentDto>(this, e => SetEquipmentOverlayAsync(e, true, !e.IsOverlayVisible)));
+            __builder.AddComponentParameter(17, "OnUpdateEquipmentOverlaysOnMap", EventCallback.Factory.Create(this, UpdateEquipmentOverlaysOnMap));
+            __builder.AddComponentParameter(18, "OnGetCurrentCoordinates", (Func<CoordinateData>)(() => new CoordinateData { Ra = _currentRA, Dec = _currentDec }));
+            __builder.AddComponentParameter(19, "OnUpdateEquipmentAsync", EventCallback.Factory.Create<EquipmentDto>(this, UpdateEquipmentAsync));
+            __builder.AddComponentParameter(20, "OnCopyEquipmentOverlay", EventCallback.Factory.Create<EquipmentDto>(this, CopyEquipmentOverlayAsync));
+            __builder.AddComponentParameter(21, "OnRepositionEquipmentOverlay", EventCallback.Factory.Create<EquipmentDto>(this, _ => UpdateEquipmentOverlaysOnMap()));
+            __builder.AddComponentParameter(22, "OnGoToCoordinatesWithFov", EventCallback.Factory.Create<(double ra, double dec, double fovArcmin)>(this,
+                target => GotoAsync(target.ra, target.dec, target.fovArcmin / 60d)));
+            __builder.AddComponentReferenceCapture(23, value => EquipmentFovComponentRef = (EquipmentFovComponent)value);
+            __builder.CloseComponent();
+        }
+
+        if (_showAstroBinLayerPopup && CanUseAdvancedFeatures)
+        {
+            __builder.OpenComponent<AstroBinLayerComponent>(24);
+            __builder.AddComponentParameter(25, "AladinDivId", _aladinDivId);
+            __builder.AddComponentParameter(26, "OnUpdateEquipmentOverlays", EventCallback.Factory.Create(this, UpdateEquipmentOverlaysOnMap));
+            __builder.AddComponentReferenceCapture(27, value => _astroBinLayerComponent = (AstroBinLayerComponent)value);
+            __builder.CloseComponent();
+        }
+
+        if (_showCurrentPositionPopup)
+        {
+            __builder.OpenComponent<CurrentPositionTimeComponent>(28);
+            __builder.AddComponentParameter(29, "CurrentRA", _currentRA);
+            __builder.AddComponentParameter(30, "CurrentDec", _currentDec);
+            __builder.AddComponentParameter(31, "CurrentPosDSO", new DeepSkyObjectDto { Identifier = L("CurrentPosition"), RightAscension = _currentRA, Declination = _currentDec });
+            __builder.AddComponentParameter(32, "CurrentPosChartRequest", SessionData.GetChartDataRequestDto());
+            __builder.AddComponentParameter(33, "AllowPaidActions", CanUseAdvancedFeatures);
+            // The coordinate editor gives right ascension in hours.
+            __builder.AddComponentParameter(34, "OnPositionChanged", EventCallback.Factory.Create<(double RA, double Dec)>(this,
+                position => GotoAsync(position.RA * 15d, position.Dec, null)));
+            __builder.AddComponentReferenceCapture(35, value => currentPositionTimeComponent = (CurrentPositionTimeComponent)value);
+            __builder.CloseComponent();
+        }
+
+        __builder.CloseElement();
+    };
+
+    private void RenderToggle(RenderTreeBuilder __builder, int sequence, string name, string label, bool active, Action toggle, bool disabled = false)
+    {
+        __builder.OpenRegion(sequence);
+        __builder.OpenElement(0, "button");
+        __builder.AddAttribute(1, "type", "button");
+        __builder.AddAttribute(2, "class", $"sky-atlas__toggle sky-atlas__toggle--{name} e-btn e-small{(active ? " e-active" : string.Empty)}");
+        __builder.AddAttribute(3, "disabled", disabled);
+        __builder.AddAttribute(4, "title", disabled ? SubscriptionFeatureAccess.SkyAtlasAdvancedHint : null);
+        __builder.AddAttribute(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, toggle));
+        __builder.AddContent(6, L(label));
+        __builder.CloseElement();
+        __builder.CloseRegion();
+    }
 
     #endregion
 
@@ -368,6 +503,12 @@ public partial class SkyAtlasComponent : ApplicationComponentBase, IDisposable, 
         }
 
         await OnCenterCoordinatesChanged.InvokeAsync((ra, dec));
+        // Frames that are not locked follow the view, and so does the current-position panel.
+        await UpdateEquipmentOverlaysOnMap();
+        if (_showCurrentPositionPopup)
+        {
+            StateHasChanged();
+        }
     }
 
     private async Task GotoAsync(double raDegrees, double decDegrees, double? fovDegrees)
@@ -510,12 +651,71 @@ public partial class SkyAtlasComponent : ApplicationComponentBase, IDisposable, 
             return;
         }
 
-        var equipment = SessionData.Equipments ?? new List<EquipmentDto>();
-        var overlays = FovOverlayService.PrepareEquipmentOverlaysForJavaScript(equipment);
+        var equipment = (SessionData.Equipments ?? new List<EquipmentDto>()).Where(e => e.ShowAsOverlay && e.IsOverlayVisible).ToList();
+        var mosaics = equipment.Where(e => e.EnableMosaic && e.MosaicPanelsX * e.MosaicPanelsY > 1).ToList();
+        var overlays = FovOverlayService.PrepareEquipmentOverlaysForJavaScript(equipment.Except(mosaics).ToList()).ToList();
         var positions = equipment
-            .Where(e => e.ShowAsOverlay && e.IsOverlayVisible && e.IsPositionLocked)
+            .Where(e => e.IsPositionLocked)
             .ToDictionary(e => e.Id.ToString(), e => new[] { e.LockedRA, e.LockedDec });
+
+        // A mosaic is drawn as its panels, each a frame at its own centre and rotation.
+        foreach (var mosaic in mosaics)
+        {
+            var fov = mosaic.CalculateEquipmentFOV();
+            var panels = await JSRuntime.InvokeAsync<List<MosaicPanel>>("calculateMosaicPanels",
+                mosaic.IsPositionLocked ? mosaic.LockedRA : _currentRA, mosaic.IsPositionLocked ? mosaic.LockedDec : _currentDec,
+                fov.Width, fov.Height, mosaic.MosaicPanelsX, mosaic.MosaicPanelsY, mosaic.MosaicOverlapPercent,
+                mosaic.OverlayRotationDegrees + mosaic.Camera.SkyPA, mosaic.MosaicUseRotator);
+            foreach (var panel in panels)
+            {
+                var id = $"{mosaic.Id}-{panel.Index}";
+                overlays.Add(new { id, width = fov.Width, height = fov.Height, color = mosaic.OverlayColor, isVisible = true, rotation = panel.Rotation });
+                positions[id] = new[] { panel.Ra, panel.Dec };
+            }
+
+            if (EquipmentFovComponentRef != null)
+            {
+                await EquipmentFovComponentRef.UpdateMosaicPanelsData(panels.Select(p => new EquipmentFovComponent.MosaicPanelInfo
+                {
+                    PanelNumber = p.Index + 1, RA = p.Ra, Dec = p.Dec, PA = p.Rotation
+                }).ToList(), mosaic.Id);
+            }
+        }
+
         await module.InvokeAsync<int>("setSkyAtlasEquipmentOverlays", _aladinDivId, overlays, positions);
+    }
+
+    /// <summary>
+    /// A mosaic panel as calculateMosaicPanels (app.js) answers it: centre and rotation in degrees.
+    /// </summary>
+    private sealed record MosaicPanel(int Index, double Ra, double Dec, double Rotation);
+
+    private Task SetEquipmentOverlayAsync(EquipmentDto equipment, bool showAsOverlay, bool visible)
+    {
+        equipment.ShowAsOverlay = showAsOverlay;
+        equipment.IsOverlayVisible = visible;
+        return UpdateEquipmentOverlaysOnMap();
+    }
+
+    /// <summary>
+    /// A copied frame joins the session's equipment, which the map draws from.
+    /// </summary>
+    private Task CopyEquipmentOverlayAsync(EquipmentDto copy)
+    {
+        (SessionData.Equipments ??= new List<EquipmentDto>()).Add(copy);
+        return UpdateEquipmentOverlaysOnMap();
+    }
+
+    private async Task UpdateEquipmentAsync(EquipmentDto equipment)
+    {
+        try
+        {
+            await EquipmentApiService.UpdateEquipmentAsync(equipment);
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"Error saving the equipment of a sky atlas frame: {ex.Message}");
+        }
     }
 
     private async Task CenterInViewer(DeepSkyObjectDto dso)
