@@ -123,6 +123,35 @@ public class SkyAtlasTests
     }
 
     [Fact]
+    public void SkyAtlas_TheEquipmentPanelAddsTheEquipmentAsOneFrameOnTheMap()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        var module = ctx.JSInterop.SetupModule(SkyAtlasModule);
+        module.Setup<bool>("initializeSkyAtlas", _ => true).SetResult(true);
+        ctx.Services.GetRequiredService<Blazor.Model.SessionData.SessionData>().Equipments = new()
+        {
+            new()
+            {
+                Id = Guid.NewGuid(),
+                NameOfEquipment = "Refractor 80/480 + mono camera",
+                Camera = new() { Name = "Mono camera", PixelSize = 3.76, PixelX = 6248, PixelY = 4176 },
+                Telescope = new() { NameTelescope = "Refractor 80/480", FocalLength = 480 }
+            }
+        };
+
+        var cut = ctx.Render<Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common.SkyAtlasComponent>(p => p.Add(c => c.ShowSidePanel, false));
+        cut.WaitForAssertion(() => Assert.Single(module.Invocations, i => i.Identifier == "initializeSkyAtlas"));
+        cut.Find("button.sky-atlas__toggle--equipment").Click();
+        cut.Find("button[title='Add Equipment as Overlay']").Click();
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Add") && b.ClassList.Contains("whitespace-nowrap")).Click();
+
+        using var overlays = JsonDocument.Parse(JsonSerializer.Serialize(module.Invocations.Last(i => i.Identifier == "setSkyAtlasEquipmentOverlays").Arguments[1]));
+        var frame = Assert.Single(overlays.RootElement.EnumerateArray());
+        Assert.Equal(6248 * 3.76 / 480 * 206.265 / 60, frame.GetProperty("Width").GetDouble(), 0);
+    }
+
+    [Fact]
     public async Task StatusDashboard_AStatusPushedByTheHubServiceChangesTheShownState()
     {
         // The hub service only disposes asynchronously.
