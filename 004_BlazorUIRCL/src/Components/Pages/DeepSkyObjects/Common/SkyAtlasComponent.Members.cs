@@ -504,7 +504,11 @@ public partial class SkyAtlasComponent : ApplicationComponentBase, IDisposable, 
 
         await OnCenterCoordinatesChanged.InvokeAsync((ra, dec));
         // Frames that are not locked follow the view, and so does the current-position panel.
-        await UpdateEquipmentOverlaysOnMap();
+        if (SessionData.Equipments?.Any(e => e.ShowAsOverlay && e.IsOverlayVisible && !e.IsPositionLocked) == true)
+        {
+            await UpdateEquipmentOverlaysOnMap();
+        }
+
         if (_showCurrentPositionPopup)
         {
             StateHasChanged();
