@@ -189,6 +189,7 @@ public class RemoteControlDashboardTests
         page.FindAll("button").First(b => b.TextContent.Trim() == "Targets").Click();
         page.WaitForAssertion(() => Assert.Contains("Orion Nebula", page.Markup));
         page.Find("button[title='Delete']").Click();
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == "Yes"));
         backend.Get(targetsPath, Array.Empty<ScheduledTargetDto>());
         await page.FindAll("button").First(b => b.TextContent.Trim() == "Yes").ClickAsync(new());
 
