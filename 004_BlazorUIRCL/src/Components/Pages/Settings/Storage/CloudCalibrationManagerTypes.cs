@@ -1,11 +1,15 @@
 namespace Blazor.UI.RCL.Components.Pages.Settings.Storage
 {
     /// <summary>
-    /// The tabs of the cloud service admin area of the calibration manager.
+    /// The tabs of the cloud service admin area of the calibration manager. Uploads holds the
+    /// calibration masters (the workspace's "Masters").
     /// </summary>
     public enum CloudServiceAdminTab
     {
-        Uploads
+        Uploads,
+        Calibration,
+        Storage,
+        Exports
     }
 
     /// <summary>
@@ -13,5 +17,8 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.Storage
     /// </summary>
     public sealed class PendingCloudScopeDelete
     {
+        public Guid ScheduledTargetId { get; init; }
+        public Guid? ImagingGoalId { get; init; }
+        public string Label { get; init; } = string.Empty;
     }
 }
