@@ -101,7 +101,7 @@ app.MapGet("/stub/placeholder.svg", () => Results.Text(
     "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"1280\" height=\"720\"><rect width=\"100%\" height=\"100%\" fill=\"#1e293b\"/></svg>",
     "image/svg+xml"));
 app.MapSignIn(signIn, tokens);
-app.MapComputed(store);
+app.MapComputed(store, rules);
 app.MapApi(store, rules, configuration.GetSection("Store:RoutePrefixes").Get<string[]>() ?? ["api"]);
 app.MapStubHubs(configuration["SignalR:ClientStatusHubPath"] ?? "/hubs/clientstatus",
     configuration["SignalR:SearchHubPath"] ?? "/hubs/search");

@@ -153,13 +153,7 @@ public static class ApiEndpoints
                     title: "No payment can be made on this server.");
             }
 
-            if (BillingSet.TryGetValue(route, out var set))
-            {
-                return Json(set);
-            }
-
-            var unpaid = rules.Unpaid.FirstOrDefault(u => u.Match.IsMatch(route));
-            return unpaid.Body is null ? Results.NotFound() : Json(unpaid.Body);
+            return Billing(rules, route) is { } billing ? Json(billing) : Results.NotFound();
         }
 
         if (HttpMethods.IsPost(request.Method) && PostAnswers.TryGetValue(route, out var answer))
@@ -223,6 +217,10 @@ public static class ApiEndpoints
 
         return Json(store.Put(route, body, merge: HttpMethods.IsPatch(request.Method)));
     }
+
+    /// <summary>What a GET on a billing route answers: what a test set there, else the unpaid answer.</summary>
+    internal static JsonNode? Billing(ApiRules rules, string route) =>
+        BillingSet.TryGetValue(route, out var set) ? set : rules.Unpaid.FirstOrDefault(u => u.Match.IsMatch(route)).Body;
 
     /// <summary>
     /// A PUT updates what is kept, as the app's update DTOs mean it: the fields it sets replace

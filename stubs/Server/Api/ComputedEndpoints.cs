@@ -4,20 +4,27 @@
 // routes and the lists' item counts, the scheduled targets' goals (filled from their exposure
 // templates), their progress from the frames and a target's frame summary and micro thumbnails
 // are computed from the kept documents, and so are the filter moon profiles (each filter of the
-// kept equipment with the profile kept for it).
+// kept equipment with the profile kept for it) and the cloud storage routes (calibration masters
+// kept as files, the frames' calibration matches, usage, storage per target and exports).
 using System.Globalization;
+using System.IO.Compression;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
+using Microsoft.AspNetCore.Http.Features;
 using Shared.Model.DTO.AImage;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Astro;
+using Shared.Model.DTO.CloudStorage;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Master;
 using Shared.Model.DTO.Settings;
 using Shared.Model.DTO.Scheduler;
+using Shared.Model.DTO.Users;
 using Shared.Model.Offline;
 using Blazor.Services.Api;
+using Blazor.Services.Core.AImage;
+using Blazor.Services.Core.FITS;
 using Shared.Services.Astronomy;
 
 namespace StubServer.Api;
@@ -45,7 +52,7 @@ public static class ComputedEndpoints
     private sealed record ListItemRequest(Guid? DsoId, string? Name, double RightAscension, double Declination,
         List<Guid> TargetListIds, int Priority, string? Notes, string? Description);
 
-    public static void MapComputed(this WebApplication app, DocumentStore store)
+    public static void MapComputed(this WebApplication app, DocumentStore store, ApiRules rules)
     {
         var astronomy = new AASharpAstronomyService(app.Services.GetRequiredService<ILogger<AASharpAstronomyService>>());
 
@@ -355,6 +362,292 @@ public static class ComputedEndpoints
             lists.ForEach(l => l.ItemCount = items.Count(i => i.TargetListId == l.Id));
             return lists;
         });
+
+        MapCloudStorage(app, store, rules);
+    }
+
+    /// <summary>A frame's masters chosen by hand (an override), kept under the frame's id.</summary>
+    private sealed record CalibrationOverride(Guid Id, Guid? DarkAssetId, Guid? FlatAssetId);
+
+    /// <summary>
+    /// The cloud storage routes of the cloud service panel. An uploaded calibration master is kept
+    /// as a file of the stand-in and as a library asset read from its header (the project's own
+    /// FITS/XISF header reading). A frame's match is the one chosen by hand, else the newest enabled
+    /// master dark of its exposure and master flat of its filter in date when it was taken. The
+    /// usage (limit and paid access from the billing answer), the storage per target and goal and
+    /// the exports (a zip listing the chosen frames, kept as a file) are computed from the kept
+    /// documents.
+    /// </summary>
+    private static void MapCloudStorage(WebApplication app, DocumentStore store, ApiRules rules)
+    {
+        const string cloud = "api/cloud-storage", captured = "api/scheduler/captured-images";
+        const string assets = $"{cloud}/calibration-assets", sessions = $"{cloud}/upload-sessions", exports = $"{cloud}/exports", overrides = $"{cloud}/calibration-overrides";
+        var files = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "stub-cloud-storage")).FullName;
+        string FileOf(Guid objectId, string name) => Path.Combine(files, objectId.ToString("N") + Path.GetExtension(name));
+        var headers = new FitsMetadataService(new FitsService(app.Services.GetRequiredService<ILogger<FitsService>>()),
+            app.Services.GetRequiredService<ILogger<FitsMetadataService>>());
+        List<T> All<T>(string route) => store.Get(route)?.Deserialize<List<T>>(WebEnumNames) ?? [];
+        T? One<T>(string route) => store.Get(route) is { } node ? node.Deserialize<T>(WebEnumNames) : default;
+        JsonNode Keep<T>(string route, T item) => store.Put(route, JsonSerializer.SerializeToNode(item, Web)!, merge: false);
+
+        List<CapturedImageCalibrationMatchDto> Matches()
+        {
+            var masters = All<CalibrationLibraryAssetDto>(assets).Where(a => a.IsEnabled).ToList();
+            var chosen = All<CalibrationOverride>(overrides);
+            return All<CapturedImageDto>(captured).Select(frame =>
+            {
+                CalibrationLibraryAssetDto? Best(CloudCaptureFrameTypeDto kind, Func<CalibrationLibraryAssetDto, bool> fits) => masters
+                    .Where(a => a.FrameType == kind && fits(a) && (a.EffectiveFromUtc ?? DateTime.MinValue) <= frame.CapturedAt && frame.CapturedAt <= (a.EffectiveToUtc ?? DateTime.MaxValue))
+                    .MaxBy(a => a.CreatedUtc);
+                var kept = chosen.FirstOrDefault(o => o.Id == frame.Id);
+                var dark = kept is null ? Best(CloudCaptureFrameTypeDto.MasterDark, a => Math.Abs((a.ExposureTimeSeconds ?? -1) - frame.ExposureTimeSeconds) < 0.5) : masters.FirstOrDefault(a => a.Id == kept.DarkAssetId);
+                var flat = kept is null ? Best(CloudCaptureFrameTypeDto.MasterFlat, a => string.Equals(a.FilterName, FilterOf(frame), StringComparison.OrdinalIgnoreCase)) : masters.FirstOrDefault(a => a.Id == kept.FlatAssetId);
+                return new CapturedImageCalibrationMatchDto
+                {
+                    CapturedImageId = frame.Id, ScheduledTargetId = frame.ScheduledTargetId, TargetName = frame.TargetName, FileName = frame.FileName,
+                    FilterName = FilterOf(frame), ExposureTimeSeconds = frame.ExposureTimeSeconds, CapturedAt = frame.CapturedAt,
+                    DarkAssetId = dark?.Id, DarkAssetName = dark?.DisplayName, FlatAssetId = flat?.Id, FlatAssetName = flat?.DisplayName, IsManualOverride = kept is not null
+                };
+            }).ToList();
+        }
+
+        HashSet<Guid> Calibrated() => Matches().Where(m => m.DarkAssetId is not null || m.FlatAssetId is not null).Select(m => m.CapturedImageId).ToHashSet();
+
+        List<CapturedImageDto> Frames(Guid targetId, Guid? goalId, bool acceptedOnly, int? minimumGrade, DateTime? after, DateTime? before) =>
+            All<CapturedImageDto>(captured).Where(f => f.ScheduledTargetId == targetId && (goalId is null || f.ImagingGoalId == goalId) && (!acceptedOnly || f.IsAccepted)
+                && (minimumGrade is null || f.GradeScore >= minimumGrade) && (after is null || f.CapturedAt >= after) && (before is null || f.CapturedAt < before)).ToList();
+
+        app.MapGet($"/{cloud}/usage", () =>
+        {
+            var subscription = ApiEndpoints.Billing(rules, "api/subscription")?.Deserialize<UserSubscriptionDto>(WebEnumNames);
+            var (calibration, derived) = (All<CalibrationLibraryAssetDto>(assets), All<CloudExportArchiveDto>(exports));
+            var (limit, total) = (subscription?.CloudStorageLimitBytes, calibration.Sum(a => a.ByteSize) + derived.Sum(e => e.ByteSize));
+            var uploads = All<CloudUploadSessionDto>(sessions);
+            return new CloudStorageUsageDto
+            {
+                HasPaidCloudAccess = subscription is { IsActive: true } or { HasCloudStorageSubscription: true },
+                ConfiguredLimitBytes = limit, RemainingBytes = limit - total, IsOverLimit = total > limit, CanUpload = !(total > limit),
+                TotalReadyBytes = total, CalibrationReadyBytes = calibration.Sum(a => a.ByteSize), DerivedReadyBytes = derived.Sum(e => e.ByteSize),
+                ReadyObjectCount = calibration.Count + derived.Count, CalibrationReadyObjectCount = calibration.Count,
+                PendingUploadSessionCount = uploads.Count(u => u.Status == "Pending"), VerifiedUploadSessionCount = uploads.Count(u => u.Status == "Verified"),
+                GeneratedUtc = DateTime.UtcNow
+            };
+        });
+
+        // A master upload: a session whose upload URL keeps the file here; its finalize reads the
+        // file's header into a library asset (a calibration frame type is taken as its master).
+        app.MapPost($"/{sessions}", (HttpRequest request, CreateCloudUploadSessionRequestDto create) =>
+        {
+            var (id, objectId) = (Guid.NewGuid(), Guid.NewGuid());
+            var session = new CloudUploadSessionDto
+            {
+                Id = id, StorageObjectId = objectId, Status = "Pending", Bucket = "stub", ObjectKey = objectId.ToString("N"), LocalFileName = create.FileName,
+                ContentType = create.ContentType, ExpectedSize = create.ExpectedSize, FinalizeToken = Guid.NewGuid().ToString("N"),
+                UploadUrl = $"{request.Scheme}://{request.Host}/stub/cloud-objects/{id}", CreatedUtc = DateTime.UtcNow, PresignedUrlExpiresUtc = DateTime.UtcNow.AddHours(1)
+            };
+            Keep($"{sessions}/{id}", session);
+            return session;
+        });
+        app.MapPut("/stub/cloud-objects/{id:guid}", async (Guid id, HttpContext context) =>
+        {
+            if (One<CloudUploadSessionDto>($"{sessions}/{id}") is not { } session)
+            {
+                return Results.NotFound();
+            }
+
+            context.Features.Get<IHttpMaxRequestBodySizeFeature>()!.MaxRequestBodySize = null;
+            await using var file = File.Create(FileOf(session.StorageObjectId, session.LocalFileName));
+            await context.Request.Body.CopyToAsync(file);
+            return Results.Ok();
+        });
+        app.MapPost($"/{sessions}/{{id:guid}}/finalize", async (Guid id, FinalizeCloudUploadSessionRequestDto finalize) =>
+        {
+            var session = One<CloudUploadSessionDto>($"{sessions}/{id}");
+            var path = session is null ? null : FileOf(session.StorageObjectId, session.LocalFileName);
+            if (session is null || finalize.FinalizeToken != session.FinalizeToken || !File.Exists(path))
+            {
+                return Results.NotFound();
+            }
+
+            var header = await headers.ReadEmbeddedHeadersAsync(path);
+            var metadata = finalize.CaptureMetadata ?? new CloudCaptureMetadataDto();
+            var asset = new CalibrationLibraryAssetDto
+            {
+                Id = Guid.NewGuid(), AstroImageId = Guid.NewGuid(), StorageObjectId = session.StorageObjectId, EquipmentId = metadata.EquipmentId,
+                DisplayName = session.LocalFileName, IsMaster = true, IsEnabled = true,
+                FrameType = LocalCalibrationService.ParseFrameType(LocalCalibrationService.GetText(header, "IMAGETYP", "FRAMETYP", "FRAME")) switch
+                {
+                    CloudCaptureFrameTypeDto.Bias => CloudCaptureFrameTypeDto.MasterBias,
+                    CloudCaptureFrameTypeDto.Dark => CloudCaptureFrameTypeDto.MasterDark,
+                    CloudCaptureFrameTypeDto.Flat => CloudCaptureFrameTypeDto.MasterFlat,
+                    CloudCaptureFrameTypeDto.DarkFlat => CloudCaptureFrameTypeDto.MasterDarkFlat,
+                    _ => metadata.FrameType
+                },
+                FilterName = metadata.FilterName ?? LocalCalibrationService.GetText(header, "FILTER", "FILTNAME"),
+                CameraName = metadata.CameraName ?? LocalCalibrationService.GetText(header, "INSTRUME", "CAMERA"),
+                TelescopeName = metadata.TelescopeName ?? LocalCalibrationService.GetText(header, "TELESCOP"),
+                ExposureTimeSeconds = LocalCalibrationService.GetDouble(header, "EXPTIME", "EXPOSURE"),
+                Gain = LocalCalibrationService.GetInt(header, "GAIN"),
+                Offset = LocalCalibrationService.GetInt(header, "OFFSET"),
+                Binning = LocalCalibrationService.GetInt(header, "XBINNING", "BINNING"),
+                SensorTemperature = LocalCalibrationService.GetDouble(header, "CCD-TEMP", "SET-TEMP"),
+                ImageWidth = LocalCalibrationService.GetInt(header, "NAXIS1"),
+                ImageHeight = LocalCalibrationService.GetInt(header, "NAXIS2"),
+                BitDepth = LocalCalibrationService.GetInt(header, "BITPIX") is { } bitpix ? Math.Abs(bitpix) : null,
+                EffectiveFromUtc = finalize.EffectiveFromUtc, EffectiveToUtc = finalize.EffectiveToUtc,
+                ByteSize = new FileInfo(path).Length, ContentType = session.ContentType ?? "application/fits", ObjectKey = session.ObjectKey, CreatedUtc = DateTime.UtcNow
+            };
+            Keep($"{assets}/{asset.Id}", asset);
+            (session.Status, session.VerifiedSize, session.AstroImageId, session.CompletedUtc) = ("Verified", asset.ByteSize, asset.AstroImageId, DateTime.UtcNow);
+            return Results.Json(Keep($"{sessions}/{id}", session));
+        });
+        app.MapPost($"/{sessions}/{{id:guid}}/abort", (Guid id) =>
+        {
+            if (One<CloudUploadSessionDto>($"{sessions}/{id}") is { } session)
+            {
+                File.Delete(FileOf(session.StorageObjectId, session.LocalFileName));
+                store.Delete($"{sessions}/{id}");
+            }
+
+            return Results.NoContent();
+        });
+
+        // The library: its masters (enabled ones unless asked), a master's file, its state and metadata.
+        app.MapGet($"/{assets}", (bool? mastersOnly, bool? enabledOnly) =>
+            All<CalibrationLibraryAssetDto>(assets).Where(a => (mastersOnly != true || a.IsMaster) && (enabledOnly == false || a.IsEnabled)));
+        app.MapGet($"/{assets}/{{id:guid}}/download", (Guid id) => One<CalibrationLibraryAssetDto>($"{assets}/{id}") is { } asset
+            ? Results.File(FileOf(asset.StorageObjectId, asset.DisplayName), asset.ContentType, asset.DisplayName)
+            : Results.NotFound());
+        app.MapPut($"/{assets}/{{id:guid}}/enabled", (Guid id, SetCalibrationAssetEnabledRequestDto request) =>
+            store.Get($"{assets}/{id}") is not null
+                ? Results.Json(store.Put($"{assets}/{id}", new JsonObject { ["isEnabled"] = request.IsEnabled, ["updatedUtc"] = DateTime.UtcNow }, merge: true))
+                : Results.NotFound());
+        app.MapPut($"/{assets}/{{id:guid}}/metadata", (Guid id, UpdateCalibrationAssetMetadataRequestDto request) =>
+        {
+            var update = JsonSerializer.SerializeToNode(request, Web)!.AsObject();
+            update["updatedUtc"] = DateTime.UtcNow;
+            return store.Get($"{assets}/{id}") is not null ? Results.Json(store.Put($"{assets}/{id}", update, merge: true)) : Results.NotFound();
+        });
+        // Deleting a master or an export removes its kept file too.
+        app.MapDelete($"/{cloud}/{{kind:regex(^(calibration-assets|exports)$)}}/{{id:guid}}", (string kind, Guid id) =>
+        {
+            var kept = store.Get($"{cloud}/{kind}/{id}");
+            if (kept is null || !store.Delete($"{cloud}/{kind}/{id}"))
+            {
+                return Results.NotFound();
+            }
+
+            File.Delete(FileOf(Read<Guid?>(kept, "storageObjectId") ?? id, (string?)kept["displayName"] ?? (string?)kept["fileName"] ?? string.Empty));
+            return Results.NoContent();
+        });
+
+        // Matching: the frames' matches, masters chosen by hand for a frame and a re-match of frames.
+        app.MapGet($"/{cloud}/calibration-matches", (int? take, bool? manualOnly) =>
+            Matches().Where(m => manualOnly != true || m.IsManualOverride).Take(take ?? 100));
+        app.MapPut($"/{cloud}/captured-images/{{id:guid}}/calibration-match/override", (Guid id, OverrideCalibrationMatchRequestDto request) =>
+        {
+            Keep($"{overrides}/{id}", new CalibrationOverride(id, request.DarkAssetId, request.FlatAssetId));
+            return Matches().FirstOrDefault(m => m.CapturedImageId == id) is { } match ? Results.Json(match) : Results.NotFound();
+        });
+        app.MapPost($"/{cloud}/calibration-matches/rematch", (RequestCalibrationRematchBulkDto request) =>
+        {
+            // A re-match matches again: masters chosen by hand for these frames are dropped.
+            request.CapturedImageIds.ForEach(id => store.Delete($"{overrides}/{id}"));
+            var evaluated = Matches().Where(m => request.CapturedImageIds.Contains(m.CapturedImageId)).ToList();
+            var matched = evaluated.Count(m => m.DarkAssetId is not null || m.FlatAssetId is not null);
+            return new CloudCalibrationRematchBulkResultDto
+            {
+                RequestedCount = request.CapturedImageIds.Count, EvaluatedCount = evaluated.Count, MatchedCount = matched, SkippedCount = evaluated.Count - matched
+            };
+        });
+
+        // Storage: the kept frames per scheduled target and imaging goal, and deleting a scope's exports.
+        app.MapGet($"/{cloud}/storage-breakdown", () =>
+        {
+            var (calibrated, targets) = (Calibrated(), All<ScheduledTargetDto>("api/scheduler/targets"));
+            return All<CapturedImageDto>(captured).Where(f => f.ScheduledTargetId is not null).GroupBy(f => f.ScheduledTargetId!.Value).Select(frames =>
+            {
+                var target = targets.FirstOrDefault(t => t.Id == frames.Key);
+                return new CloudStorageTargetUsageDto
+                {
+                    ScheduledTargetId = frames.Key, ScheduledTargetName = target?.Name ?? frames.First().TargetName ?? string.Empty,
+                    CaptureCount = frames.Count(), AcceptedCaptureCount = frames.Count(f => f.IsAccepted), CalibratedCaptureCount = frames.Count(f => calibrated.Contains(f.Id)),
+                    UncalibratedCaptureCount = frames.Count(f => !calibrated.Contains(f.Id)), LastCapturedUtc = frames.Max(f => f.CapturedAt),
+                    ImagingGoals = frames.GroupBy(f => f.ImagingGoalId).Select(goalFrames =>
+                    {
+                        var goal = target?.ImagingGoals.FirstOrDefault(g => g.Id == goalFrames.Key);
+                        return new CloudStorageImagingGoalUsageDto
+                        {
+                            ImagingGoalId = goalFrames.Key, ImagingGoalLabel = goal is null ? string.Empty : $"{goal.FilterName ?? goal.Filter.ToString()} {goal.ExposureTimeSeconds} s",
+                            FilterName = goal?.FilterName, CaptureCount = goalFrames.Count(), AcceptedCaptureCount = goalFrames.Count(f => f.IsAccepted),
+                            CalibratedCaptureCount = goalFrames.Count(f => calibrated.Contains(f.Id)), UncalibratedCaptureCount = goalFrames.Count(f => !calibrated.Contains(f.Id)),
+                            LastCapturedUtc = goalFrames.Max(f => f.CapturedAt)
+                        };
+                    }).ToList()
+                };
+            }).ToList();
+        });
+        app.MapPost($"/{cloud}/storage-scope/delete", (DeleteCloudStorageScopeRequestDto request) =>
+        {
+            var frames = Frames(request.ScheduledTargetId, request.ImagingGoalId, request.AcceptedOnly, request.MinimumGradeScore, request.CapturedAfterUtc, request.CapturedBeforeUtc);
+            var deleted = request.DeleteExportArchives
+                ? All<CloudExportArchiveDto>(exports).Where(e => e.ScheduledTargetId == request.ScheduledTargetId && (request.ImagingGoalId is null || e.ImagingGoalId == request.ImagingGoalId)).ToList()
+                : [];
+            foreach (var archive in deleted)
+            {
+                store.Delete($"{exports}/{archive.Id}");
+                File.Delete(FileOf(archive.Id, archive.FileName));
+            }
+
+            return new CloudStorageScopeDeleteResultDto
+            {
+                ScheduledTargetId = request.ScheduledTargetId, ImagingGoalId = request.ImagingGoalId, AffectedCaptureCount = frames.Count,
+                DeletedExportArchiveCount = deleted.Count, DeletedBytes = deleted.Sum(e => e.ByteSize), AcceptedOnly = request.AcceptedOnly,
+                MinimumGradeScore = request.MinimumGradeScore, CapturedAfterUtc = request.CapturedAfterUtc, CapturedBeforeUtc = request.CapturedBeforeUtc
+            };
+        });
+
+        // Exports: a requested export is made at once, as a zip listing the frames it takes.
+        List<CapturedImageDto> ExportFrames(RequestCloudExportDto request)
+        {
+            var calibrated = Calibrated();
+            return Frames(request.ScheduledTargetId, request.ImagingGoalId, request.AcceptedOnly, request.MinimumGradeScore, request.CapturedAfterUtc, request.CapturedBeforeUtc)
+                .Where(f => request.CalibrationFilter == CloudCaptureCalibrationFilterDto.All || calibrated.Contains(f.Id) == (request.CalibrationFilter == CloudCaptureCalibrationFilterDto.CalibratedOnly))
+                .ToList();
+        }
+
+        app.MapGet($"/{exports}", (int? take) => All<CloudExportArchiveDto>(exports).OrderByDescending(e => e.RequestedUtc).Take(take ?? 20));
+        app.MapPost($"/{exports}/estimate", (RequestCloudExportDto request) => new CloudExportEstimateDto { CaptureCount = ExportFrames(request).Count });
+        app.MapPost($"/{exports}", (RequestCloudExportDto request) =>
+        {
+            var frames = ExportFrames(request);
+            var target = One<ScheduledTargetDto>($"api/scheduler/targets/{request.ScheduledTargetId}");
+            var goal = target?.ImagingGoals.FirstOrDefault(g => g.Id == request.ImagingGoalId);
+            var archive = new CloudExportArchiveDto
+            {
+                Id = Guid.NewGuid(), ScheduledTargetId = request.ScheduledTargetId, ScheduledTargetName = target?.Name, ImagingGoalId = request.ImagingGoalId,
+                ImagingGoalLabel = goal?.FilterName ?? string.Empty, ArchiveFormat = request.ArchiveFormat, Status = "Completed", AcceptedOnly = request.AcceptedOnly,
+                MinimumGradeScore = request.MinimumGradeScore, CapturedAfterUtc = request.CapturedAfterUtc, CapturedBeforeUtc = request.CapturedBeforeUtc,
+                CaptureCount = frames.Count, FileName = $"{target?.Name ?? "export"}-{DateTime.UtcNow:yyyyMMdd-HHmmss}.zip", ContentType = "application/zip",
+                RequestedUtc = DateTime.UtcNow, StartedUtc = DateTime.UtcNow, CompletedUtc = DateTime.UtcNow, ExpiresUtc = DateTime.UtcNow.AddDays(7)
+            };
+            using (var zip = ZipFile.Open(FileOf(archive.Id, archive.FileName), ZipArchiveMode.Create))
+            using (var list = new StreamWriter(zip.CreateEntry("captures.txt").Open()))
+            {
+                frames.ForEach(f => list.WriteLine(f.FileName));
+            }
+
+            archive.ByteSize = new FileInfo(FileOf(archive.Id, archive.FileName)).Length;
+            Keep($"{exports}/{archive.Id}", archive);
+            return new CloudJobEnqueueResultDto
+            {
+                JobId = Guid.NewGuid(), ExportArchiveId = archive.Id, JobType = "Export", Status = archive.Status, CreatedUtc = DateTime.UtcNow,
+                Message = $"{archive.FileName}: {frames.Count} captures"
+            };
+        });
+        app.MapGet($"/{exports}/{{id:guid}}/download", (Guid id) => One<CloudExportArchiveDto>($"{exports}/{id}") is { } archive
+            ? Results.File(FileOf(archive.Id, archive.FileName), archive.ContentType, archive.FileName)
+            : Results.NotFound());
     }
 
     private static T? Read<T>(DocumentStore store, string route) => store.Get(route) is { } node ? node.Deserialize<T>(Web) : default;

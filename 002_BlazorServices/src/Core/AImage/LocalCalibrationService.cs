@@ -707,7 +707,7 @@ public sealed class LocalCalibrationService : ILocalCalibrationService
     /// Bias, dark, flat and dark-flat from the frame type text (IMAGETYP values such as
     /// "Bias Frame", "MASTER DARK", "FlatDark"); null for lights and anything else.
     /// </summary>
-    private static CloudCaptureFrameTypeDto? ParseFrameType(string? text)
+    internal static CloudCaptureFrameTypeDto? ParseFrameType(string? text)
     {
         if (string.IsNullOrWhiteSpace(text))
             return null;
@@ -726,7 +726,7 @@ public sealed class LocalCalibrationService : ILocalCalibrationService
         return null;
     }
 
-    private static string? GetText(IReadOnlyDictionary<string, string> headers, params string[] keys)
+    internal static string? GetText(IReadOnlyDictionary<string, string> headers, params string[] keys)
     {
         foreach (var key in keys)
         {
@@ -737,7 +737,7 @@ public sealed class LocalCalibrationService : ILocalCalibrationService
         return null;
     }
 
-    private static double? GetDouble(IReadOnlyDictionary<string, string> headers, params string[] keys)
+    internal static double? GetDouble(IReadOnlyDictionary<string, string> headers, params string[] keys)
     {
         foreach (var key in keys)
         {
@@ -750,7 +750,7 @@ public sealed class LocalCalibrationService : ILocalCalibrationService
         return null;
     }
 
-    private static int? GetInt(IReadOnlyDictionary<string, string> headers, params string[] keys)
+    internal static int? GetInt(IReadOnlyDictionary<string, string> headers, params string[] keys)
     {
         var value = GetDouble(headers, keys);
         return value.HasValue ? (int)Math.Round(value.Value) : null;
