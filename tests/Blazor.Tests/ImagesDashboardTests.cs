@@ -3,12 +3,15 @@ using System.Text;
 using System.Text.Json;
 using Blazor.Services.View.Events.Interfaces;
 using Blazor.UI.RCL.Components.Pages.AImage;
+using Blazor.UI.RCL.Components.Pages.Settings.Storage;
 using Blazor.UI.RCL.Components.Scheduler;
 using Blazor.UI.RCL.Extensions;
 using Bunit;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Shared.Model.DTO.AImage;
+using Shared.Model.DTO.CloudStorage;
 using Shared.Model.DTO.Scheduler;
 
 namespace Blazor.Tests;
@@ -192,5 +195,39 @@ public sealed class ImagesDashboardTests
         // Only the accepted frame counts towards integration.
         Assert.Contains("5m", dialog.Markup);
         Assert.DoesNotContain("10m", dialog.Markup);
+    }
+
+    [Fact]
+    public async Task A_master_uploaded_in_the_cloud_service_is_listed_in_its_library()
+    {
+        var sessionId = Guid.NewGuid();
+        var library = new List<CalibrationLibraryAssetDto>();
+        await using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        ctx.Services.AddHttpClient("CloudObjectStorageUpload").ConfigurePrimaryHttpMessageHandler(() => backend);
+        backend.Answer = request =>
+        {
+            if (Is(request, HttpMethod.Get, "/api/cloud-storage/usage"))
+                return (HttpStatusCode.OK, Serialize(new CloudStorageUsageDto { CanUpload = true }));
+            if (Is(request, HttpMethod.Get, "/api/cloud-storage/calibration-assets"))
+                return (HttpStatusCode.OK, Serialize(library));
+            if (Is(request, HttpMethod.Post, "/api/cloud-storage/upload-sessions"))
+                return (HttpStatusCode.OK, Serialize(new CloudUploadSessionDto { Id = sessionId, UploadUrl = "https://objects.test/master" }));
+            if (request.Method == HttpMethod.Put && request.RequestUri!.Host == "objects.test")
+                return (HttpStatusCode.OK, "");
+            if (!Is(request, HttpMethod.Post, $"/api/cloud-storage/upload-sessions/{sessionId}/finalize"))
+                return null;
+            library.Add(new CalibrationLibraryAssetDto { Id = Guid.NewGuid(), DisplayName = "MasterFlat_L.fits", FrameType = CloudCaptureFrameTypeDto.MasterFlat, FilterName = "L", IsMaster = true, IsEnabled = true });
+            return (HttpStatusCode.OK, Serialize(new CloudUploadSessionDto { Id = sessionId, Status = "Verified" }));
+        };
+
+        var panel = ctx.Render<CloudCalibrationManager>(p => p.Add(x => x.RequestedAdminTab, "Masters"));
+        panel.WaitForAssertion(() => panel.Find(".cloud-calibration-library-empty"), TimeSpan.FromSeconds(10));
+        panel.FindAll("button").First(b => b.TextContent == "UploadMaster").Click();
+        panel.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("SIMPLE  =                    T", "MasterFlat_L.fits"));
+        panel.Find("button.cloud-upload-submit").Click();
+
+        panel.WaitForAssertion(() => Assert.Contains("MasterFlat", panel.Find("table.cloud-calibration-library tbody tr").TextContent), TimeSpan.FromSeconds(10));
+        Assert.Contains("MasterFlat_L.fits", panel.Find("table.cloud-calibration-library tbody tr").TextContent);
     }
 }
