@@ -24,12 +24,19 @@ public class CommunityTargetsTests
         public CommunityTargetCollaborationHubDto Hub { get; } = new();
         public Dictionary<Guid, CommunityTargetDetailDto> Details { get; } = new();
         public List<(HttpMethod Method, string Path, string? Body)> Requests { get; } = new();
+        /// <summary>Answers by "METHOD /path", given the request body.</summary>
+        public Dictionary<string, Func<string?, object>> Routes { get; } = new();
 
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             var path = request.RequestUri!.AbsolutePath.TrimEnd('/');
             var body = request.Content == null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
             Requests.Add((request.Method, path, body));
+
+            if (Routes.TryGetValue($"{request.Method} {path}", out var route))
+            {
+                return Json(route(body));
+            }
 
             if (request.Method == HttpMethod.Get && path == "/api/communitytarget/collaboration/hub")
             {
@@ -190,5 +197,45 @@ public class CommunityTargetsTests
 
         page.WaitForAssertion(() => Assert.DoesNotContain("Loading", page.Markup));
         Assert.Empty(page.FindAll("h1"));
+    }
+
+    [Fact]
+    public void CommunityTargetDetail_ApplyingToTheProjectPostsTheApplicationAndShowsItPending()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var id = Guid.NewGuid();
+        var clientId = Guid.NewGuid();
+        var project = new CommunityTargetCollaborationProjectDto { Id = Guid.NewGuid(), CommunityTargetId = id, Title = "Andromeda mosaic", CanView = true, CanApply = true, HasCapacity = true };
+        backend.Details[id] = new CommunityTargetDetailDto
+        {
+            Target = new CommunityTargetDto { Id = id, Name = "M 31", OwnerUserId = Guid.NewGuid(), HasOpenCollaborationProject = true },
+            CollaborationProject = project
+        };
+        backend.Routes[$"GET /api/communitytarget/{id}/collaboration-project"] = _ => project;
+        backend.Routes["GET /api/client/configurations"] = _ => new[] { new Shared.Model.DTO.Client.ClientConfigurationDto { Id = clientId, ImagingSoftware = "NINA" } };
+        backend.Routes["GET /api/observatories"] = _ => Array.Empty<object>();
+        backend.Routes["GET /api/equipments"] = _ => Array.Empty<object>();
+        backend.Routes[$"POST /api/communitytarget/{id}/collaboration-project/applications"] = body =>
+        {
+            var sent = JsonSerializer.Deserialize<CommunityTargetCollaborationApplicationUpsertDto>(body!, Web)!;
+            (project.CanApply, project.MyApplication) = (false, new CommunityTargetCollaborationApplicationDto { Id = Guid.NewGuid(), Message = sent.Message, CanWithdraw = true });
+            return project.MyApplication;
+        };
+
+        var page = ctx.Render<CommunityTargetDetail>(p => p.Add(c => c.CommunityTargetId, id).Add(c => c.Workspace, "collaboration"));
+        page.WaitForAssertion(() => Assert.Contains("NINA", page.Markup));
+        page.Find(".community-target-collaboration__apply textarea").Input("My refractor can add Ha.");
+        page.FindAll("button").First(b => b.TextContent == "Apply").Click();
+
+        page.WaitForAssertion(() =>
+        {
+            var post = Assert.Single(backend.Requests, r => r.Method == HttpMethod.Post);
+            var sent = JsonSerializer.Deserialize<CommunityTargetCollaborationApplicationUpsertDto>(post.Body!, Web)!;
+            Assert.Equal((clientId, "My refractor can add Ha."), (sent.ClientConfigurationId!.Value, sent.Message));
+            var pending = page.Find(".community-target-collaboration__my-application").TextContent;
+            Assert.Contains("Pending", pending);
+            Assert.Contains("My refractor can add Ha.", pending);
+        });
     }
 }

@@ -12,6 +12,7 @@ using System.Text.Json.Serialization;
 using Shared.Model.DTO.AImage;
 using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Astro;
+using Shared.Model.DTO.Client;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Master;
 using Shared.Model.DTO.Settings;
@@ -355,6 +356,278 @@ public static class ComputedEndpoints
             lists.ForEach(l => l.ItemCount = items.Count(i => i.TargetListId == l.Id));
             return lists;
         });
+
+        // Collaboration projects as 002's community services send them: a community target's kept
+        // project (its applications, invited users, members, reviews) as the signed-in user sees it,
+        // with what that user may do; an application carries the applicant's rig, from the kept
+        // client configuration, as the page reads it; the project chat with the user's unread
+        // messages; the public users the kept profiles and applications name, as suggestions.
+        const string community = "api/communitytarget";
+        const string hub = $"{community}/collaboration/hub";
+        string ProjectRoute(Guid targetId) => $"{community}/{targetId}/collaboration-project";
+        (string Route, CommunityTargetCollaborationProjectDto Project)? Find(Func<CommunityTargetCollaborationProjectDto, bool> match) =>
+            store.Routes().Where(r => r.StartsWith(community + "/") && r.EndsWith("/collaboration-project") && r.Count(c => c == '/') == 3)
+                .Select(r => (r, Read<CommunityTargetCollaborationProjectDto>(store, r)!)).Where(p => match(p.Item2)).Cast<(string, CommunityTargetCollaborationProjectDto)?>().FirstOrDefault();
+        void Keep(string route, CommunityTargetCollaborationProjectDto project) =>
+            store.Put(route, JsonSerializer.SerializeToNode(project, Web)!, merge: false);
+        (Guid Id, string? UserName, string? Name) Viewer(HttpContext context) =>
+            (Guid.TryParse(context.User.FindFirst("sub")?.Value, out var id) ? id : Guid.Empty,
+                context.User.FindFirst("preferred_username")?.Value, context.User.FindFirst("name")?.Value);
+        CommunityTargetDto? Target(Guid targetId) => Read<CommunityTargetDto>(store, $"{community}/public/{targetId}");
+        List<CommunityPublicUserLookupDto> Users() => store.Routes().Where(r => r.StartsWith($"{community}/users/"))
+            .Select(r => Read<CommunityPublicUserLookupDto>(store, r)!)
+            .Concat(store.Routes().Where(r => r.EndsWith("/collaboration-project")).SelectMany(r => Read<CommunityTargetCollaborationProjectDto>(store, r)?.Applications ?? [])
+                .Select(a => new CommunityPublicUserLookupDto { UserId = a.ApplicantUserId, UserName = a.ApplicantUserName ?? string.Empty, PublicLabel = a.ApplicantDisplayName ?? string.Empty }))
+            .Where(u => u.UserId != Guid.Empty).DistinctBy(u => u.UserId).ToList();
+        (EquipmentDto? Equipment, ObservatoryDto? Observatory) Setup(Guid? equipmentId, Guid? observatoryId) =>
+            (store.Get($"api/equipments/{equipmentId}")?.Deserialize<EquipmentDto>(WebEnumNames), Read<ObservatoryDto>(store, $"api/observatories/{observatoryId}"));
+        CommunityTargetCollaborationContributorRigDto Rig(EquipmentDto? equipment, ObservatoryDto? observatory, double? ra, double? dec, double rotation, bool mosaic, int panelsX, int panelsY, double overlap)
+        {
+            var fov = equipment?.CalculateEquipmentFOV() ?? (0, 0, "-");
+            return new()
+            {
+                RightAscension = ra, Declination = dec, CameraName = equipment?.Camera?.Name, TelescopeName = equipment?.Telescope?.NameTelescope,
+                EquipmentName = equipment?.NameOfEquipment, ObservatoryName = observatory?.Name, CameraPixelWidth = equipment?.Camera?.PixelX,
+                CameraPixelHeight = equipment?.Camera?.PixelY, PixelSizeMicrons = equipment?.Camera?.PixelSize, FocalLengthMm = equipment?.EffectiveFocalLength,
+                ApertureMm = equipment?.Telescope?.Aperture, FovWidthArcmin = fov.Width, FovHeightArcmin = fov.Height, RotationDegrees = rotation,
+                PixelScaleArcsecPerPixel = equipment?.EffectiveFocalLength > 0 ? 206.265 * equipment.Camera?.PixelSize / equipment.EffectiveFocalLength : null,
+                IsMosaic = mosaic, MosaicPanelsX = panelsX, MosaicPanelsY = panelsY, MosaicOverlapPercent = overlap
+            };
+        }
+        CommunityTargetCollaborationContributionDto Member(Guid userId, string? userName, string? name) => new() { UserId = userId, UserName = userName, DisplayName = name };
+        List<CommunityTargetTrustedCollaboratorDto> Trusted() => store.Get(hub)?["trustedCollaborators"]?.Deserialize<List<CommunityTargetTrustedCollaboratorDto>>(Web) ?? [];
+        CommunityGroupChatDto Chat(Guid projectId, Guid viewer)
+        {
+            var chat = Read<CommunityGroupChatDto>(store, $"{community}/collaboration-project/{projectId}/chat") ?? new CommunityGroupChatDto { CollaborationProjectId = projectId };
+            var lastRead = store.Get($"{community}/collaboration-project/{projectId}/chat/read")?[viewer.ToString()]?.GetValue<DateTime>();
+            chat.Messages.ForEach(m => m.IsSentByCurrentUser = m.SenderUserId == viewer);
+            (chat.Kind, chat.CanPost, chat.CurrentUserLastReadAt, chat.MessageCount) = (CommunityGroupChatKind.CollaborationProject, true, lastRead, chat.Messages.Count);
+            chat.UnreadCount = chat.Messages.Count(m => !m.IsSentByCurrentUser && m.CreatedAt > (lastRead ?? DateTime.MinValue));
+            (chat.LastMessagePreview, chat.LastMessageAt) = (chat.Messages.LastOrDefault()?.Body, chat.Messages.LastOrDefault()?.CreatedAt);
+            return chat;
+        }
+        CommunityTargetCollaborationProjectDto View(CommunityTargetCollaborationProjectDto project, (Guid Id, string? UserName, string? Name) viewer)
+        {
+            var target = Target(project.CommunityTargetId);
+            var ownerId = target?.OwnerUserId ?? Guid.Empty;
+            var owner = ownerId == viewer.Id;
+            if (project.ContributionSummary.All(c => c.UserId != ownerId))
+            {
+                project.ContributionSummary.Insert(0, Member(ownerId, target?.OwnerUserName, target?.OwnerDisplayName));
+            }
+
+            var partners = project.ContributionSummary.Where(c => c.UserId != ownerId).Select(c => c.UserId).ToHashSet();
+            var trusted = Trusted();
+            foreach (var application in project.Applications)
+            {
+                var pending = application.Status == CommunityTargetCollaborationApplicationStatus.Pending;
+                application.IsOwnedByCurrentUser = application.ApplicantUserId == viewer.Id;
+                (application.CanWithdraw, application.CanDecide) = (application.IsOwnedByCurrentUser && pending, owner && pending);
+                application.IsTrustedCollaborator = trusted.Any(t => t.UserId == application.ApplicantUserId);
+                application.CanMarkAsTrustedCollaborator = owner && !pending && !application.IsTrustedCollaborator;
+            }
+
+            project.MyApplication = project.Applications.LastOrDefault(a => a.IsOwnedByCurrentUser);
+            project.Applications = owner ? project.Applications : project.Applications.Where(a => a.IsOwnedByCurrentUser).ToList();
+            (project.IsOwnedByCurrentUser, project.CanManage, project.IsAcceptedPartner, project.CanLeaveProject) = (owner, owner, partners.Contains(viewer.Id), partners.Contains(viewer.Id));
+            project.IsInvitedUser = project.CanRespondToInvite = project.InvitedUsers.Any(u => u.UserId == viewer.Id);
+            (project.AcceptedPartnerCount, project.HasCapacity, project.HasApplied, project.CanView) = (partners.Count, partners.Count < project.DesiredPartnerCount, project.MyApplication is not null, true);
+            project.CanApply = !owner && !project.IsAcceptedPartner && project.MyApplication is null && project.HasCapacity
+                               && project.Status is CommunityTargetCollaborationProjectStatus.Open or CommunityTargetCollaborationProjectStatus.Recruiting;
+            project.CanAccessDedicatedChat = project.CanViewSharedCaptures = owner || project.IsAcceptedPartner;
+            project.ProjectChatSummary = project.CanAccessDedicatedChat ? JsonSerializer.SerializeToNode(Chat(project.Id, viewer.Id), Web)!.Deserialize<CommunityGroupChatSummaryDto>(Web) : null;
+            foreach (var member in project.ContributionSummary)
+            {
+                (member.IsProjectAdmin, member.CanManageMembership) = (member.UserId == ownerId, owner && member.UserId != ownerId);
+                (member.CanLeaveProject, member.CanOpenScheduledTarget) = (member.UserId == viewer.Id && member.UserId != ownerId, member.UserId == viewer.Id && member.HasScheduledTarget);
+            }
+
+            project.ReviewableUsers = project.CanAccessDedicatedChat
+                ? project.ContributionSummary.Where(c => c.UserId != viewer.Id).Select(c => new CommunityTargetCollaborationReviewTargetDto
+                {
+                    UserId = c.UserId, UserDisplayName = c.DisplayName ?? c.UserName, CanReview = true,
+                    HasReviewFromCurrentUser = project.Reviews.Any(r => r.ReviewerUserId == viewer.Id && r.ReviewedUserId == c.UserId)
+                }).ToList()
+                : [];
+            foreach (var review in project.Reviews)
+            {
+                review.IsOwnedByCurrentUser = review.CanEdit = review.ReviewerUserId == viewer.Id;
+                review.CanReport = !review.IsOwnedByCurrentUser && !review.IsReportedByCurrentUser;
+            }
+
+            return project;
+        }
+        IResult Answer((string Route, CommunityTargetCollaborationProjectDto Project)? kept, HttpContext context,
+            Func<CommunityTargetCollaborationProjectDto, (Guid Id, string? UserName, string? Name), object?> change)
+        {
+            if (kept is not { } found)
+            {
+                return Results.NotFound();
+            }
+
+            var answer = change(found.Project, Viewer(context));
+            Keep(found.Route, found.Project);
+            return Results.Json(answer ?? View(Read<CommunityTargetCollaborationProjectDto>(store, found.Route)!, Viewer(context)));
+        }
+        CommunityTargetCollaborationApplicationDto? Application(CommunityTargetCollaborationProjectDto project, Guid applicationId) =>
+            project.Applications.FirstOrDefault(a => a.Id == applicationId);
+
+        app.MapGet($"/{community}/{{targetId:guid}}/collaboration-project", (HttpContext context, Guid targetId) =>
+            Read<CommunityTargetCollaborationProjectDto>(store, ProjectRoute(targetId)) is { } project ? Results.Json(View(project, Viewer(context))) : Results.NotFound());
+        app.MapPut($"/{community}/{{targetId:guid}}/collaboration-project", (HttpContext context, Guid targetId, CommunityTargetCollaborationProjectUpsertDto request) =>
+        {
+            var project = Read<CommunityTargetCollaborationProjectDto>(store, ProjectRoute(targetId))
+                          ?? new CommunityTargetCollaborationProjectDto { Id = Guid.NewGuid(), CommunityTargetId = targetId, InviteCode = Guid.NewGuid().ToString("N")[..12], CreatedAt = DateTime.UtcNow };
+            (project.Title, project.Status, project.Visibility, project.TargetingMode, project.DesiredPartnerCount) =
+                (request.Title, request.Status, request.Visibility, request.TargetingMode, request.DesiredPartnerCount);
+            (project.Summary, project.PartnerPreferences, project.UpdatedAt) = (request.Summary, request.PartnerPreferences, DateTime.UtcNow);
+            (project.PreferSameSetup, project.PreferSimilarFieldOfView, project.PreferSameFilters) = (request.PreferSameSetup, request.PreferSimilarFieldOfView, request.PreferSameFilters);
+            project.AllowedCircles = request.AllowedCircleIds.Select(id => Read<CommunityTargetCollaborationCircleSummaryDto>(store, $"{community}/collaboration/circles/{id}")).OfType<CommunityTargetCollaborationCircleSummaryDto>().ToList();
+            project.InvitedUsers = Users().Where(u => request.InvitedUserNames.Contains(u.UserName, StringComparer.OrdinalIgnoreCase))
+                .Select(u => new CommunityTargetCollaborationUserDto { UserId = u.UserId, UserName = u.UserName, UserDisplayName = u.PublicLabel, AddedAt = DateTime.UtcNow }).ToList();
+            Keep(ProjectRoute(targetId), project);
+            return View(project, Viewer(context));
+        });
+        app.MapPost($"/{community}/{{targetId:guid}}/collaboration-project/applications", (HttpContext context, Guid targetId, CommunityTargetCollaborationApplicationUpsertDto request) =>
+            Answer(Find(p => p.CommunityTargetId == targetId), context, (project, viewer) =>
+            {
+                var configuration = Read<ClientConfigurationDto>(store, $"api/client/configurations/{request.ClientConfigurationId}");
+                var (equipment, observatory) = Setup(configuration?.EquipmentId, configuration?.ObservatoryId);
+                var fov = equipment?.CalculateEquipmentFOV() ?? (0, 0, "-");
+                var rig = Rig(equipment, observatory, request.RightAscension, request.Declination, request.RotationDegrees, request.IsMosaic, request.MosaicPanelsX, request.MosaicPanelsY, request.MosaicOverlapPercent);
+                var snapshot = new JsonObject
+                {
+                    ["RightAscension"] = rig.RightAscension, ["Declination"] = rig.Declination, ["ImagingSoftware"] = configuration?.ImagingSoftware,
+                    ["CameraName"] = rig.CameraName, ["TelescopeName"] = rig.TelescopeName, ["TelescopeApertureMm"] = rig.ApertureMm,
+                    ["TelescopeFocalLengthMm"] = equipment?.Telescope?.FocalLength, ["BarlowReducer"] = equipment?.Telescope?.BarlowReducer,
+                    ["CameraPixelSizeMicrons"] = rig.PixelSizeMicrons, ["CameraPixelWidth"] = rig.CameraPixelWidth, ["CameraPixelHeight"] = rig.CameraPixelHeight,
+                    ["ObservatoryLatitude"] = observatory?.Latitude, ["ObservatoryLongitude"] = observatory?.Longitude, ["ObservatoryBortleClass"] = observatory?.BortleClass,
+                    ["ObservatorySkyQualityMpsas"] = observatory?.SkyQualityMpsas, ["HasRotator"] = equipment?.HasRotator ?? false, ["RotationDegrees"] = request.RotationDegrees,
+                    ["IsMosaic"] = request.IsMosaic, ["MosaicPanelsX"] = request.MosaicPanelsX, ["MosaicPanelsY"] = request.MosaicPanelsY,
+                    ["MosaicOverlapPercent"] = request.MosaicOverlapPercent, ["MosaicUsesRotator"] = request.MosaicUseRotator,
+                    ["FrameFovWidthArcmin"] = fov.Width, ["FrameFovHeightArcmin"] = fov.Height
+                };
+                var application = new CommunityTargetCollaborationApplicationDto
+                {
+                    Id = Guid.NewGuid(), CollaborationProjectId = project.Id, ApplicantUserId = viewer.Id, ApplicantUserName = viewer.UserName, ApplicantDisplayName = viewer.Name,
+                    Message = request.Message, ClientConfigurationId = request.ClientConfigurationId, ClientName = configuration?.ImagingSoftware,
+                    ObservatoryId = observatory?.Id, ObservatoryName = observatory?.Name, EquipmentId = equipment?.Id, EquipmentName = equipment?.NameOfEquipment,
+                    SetupSummary = "am-rig-snapshot:" + snapshot.ToJsonString(), FieldOfViewSummary = fov.Item3, CreatedAt = DateTime.UtcNow
+                };
+                project.Applications.Add(application);
+                return application;
+            }));
+        app.MapDelete($"/{community}/collaboration-project/applications/{{applicationId:guid}}", (HttpContext context, Guid applicationId) =>
+            Answer(Find(p => Application(p, applicationId) is not null), context, (project, _) => project.Applications.RemoveAll(a => a.Id == applicationId)));
+        app.MapPut($"/{community}/collaboration-project/applications/{{applicationId:guid}}", (HttpContext context, Guid applicationId, CommunityTargetCollaborationApplicationDecisionDto request) =>
+            Answer(Find(p => Application(p, applicationId) is not null), context, (project, _) =>
+            {
+                var application = Application(project, applicationId)!;
+                (application.Status, application.DecisionNote, application.DecidedAt) = (request.Status, request.DecisionNote, DateTime.UtcNow);
+                if (request.Status == CommunityTargetCollaborationApplicationStatus.Accepted && project.ContributionSummary.All(c => c.UserId != application.ApplicantUserId))
+                {
+                    project.ContributionSummary.Add(Member(application.ApplicantUserId, application.ApplicantUserName, application.ApplicantDisplayName));
+                }
+
+                return application;
+            }));
+        app.MapPost($"/{community}/collaboration/projects/{{projectId:guid}}/invites", (HttpContext context, Guid projectId, CommunityTargetCollaborationProjectInviteDto request) =>
+            Users().FirstOrDefault(u => string.Equals(u.UserName, request.UserName, StringComparison.OrdinalIgnoreCase)) is not { } user
+                ? Results.BadRequest($"No public user @{request.UserName}.")
+                : Answer(Find(p => p.Id == projectId), context, (project, _) =>
+                {
+                    project.InvitedUsers.RemoveAll(u => u.UserId == user.UserId);
+                    project.InvitedUsers.Add(new CommunityTargetCollaborationUserDto { UserId = user.UserId, UserName = user.UserName, UserDisplayName = user.PublicLabel, AddedAt = DateTime.UtcNow });
+                    return null;
+                }));
+        app.MapPut($"/{community}/collaboration/projects/{{projectId:guid}}/invite-response", (HttpContext context, Guid projectId, CommunityTargetCollaborationProjectInviteDecisionDto request) =>
+            Answer(Find(p => p.Id == projectId), context, (project, viewer) =>
+            {
+                if (project.InvitedUsers.RemoveAll(u => u.UserId == viewer.Id) > 0 && request.Accept && project.ContributionSummary.All(c => c.UserId != viewer.Id))
+                {
+                    project.ContributionSummary.Add(Member(viewer.Id, viewer.UserName, viewer.Name));
+                }
+
+                return null;
+            }));
+        app.MapPut($"/{community}/{{targetId:guid}}/collaboration-project/my-scheduler-target", (HttpContext context, Guid targetId, CommunityTargetCollaborationSetupAssignmentDto request) =>
+            Answer(Find(p => p.CommunityTargetId == targetId), context, (project, viewer) =>
+            {
+                var member = project.ContributionSummary.FirstOrDefault(c => c.UserId == viewer.Id);
+                var scheduled = Read<ScheduledTargetDto>(store, $"api/scheduler/targets/{request.ScheduledTargetId}");
+                var (equipment, observatory) = Setup(request.EquipmentId, request.ObservatoryId);
+                if (member is not null)
+                {
+                    (member.ScheduledTargetId, member.ScheduledTargetName, member.HasScheduledTarget) = (request.ScheduledTargetId, scheduled?.Name, request.ScheduledTargetId is not null);
+                    member.DisplayRig = Rig(equipment, observatory, scheduled?.RightAscension, scheduled?.Declination, scheduled?.PA ?? 0,
+                        scheduled?.IsMosaic ?? false, scheduled?.MosaicPanelsX ?? 1, scheduled?.MosaicPanelsY ?? 1, scheduled?.MosaicOverlapPercent ?? 10);
+                    (member.DisplayRig.ScheduledTargetId, member.DisplayRig.ScheduledTargetName) = (member.ScheduledTargetId, member.ScheduledTargetName);
+                }
+
+                return null;
+            }));
+        app.MapPut($"/{community}/collaboration-project/{{projectId:guid}}/reviews", (HttpContext context, Guid projectId, CommunityTargetCollaborationReviewUpsertDto request) =>
+            Answer(Find(p => p.Id == projectId), context, (project, viewer) =>
+            {
+                var reviewed = project.ContributionSummary.FirstOrDefault(c => c.UserId == request.ReviewedUserId);
+                project.Reviews.RemoveAll(r => r.ReviewerUserId == viewer.Id && r.ReviewedUserId == request.ReviewedUserId);
+                var review = new CommunityTargetCollaborationReviewDto
+                {
+                    Id = Guid.NewGuid(), CollaborationProjectId = project.Id, CommunityTargetId = project.CommunityTargetId, CollaborationProjectTitle = project.Title,
+                    ReviewerUserId = viewer.Id, ReviewerUserName = viewer.UserName, ReviewerDisplayName = viewer.Name, ReviewedUserId = request.ReviewedUserId,
+                    ReviewedUserName = reviewed?.UserName, ReviewedUserDisplayName = reviewed?.DisplayName, CollaborationRating = request.CollaborationRating,
+                    WouldCollaborateAgain = request.WouldCollaborateAgain, ReviewNote = request.ReviewNote, IsVisible = request.IsVisible, CreatedAt = DateTime.UtcNow
+                };
+                project.Reviews.Add(review);
+                return review;
+            }));
+        app.MapPost($"/{community}/collaboration-project/reviews/{{reviewId:guid}}/report", (HttpContext context, Guid reviewId) =>
+            Answer(Find(p => p.Reviews.Any(r => r.Id == reviewId)), context, (project, _) =>
+            {
+                var review = project.Reviews.First(r => r.Id == reviewId);
+                (review.ReportCount, review.IsReportedByCurrentUser) = (review.ReportCount + 1, true);
+                return review;
+            }));
+
+        // Trusted collaborators: an application's applicant joins the kept ones the hub names.
+        app.MapPost($"/{community}/collaboration/trusted-collaborators/{{applicationId:guid}}", (Guid applicationId) =>
+        {
+            if (Find(p => Application(p, applicationId) is not null) is not { } found)
+            {
+                return Results.NotFound();
+            }
+
+            var application = Application(found.Project, applicationId)!;
+            var trusted = new CommunityTargetTrustedCollaboratorDto
+            {
+                UserId = application.ApplicantUserId, UserName = application.ApplicantUserName, UserDisplayName = application.ApplicantDisplayName,
+                AddedFromCommunityTargetId = found.Project.CommunityTargetId, AddedFromCommunityTargetName = Target(found.Project.CommunityTargetId)?.Name, CreatedAt = DateTime.UtcNow
+            };
+            store.Put(hub, new JsonObject { ["trustedCollaborators"] = JsonSerializer.SerializeToNode(Trusted().Where(t => t.UserId != trusted.UserId).Append(trusted), Web) }, merge: true);
+            return Results.Json(trusted);
+        });
+        app.MapDelete($"/{community}/collaboration/trusted-collaborators/{{userId:guid}}", (Guid userId) =>
+        {
+            var trusted = Trusted();
+            store.Put(hub, new JsonObject { ["trustedCollaborators"] = JsonSerializer.SerializeToNode(trusted.Where(t => t.UserId != userId), Web) }, merge: true);
+            return trusted.Any(t => t.UserId == userId) ? Results.Ok() : Results.NotFound();
+        });
+
+        // The project chat: its messages, and when each user last read them.
+        app.MapGet($"/{community}/collaboration-project/{{projectId:guid}}/chat", (HttpContext context, Guid projectId) => Chat(projectId, Viewer(context).Id));
+        app.MapPost($"/{community}/collaboration-project/{{projectId:guid}}/chat/messages", (HttpContext context, Guid projectId, CommunityGroupChatSendDto request) =>
+        {
+            var viewer = Viewer(context);
+            var chat = Chat(projectId, viewer.Id);
+            var message = new CommunityGroupChatMessageDto { Id = Guid.NewGuid(), SenderUserId = viewer.Id, SenderDisplayName = viewer.Name ?? viewer.UserName, Body = request.Body, IsSentByCurrentUser = true, CreatedAt = DateTime.UtcNow };
+            chat.Messages.Add(message);
+            store.Put($"{community}/collaboration-project/{projectId}/chat", JsonSerializer.SerializeToNode(chat, Web)!, merge: false);
+            return message;
+        });
+        app.MapPut($"/{community}/collaboration-project/{{projectId:guid}}/chat/read", (HttpContext context, Guid projectId) =>
+            store.Put($"{community}/collaboration-project/{projectId}/chat/read", new JsonObject { [Viewer(context).Id.ToString()] = DateTime.UtcNow }, merge: true));
+        app.MapGet($"/{community}/users/suggestions", (string? query, int? take) =>
+            Users().Where(u => $"{u.UserName} {u.PublicLabel}".Contains(query ?? string.Empty, StringComparison.OrdinalIgnoreCase)).Take(take ?? 8));
     }
 
     private static T? Read<T>(DocumentStore store, string route) => store.Get(route) is { } node ? node.Deserialize<T>(Web) : default;

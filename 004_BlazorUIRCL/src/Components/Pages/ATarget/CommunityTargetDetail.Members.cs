@@ -114,6 +114,7 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
             }
 
             _hasLoadedApplicationClientOptions = true;
+            await LoadApplicationPreviewContextAsync();
             await InvokeAsync(StateHasChanged);
         }
         catch (Exception ex)
