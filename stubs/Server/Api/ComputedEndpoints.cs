@@ -375,7 +375,7 @@ public static class ComputedEndpoints
                 context.User.FindFirst("preferred_username")?.Value, context.User.FindFirst("name")?.Value);
         CommunityTargetDto? Target(Guid targetId) => Read<CommunityTargetDto>(store, $"{community}/public/{targetId}");
         List<CommunityPublicUserLookupDto> Users() => store.Routes().Where(r => r.StartsWith($"{community}/users/"))
-            .Select(r => Read<CommunityPublicUserLookupDto>(store, r)!)
+            .Select(r => store.Get(r)).OfType<JsonObject>().Select(u => u.Deserialize<CommunityPublicUserLookupDto>(Web)!)
             .Concat(store.Routes().Where(r => r.EndsWith("/collaboration-project")).SelectMany(r => Read<CommunityTargetCollaborationProjectDto>(store, r)?.Applications ?? [])
                 .Select(a => new CommunityPublicUserLookupDto { UserId = a.ApplicantUserId, UserName = a.ApplicantUserName ?? string.Empty, PublicLabel = a.ApplicantDisplayName ?? string.Empty }))
             .Where(u => u.UserId != Guid.Empty).DistinctBy(u => u.UserId).ToList();
