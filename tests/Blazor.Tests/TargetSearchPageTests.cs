@@ -20,13 +20,14 @@ public class TargetSearchPageTests
 {
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
     private static readonly Guid ListId = Guid.Parse("6f1c1a7e-3b1d-4b6e-9a59-0d7c9e0a1b01");
+    private static readonly Guid ObservatoryId = Guid.Parse("6f1c1a7e-3b1d-4b6e-9a59-0d7c9e0a1b04");
 
     // The list service keeps what it fetched for a few seconds in a static cache, so every test
     // here answers with the same lists and items.
     private static readonly TargetListItemDto[] Items =
     {
         new() { Id = Guid.Parse("6f1c1a7e-3b1d-4b6e-9a59-0d7c9e0a1b02"), TargetListId = ListId, TargetListName = "Winter",
-                Name = "Flame Nebula", ObjectType = "Nebula", RightAscension = 5.68, Declination = -1.9, Priority = 20 },
+                Name = "Flame Nebula", ObjectType = "Nebula", RightAscension = 5.68, Declination = -1.9, Priority = 20, ObservatoryIds = [ObservatoryId] },
         new() { Id = Guid.Parse("6f1c1a7e-3b1d-4b6e-9a59-0d7c9e0a1b03"), TargetListId = ListId, TargetListName = "Winter",
                 Name = "Rosette Nebula", ObjectType = "Nebula", RightAscension = 6.53, Declination = 4.95, Priority = 30 },
     };
@@ -129,6 +130,23 @@ public class TargetSearchPageTests
 
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".bookmark-grid-card").Count), TimeSpan.FromSeconds(5));
         Assert.DoesNotContain("NoXfound", page.Markup);
+    }
+
+    [Fact]
+    public void Filter_InTargetModeKeepsTheTargetsOfTheChosenObservatory()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        ctx.Services.GetRequiredService<Blazor.Model.SessionData.SessionData>().Observatories =
+            [new Shared.Model.DTO.Settings.ObservatoryDto { Id = ObservatoryId, Name = "Garage" }];
+        var page = RenderLoaded(ctx);
+
+        page.FindAll("button.e-input").First(b => b.TextContent.Contains("Observatories")).Click();
+        page.FindAll("li[role=option]").Single(li => li.TextContent == "Garage").Click();
+        page.FindAll("button.am-action-btn").First(b => b.TextContent == "Search").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Flame Nebula", Assert.Single(page.FindAll(".bookmark-grid-card")).TextContent),
+            TimeSpan.FromSeconds(5));
     }
 
     [Fact]
