@@ -166,6 +166,34 @@ public class DeepSkyObjectDetailTests
     }
 
     [Fact]
+    public void CardSettings_ACardHiddenThereStaysHiddenInTheSavedLayout()
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        SelectObservatory(ctx, new DateTime(2026, 3, 15));
+        var id = Guid.NewGuid();
+        backend.Answers[$"/api/deepskyobjects/detail/{id}"] = JsonSerializer.Serialize(new DeepSkyObjectDetailDto
+        {
+            DSO = new DeepSkyObjectDto { Id = id, Identifier = "M 42", DisplayName = "Orion Nebula", RightAscension = 83.8, Declination = -5.4 },
+            ChartData = new BatchChartDataResponseDto(),
+        });
+        backend.Answers["/api/userkeystorage/key/cardLayout_dsoDetail"] = "{}";
+        var page = ctx.Render<DeepSkyObjectDetail>(p => p.Add(x => x.ObjectId, id.ToString()));
+        page.WaitForAssertion(() => Assert.Contains("Orion Nebula", page.Find("h1").TextContent), TimeSpan.FromSeconds(5));
+
+        page.FindAll("button").First(b => b.TextContent == "Cards").Click();
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".am-dso-card-settings label")), TimeSpan.FromSeconds(5));
+        page.FindAll(".am-dso-card-settings label").First(l => l.TextContent == "Altitudechart").QuerySelector("input")!.Change(false);
+
+        var saved = backend.Requests.Last(r => r.Method == HttpMethod.Put && r.Path == "/api/userkeystorage/key/cardLayout_dsoDetail").Body;
+        // The preference holds the layout as JSON text in a JSON string.
+        var layout = JsonDocument.Parse(JsonDocument.Parse(JsonDocument.Parse(saved!).RootElement.GetProperty("value").GetString()!).RootElement.GetString()!);
+        Assert.False(layout.RootElement.GetProperty("cards").GetProperty("AltitudeChartCard").GetProperty("isVisible").GetBoolean());
+        Assert.DoesNotContain(page.FindAll(".am-dso-card-order"), row => row.TextContent.Contains("Altitudechart"));
+    }
+
+    [Fact]
     public void CoordinatesRoute_ShowsThePositionWithTheConstellationOfTheNearestObject()
     {
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;

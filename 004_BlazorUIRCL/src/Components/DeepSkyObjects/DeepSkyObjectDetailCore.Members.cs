@@ -228,6 +228,11 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
         __builder.AddAttribute(6, "class", "am-dso-detail-breadcrumb text-sm text-slate-500");
         __builder.OpenElement(7, "a");
         __builder.AddAttribute(8, "href", GetDetailParentBreadcrumbUrl());
+        if (GetDetailParentBreadcrumbUrl() == "/objects-list")
+        {
+            __builder.AddAttribute(116, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, BackToSearch));
+            __builder.AddEventPreventDefaultAttribute(117, "onclick", true);
+        }
         __builder.AddContent(9, GetDetailParentBreadcrumbText());
         __builder.CloseElement();
         __builder.AddMarkupContent(10, "<span class=\"mx-1\">/</span>");
@@ -258,6 +263,14 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
             __builder.OpenElement(26, "div");
             __builder.AddAttribute(27, "class", "am-dso-detail-coordinates text-sm text-slate-500");
             __builder.AddContent(28, $"RA {GetRightAscensionDisplay()} · Dec {GetDeclinationDisplay()} · {GetFullConstellationName()}");
+            __builder.OpenElement(118, "button");
+            __builder.AddAttribute(119, "type", "button");
+            __builder.AddAttribute(120, "class", "am-action-btn ml-2");
+            __builder.AddAttribute(121, "title", localizer["Copy"].Value);
+            __builder.AddAttribute(122, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this,
+                () => CopyToClipboard($"{GetRightAscensionDisplay()} {GetDeclinationDisplay()}")));
+            __builder.AddMarkupContent(123, "<i class=\"e-icons e-copy\"></i>");
+            __builder.CloseElement();
             __builder.CloseElement();
         }
         __builder.CloseElement();
@@ -269,6 +282,12 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
         __builder.AddAttribute(33, "class", "am-action-btn");
         __builder.AddAttribute(34, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ToggleHeaderViewsMenu));
         __builder.AddContent(35, $"Views ({CurrentViewDeviceIcon})");
+        __builder.CloseElement();
+        __builder.OpenElement(124, "button");
+        __builder.AddAttribute(125, "type", "button");
+        __builder.AddAttribute(126, "class", "am-action-btn");
+        __builder.AddAttribute(127, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ToggleCardSettings));
+        __builder.AddContent(128, localizer["Cards"].Value);
         __builder.CloseElement();
         __builder.OpenElement(36, "button");
         __builder.AddAttribute(37, "type", "button");
@@ -324,7 +343,11 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
             child.AddComponentParameter(57, "Value", nameof(ObservatoryDto.Id));
             child.CloseComponent();
             child.OpenComponent<DropDownListEvents<Guid?, ObservatoryDto>>(58);
-            child.AddComponentParameter(59, "OnValueSelect", EventCallback.Factory.Create<SelectEventArgs<ObservatoryDto>>(this, OnDetailObservatorySelected));
+            child.AddComponentParameter(59, "OnValueSelect", EventCallback.Factory.Create<SelectEventArgs<ObservatoryDto>>(this, async args =>
+            {
+                await OnObservatoryDropdownSelectionChanged(args);
+                await OnDetailObservatorySelected(args);
+            }));
             child.CloseComponent();
         }));
         __builder.CloseComponent();
@@ -335,7 +358,11 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
         __builder.AddAttribute(63, "ChildContent", (RenderFragment)(child =>
         {
             child.OpenComponent<DatePickerEvents<DateTime>>(64);
-            child.AddComponentParameter(65, "ValueChange", EventCallback.Factory.Create<ChangedEventArgs<DateTime>>(this, OnDetailDateSelected));
+            child.AddComponentParameter(65, "ValueChange", EventCallback.Factory.Create<ChangedEventArgs<DateTime>>(this, async args =>
+            {
+                await OnDetailDateSelected(args);
+                await HandleDateChange(args);
+            }));
             child.CloseComponent();
         }));
         __builder.CloseComponent();
@@ -361,6 +388,10 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
         __builder.CloseElement();
         __builder.CloseElement();
 
+        if (showCardSettings)
+        {
+            RenderCardSettings(__builder);
+        }
         RenderSaveViewDialog(__builder);
         RenderManageViewsDialog(__builder);
 
@@ -465,6 +496,89 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
             ? HandleHeaderViewMenuActionAsync(itemId, text)
             : HandleHeaderAddMenuActionAsync(itemId)));
         __builder.AddContent(4, text);
+        __builder.CloseElement();
+    }
+
+    /// <summary>
+    /// The card settings' visibility flags by card id; what the page shows is the layout's.
+    /// </summary>
+    private static readonly Dictionary<string, string> CardVisibilityFlags = new()
+    {
+        ["DsoImageCard"] = "showImageCard", ["ObjectDetailsCard"] = "showDetailsCard",
+        ["AlternativeNamesCard"] = "showAlternativeNamesCard", ["AltitudeChartCard"] = "showAltitudeChartCard",
+        ["SkyAtlasCard"] = "showSkyAtlasCard", ["ObservationNotesCard"] = "showObservationNotesCard",
+        ["CurrentPositionCard"] = "showCurrentPositionCard", ["ImagingPossibilitiesCard"] = "showImagingPossibilitiesCard",
+        ["NearbyObjectsCard"] = "showNearbyObjectsCard"
+    };
+
+    private async Task ToggleCardInLayoutAsync(string cardId)
+    {
+        if (CardVisibilityFlags.TryGetValue(cardId, out var flag))
+        {
+            ToggleCardVisibility(flag);
+        }
+        await PageCardLayoutService.ToggleCardVisibilityAsync(DsoDetailPageId, cardId);
+    }
+
+    /// <summary>
+    /// Shows or hides each card, and moves the shown ones between columns and up or down.
+    /// </summary>
+    private void RenderCardSettings(RenderTreeBuilder __builder)
+    {
+        __builder.OpenElement(0, "div");
+        __builder.AddAttribute(1, "class", "am-dso-card-settings flex flex-col gap-1 p-2 border rounded");
+        foreach (var card in _cardDefinitions)
+        {
+            var cardId = card.CardId;
+            __builder.OpenElement(2, "label");
+            __builder.SetKey(cardId);
+            __builder.AddAttribute(3, "class", "flex items-center gap-2");
+            __builder.OpenElement(4, "input");
+            __builder.AddAttribute(5, "type", "checkbox");
+            __builder.AddAttribute(6, "checked", IsCardCurrentlyVisible(cardId));
+            __builder.AddAttribute(7, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, () => ToggleCardInLayoutAsync(cardId)));
+            __builder.CloseElement();
+            __builder.AddContent(8, GetCardDisplayInfo(cardId).Title);
+            __builder.CloseElement();
+        }
+        foreach (var card in GetOrderedVisibleCards())
+        {
+            var cardId = card.CardId;
+            __builder.OpenElement(9, "div");
+            __builder.SetKey("order-" + cardId);
+            __builder.AddAttribute(10, "class", "am-dso-card-order flex items-center gap-2");
+            __builder.OpenElement(11, "button");
+            __builder.AddAttribute(12, "type", "button");
+            __builder.AddAttribute(13, "class", "am-link-btn");
+            __builder.AddAttribute(14, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ScrollToCard(IsModernViewMode ? GetModernCardAnchor(cardId) : "card-" + cardId)));
+            __builder.AddContent(15, GetCardDisplayInfo(cardId).Title);
+            __builder.CloseElement();
+            __builder.OpenElement(16, "select");
+            __builder.AddAttribute(17, "value", card.Column.ToString());
+            __builder.AddAttribute(18, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this,
+                e => MoveCardToColumn(cardId, int.Parse(e.Value?.ToString() ?? "1"))));
+            for (var column = 1; column <= 6; column++)
+            {
+                __builder.OpenElement(19, "option");
+                __builder.AddAttribute(20, "value", column.ToString());
+                __builder.AddContent(21, $"{localizer["Column"].Value} {column}");
+                __builder.CloseElement();
+            }
+            __builder.CloseElement();
+            __builder.OpenElement(22, "button");
+            __builder.AddAttribute(23, "type", "button");
+            __builder.AddAttribute(24, "class", "am-action-btn");
+            __builder.AddAttribute(25, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => MoveCardUp(cardId)));
+            __builder.AddContent(26, "↑");
+            __builder.CloseElement();
+            __builder.OpenElement(27, "button");
+            __builder.AddAttribute(28, "type", "button");
+            __builder.AddAttribute(29, "class", "am-action-btn");
+            __builder.AddAttribute(30, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => MoveCardDown(cardId)));
+            __builder.AddContent(31, "↓");
+            __builder.CloseElement();
+            __builder.CloseElement();
+        }
         __builder.CloseElement();
     }
 
