@@ -203,6 +203,27 @@ public sealed class ImageImportTests : IDisposable
         Assert.Single(importer.FindAll(".image-import-review-row"));
     }
 
+    [Fact]
+    public async Task A_rows_own_new_target_wins_over_the_target_chosen_for_its_group()
+    {
+        foreach (var name in new[] { "NGC7000_L_0001.fits", "NGC7000_L_0002.fits" })
+            WriteFits(Path.Combine(_directory, name), StarField(200, 160), 200, 160, ("EXPTIME", "60.0"), ("OBJECT", "'NGC7000'"));
+
+        await using var ctx = new BunitContext();
+        // The new-target dialog the row opens lists the target templates.
+        Register(ctx).Answer = (request, body) => request.RequestUri!.AbsolutePath == "/api/scheduler/target-templates" ? (HttpStatusCode.OK, "[]") : ImportBackend(request, body);
+        var importer = RenderAndScan(ctx);
+        importer.Find(".image-import-group__header select").Change(_targetId.ToString());
+        importer.Find(".image-import-review-row[data-file='NGC7000_L_0002.fits'] button.image-import-new-target").Click();
+        var created = new ScheduledTargetDto { Id = Guid.NewGuid(), Name = "NGC 7000 east" };
+        var dialog = importer.FindComponent<Blazor.UI.RCL.Components.Scheduler.CreateScheduledTargetDialog>();
+        await importer.InvokeAsync(() => dialog.Instance.OnTargetCreated.InvokeAsync(created));
+
+        string Target(string file) => importer.Find($".image-import-review-row[data-file='{file}'] [data-header='Target']").TextContent;
+        Assert.Equal("Target: M42", Target("NGC7000_L_0001.fits"));
+        Assert.Equal("Target: NGC 7000 east", Target("NGC7000_L_0002.fits"));
+    }
+
     #region Frame writing
 
     private static readonly (double X, double Y, double Amplitude)[] Stars =

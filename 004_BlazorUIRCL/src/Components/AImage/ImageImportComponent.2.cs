@@ -74,6 +74,16 @@ public partial class ImageImportComponent : ApplicationComponentBase, IAsyncDisp
                 __builder3.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(4403, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new Func<Task>(CopyFitsHeaderEditorFileNameAsync)));
                 __builder3.AddMarkupContent(4404, "<i class=\"e-icons e-copy text-[11px]\" aria-hidden=\"true\"></i>");
                 __builder3.CloseElement();
+
+                // The scheduled target suggested for the image being edited, so a changed OBJECT
+                // header can be checked against it.
+                if (_selectedImageForHeaderEdit.TargetSuggestion?.Id != null && _scheduledTargets.FirstOrDefault(MatchesHeaderEditTarget) is { } suggestedTarget)
+                {
+                    __builder3.OpenElement(4419, "span");
+                    __builder3.AddAttribute(4420, "class", "fits-header-editor-dialog__target truncate");
+                    __builder3.AddContent(4421, $"{localizer["SuggestedTarget"].Value}: {suggestedTarget.Name}");
+                    __builder3.CloseElement();
+                }
                 __builder3.CloseElement();
             }
 

@@ -946,10 +946,12 @@ public partial class ImageImportComponent
 
     private void HandleGroupTargetChanged(ImageGroup group, ChangeEventArgs args)
     {
-        var value = args.Value?.ToString();
-        ApplyTargetToGroup(group, Guid.TryParse(value, out var id) && id != Guid.Empty ? id : null);
+        ApplyTargetToGroup(group, ParseSelectedId(args));
         SaveImportPreferences();
     }
+
+    private static Guid? ParseSelectedId(ChangeEventArgs args)
+        => Guid.TryParse(args.Value?.ToString(), out var id) && id != Guid.Empty ? id : null;
 
     private void HandlePendingTargetChanged(PendingImageImport pending, ChangeEventArgs args)
     {
@@ -1913,31 +1915,10 @@ public partial class ImageImportComponent
 
             if (GroupRequiresTargetAssignment(group))
             {
-                var selectedTargetId = GetCurrentGroupSelectedTargetId(group);
-                builder.OpenElement(131, "select");
-                builder.AddAttribute(132, "class", GetGroupTargetDropdownCssClass(group, "form-select image-import-target-select"));
-                builder.AddAttribute(133, "aria-label", "Scheduled target");
-                builder.AddAttribute(134, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, args => HandleGroupTargetChanged(group, args)));
-                builder.OpenElement(135, "option");
-                builder.AddAttribute(136, "value", string.Empty);
-                builder.AddContent(137, "-- Select a scheduled target --");
-                builder.CloseElement();
-                foreach (var target in _scheduledTargets)
-                {
-                    builder.OpenElement(138, "option");
-                    builder.AddAttribute(139, "value", target.Id.ToString());
-                    if (selectedTargetId == target.Id)
-                        builder.AddAttribute(140, "selected", true);
-                    builder.AddContent(141, target.Name);
-                    builder.CloseElement();
-                }
-                builder.CloseElement();
-                builder.OpenElement(142, "button");
-                builder.AddAttribute(143, "type", "button");
-                builder.AddAttribute(144, "class", "am-action-btn");
-                builder.AddAttribute(145, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenCreateTargetDialog(group)));
-                builder.AddContent(146, "New target");
-                builder.CloseElement();
+                AddSelect(builder, GetGroupTargetDropdownCssClass(group, "form-select image-import-target-select"), "Scheduled target", "-- Select a scheduled target --",
+                    _scheduledTargets.Select(t => (t.Id, t.Name)), GetCurrentGroupSelectedTargetId(group),
+                    EventCallback.Factory.Create<ChangeEventArgs>(this, args => HandleGroupTargetChanged(group, args)));
+                AddNewTargetButton(builder, EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenCreateTargetDialog(group)));
             }
             builder.CloseElement();
 
@@ -1994,6 +1975,25 @@ public partial class ImageImportComponent
         AddHeaderValue(builder, "Object", pending.ObjectName);
         AddHeaderValue(builder, "Target", pending.TargetName);
         AddHeaderValue(builder, "Setup", GetCompactSetupSummary(pending));
+        builder.CloseElement();
+
+        // The frame's own target, observatory and equipment; a target chosen here or made from the
+        // row goes to this frame only, while the group's choice above goes to every frame of the group.
+        builder.OpenElement(184, "div");
+        builder.AddAttribute(185, "class", "image-import-review-row__setup flex flex-wrap items-center gap-2");
+        if (RequiresTargetAssignment(pending))
+        {
+            AddSelect(builder, GetTargetDropdownCssClass(pending, "form-select image-import-target-select"), "Scheduled target", "-- Select a scheduled target --",
+                _scheduledTargets.Select(t => (t.Id, t.Name)), pending.TargetId,
+                EventCallback.Factory.Create<ChangeEventArgs>(this, args => HandlePendingTargetChanged(pending, args)));
+            AddNewTargetButton(builder, EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenCreateTargetDialog(pending)));
+        }
+        AddSelect(builder, GetObservatoryDropdownCssClass(pending) + " form-select image-import-observatory-select", localizer["Observatory"], "--",
+            (SessionData.Observatories ?? new()).Select(o => (o.Id, o.Name)), pending.SuggestedObservatoryId,
+            EventCallback.Factory.Create<ChangeEventArgs>(this, args => pending.SuggestedObservatoryId = ParseSelectedId(args)));
+        AddSelect(builder, GetEquipmentDropdownCssClass(pending) + " form-select image-import-equipment-select", localizer["Equipment"], "--",
+            (SessionData.Equipments ?? new()).Select(e => (e.Id, e.NameOfEquipment)), pending.SuggestedEquipmentId,
+            EventCallback.Factory.Create<ChangeEventArgs>(this, args => pending.SuggestedEquipmentId = ParseSelectedId(args)));
         builder.CloseElement();
 
         builder.OpenElement(190, "div");
@@ -2058,6 +2058,38 @@ public partial class ImageImportComponent
         builder.AddAttribute(181, "class", "image-import-header-value");
         builder.AddAttribute(182, "data-header", label);
         builder.AddContent(183, $"{label}: {value}");
+        builder.CloseElement();
+    }
+
+    private static void AddSelect(RenderTreeBuilder builder, string cssClass, string label, string emptyText, IEnumerable<(Guid Id, string? Name)> options, Guid? selectedId, EventCallback<ChangeEventArgs> onChange)
+    {
+        builder.OpenElement(220, "select");
+        builder.AddAttribute(221, "class", cssClass);
+        builder.AddAttribute(222, "aria-label", label);
+        builder.AddAttribute(223, "onchange", onChange);
+        builder.OpenElement(224, "option");
+        builder.AddAttribute(225, "value", string.Empty);
+        builder.AddContent(226, emptyText);
+        builder.CloseElement();
+        foreach (var (id, name) in options)
+        {
+            builder.OpenElement(227, "option");
+            builder.AddAttribute(228, "value", id.ToString());
+            if (selectedId == id)
+                builder.AddAttribute(229, "selected", true);
+            builder.AddContent(230, name);
+            builder.CloseElement();
+        }
+        builder.CloseElement();
+    }
+
+    private static void AddNewTargetButton(RenderTreeBuilder builder, EventCallback<MouseEventArgs> onClick)
+    {
+        builder.OpenElement(231, "button");
+        builder.AddAttribute(232, "type", "button");
+        builder.AddAttribute(233, "class", "am-action-btn image-import-new-target");
+        builder.AddAttribute(234, "onclick", onClick);
+        builder.AddContent(235, "New target");
         builder.CloseElement();
     }
 
