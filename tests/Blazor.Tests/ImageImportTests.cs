@@ -213,6 +213,7 @@ public sealed class ImageImportTests : IDisposable
         // The new-target dialog the row opens lists the target templates.
         Register(ctx).Answer = (request, body) => request.RequestUri!.AbsolutePath == "/api/scheduler/target-templates" ? (HttpStatusCode.OK, "[]") : ImportBackend(request, body);
         var importer = RenderAndScan(ctx);
+        importer.WaitForAssertion(() => Assert.Contains("M42", importer.Find(".image-import-group__header select").TextContent));
         importer.Find(".image-import-group__header select").Change(_targetId.ToString());
         importer.Find(".image-import-review-row[data-file='NGC7000_L_0002.fits'] button.image-import-new-target").Click();
         var created = new ScheduledTargetDto { Id = Guid.NewGuid(), Name = "NGC 7000 east" };
