@@ -186,11 +186,14 @@ public class DeepSkyObjectDetailTests
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".am-dso-card-settings label")), TimeSpan.FromSeconds(5));
         page.FindAll(".am-dso-card-settings label").First(l => l.TextContent == "Altitudechart").QuerySelector("input")!.Change(false);
 
-        var saved = backend.Requests.Last(r => r.Method == HttpMethod.Put && r.Path == "/api/userkeystorage/key/cardLayout_dsoDetail").Body;
-        // The preference holds the layout as JSON text in a JSON string.
-        var layout = JsonDocument.Parse(JsonDocument.Parse(JsonDocument.Parse(saved!).RootElement.GetProperty("value").GetString()!).RootElement.GetString()!);
-        Assert.False(layout.RootElement.GetProperty("cards").GetProperty("AltitudeChartCard").GetProperty("isVisible").GetBoolean());
-        Assert.DoesNotContain(page.FindAll(".am-dso-card-order"), row => row.TextContent.Contains("Altitudechart"));
+        page.WaitForAssertion(() =>
+        {
+            var saved = backend.Requests.Last(r => r.Method == HttpMethod.Put && r.Path == "/api/userkeystorage/key/cardLayout_dsoDetail").Body;
+            // The preference holds the layout as JSON text in a JSON string.
+            var layout = JsonDocument.Parse(JsonDocument.Parse(JsonDocument.Parse(saved!).RootElement.GetProperty("value").GetString()!).RootElement.GetString()!);
+            Assert.False(layout.RootElement.GetProperty("cards").GetProperty("AltitudeChartCard").GetProperty("isVisible").GetBoolean());
+            Assert.DoesNotContain(page.FindAll(".am-dso-card-order"), row => row.TextContent.Contains("Altitudechart"));
+        }, TimeSpan.FromSeconds(5));
     }
 
     [Fact]

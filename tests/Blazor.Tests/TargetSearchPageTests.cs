@@ -142,6 +142,7 @@ public class TargetSearchPageTests
         var page = RenderLoaded(ctx);
 
         page.FindAll("button.e-input").First(b => b.TextContent.Contains("Observatories")).Click();
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("li[role=option]"), li => li.TextContent == "Garage"));
         page.FindAll("li[role=option]").Single(li => li.TextContent == "Garage").Click();
         page.FindAll("button.am-action-btn").First(b => b.TextContent == "Search").Click();
 
