@@ -13,6 +13,7 @@ using Blazor.Services.Api.Client;
 using Blazor.Services.Api.Common;
 using Blazor.Services.Api.DSO;
 using Blazor.Services.Api.Master;
+using Blazor.Services.Api.Scheduler;
 using Blazor.Services.Api.Settings;
 using Blazor.Services.Api.Targets;
 using Blazor.Services.Api.Weather;
@@ -298,6 +299,22 @@ public class BlazorServicesTests
         Assert.Equal("Deneb", data.UserBaseData.DisplayName);
         Assert.Equal(new[] { "Messier", "NGC" }, data.DSOCatalogs);
         Assert.Equal("Database is starting.", error.Message);
+    }
+
+    [Fact]
+    public async Task ExposureTemplateApiService_reads_back_a_template_without_filter_definition_profile_equipment_or_observatory()
+    {
+        var handler = new RecordingHandler().Answer(HttpStatusCode.OK, new[]
+        {
+            new { id = Guid.NewGuid(), name = "Ha 600s", filterDefinitionId = (Guid?)null, moonAvoidanceProfileId = (Guid?)null, equipmentId = (Guid?)null, observatoryId = (Guid?)null }
+        });
+        var service = new ExposureTemplateApiService(handler.Client(), NullLogger<ExposureTemplateApiService>.Instance);
+
+        var template = Assert.Single((await service.GetTemplatesAsync())!);
+
+        Assert.Equal("Ha 600s", template.Name);
+        Assert.Null(template.FilterDefinitionId);
+        Assert.Null(template.MoonAvoidanceProfileId);
     }
 
     [Fact]
