@@ -17,6 +17,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Identity.Client;
+using Shared.Model.DTO.Settings;
 
 namespace Blazor.Tests;
 
@@ -120,6 +121,30 @@ public class AppInitializationTests
         Assert.Equal("Refractor 80/480", Assert.Single(session.Equipments!).NameOfEquipment);
         await ctx.Services.GetRequiredService<AuthenticationStateProvider>().GetAuthenticationStateAsync();
         Assert.Single(backend.Requests, r => r == $"GET {BulkRoute}");
+    }
+
+    [Fact]
+    public async Task AfterSignIn_TheNightOfTheSelectedObservatoryAndTheFilterMoonProfilesReachSessionData()
+    {
+        using var ctx = new BunitContext();
+        var (backend, auth) = Register(ctx);
+        backend.Routes[$"GET {BulkRoute}"] = (HttpStatusCode.OK, """{ "observatories": [ { "id": "a1f4c2d8-6b3e-4f5a-8c7d-2e9b0f1a3c41", "name": "Garage", "isDefault": true } ] }""");
+        backend.Routes["POST /api/astronomy/astronomical-data-with-moon-avoidance"] = (HttpStatusCode.OK, $$"""
+            {
+              "astronomicalData": { "date": "2026-12-14T00:00:00", "astronomicalBegin": "2026-12-14T17:14:00Z" },
+              "filterAssignments": [ { "standardFilter": {{(int)ECameraFilter.L}}, "moonAvoidanceProfile": { "name": "Broadband" } } ]
+            }
+            """);
+        var session = ctx.Services.GetRequiredService<SessionData>();
+        var loaded = new TaskCompletionSource();
+        session.OnAstronomicalDataUpdated += () => loaded.TrySetResult();
+        RenderApp(ctx);
+
+        await auth.SignInAsync();
+
+        await loaded.Task.WaitAsync(BunitContext.DefaultWaitTimeout);
+        Assert.Equal("Broadband", session.FilterMoonAvoidanceProfiles[ECameraFilter.L].MoonAvoidanceProfile?.Name);
+        Assert.Equal(new DateTime(2026, 12, 14, 17, 14, 0, DateTimeKind.Utc), session.CurrentAstronomicalData.AstronomicalBegin?.ToUniversalTime());
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System.Security.Claims;
 using Blazor.Model.SessionData;
 using Blazor.Services.Api.AppInitialization.Interfaces;
+using Blazor.Services.Api.Astronomy.Interfaces;
 using Blazor.Services.Api.Settings;
 using Blazor.Services.View.Logic.Interfaces;
 using Blazor.UI.RCL.Services.Auth;
@@ -77,7 +78,8 @@ public class CustomAuthenticationStateProvider : AuthenticationStateProvider, ID
     }
 
     /// <summary>
-    /// Copies the bulk startup data into the session and hands its user preferences to the
+    /// Copies the bulk startup data into the session, loads the selected observatory's night of the
+    /// session's date with its filter moon profiles into it and hands the user preferences to the
     /// preference service (theme, culture, accent colours); a failure shows the service's readable
     /// message through the error handler.
     /// </summary>
@@ -100,6 +102,7 @@ public class CustomAuthenticationStateProvider : AuthenticationStateProvider, ID
             _sessionData.WorkingDirectories = data.WorkingDirectories;
             _sessionData.Equipments = data.Equipments;
             _sessionData.UpdateObservatories(data.Observatories);
+            await _serviceProvider.GetRequiredService<IAstronomyApiService>().LoadSingleAstronomicalDataPointForCurrentObservatoryAndSessionDate(_sessionData.CurrentAstronomicalData.Date);
             await _serviceProvider.GetRequiredService<UserPreferenceService>().InitializeFromBulkDataAsync(data.UserPreferences);
         }
         catch (Exception ex)

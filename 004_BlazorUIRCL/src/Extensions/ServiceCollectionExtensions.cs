@@ -116,7 +116,8 @@ namespace Blazor.UI.RCL.Extensions
             services.AddScoped<IAstronomyApiService>(sp =>
                 new AstronomyApiService(
                     sp.GetRequiredService<IHttpClientFactory>().CreateClient("WebAPI"),
-                    sp.GetRequiredService<ILogger<AstronomyApiService>>()));
+                    sp.GetRequiredService<ILogger<AstronomyApiService>>(),
+                    sp.GetRequiredService<Blazor.Model.SessionData.SessionData>()));
 
             // DSO Services
             services.AddScoped<IDsoOfflineApiService>(sp =>
