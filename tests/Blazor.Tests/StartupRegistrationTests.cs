@@ -1,4 +1,6 @@
 using System.Reflection;
+using Blazor.Services.View.Events;
+using Blazor.Services.View.Events.Interfaces;
 using Blazor.UI.LinuxDesktop;
 using Blazor.UI.RCL.Components.Authentication;
 using Blazor.UI.RCL.Components.Layout;
@@ -8,6 +10,7 @@ using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Photino.Blazor;
+using Shared.Model.Common;
 
 namespace Blazor.Tests;
 
@@ -89,17 +92,23 @@ public class StartupRegistrationTests
         Assert.Equal(new DateTime(2026, 1, 10), session.CurrentAstronomicalData!.Date.Date);
     }
 
+    /// <summary>The layout, signed out, with a page as its body.</summary>
+    private static IRenderedComponent<MainLayout> RenderLayout(BunitContext context)
+    {
+        context.Services.AddLocalization();
+        context.Services.AddSingleton<ISidebarStateService, SidebarStateService>();
+        context.Services.AddScoped<INotificationEventService, NotificationEventService>();
+        context.ComponentFactories.AddStub<LoginDisplay>();
+        context.AddAuthorization();
+        return context.Render<MainLayout>(parameters => parameters
+            .Add(p => p.Body, (RenderFragment)(builder => builder.AddMarkupContent(0, "<p id=\"page\">page</p>"))));
+    }
+
     [Fact]
     public void TheLayoutShowsThePageAndTheUserBoxAndLinksEveryPageThatNeedsNoRouteValue()
     {
         using var context = new BunitContext();
-        context.Services.AddLocalization();
-        context.Services.AddSingleton<ISidebarStateService, SidebarStateService>();
-        context.ComponentFactories.AddStub<LoginDisplay>();
-        context.AddAuthorization();
-
-        var layout = context.Render<MainLayout>(parameters => parameters
-            .Add(p => p.Body, (RenderFragment)(builder => builder.AddMarkupContent(0, "<p id=\"page\">page</p>"))));
+        var layout = RenderLayout(context);
 
         Assert.NotNull(layout.Find("main #page"));
         Assert.True(layout.HasComponent<Stub<LoginDisplay>>());
@@ -110,5 +119,32 @@ public class StartupRegistrationTests
             .Where(template => !template.Contains('{') && !links.Contains(template))
             .ToList();
         Assert.True(unlinked.Count == 0, "Pages without a link in the layout: " + string.Join(", ", unlinked));
+    }
+
+    [Fact]
+    public void AToastRaisedThroughTheNotificationServiceShowsInTheLayoutsToastHost()
+    {
+        using var context = new BunitContext();
+        var layout = RenderLayout(context);
+
+        context.Services.GetRequiredService<INotificationEventService>().ShowToast(EToastType.Warning, "The selected folder does not exist.", "Image Import");
+
+        Assert.NotNull(layout.Find("#x-toast-target"));
+        layout.WaitForAssertion(() => Assert.Equal("The selected folder does not exist.", layout.Find(".am-toast-host .am-toast-card--warning .am-toast-card__message").TextContent));
+    }
+
+    [Fact]
+    public async Task AComponentRemovedByTheRendererRunsItsDisposeAndLeavesTheEventsItSubscribedTo()
+    {
+        using var context = new BunitContext();
+        RenderLayout(context);
+        var notifications = context.Services.GetRequiredService<INotificationEventService>();
+        var onShow = typeof(NotificationEventService).GetField(nameof(NotificationEventService.OnShow), BindingFlags.Instance | BindingFlags.NonPublic)!;
+        Assert.NotNull(onShow.GetValue(notifications));
+
+        await context.DisposeComponentsAsync();
+
+        // ToastMessage's Dispose took its handler off OnShow.
+        Assert.Null(onShow.GetValue(notifications));
     }
 }

@@ -23,10 +23,12 @@ public abstract class ApplicationComponentBase : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>
-    /// The base holds nothing to release; components that subscribe to events release them in their own DisposeAsync.
+    /// The renderer calls only this on an IAsyncDisposable component, so it runs the component's own
+    /// Dispose(); a component's own DisposeAsync overrides it or re-declares IAsyncDisposable.
     /// </summary>
-    public ValueTask DisposeAsync()
+    public virtual ValueTask DisposeAsync()
     {
+        (this as IDisposable)?.Dispose();
         return ValueTask.CompletedTask;
     }
 }

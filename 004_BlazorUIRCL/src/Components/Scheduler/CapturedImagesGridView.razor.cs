@@ -2365,7 +2365,7 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
     /// Unsubscribes the service and target-provider events before base disposal, so neither can
     /// call back into a disposed component.
     /// </summary>
-    public new async ValueTask DisposeAsync()
+    public override async ValueTask DisposeAsync()
     {
         ImageWindowService.CacheSizeChanged -= OnCacheSizeChanged;
         if (_globalTargetProvider != null)
