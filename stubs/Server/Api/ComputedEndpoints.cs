@@ -414,7 +414,7 @@ public static class ComputedEndpoints
             {
                 Id = Guid.NewGuid(),
                 ThreadId = chat.Id,
-                SenderUserId = Guid.TryParse(context.User.FindFirst("sub")?.Value, out var sender) ? sender : Guid.Empty,
+                SenderUserId = SignedInUserId(context),
                 SenderUserName = (string?)store.Get("api/users/profile")?["userName"],
                 Body = body,
                 IsSentByCurrentUser = true,
@@ -456,7 +456,6 @@ public static class ComputedEndpoints
         // comments (replies, reports, deletion), image links, published cloud previews and the owner's
         // settings are kept in it.
         const string community = "api/communitytarget";
-        Func<HttpContext, Guid> me = context => Guid.TryParse(context.User.FindFirst("sub")?.Value, out var sub) ? sub : Guid.Empty;
         Func<Func<CommunityTargetDetailDto, bool>, Func<CommunityTargetDetailDto, object?>, IResult> changeDetail = (match, change) =>
         {
             foreach (var route in store.Routes().Where(r => r.StartsWith($"{community}/public/") && r.EndsWith("/detail-core")))
@@ -482,7 +481,7 @@ public static class ComputedEndpoints
         {
             (link.AstroBinUrl, link.ImageUrl, link.ThumbnailUrl, link.FullscreenImageUrl, link.IsPreviewable) = (url ?? string.Empty, imageUrl, imageUrl, imageUrl, imageUrl is not null);
             link.AstroBinImageId = Uri.TryCreate(url, UriKind.Absolute, out var uri) && uri.Host.Contains("astrobin.com") ? uri.AbsolutePath.Trim('/').Split('/')[0] : null;
-            (link.AddedByUserId, link.AddedByUserName, link.AddedByDisplayName) = (me(context), context.User.FindFirst("preferred_username")?.Value, context.User.FindFirst("name")?.Value);
+            (link.AddedByUserId, link.AddedByUserName, link.AddedByDisplayName) = Viewer(context);
             return link;
         };
         app.MapGet("/api/communitytarget/public/{id:guid}/detail-core", (HttpContext context, Guid id) =>
@@ -492,7 +491,7 @@ public static class ComputedEndpoints
                 return Results.NotFound();
             }
 
-            var user = me(context);
+            var user = SignedInUserId(context);
             detail.Target.IsOwnedByCurrentUser = detail.Target.OwnerUserId == user;
             foreach (var comment in detail.Comments)
             {
@@ -521,7 +520,7 @@ public static class ComputedEndpoints
             var parent = d.Comments.FirstOrDefault(c => c.Id == request.ParentCommentId);
             var comment = new CommunityTargetCommentDto
             {
-                Id = Guid.NewGuid(), CommunityTargetId = id, ParentCommentId = parent?.Id, UserId = me(context), Body = request.Body, CreatedAt = DateTime.UtcNow,
+                Id = Guid.NewGuid(), CommunityTargetId = id, ParentCommentId = parent?.Id, UserId = SignedInUserId(context), Body = request.Body, CreatedAt = DateTime.UtcNow,
                 UserName = context.User.FindFirst("preferred_username")?.Value, UserDisplayName = context.User.FindFirst("name")?.Value,
                 ParentCommentUserName = parent?.UserName, ParentCommentUserDisplayName = parent?.UserDisplayName
             };
@@ -580,7 +579,7 @@ public static class ComputedEndpoints
         app.MapGet("/api/communitytarget/public", (HttpContext context) =>
         {
             var query = context.Request.Query;
-            var me = Guid.TryParse(context.User.FindFirst("sub")?.Value, out var sub) ? sub : Guid.Empty;
+            var me = SignedInUserId(context);
             var text = query["searchText"].ToString();
             bool Flag(string key) => query[key] == "true";
             double Number(string key, double otherwise) => double.TryParse(query[key], CultureInfo.InvariantCulture, out var n) ? n : otherwise;
@@ -710,8 +709,7 @@ public static class ComputedEndpoints
         void Keep(string route, CommunityTargetCollaborationProjectDto project) =>
             store.Put(route, JsonSerializer.SerializeToNode(project, Web)!, merge: false);
         (Guid Id, string? UserName, string? Name) Viewer(HttpContext context) =>
-            (Guid.TryParse(context.User.FindFirst("sub")?.Value, out var id) ? id : Guid.Empty,
-                context.User.FindFirst("preferred_username")?.Value, context.User.FindFirst("name")?.Value);
+            (SignedInUserId(context), context.User.FindFirst("preferred_username")?.Value, context.User.FindFirst("name")?.Value);
         CommunityTargetDto? Target(Guid targetId) => Read<CommunityTargetDto>(store, $"{community}/public/{targetId}");
         List<CommunityPublicUserLookupDto> Users() => store.Routes().Where(r => r.StartsWith($"{community}/users/"))
             .Select(r => store.Get(r)).OfType<JsonObject>().Select(u => u.Deserialize<CommunityPublicUserLookupDto>(Web)!)
@@ -1254,6 +1252,10 @@ public static class ComputedEndpoints
             ? Results.File(FileOf(archive.Id, archive.FileName), archive.ContentType, archive.FileName)
             : Results.NotFound());
     }
+
+    /// <summary>The signed-in user's id (the token's sub); Guid.Empty when there is none.</summary>
+    private static Guid SignedInUserId(HttpContext context) =>
+        Guid.TryParse(context.User.FindFirst("sub")?.Value, out var id) ? id : Guid.Empty;
 
     private static T? Read<T>(DocumentStore store, string route) => store.Get(route) is { } node ? node.Deserialize<T>(Web) : default;
 
