@@ -706,8 +706,8 @@ public static class ComputedEndpoints
         (string Route, CommunityTargetCollaborationProjectDto Project)? Find(Func<CommunityTargetCollaborationProjectDto, bool> match) =>
             store.Routes().Where(r => r.StartsWith(community + "/") && r.EndsWith("/collaboration-project") && r.Count(c => c == '/') == 3)
                 .Select(r => (r, Read<CommunityTargetCollaborationProjectDto>(store, r)!)).Where(p => match(p.Item2)).Cast<(string, CommunityTargetCollaborationProjectDto)?>().FirstOrDefault();
-        void Keep(string route, CommunityTargetCollaborationProjectDto project) =>
-            store.Put(route, JsonSerializer.SerializeToNode(project, Web)!, merge: false);
+        void Keep<T>(string route, T item) =>
+            store.Put(route, JsonSerializer.SerializeToNode(item, Web)!, merge: false);
         (Guid Id, string? UserName, string? Name) Viewer(HttpContext context) =>
             (SignedInUserId(context), context.User.FindFirst("preferred_username")?.Value, context.User.FindFirst("name")?.Value);
         CommunityTargetDto? Target(Guid targetId) => Read<CommunityTargetDto>(store, $"{community}/public/{targetId}");
@@ -967,6 +967,173 @@ public static class ComputedEndpoints
             Users().Where(u => $"{u.UserName} {u.PublicLabel}".Contains(query ?? string.Empty, StringComparison.OrdinalIgnoreCase)).Take(take ?? 8));
 
         MapCloudStorage(app, store, rules);
+
+        // The imaging client: its target queue (kept items of every client, in order, with the
+        // target's name), its scheduler mode and manual current filter in its kept status, the
+        // commands sent to it and its history, the temporary skips (kept by target id; clearing one
+        // answers the target) and its night reports, made from the kept frames of that client's
+        // night (noon to noon) and the sessions of its configured equipment's targets that night.
+        const string statuses = "api/client/commands/clients-status-lite", queue = "api/client/queue", commands = "api/client/commands";
+        const string skips = "api/scheduler/targets/temporary-skips", reports = "api/night-reports/report";
+        JsonObject? ClientStatus(Guid clientId, Action<JsonObject>? change = null)
+        {
+            var kept = store.Get(statuses) as JsonArray ?? [];
+            var status = kept.OfType<JsonObject>().FirstOrDefault(s => Read<Guid?>(s, "clientLicenseId") == clientId);
+            if (status is not null && change is not null)
+            {
+                change(status);
+                store.Put(statuses, kept, merge: false);
+            }
+
+            return status;
+        }
+
+        List<KeptQueueItem> ClientQueue(Guid clientId) =>
+            (Read<List<KeptQueueItem>>(store, queue) ?? []).Where(q => q.ClientLicenseId == clientId).OrderBy(q => q.QueueOrder).ToList();
+        void Renumber(List<KeptQueueItem> items)
+        {
+            for (var i = 0; i < items.Count; i++)
+            {
+                items[i].QueueOrder = i + 1;
+                Keep($"{queue}/{items[i].Id}", items[i]);
+            }
+        }
+
+        app.MapGet("/api/client/queue/{clientLicenseId:guid}", (Guid clientLicenseId) => ClientQueue(clientLicenseId));
+        app.MapPost("/api/client/queue", (AddToQueueDto request) =>
+        {
+            if (store.Get($"{targets}/{request.ScheduledTargetId}")?.Deserialize<ScheduledTargetDto>(WebEnumNames) is not { } target)
+            {
+                return Results.NotFound();
+            }
+
+            var item = new KeptQueueItem
+            {
+                Id = Guid.NewGuid(), ClientLicenseId = request.ClientLicenseId, ScheduledTargetId = target.Id, TargetName = target.Name,
+                RightAscension = target.RightAscension, Declination = target.Declination, QueueOrder = ClientQueue(request.ClientLicenseId).Count + 1,
+                Status = QueueItemStatus.Pending, TotalExposures = target.ImagingGoals.Sum(g => g.GoalExposureCount),
+                CompletedExposures = target.ImagingGoals.Sum(g => g.CompletedExposures), ProgressPercent = (int)target.CompletionPercentage
+            };
+            Keep($"{queue}/{item.Id}", item);
+            return Results.Json(item);
+        });
+        app.MapDelete("/api/client/queue/item/{id:guid}", (Guid id) =>
+        {
+            if (Read<KeptQueueItem>(store, $"{queue}/{id}") is not { } item)
+            {
+                return Results.NotFound();
+            }
+
+            store.Delete($"{queue}/{id}");
+            Renumber(ClientQueue(item.ClientLicenseId));
+            return Results.NoContent();
+        });
+        app.MapPut("/api/client/queue/reorder", (ReorderQueueDto request) =>
+        {
+            Renumber(ClientQueue(request.ClientLicenseId).OrderBy(q => request.QueueItemIds.IndexOf(q.Id) is var i and >= 0 ? i : int.MaxValue).ToList());
+            return Results.NoContent();
+        });
+        app.MapPut("/api/client/queue/item/{id:guid}/status", async (Guid id, HttpRequest request) =>
+        {
+            if (Read<KeptQueueItem>(store, $"{queue}/{id}") is not { } item)
+            {
+                return Results.NotFound();
+            }
+
+            // The body is { "status": "<name>" }.
+            item.Status = (await request.ReadFromJsonAsync<KeptQueueItem>(WebEnumNames))!.Status;
+            Keep($"{queue}/{id}", item);
+            return Results.Json(item);
+        });
+        app.MapDelete("/api/client/queue/{clientLicenseId:guid}", (Guid clientLicenseId) =>
+        {
+            ClientQueue(clientLicenseId).ForEach(q => store.Delete($"{queue}/{q.Id}"));
+            return Results.NoContent();
+        });
+        app.MapPut("/api/client/queue/{clientLicenseId:guid}/scheduler-mode", (Guid clientLicenseId, UpdateSchedulerModeDto request) =>
+            ClientStatus(clientLicenseId, s => s["schedulerMode"] = (int)request.Mode) is not null ? Results.Json(request) : Results.NotFound());
+        app.MapPost("/api/client/commands/manual-current-filter", (SetManualCurrentFilterDto request) =>
+            ClientStatus(request.ClientLicenseId, s => s["currentFilter"] = request.CurrentFilter) is { } status ? Results.Json(status) : Results.NotFound());
+
+        Func<Guid, int?, List<RemoteCommandDto>> commandHistory = (clientLicenseId, take) => (Read<List<RemoteCommandDto>>(store, commands) ?? [])
+            .Where(c => c.ClientLicenseId == clientLicenseId).OrderByDescending(c => c.CreatedAt).Take(take ?? 50).ToList();
+        app.MapPost("/api/client/commands", (CreateRemoteCommandDto request) =>
+        {
+            var command = new RemoteCommandDto
+            {
+                Id = Guid.NewGuid(), ClientLicenseId = request.ClientLicenseId, CommandType = request.CommandType, Note = request.Note,
+                CreatedAt = DateTime.UtcNow, Status = RemoteCommandStatus.Pending
+            };
+            Keep($"{commands}/{command.Id}", command);
+            return command;
+        });
+        app.MapGet("/api/client/commands/history/{clientLicenseId:guid}", commandHistory);
+        app.MapGet("/api/client/commands/history-lite/{clientLicenseId:guid}", commandHistory);
+        app.MapGet("/api/client/commands/{clientLicenseId:guid}/sequence-snapshot", (Guid clientLicenseId) =>
+        {
+            if (ClientStatus(clientLicenseId) is not { } status)
+            {
+                return Results.NotFound();
+            }
+
+            status["pendingCommands"] = commandHistory(clientLicenseId, int.MaxValue).Count(c => c.Status == RemoteCommandStatus.Pending);
+            return Results.Json(status);
+        });
+
+        app.MapGet($"/{skips}", (Guid? equipmentId, int? take) => (Read<List<ScheduledTargetTemporarySkipDto>>(store, skips) ?? [])
+            .Select(s => (Skip: s, Target: store.Get($"{targets}/{s.Id}")?.Deserialize<ScheduledTargetDto>(WebEnumNames)))
+            .Where(s => (equipmentId is null || s.Target?.EquipmentId == equipmentId) && !(s.Skip.TemporaryInactiveUntilUtc <= DateTime.UtcNow))
+            .Select(s =>
+            {
+                s.Skip.Name ??= s.Target?.Name;
+                return s.Skip;
+            }).OrderBy(s => s.TemporaryInactiveUntilUtc).Take(take ?? 25));
+        app.MapPost("/api/scheduler/targets/{id:guid}/clear-temporary-skip", (Guid id) =>
+        {
+            store.Delete($"{skips}/{id}");
+            return store.Get($"{targets}/{id}") is { } target ? Results.Json(target) : Results.NotFound();
+        });
+
+        app.MapPost("/api/night-reports/generate", (GenerateNightReportDto request) =>
+        {
+            var night = request.NightDate.Date;
+            var frames = (Read<List<CapturedImageDto>>(store, captured) ?? [])
+                .Where(f => f.ClientLicenseId == request.ClientLicenseId && f.CapturedAt.AddHours(-12).Date == night).ToList();
+            var equipmentId = (Read<List<ClientConfigurationDto>>(store, "api/client/configurations") ?? []).FirstOrDefault(c => c.ClientLicenseId == request.ClientLicenseId)?.EquipmentId;
+            var clientTargets = (store.Get(targets)?.Deserialize<List<ScheduledTargetDto>>(WebEnumNames) ?? []).Where(t => t.EquipmentId == equipmentId).Select(t => t.Id).ToHashSet();
+            var sessions = (store.Get("api/scheduler/sessions")?.Deserialize<List<ScheduledSessionDto>>(WebEnumNames) ?? [])
+                .Where(s => s.SessionDate.Date == night && clientTargets.Contains(s.ScheduledTargetId)).ToList();
+            if (frames.Count == 0 && sessions.Count == 0)
+            {
+                return Results.NotFound($"No captures or sessions on the night of {night:yyyy-MM-dd}");
+            }
+
+            var accepted = frames.Count(f => f.IsAccepted);
+            var start = sessions.Select(s => s.StartTimeUtc).Concat(frames.Select(f => f.CapturedAt)).Min();
+            var end = sessions.Select(s => s.EndTimeUtc).Concat(frames.Select(f => f.CapturedAt.AddSeconds(f.ExposureTimeSeconds))).Max();
+            var report = new KeptNightReport
+            {
+                // A night generated again replaces its kept report.
+                Id = (Read<List<KeptNightReport>>(store, reports) ?? []).FirstOrDefault(r => r.ClientLicenseId == request.ClientLicenseId && r.NightDate == night)?.Id ?? Guid.NewGuid(),
+                ClientLicenseId = request.ClientLicenseId, NightDate = night, SessionStart = start, SessionEnd = end, TotalDurationHours = (end - start).TotalHours,
+                TotalExposures = frames.Count, SuccessfulExposures = accepted, FailedExposures = frames.Count - accepted,
+                SuccessRate = frames.Count > 0 ? 100d * accepted / frames.Count : 0, TotalIntegrationMinutes = frames.Where(f => f.IsAccepted).Sum(f => f.ExposureTimeSeconds) / 60d,
+                AverageHfr = frames.Select(f => f.HfdPixels / 2).Average(), AverageGuideRmsArcsec = frames.Select(f => f.GuidingRmsArcsec).Average()
+            };
+            Keep($"{reports}/{report.Id}", report);
+            return Results.Json(report);
+        });
+        app.MapGet("/api/night-reports/{clientLicenseId:guid}", (Guid clientLicenseId, int? take, int? skip, int? year, int? month) =>
+            (Read<List<KeptNightReport>>(store, reports) ?? [])
+            .Where(r => r.ClientLicenseId == clientLicenseId && (year is null || r.NightDate.Year == year) && (month is null || r.NightDate.Month == month))
+            .OrderByDescending(r => r.NightDate).Skip(skip ?? 0).Take(take ?? 30));
+        // The backend renders the report as a PDF; this stand-in makes a plain one-page PDF listing its figures as text.
+        app.MapGet($"/{reports}/{{id:guid}}/pdf", (Guid id) => Read<KeptNightReport>(store, $"{reports}/{id}") is { } r
+            ? Results.File(PlainPdf(string.Create(CultureInfo.InvariantCulture,
+                $"Night report {r.NightDate:yyyy-MM-dd}: {(string?)ClientStatus(r.ClientLicenseId)?["clientName"]}\nSession {r.SessionStart:u} to {r.SessionEnd:u} ({r.TotalDurationHours:F1} h)\n" +
+                $"Exposures {r.TotalExposures}: {r.SuccessfulExposures} accepted, {r.FailedExposures} rejected ({r.SuccessRate:F0} %)\n" +
+                $"Integration {r.TotalIntegrationMinutes:F0} min\nAverage HFR {r.AverageHfr:F2} px, guiding RMS {r.AverageGuideRmsArcsec:F2}\"")), "application/pdf", $"NightReport_{r.NightDate:yyyy-MM-dd}.pdf")
+            : Results.NotFound());
     }
 
     /// <summary>A frame's masters chosen by hand (an override), kept under the frame's id.</summary>
@@ -1359,4 +1526,47 @@ public static class ComputedEndpoints
 
     private static double? Fwhm(CapturedImageDto frame) =>
         double.TryParse(frame.FwhmArcsec, NumberStyles.Float, CultureInfo.InvariantCulture, out var fwhm) ? fwhm : null;
+
+    /// <summary>A kept queue item: the queue's item with the client whose queue holds it.</summary>
+    private sealed class KeptQueueItem : ClientTargetQueueDto
+    {
+        public Guid ClientLicenseId { get; set; }
+    }
+
+    /// <summary>A kept night report: the report with the client whose night it is.</summary>
+    private sealed class KeptNightReport : NightReportDto
+    {
+        public Guid ClientLicenseId { get; set; }
+    }
+
+    /// <summary>
+    /// A plain one-page PDF (Helvetica, one line of text per line given), standing in for the
+    /// backend's report renderer.
+    /// </summary>
+    private static byte[] PlainPdf(string text)
+    {
+        var lines = text.Split('\n').Select(l => $"({l.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)")}) Tj T* ");
+        var content = $"BT /F1 12 Tf 16 TL 50 800 Td {string.Concat(lines)}ET";
+        string[] objects =
+        [
+            "<< /Type /Catalog /Pages 2 0 R >>",
+            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
+            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
+            $"<< /Length {content.Length} >>\nstream\n{content}\nendstream"
+        ];
+        var pdf = new System.Text.StringBuilder("%PDF-1.4\n");
+        var offsets = objects.Select((o, i) =>
+        {
+            var offset = pdf.Length;
+            pdf.Append($"{i + 1} 0 obj\n{o}\nendobj\n");
+            return offset;
+        }).ToList();
+        var xref = pdf.Length;
+        pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
+        offsets.ForEach(o => pdf.Append($"{o:D10} 00000 n \n"));
+        pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+        // One byte a character: any character outside ASCII becomes '?', so the offsets hold.
+        return System.Text.Encoding.ASCII.GetBytes(pdf.ToString());
+    }
 }
