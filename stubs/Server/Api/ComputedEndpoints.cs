@@ -1118,7 +1118,7 @@ public static class ComputedEndpoints
                 ClientLicenseId = request.ClientLicenseId, NightDate = night, SessionStart = start, SessionEnd = end, TotalDurationHours = (end - start).TotalHours,
                 TotalExposures = frames.Count, SuccessfulExposures = accepted, FailedExposures = frames.Count - accepted,
                 SuccessRate = frames.Count > 0 ? 100d * accepted / frames.Count : 0, TotalIntegrationMinutes = frames.Where(f => f.IsAccepted).Sum(f => f.ExposureTimeSeconds) / 60d,
-                AverageHfr = frames.Select(f => f.HfdPixels / 2).Average(), AverageGuideRmsArcsec = frames.Select(f => f.GuidingRmsArcsec).Average()
+                AverageHfr = frames.Select(f => f.HfdPixels).Average(), AverageGuideRmsArcsec = frames.Select(f => f.GuidingRmsArcsec).Average()
             };
             Keep($"{reports}/{report.Id}", report);
             return Results.Json(report);
