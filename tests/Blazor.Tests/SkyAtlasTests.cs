@@ -152,6 +152,45 @@ public class SkyAtlasTests
     }
 
     [Fact]
+    public void SkyAtlas_TheFrameEditorExportsTheMosaicPanelsDrawnAsCsv()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        var module = ctx.JSInterop.SetupModule(SkyAtlasModule);
+        module.Setup<bool>("initializeSkyAtlas", _ => true).SetResult(true);
+        // The atlas's panel type is its own, so its four panels are answered through reflection.
+        var panelType = typeof(Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common.SkyAtlasComponent).GetNestedType("MosaicPanel", BindingFlags.NonPublic)!;
+        var panels = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(panelType))!;
+        for (var i = 0; i < 4; i++) panels.Add(Activator.CreateInstance(panelType, i, 311.4 + i / 10d, 30.7, 45d));
+        var handler = typeof(BunitJSInteropSetupExtensions).GetMethod("Setup", new[] { typeof(BunitJSInterop), typeof(string), typeof(InvocationMatcher) })!
+            .MakeGenericMethod(panels.GetType()).Invoke(null, new object[] { ctx.JSInterop, "calculateMosaicPanels", (InvocationMatcher)(_ => true) })!;
+        handler.GetType().GetMethod("SetResult")!.Invoke(handler, new object[] { panels });
+        ctx.Services.GetRequiredService<Blazor.Model.SessionData.SessionData>().Equipments = new()
+        {
+            new()
+            {
+                Id = Guid.NewGuid(), NameOfEquipment = "Refractor", ShowAsOverlay = true, IsOverlayVisible = true,
+                IsPositionLocked = true, LockedRA = 311.4, LockedDec = 30.7, OverlayRotationDegrees = 45,
+                EnableMosaic = true, MosaicPanelsX = 2, MosaicPanelsY = 2,
+                Camera = new() { PixelSize = 3.76, PixelX = 6248, PixelY = 4176 },
+                Telescope = new() { FocalLength = 480 }
+            }
+        };
+
+        var cut = ctx.Render<Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common.SkyAtlasComponent>(p => p.Add(c => c.ShowSidePanel, false));
+        cut.WaitForAssertion(() => Assert.Single(module.Invocations, i => i.Identifier == "initializeSkyAtlas"));
+        cut.Find("button.sky-atlas__toggle--equipment").Click();
+        cut.Find("button[title='Edit overlay']").Click();
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Export CSV")).Click();
+
+        cut.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "downloadFile"));
+        var download = ctx.JSInterop.Invocations.Single(i => i.Identifier == "downloadFile");
+        var rows = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)download.Arguments[1]!)).Trim().Split('\n');
+        Assert.Equal(5, rows.Length);
+        Assert.Equal("4;1;1;20:46:48;+30:42:00;45.00", rows[4].Trim());
+    }
+
+    [Fact]
     public async Task StatusDashboard_AStatusPushedByTheHubServiceChangesTheShownState()
     {
         // The hub service only disposes asynchronously.

@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
+using Shared.Model.Common;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Settings;
@@ -343,12 +344,18 @@ namespace Blazor.UI.RCL.Components.Common
         }
 
         /// <summary>
-        /// Public so a parent can trigger the export through a component reference. A null or empty
-        /// panel list produces no file.
+        /// Public so a parent can trigger the export through a component reference.
         /// </summary>
-        public async Task ExportToCSV()
+        public Task ExportToCSV() => ExportToCSV(JSRuntime, PanelCoordinates, MosaicPanelsX, SessionData.CurrentCoordinateFormat, TargetName, EquipmentName);
+
+        /// <summary>
+        /// Writes the panels as the mosaic CSV and hands it to the browser's download, also for
+        /// panels that no list shows (the sky atlas's frame editor). A null or empty panel list
+        /// produces no file.
+        /// </summary>
+        public static async Task ExportToCSV(IJSRuntime jsRuntime, List<MosaicPanelInfo>? panelCoordinates, int mosaicPanelsX, CoordinateFormat coordinateFormat, string? targetName, string? equipmentName)
         {
-            if (PanelCoordinates == null || !PanelCoordinates.Any())
+            if (panelCoordinates == null || !panelCoordinates.Any())
                 return;
 
             try
@@ -356,20 +363,20 @@ namespace Blazor.UI.RCL.Components.Common
                 var csv = new StringBuilder();
                 csv.AppendLine("Panel;X_Index;Y_Index;RA;Dec;Rotation_Degrees");
 
-                foreach (var panel in PanelCoordinates.OrderBy(p => p.PanelNumber))
+                foreach (var panel in panelCoordinates.OrderBy(p => p.PanelNumber))
                 {
                     // Convert panel number to X and Y indices
-                    int xIndex = (panel.PanelNumber - 1) % MosaicPanelsX;
+                    int xIndex = (panel.PanelNumber - 1) % mosaicPanelsX;
                     // This maps 1-based panel numbers row by row onto 0-based indices. With
-                    // MosaicPanelsX = 3, panel 5 gives X 1 and Y 1, and panel 3 gives X 2 and Y 0.
-                    // A MosaicPanelsX of 0 throws DivideByZeroException, which the catch below
+                    // mosaicPanelsX = 3, panel 5 gives X 1 and Y 1, and panel 3 gives X 2 and Y 0.
+                    // A mosaicPanelsX of 0 throws DivideByZeroException, which the catch below
                     // only logs.
-                    int yIndex = (panel.PanelNumber - 1) / MosaicPanelsX;
+                    int yIndex = (panel.PanelNumber - 1) / mosaicPanelsX;
                     
                     // Format coordinates using current format
                     string formattedRA = CoordinateHelper.FormatRa(
                         ra: panel.RA,
-                        format: SessionData.CurrentCoordinateFormat,
+                        format: coordinateFormat,
                         decimalPlaces: 0
                     );
                     
@@ -377,7 +384,7 @@ namespace Blazor.UI.RCL.Components.Common
                     // places, so the export matches that format rather than a fixed one.
                     string formattedDec = CoordinateHelper.FormatDec(
                         dec: panel.Dec,
-                        format: SessionData.CurrentCoordinateFormat,
+                        format: coordinateFormat,
                         decimalPlaces: 0
                     );
                     
@@ -386,8 +393,8 @@ namespace Blazor.UI.RCL.Components.Common
                 }
 
                 // Only spaces are replaced. A null name falls back to a generic word.
-                string cleanTargetName = TargetName?.Replace(" ", "_") ?? "Target";
-                string cleanEquipmentName = EquipmentName?.Replace(" ", "_") ?? "Equipment";
+                string cleanTargetName = targetName?.Replace(" ", "_") ?? "Target";
+                string cleanEquipmentName = equipmentName?.Replace(" ", "_") ?? "Equipment";
                 // The date comes from the local clock.
                 string fileName = $"mosaic_{cleanTargetName}_{cleanEquipmentName}_{DateTime.Now:yyyy-MM-dd}.csv";
                 
@@ -395,7 +402,7 @@ namespace Blazor.UI.RCL.Components.Common
                 string base64Content = Convert.ToBase64String(Encoding.UTF8.GetBytes(csv.ToString()));
                 // The content is passed as Base64 together with the file name and MIME type to the
                 // JS function downloadFile. Encoding.UTF8.GetBytes adds no byte order mark.
-                await JSRuntime.InvokeVoidAsync("downloadFile", fileName, base64Content, "text/csv");
+                await jsRuntime.InvokeVoidAsync("downloadFile", fileName, base64Content, "text/csv");
                 
             }
             catch (Exception ex)

@@ -3,6 +3,7 @@ using Blazor.Model.ViewModel;
 using Blazor.Services.Api.Client;
 using Blazor.Services.Api.Scheduler.Interfaces;
 using Blazor.Services.Api.Settings.Interfaces;
+using Blazor.UI.RCL.Components.Common;
 using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Search;
 using Blazor.UI.RCL.Helpers;
 using Blazor.UI.RCL.LocalizationResources;
@@ -443,31 +444,32 @@ public partial class SkyAtlasComponent : ApplicationComponentBase, IDisposable, 
             __builder.AddComponentParameter(21, "OnRepositionEquipmentOverlay", EventCallback.Factory.Create<EquipmentDto>(this, _ => UpdateEquipmentOverlaysOnMap()));
             __builder.AddComponentParameter(22, "OnGoToCoordinatesWithFov", EventCallback.Factory.Create<(double ra, double dec, double fovArcmin)>(this,
                 target => GotoAsync(target.ra, target.dec, target.fovArcmin / 60d)));
-            __builder.AddComponentReferenceCapture(23, value => EquipmentFovComponentRef = (EquipmentFovComponent)value);
+            __builder.AddComponentParameter(23, "OnExportMosaicCSV", EventCallback.Factory.Create<EquipmentDto>(this, ExportMosaicCsvAsync));
+            __builder.AddComponentReferenceCapture(24, value => EquipmentFovComponentRef = (EquipmentFovComponent)value);
             __builder.CloseComponent();
         }
 
         if (_showAstroBinLayerPopup && CanUseAdvancedFeatures)
         {
-            __builder.OpenComponent<AstroBinLayerComponent>(24);
-            __builder.AddComponentParameter(25, "AladinDivId", _aladinDivId);
-            __builder.AddComponentParameter(26, "OnUpdateEquipmentOverlays", EventCallback.Factory.Create(this, UpdateEquipmentOverlaysOnMap));
-            __builder.AddComponentReferenceCapture(27, value => _astroBinLayerComponent = (AstroBinLayerComponent)value);
+            __builder.OpenComponent<AstroBinLayerComponent>(25);
+            __builder.AddComponentParameter(26, "AladinDivId", _aladinDivId);
+            __builder.AddComponentParameter(27, "OnUpdateEquipmentOverlays", EventCallback.Factory.Create(this, UpdateEquipmentOverlaysOnMap));
+            __builder.AddComponentReferenceCapture(28, value => _astroBinLayerComponent = (AstroBinLayerComponent)value);
             __builder.CloseComponent();
         }
 
         if (_showCurrentPositionPopup)
         {
-            __builder.OpenComponent<CurrentPositionTimeComponent>(28);
-            __builder.AddComponentParameter(29, "CurrentRA", _currentRA);
-            __builder.AddComponentParameter(30, "CurrentDec", _currentDec);
-            __builder.AddComponentParameter(31, "CurrentPosDSO", new DeepSkyObjectDto { Identifier = L("CurrentPosition"), RightAscension = _currentRA, Declination = _currentDec });
-            __builder.AddComponentParameter(32, "CurrentPosChartRequest", SessionData.GetChartDataRequestDto());
-            __builder.AddComponentParameter(33, "AllowPaidActions", CanUseAdvancedFeatures);
+            __builder.OpenComponent<CurrentPositionTimeComponent>(29);
+            __builder.AddComponentParameter(30, "CurrentRA", _currentRA);
+            __builder.AddComponentParameter(31, "CurrentDec", _currentDec);
+            __builder.AddComponentParameter(32, "CurrentPosDSO", new DeepSkyObjectDto { Identifier = L("CurrentPosition"), RightAscension = _currentRA, Declination = _currentDec });
+            __builder.AddComponentParameter(33, "CurrentPosChartRequest", SessionData.GetChartDataRequestDto());
+            __builder.AddComponentParameter(34, "AllowPaidActions", CanUseAdvancedFeatures);
             // The coordinate editor gives right ascension in hours.
-            __builder.AddComponentParameter(34, "OnPositionChanged", EventCallback.Factory.Create<(double RA, double Dec)>(this,
+            __builder.AddComponentParameter(35, "OnPositionChanged", EventCallback.Factory.Create<(double RA, double Dec)>(this,
                 position => GotoAsync(position.RA * 15d, position.Dec, null)));
-            __builder.AddComponentReferenceCapture(35, value => currentPositionTimeComponent = (CurrentPositionTimeComponent)value);
+            __builder.AddComponentReferenceCapture(36, value => currentPositionTimeComponent = (CurrentPositionTimeComponent)value);
             __builder.CloseComponent();
         }
 
@@ -666,10 +668,7 @@ public partial class SkyAtlasComponent : ApplicationComponentBase, IDisposable, 
         foreach (var mosaic in mosaics)
         {
             var fov = mosaic.CalculateEquipmentFOV();
-            var panels = await JSRuntime.InvokeAsync<List<MosaicPanel>>("calculateMosaicPanels",
-                mosaic.IsPositionLocked ? mosaic.LockedRA : _currentRA, mosaic.IsPositionLocked ? mosaic.LockedDec : _currentDec,
-                fov.Width, fov.Height, mosaic.MosaicPanelsX, mosaic.MosaicPanelsY, mosaic.MosaicOverlapPercent,
-                mosaic.OverlayRotationDegrees + mosaic.Camera.SkyPA, mosaic.MosaicUseRotator);
+            var panels = await CalculateMosaicPanelsAsync(mosaic);
             foreach (var panel in panels)
             {
                 var id = $"{mosaic.Id}-{panel.Index}";
@@ -693,6 +692,31 @@ public partial class SkyAtlasComponent : ApplicationComponentBase, IDisposable, 
     /// A mosaic panel as calculateMosaicPanels (app.js) answers it: centre and rotation in degrees.
     /// </summary>
     private sealed record MosaicPanel(int Index, double Ra, double Dec, double Rotation);
+
+    /// <summary>
+    /// The panels of a mosaic frame, at its locked position or else at the view's centre.
+    /// </summary>
+    private async Task<List<MosaicPanel>> CalculateMosaicPanelsAsync(EquipmentDto mosaic)
+    {
+        var fov = mosaic.CalculateEquipmentFOV();
+        return await JSRuntime.InvokeAsync<List<MosaicPanel>>("calculateMosaicPanels",
+            mosaic.IsPositionLocked ? mosaic.LockedRA : _currentRA, mosaic.IsPositionLocked ? mosaic.LockedDec : _currentDec,
+            fov.Width, fov.Height, mosaic.MosaicPanelsX, mosaic.MosaicPanelsY, mosaic.MosaicOverlapPercent,
+            mosaic.OverlayRotationDegrees + mosaic.Camera.SkyPA, mosaic.MosaicUseRotator);
+    }
+
+    /// <summary>
+    /// The frame editor's "Export CSV": the edited frame's panels, as the map draws them, written
+    /// as the mosaic panel list's CSV.
+    /// </summary>
+    private async Task ExportMosaicCsvAsync(EquipmentDto equipment)
+    {
+        var panels = await CalculateMosaicPanelsAsync(equipment);
+        await SimpleMosaicPanelList.ExportToCSV(JSRuntime, panels.Select(p => new SimpleMosaicPanelList.MosaicPanelInfo
+        {
+            PanelNumber = p.Index + 1, RA = p.Ra, Dec = p.Dec, PA = p.Rotation
+        }).ToList(), equipment.MosaicPanelsX, SessionData.CurrentCoordinateFormat, null, equipment.NameOfEquipment);
+    }
 
     private Task SetEquipmentOverlayAsync(EquipmentDto equipment, bool showAsOverlay, bool visible)
     {
