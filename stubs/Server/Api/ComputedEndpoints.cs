@@ -196,7 +196,9 @@ public static class ComputedEndpoints
             // A new target is taken at least once, as 004's card and tree count a repeat count of 0.
             target["repeatCount"] = Math.Max(1, Read<int?>(target, "repeatCount") ?? 1);
             target["pa"] ??= target["positionAngle"]?.DeepClone();
-            return Results.Json(store.Post(targets, FillGoals(store, target)), statusCode: StatusCodes.Status201Created);
+            // Its preview image is shown, as on a new bookmark.
+            target["showImage"] ??= true;
+            return Results.Json(store.Post(targets, FillGoals(store, Preview(target))), statusCode: StatusCodes.Status201Created);
         });
         app.MapPut("/api/scheduler/targets/{id:guid}", (Guid id, JsonObject target) =>
             Results.Json(Panelled((JsonObject)ApiEndpoints.Update(store, $"{targets}/{id}", FillGoals(store, target)), regenerate: false)));
@@ -277,6 +279,16 @@ public static class ComputedEndpoints
                 .Where(g => Read<bool?>(g, "isCustomGoal") != true).Select(g => g.DeepClone())
                 .Concat(goals.Select(g => JsonSerializer.SerializeToNode(g, Web))).ToArray());
         }
+        static void SetBaseGoals(JsonObject panel, List<PanelImagingGoalDto> goals)
+        {
+            foreach (var goal in goals)
+            {
+                if ((panel["imagingGoals"] as JsonArray ?? []).OfType<JsonObject>().FirstOrDefault(g => Read<Guid>(g, "id") == goal.Id) is { } kept)
+                {
+                    (kept["goalExposureCount"], kept["completedExposures"], kept["isEnabled"]) = (goal.GoalExposureCount, goal.CompletedExposures, goal.IsEnabled);
+                }
+            }
+        }
 
         app.MapPut("/api/scheduler/targets/panels/{panelId:guid}/custom-goals", (Guid panelId, List<PanelImagingGoalDto> goals) =>
             EditPanels(PanelTarget(panelId), (id, panel) => { if (id == panelId) SetCustomGoals(id, panel, goals); }));
@@ -295,13 +307,7 @@ public static class ComputedEndpoints
                     SetCustomGoals(id, panel, goals);
                 }
 
-                foreach (var goal in update.BaseGoalCompletion.GetValueOrDefault(id) ?? [])
-                {
-                    if ((panel["imagingGoals"] as JsonArray ?? []).OfType<JsonObject>().FirstOrDefault(g => Read<Guid>(g, "id") == goal.Id) is { } kept)
-                    {
-                        (kept["goalExposureCount"], kept["completedExposures"], kept["isEnabled"]) = (goal.GoalExposureCount, goal.CompletedExposures, goal.IsEnabled);
-                    }
-                }
+                SetBaseGoals(panel, update.BaseGoalCompletion.GetValueOrDefault(id) ?? []);
             }));
 
         JsonNode? RecalculateGoalProgress(Guid targetId)
@@ -649,6 +655,8 @@ public static class ComputedEndpoints
                 DeepSkyObject = dso,
                 Priority = request.Priority,
                 Notes = request.Notes,
+                HipsImageDataBase64 = SkyPreview,
+                HipsImageContentType = "image/png",
                 CreatedAt = DateTime.UtcNow
             }).ToList();
             store.Post("api/targetlistitem", JsonSerializer.SerializeToNode(items, Web)!);
@@ -674,18 +682,7 @@ public static class ComputedEndpoints
         app.MapPost("/api/astrobin/get-image", (AstroBinImageRequestDto request) =>
             Image(request.ImageId) is { } image ? Results.Json(image) : Results.NotFound());
         app.MapGet("/api/astrobin/image-file/{id}", (string id) =>
-        {
-            if (Image(id) is not { } image)
-            {
-                return Results.NotFound();
-            }
-
-            using var placeholder = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(
-                image.Width ?? 800, image.Height ?? 600, new SixLabors.ImageSharp.PixelFormats.Rgba32(0x1e, 0x29, 0x3b));
-            using var png = new MemoryStream();
-            SixLabors.ImageSharp.ImageExtensions.SaveAsPng(placeholder, png);
-            return Results.File(png.ToArray(), "image/png");
-        });
+            Image(id) is { } image ? Results.File(PlainPng(image.Width ?? 800, image.Height ?? 600, 0x1e, 0x29, 0x3b), "image/png") : Results.NotFound());
 
         // The target lists, each with the count of the kept items it holds.
         app.MapGet("/api/targetlist", () =>
@@ -967,6 +964,72 @@ public static class ComputedEndpoints
             Users().Where(u => $"{u.UserName} {u.PublicLabel}".Contains(query ?? string.Empty, StringComparison.OrdinalIgnoreCase)).Take(take ?? 8));
 
         MapCloudStorage(app, store, rules);
+
+        // Sky previews, AstroBin images, panel goals and the filtered target lists: the backend's
+        // sky-survey render is not rebuilt, so each kept scheduled target and bookmark without a
+        // preview carries SkyPreview (the seed's here, new ones where they are added), which
+        // regenerate-hips-image and hips-image answer; an AstroBin image (a kept image document, by
+        // id, hash or link) is set on and cleared from the kept target or bookmark; a panel's goals
+        // and its base goals' counts change that panel in its kept target; the by-observatory,
+        // by-equipment and for-scheduling lists are the kept targets of that observatory and equipment.
+        const string bookmarks = "api/targetlistitem";
+        foreach (var route in new[] { targets, bookmarks })
+        {
+            if (store.Get(route) is JsonArray kept)
+            {
+                kept.OfType<JsonObject>().ToList().ForEach(d => Preview(d));
+                store.Put(route, kept, merge: false);
+            }
+        }
+
+        app.MapPost("/api/targetlistitem", (JsonObject item) => Results.Json(store.Post(bookmarks, Preview(item)), statusCode: StatusCodes.Status201Created));
+        Func<Guid, IResult> preview = itemId =>
+        {
+            if (store.Get($"{bookmarks}/{itemId}") is not JsonObject item)
+            {
+                return Results.NotFound();
+            }
+
+            var kept = store.Put($"{bookmarks}/{itemId}", Preview(item), merge: false);
+            return Results.Json(new TargetListItemImageDto
+            {
+                Id = itemId, TargetListItemId = itemId, ImageDataBase64 = (string)kept["hipsImageDataBase64"]!, ContentType = (string?)kept["hipsImageContentType"] ?? "image/png",
+                Format = "png", Width = SkyPreviewSize, Height = SkyPreviewSize, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow
+            });
+        };
+        app.MapPost("/api/targetlistitem/{itemId:guid}/regenerate-hips-image", preview);
+        app.MapGet("/api/targetlist/hips-image/{itemId:guid}", preview);
+
+        IResult AssignAstroBin(string route, string? key)
+        {
+            var image = key is null ? null : Image(key.TrimEnd('/').Split('/')[^1]);
+            if (store.Get(route) is not JsonObject kept || (key is not null && image is null))
+            {
+                return Results.NotFound();
+            }
+
+            (kept["astroBinImageId"], kept["astroBinImageUrl"]) = (image?.Id.ToString(), image?.UrlRegular);
+            (kept["astroBinCachedImageDataBase64"], kept["astroBinCachedImageContentType"]) = (null, null);
+            store.Put(route, kept, merge: false);
+            return Results.Json(new { AstroBinImageId = image?.Id.ToString(), AstroBinImageUrl = image?.UrlRegular });
+        }
+
+        app.MapPost("/api/scheduler/targets/{id:guid}/assign-astrobin-image", (Guid id, AstroBinAssignment request) => AssignAstroBin($"{targets}/{id}", request.AstroBinImageUrl));
+        app.MapDelete("/api/scheduler/targets/{id:guid}/remove-astrobin-image", (Guid id) => AssignAstroBin($"{targets}/{id}", null));
+        app.MapPost("/api/targetlistitem/{itemId:guid}/assign-astrobin-image", (Guid itemId, AstroBinAssignment request) => AssignAstroBin($"{bookmarks}/{itemId}", request.AstroBinImageId));
+        app.MapDelete("/api/targetlistitem/{itemId:guid}/remove-astrobin-image", (Guid itemId) => AssignAstroBin($"{bookmarks}/{itemId}", null));
+
+        app.MapPut("/api/scheduler/targets/panels/{panelId:guid}/goals", (Guid panelId, List<PanelImagingGoalDto> goals) =>
+            EditPanels(PanelTarget(panelId), (id, panel) => { if (id == panelId) panel["imagingGoals"] = JsonSerializer.SerializeToNode(goals, Web); }));
+        app.MapPut("/api/scheduler/targets/panels/{panelId:guid}/base-goal-completion", (Guid panelId, List<PanelImagingGoalDto> goals) =>
+            EditPanels(PanelTarget(panelId), (id, panel) => { if (id == panelId) SetBaseGoals(panel, goals); }));
+
+        JsonArray TargetsOf(Guid? observatoryId, Guid? equipmentId) => new((store.Get(targets) as JsonArray ?? []).OfType<JsonObject>()
+            .Where(t => (observatoryId is null || Read<Guid>(t, "observatoryId") == observatoryId) && (equipmentId is null || Read<Guid>(t, "equipmentId") == equipmentId))
+            .Select(t => t.DeepClone()).ToArray());
+        app.MapGet("/api/scheduler/targets/by-observatory/{id:guid}", (Guid id) => TargetsOf(id, null));
+        app.MapGet("/api/scheduler/targets/by-equipment/{id:guid}", (Guid id) => TargetsOf(null, id));
+        app.MapGet("/api/scheduler/targets/for-scheduling", (Guid observatoryId, Guid equipmentId) => TargetsOf(observatoryId, equipmentId));
     }
 
     /// <summary>A frame's masters chosen by hand (an override), kept under the frame's id.</summary>
@@ -1359,4 +1422,35 @@ public static class ComputedEndpoints
 
     private static double? Fwhm(CapturedImageDto frame) =>
         double.TryParse(frame.FwhmArcsec, NumberStyles.Float, CultureInfo.InvariantCulture, out var fwhm) ? fwhm : null;
+
+    /// <summary>The body of an AstroBin assignment: the image's id, hash or link (a target sends it as the URL, a bookmark as the id).</summary>
+    private sealed record AstroBinAssignment(string? AstroBinImageId, string? AstroBinImageUrl);
+
+    private const int SkyPreviewSize = 64;
+
+    /// <summary>
+    /// The sky preview of every scheduled target and bookmark that has none: the backend renders one
+    /// from a sky survey; the stand-in makes this one plain dark PNG once, for all of them.
+    /// </summary>
+    private static readonly string SkyPreview = Convert.ToBase64String(PlainPng(SkyPreviewSize, SkyPreviewSize, 0x0b, 0x11, 0x20));
+
+    /// <summary>A PNG of one plain colour.</summary>
+    private static byte[] PlainPng(int width, int height, byte red, byte green, byte blue)
+    {
+        using var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(width, height, new SixLabors.ImageSharp.PixelFormats.Rgba32(red, green, blue));
+        using var png = new MemoryStream();
+        SixLabors.ImageSharp.ImageExtensions.SaveAsPng(image, png);
+        return png.ToArray();
+    }
+
+    /// <summary>A scheduled target or bookmark with SkyPreview as its preview where it has none.</summary>
+    private static JsonObject Preview(JsonObject document)
+    {
+        if (string.IsNullOrEmpty(Read<string>(document, "hipsImageDataBase64")))
+        {
+            (document["hipsImageDataBase64"], document["hipsImageContentType"]) = (SkyPreview, "image/png");
+        }
+
+        return document;
+    }
 }
