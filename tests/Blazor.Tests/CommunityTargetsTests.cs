@@ -164,6 +164,21 @@ public class CommunityTargetsTests
     }
 
     [Fact]
+    public void CollaborationHub_CreateGroupDialogPreventsItsCancelEvent()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+
+        var page = ctx.Render<CommunityCollaborationHub>();
+        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("Groups")).Click());
+        page.WaitForAssertion(() => page.FindAll("button").First(b => b.TextContent.Contains("Create new group")).Click());
+
+        var dialog = page.WaitForElement("dialog.community-group-dialog");
+        Assert.True(dialog.HasAttribute("blazor:oncancel:preventDefault"));
+        Assert.False(dialog.HasAttribute("@oncancel:preventDefault"));
+    }
+
+    [Fact]
     public void CommunityTargetDetail_ShowsTheTargetTheBackendReturns()
     {
         using var ctx = new BunitContext();

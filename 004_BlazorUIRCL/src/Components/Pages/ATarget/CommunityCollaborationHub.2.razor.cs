@@ -2327,9 +2327,8 @@ public partial class CommunityCollaborationHub : Blazor.UI.RCL.Services.Applicat
     {
         builder.OpenElement(970, "dialog");
         builder.AddAttribute(971, "class", "community-group-dialog");
-        // This is written as a plain attribute string on the dialog element, not as a Blazor
-        // directive, so no Razor event handling is attached by it.
-        builder.AddAttribute(972, "@oncancel:preventDefault", "true");
+        // Escape's cancel event is prevented, so the dialog closes only through its own buttons.
+        builder.AddEventPreventDefaultAttribute(972, "oncancel", true);
         // The reference to the native dialog element is captured for interop.
         builder.AddElementReferenceCapture(973, reference => _createGroupDialogRef = reference);
         builder.OpenElement(974, "div");
@@ -2398,7 +2397,7 @@ public partial class CommunityCollaborationHub : Blazor.UI.RCL.Services.Applicat
     {
         builder.OpenElement(1014, "dialog");
         builder.AddAttribute(1015, "class", "community-group-dialog");
-        builder.AddAttribute(1016, "@oncancel:preventDefault", "true");
+        builder.AddEventPreventDefaultAttribute(1016, "oncancel", true);
         builder.AddElementReferenceCapture(1017, reference => _editGroupDialogRef = reference);
         builder.OpenElement(1018, "div");
         builder.AddAttribute(1019, "class", "community-group-dialog__panel w-full rounded-[28px] border border-slate-200 bg-white p-5 shadow-2xl dark:border-slate-800 dark:bg-slate-950");
@@ -2473,7 +2472,7 @@ public partial class CommunityCollaborationHub : Blazor.UI.RCL.Services.Applicat
     {
         builder.OpenElement(1066, "dialog");
         builder.AddAttribute(1067, "class", "community-group-dialog");
-        builder.AddAttribute(1068, "@oncancel:preventDefault", "true");
+        builder.AddEventPreventDefaultAttribute(1068, "oncancel", true);
         builder.AddElementReferenceCapture(1069, reference => _deleteCircleConfirmDialogRef = reference);
         builder.OpenElement(1070, "div");
         builder.AddAttribute(1071, "class", "community-group-dialog__panel w-full max-w-md rounded-[28px] border border-slate-200 bg-white p-5 shadow-2xl dark:border-slate-800 dark:bg-slate-950");
