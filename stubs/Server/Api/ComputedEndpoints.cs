@@ -967,6 +967,60 @@ public static class ComputedEndpoints
             Users().Where(u => $"{u.UserName} {u.PublicLabel}".Contains(query ?? string.Empty, StringComparison.OrdinalIgnoreCase)).Take(take ?? 8));
 
         MapCloudStorage(app, store, rules);
+
+        // Read state, defaults and look-ups over kept collections: notifications marked read (one
+        // or all) and their unread count; exposure templates with their kept observatory's and
+        // equipment's names; one observatory made the default; a catalogue object's observation
+        // notes; the image collection by file (path or checksum) and by scheduled target; the
+        // global layout default kept under its page and device, where its GET and DELETE find it.
+        const string notifications = "api/notifications", templates = "api/scheduler/exposure-templates", astroImages = "api/astroimage";
+        List<NotificationDto> Notifications() => Read<List<NotificationDto>>(store, notifications) ?? [];
+        app.MapPut("/api/notifications/{id:guid}/read", (Guid id) => store.Get($"{notifications}/{id}") is null
+            ? Results.NotFound()
+            : Results.Json(store.Put($"{notifications}/{id}", new JsonObject { ["read"] = true }, merge: true)));
+        app.MapPut("/api/notifications/mark-all-read", () =>
+        {
+            var unread = Notifications().Where(n => !n.Read).ToList();
+            unread.ForEach(n => store.Put($"{notifications}/{n.Id}", new JsonObject { ["read"] = true }, merge: true));
+            return unread.Count;
+        });
+        app.MapGet("/api/notifications/unread-count", () => Notifications().Count(n => !n.Read));
+
+        ExposureTemplateDto Named(ExposureTemplateDto template)
+        {
+            var (equipment, observatory) = Setup(template.EquipmentId ?? Guid.Empty, template.ObservatoryId ?? Guid.Empty);
+            (template.EquipmentName, template.ObservatoryName) = (equipment?.NameOfEquipment, observatory?.Name);
+            return template;
+        }
+        app.MapGet($"/{templates}", () => (Read<List<ExposureTemplateDto>>(store, templates) ?? []).Select(Named));
+        app.MapGet($"/{templates}/{{id:guid}}", (Guid id) =>
+            Read<ExposureTemplateDto>(store, $"{templates}/{id}") is { } template ? Results.Json(Named(template)) : Results.NotFound());
+
+        app.MapPut("/api/observatories/{id:guid}/default", (Guid id) =>
+        {
+            if (store.Get($"api/observatories/{id}") is null)
+            {
+                return Results.NotFound();
+            }
+
+            (Read<List<ObservatoryDto>>(store, "api/observatories") ?? []).ForEach(o =>
+                store.Put($"api/observatories/{o.Id}", new JsonObject { ["isDefault"] = o.Id == id }, merge: true));
+            return Results.Json(store.Get($"api/observatories/{id}"));
+        });
+
+        app.MapGet("/api/observationnotes/deepskyobject/{dsoId:guid}", (Guid dsoId) =>
+            (store.Get("api/observationnotes") as JsonArray ?? []).OfType<JsonObject>().Where(n => Read<Guid?>(n, "deepSkyObjectId") == dsoId));
+
+        AstroImageDto? ImageByFile(string? filePath, string? checksum) => (Read<List<AstroImageDto>>(store, astroImages) ?? []).FirstOrDefault(i =>
+            (!string.IsNullOrEmpty(filePath) && Path.Combine(i.FilePath, i.FileName) == filePath) || (!string.IsNullOrEmpty(checksum) && i.Checksum == checksum));
+        app.MapGet($"/{astroImages}/check-import", (string? filePath, string? checksum) => ImageByFile(filePath, checksum) is not null);
+        app.MapGet($"/{astroImages}/file", (string? filePath, string? checksum) =>
+            ImageByFile(filePath, checksum) is { } image ? Results.Json(image) : Results.NotFound());
+        app.MapGet($"/{astroImages}/target/{{targetId:guid}}", (Guid targetId) =>
+            (Read<List<AstroImageDto>>(store, astroImages) ?? []).Where(i => i.ScheduledTargetId == targetId));
+
+        app.MapPut("/api/layout-defaults/global", (GlobalPageDefaultViewDto view) =>
+            Results.Json(store.Put($"api/layout-defaults/global/{view.PageId}/{view.DeviceType}", JsonSerializer.SerializeToNode(view, Web)!, merge: false)));
     }
 
     /// <summary>A frame's masters chosen by hand (an override), kept under the frame's id.</summary>
