@@ -318,7 +318,7 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Detail
                             builder.AddAttribute(60, "class", "am-observation-notes__filter-chip");
                             builder.OpenComponent<SfCheckBox<bool>>(61);
                             builder.AddAttribute(62, "Checked", GetFilterSelection(filter));
-                            builder.AddAttribute(63, "CheckedChanged", EventCallback.Factory.Create<Syncfusion.Blazor.Buttons.ChangeEventArgs<bool>>(this, args => OnFilterSelectionChanged(filter, args.Checked)));
+                            builder.AddAttribute(63, "ValueChange", EventCallback.Factory.Create<Syncfusion.Blazor.Buttons.ChangeEventArgs<bool>>(this, args => OnFilterSelectionChanged(filter, args.Checked)));
                             builder.AddAttribute(64, "Label", filter.ToString());
                             builder.CloseComponent();
                             builder.CloseElement();
