@@ -26,11 +26,13 @@ using Shared.Model.DTO.Master;
 using Shared.Model.DTO.Settings;
 using Shared.Model.DTO.Scheduler;
 using Shared.Model.DTO.Users;
+using Shared.Model.Enums;
 using Shared.Model.Offline;
 using Blazor.Services.Api;
 using Blazor.Services.Core.AImage;
 using Blazor.Services.Core.FITS;
 using Shared.Services.Astronomy;
+using Shared.Services.ImageGrading;
 
 namespace StubServer.Api;
 
@@ -706,8 +708,8 @@ public static class ComputedEndpoints
         (string Route, CommunityTargetCollaborationProjectDto Project)? Find(Func<CommunityTargetCollaborationProjectDto, bool> match) =>
             store.Routes().Where(r => r.StartsWith(community + "/") && r.EndsWith("/collaboration-project") && r.Count(c => c == '/') == 3)
                 .Select(r => (r, Read<CommunityTargetCollaborationProjectDto>(store, r)!)).Where(p => match(p.Item2)).Cast<(string, CommunityTargetCollaborationProjectDto)?>().FirstOrDefault();
-        void Keep(string route, CommunityTargetCollaborationProjectDto project) =>
-            store.Put(route, JsonSerializer.SerializeToNode(project, Web)!, merge: false);
+        void Keep<T>(string route, T item) =>
+            store.Put(route, JsonSerializer.SerializeToNode(item, Web)!, merge: false);
         (Guid Id, string? UserName, string? Name) Viewer(HttpContext context) =>
             (SignedInUserId(context), context.User.FindFirst("preferred_username")?.Value, context.User.FindFirst("name")?.Value);
         CommunityTargetDto? Target(Guid targetId) => Read<CommunityTargetDto>(store, $"{community}/public/{targetId}");
@@ -967,6 +969,109 @@ public static class ComputedEndpoints
             Users().Where(u => $"{u.UserName} {u.PublicLabel}".Contains(query ?? string.Empty, StringComparison.OrdinalIgnoreCase)).Take(take ?? 8));
 
         MapCloudStorage(app, store, rules);
+
+        // The captures dialog's actions change the kept frame and answer it: a manual accept or
+        // reject (with its grade band), an assignment to a kept target's goal (or panel goal), the
+        // sent metrics, a local calibration (the frame points at the calibrated file; its original
+        // and the calibration are kept as the frame's variant, which both variant routes answer);
+        // a regrade grades the frames of its scope with 009's grading against the kept criteria set.
+        IResult ChangeFrame(Guid id, Func<CapturedImageDto, object?> change)
+        {
+            if (Read<CapturedImageDto>(store, $"{captured}/{id}") is not { } frame)
+            {
+                return Results.NotFound();
+            }
+
+            var answer = change(frame);
+            Keep($"{captured}/{id}", frame);
+            return Results.Json(answer ?? frame);
+        }
+
+        CapturedImageCalibrationVariantInfoDto Variant(Guid id) =>
+            Read<CapturedImageCalibrationVariantInfoDto>(store, $"{captured}/{id}/calibration-variant") ?? new CapturedImageCalibrationVariantInfoDto { CapturedImageId = id };
+        app.MapPut("/api/scheduler/captured-images/{id:guid}/manual-override", (Guid id, ManualGradeOverride request) => ChangeFrame(id, frame =>
+        {
+            (frame.IsAccepted, frame.GradeBand, frame.IsGradeManuallyOverridden, frame.UpdatedAt) = (request.IsAccepted, request.GradeBand ?? frame.GradeBand, true, DateTime.UtcNow);
+            return null;
+        }));
+        app.MapGet("/api/scheduler/imaging-goals/target/{targetId:guid}", (Guid targetId) =>
+            store.Get($"{targets}/{targetId}") is { } target ? Results.Json(target["imagingGoals"] ?? new JsonArray()) : Results.NotFound());
+        app.MapPost("/api/scheduler/captured-images/{id:guid}/assign-goal/{goalId:guid}", (Guid id, Guid goalId) =>
+        {
+            var owner = (store.Get(targets) as JsonArray ?? []).OfType<JsonObject>()
+                .SelectMany(t => Goals(t).Where(g => Read<Guid?>(g.Goal, "id") == goalId).Select(g => (TargetId: Read<Guid>(t, "id"), g.Panel))).ToList();
+            return owner.Count == 0 ? Results.NotFound() : ChangeFrame(id, frame =>
+            {
+                (frame.ImagingGoalId, frame.ScheduledTargetId, frame.UpdatedAt) = (goalId, owner[0].TargetId, DateTime.UtcNow);
+                (frame.PanelImagingGoalId, frame.PanelNumber) = owner[0].Panel is { } panel ? (goalId, panel) : (frame.PanelImagingGoalId, frame.PanelNumber);
+                return null;
+            });
+        });
+        app.MapPost("/api/scheduler/captured-images/{id:guid}/recalculate-metrics", (Guid id, RecalculateCapturedImageMetricsRequestDto metrics) => ChangeFrame(id, frame =>
+        {
+            frame.FwhmArcsec = metrics.AverageFwhm?.ToString(CultureInfo.InvariantCulture) ?? frame.FwhmArcsec;
+            (frame.HfdPixels, frame.StarCount, frame.Snr, frame.Eccentricity) = (metrics.HfdPixels ?? frame.HfdPixels, metrics.StarCount ?? frame.StarCount, metrics.Snr ?? frame.Snr, metrics.Eccentricity ?? frame.Eccentricity);
+            (frame.MedianAdu, frame.BackgroundMean) = (metrics.MedianAdu ?? frame.MedianAdu, metrics.BackgroundMean ?? frame.BackgroundMean);
+            frame.BackgroundNoise = metrics.BackgroundNoise?.ToString(CultureInfo.InvariantCulture) ?? frame.BackgroundNoise;
+            (frame.AltitudeDegrees, frame.Airmass, frame.UpdatedAt) = (metrics.AltitudeDegrees ?? frame.AltitudeDegrees, metrics.Airmass ?? frame.Airmass, metrics.AnalyzedAtUtc ?? DateTime.UtcNow);
+            return null;
+        }));
+        app.MapPost("/api/scheduler/captured-images/{id:guid}/apply-local-calibration", (Guid id, ApplyLocalCapturedImageCalibrationRequestDto request) => ChangeFrame(id, frame =>
+        {
+            (frame.FilePath, frame.FileName, frame.UpdatedAt) = (request.CurrentFilePath, request.CurrentFileName ?? Path.GetFileName(request.CurrentFilePath), DateTime.UtcNow);
+            (frame.ThumbnailBase64, frame.MicroThumbnailBase64) = (request.ThumbnailBase64 ?? frame.ThumbnailBase64, request.MicroThumbnailBase64 ?? frame.MicroThumbnailBase64);
+            var variant = new CapturedImageCalibrationVariantInfoDto
+            {
+                CapturedImageId = id, IsCalibratedVariantPreferred = true, HasOriginalVariant = request.KeepOriginalVariant,
+                OriginalVariantIsLocalFile = request.KeepOriginalVariant && !string.IsNullOrEmpty(request.OriginalFilePath),
+                OriginalFilePath = request.OriginalFilePath, OriginalFileName = request.OriginalFileName, CalibrationSummaryJson = request.CalibrationSummaryJson,
+                CalibrationAppliedAtUtc = DateTime.UtcNow
+            };
+            Keep($"{captured}/{id}/calibration-variant", variant);
+            return variant;
+        }));
+        app.MapGet("/api/scheduler/captured-images/{id:guid}/calibration-variant", (Guid id) =>
+            store.Get($"{captured}/{id}") is null ? Results.NotFound() : Results.Json(Variant(id)));
+        app.MapPost("/api/scheduler/captured-images/calibration-variants", (List<Guid> ids) => ids.Select(Variant).ToList());
+        app.MapGet("/api/scheduler/captured-images/{id:guid}/thumbnail", (Guid id) =>
+            Read<CapturedImageDto>(store, $"{captured}/{id}") is { } frame ? Results.Json(frame.ThumbnailBase64) : Results.NotFound());
+
+        // A regrade's scope is its target, else the kept targets (active ones, or all not archived)
+        // of the licence's equipment; manual grades are kept unless asked for, and at most
+        // MaxImages frames are graded. The criteria set is the one asked for, else the default.
+        app.MapPost("/api/scheduler/captured-images/regrade", (RegradeCapturedImagesRequestDto request) =>
+        {
+            var sets = Read<List<ImageGradingCriteriaSetDto>>(store, "api/imagegradingcriteriasets") ?? [];
+            var set = sets.FirstOrDefault(s => s.Id == request.GradingCriteriaSetId) ?? sets.FirstOrDefault(s => s.IsDefault);
+            var profile = AstroManagerImageGrading.ParseProfile(set?.AutoScoreProfileJson);
+            var thresholds = set is null ? new ImageGradeThresholds()
+                : new ImageGradeThresholds { AMinScore = set.MinScoreForA, BMinScore = set.MinScoreForB, CMinScore = set.MinScoreForC, DMinScore = set.MinScoreForD };
+            var equipmentId = Read<ClientLicenseDto>(store, $"api/ClientLicense/{request.ClientLicenseId}")?.EquipmentId;
+            var scope = (store.Get(targets)?.Deserialize<List<ScheduledTargetDto>>(WebEnumNames) ?? []).Where(t => request.TargetId != Guid.Empty ? t.Id == request.TargetId
+                : (request.OnlyActiveTargets ? t.Status == ScheduledTargetStatus.Active : t.Status != ScheduledTargetStatus.Archived) && (equipmentId is null || t.EquipmentId == equipmentId));
+            var (processed, graded) = (0, 0);
+            foreach (var target in scope)
+            {
+                var frames = TargetFrames(target.Id);
+                var baselines = AstroManagerImageGrading.BuildMedianBaselines(frames.Select(f => GradingMetrics(f, target)));
+                processed += frames.Count;
+                foreach (var frame in frames.Where(f => request.IncludeManualOverrides || !f.IsGradeManuallyOverridden).Take(request.MaxImages > 0 ? request.MaxImages - graded : int.MaxValue))
+                {
+                    var grade = AstroManagerImageGrading.Evaluate(GradingMetrics(frame, target), profile, thresholds, baselines: baselines);
+                    (frame.GradeScore, frame.GradeBand, frame.IsAccepted, frame.RejectionReason) = (grade.Score, grade.Band, grade.IsAccepted, grade.RejectionReason);
+                    (frame.GradedAt, frame.GradingCriteriaSetId, frame.IsGradeManuallyOverridden) = (DateTime.UtcNow, set?.Id ?? Guid.Empty, false);
+                    Keep($"{captured}/{frame.Id}", frame);
+                    graded++;
+                }
+
+                if (request.RecalculateGoalProgress)
+                {
+                    RecalculateGoalProgress(target.Id);
+                }
+            }
+
+            return new RegradeCapturedImagesResultDto { Processed = processed.ToString(CultureInfo.InvariantCulture), Updated = graded.ToString(CultureInfo.InvariantCulture) };
+        });
     }
 
     /// <summary>A frame's masters chosen by hand (an override), kept under the frame's id.</summary>
@@ -1359,4 +1464,17 @@ public static class ComputedEndpoints
 
     private static double? Fwhm(CapturedImageDto frame) =>
         double.TryParse(frame.FwhmArcsec, NumberStyles.Float, CultureInfo.InvariantCulture, out var fwhm) ? fwhm : null;
+
+    /// <summary>The body of PUT api/scheduler/captured-images/{id}/manual-override.</summary>
+    private sealed record ManualGradeOverride(bool IsAccepted, string? GradeBand);
+
+    /// <summary>A frame's metrics by the grading's metric keys; the centre offset is from its target's centre (RA in hours).</summary>
+    private static Dictionary<string, double?> GradingMetrics(CapturedImageDto frame, ScheduledTargetDto target) => new(StringComparer.OrdinalIgnoreCase)
+    {
+        ["hfr"] = frame.HfdPixels,
+        ["starCount"] = frame.StarCount,
+        [AstroManagerImageGradingMetricKeys.Eccentricity] = frame.Eccentricity,
+        [AstroManagerImageGradingMetricKeys.CameraTemperature] = frame.CameraTemperature,
+        [AstroManagerImageGradingMetricKeys.CenterOffset] = AstroManagerImageGrading.ComputeCenterOffsetArcmin(frame.RightAscension, frame.Declination, target.RightAscension, target.Declination)
+    };
 }
