@@ -28,9 +28,6 @@ public static class ApiEndpoints
     /// <summary>What tests set for billing routes through /stub/billing.</summary>
     private static readonly ConcurrentDictionary<string, JsonNode> BillingSet = new(StringComparer.OrdinalIgnoreCase);
 
-    /// <summary>An invite join: POST .../join/{code}.</summary>
-    private static readonly Regex JoinRoute = new("/join/([^/]+)$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-
     /// <summary>
     /// Seed entries keyed "POST route": what the backend answers to a POST that asks rather than
     /// stores, or a { "$ref": "route" } to answer with the document there. Such a POST keeps
@@ -160,15 +157,6 @@ public static class ApiEndpoints
         {
             var answered = DocumentStore.Reference(answer) is { } target ? store.Get(target) : answer;
             return answered is null ? Results.NotFound() : Json(answered);
-        }
-
-        if (HttpMethods.IsPost(request.Method) && JoinRoute.Match(route) is { Success: true } join)
-        {
-            // An invite join answers the kept project or circle that holds the invite code.
-            var code = Uri.UnescapeDataString(join.Groups[1].Value);
-            var holder = store.Find(o => o.Any(p => string.Equals(p.Key, "inviteCode", StringComparison.OrdinalIgnoreCase) &&
-                                                    p.Value is JsonValue v && v.TryGetValue<string>(out var c) && string.Equals(c, code, StringComparison.OrdinalIgnoreCase)));
-            return holder is null ? Results.NotFound() : Json(holder);
         }
 
         if (HttpMethods.IsGet(request.Method))

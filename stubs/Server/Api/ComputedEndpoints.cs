@@ -14,6 +14,7 @@ using System.IO.Compression;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Http.Features;
 using Shared.Model.DTO.AImage;
 using Shared.Model.DTO.AstroBin;
@@ -31,6 +32,7 @@ using Blazor.Services.Api;
 using Blazor.Services.Core.AImage;
 using Blazor.Services.Core.FITS;
 using Shared.Services.Astronomy;
+using Shared.Services.Helper;
 
 namespace StubServer.Api;
 
@@ -621,16 +623,16 @@ public static class ComputedEndpoints
 
         // The target-list "add" jobs: each named list gets an item built from the request (and the
         // kept catalogue object for from-dso), kept in the item collection the lists read.
-        Func<ListItemRequest, IResult> addToLists = request =>
+        List<TargetListItemDto>? ListItems(ListItemRequest request)
         {
             var dso = request.DsoId is { } dsoId && store.Get($"{Catalogue}/{dsoId}") is { } kept ? ToDto(kept) : null;
             if (request.DsoId is not null && dso is null)
             {
-                return Results.NotFound();
+                return null;
             }
 
             var lists = Read<List<TargetListDto>>(store, "api/targetlist") ?? [];
-            var items = request.TargetListIds.Select(listId => new TargetListItemDto
+            return request.TargetListIds.Select(listId => new TargetListItemDto
             {
                 Id = Guid.NewGuid(),
                 UserId = lists.FirstOrDefault(l => l.Id == listId)?.UserId ?? Guid.Empty,
@@ -651,9 +653,9 @@ public static class ComputedEndpoints
                 Notes = request.Notes,
                 CreatedAt = DateTime.UtcNow
             }).ToList();
-            store.Post("api/targetlistitem", JsonSerializer.SerializeToNode(items, Web)!);
-            return Results.Json(items);
-        };
+        }
+        Func<ListItemRequest, IResult> addToLists = request =>
+            ListItems(request) is { } items ? Results.Json(store.Post("api/targetlistitem", JsonSerializer.SerializeToNode(items, Web)!)) : Results.NotFound();
         app.MapPost("/api/targetlistitem/from-dso", addToLists);
         app.MapPost("/api/targetlistitem/from-coordinates", addToLists);
 
@@ -733,15 +735,34 @@ public static class ComputedEndpoints
         }
         CommunityTargetCollaborationContributionDto Member(Guid userId, string? userName, string? name) => new() { UserId = userId, UserName = userName, DisplayName = name };
         List<CommunityTargetTrustedCollaboratorDto> Trusted() => store.Get(hub)?["trustedCollaborators"]?.Deserialize<List<CommunityTargetTrustedCollaboratorDto>>(Web) ?? [];
-        CommunityGroupChatDto Chat(Guid projectId, Guid viewer)
+        IResult Trust(CommunityTargetTrustedCollaboratorDto trusted)
         {
-            var chat = Read<CommunityGroupChatDto>(store, $"{community}/collaboration-project/{projectId}/chat") ?? new CommunityGroupChatDto { CollaborationProjectId = projectId };
-            var lastRead = store.Get($"{community}/collaboration-project/{projectId}/chat/read")?[viewer.ToString()]?.GetValue<DateTime>();
+            store.Put(hub, new JsonObject { ["trustedCollaborators"] = JsonSerializer.SerializeToNode(Trusted().Where(t => t.UserId != trusted.UserId).Append(trusted), Web) }, merge: true);
+            return Results.Json(trusted);
+        }
+        // A project's or a group's (circle's) chat, kept under the project's or the group's route.
+        string Room(Guid roomId, CommunityGroupChatKind kind) =>
+            kind == CommunityGroupChatKind.Circle ? $"{community}/collaboration/circles/{roomId}" : $"{community}/collaboration-project/{roomId}";
+        CommunityGroupChatDto Chat(Guid roomId, Guid viewer, CommunityGroupChatKind kind = CommunityGroupChatKind.CollaborationProject)
+        {
+            var circle = kind == CommunityGroupChatKind.Circle;
+            var chat = Read<CommunityGroupChatDto>(store, $"{Room(roomId, kind)}/chat") ?? new CommunityGroupChatDto { CollaborationProjectId = circle ? null : roomId, CircleId = circle ? roomId : null };
+            var lastRead = store.Get($"{Room(roomId, kind)}/chat/read")?[viewer.ToString()]?.GetValue<DateTime>();
             chat.Messages.ForEach(m => m.IsSentByCurrentUser = m.SenderUserId == viewer);
-            (chat.Kind, chat.CanPost, chat.CurrentUserLastReadAt, chat.MessageCount) = (CommunityGroupChatKind.CollaborationProject, true, lastRead, chat.Messages.Count);
+            (chat.Kind, chat.CanPost, chat.CurrentUserLastReadAt, chat.MessageCount) = (kind, true, lastRead, chat.Messages.Count);
+            chat.CircleName = circle ? (string?)store.Get(Room(roomId, kind))?["name"] : null;
             chat.UnreadCount = chat.Messages.Count(m => !m.IsSentByCurrentUser && m.CreatedAt > (lastRead ?? DateTime.MinValue));
             (chat.LastMessagePreview, chat.LastMessageAt) = (chat.Messages.LastOrDefault()?.Body, chat.Messages.LastOrDefault()?.CreatedAt);
             return chat;
+        }
+        CommunityGroupChatMessageDto Say(HttpContext context, Guid roomId, CommunityGroupChatKind kind, string body)
+        {
+            var viewer = Viewer(context);
+            var chat = Chat(roomId, viewer.Id, kind);
+            var message = new CommunityGroupChatMessageDto { Id = Guid.NewGuid(), SenderUserId = viewer.Id, SenderDisplayName = viewer.Name ?? viewer.UserName, Body = body, IsSentByCurrentUser = true, CreatedAt = DateTime.UtcNow };
+            chat.Messages.Add(message);
+            store.Put($"{Room(roomId, kind)}/chat", JsonSerializer.SerializeToNode(chat, Web)!, merge: false);
+            return message;
         }
         CommunityTargetCollaborationProjectDto View(CommunityTargetCollaborationProjectDto project, (Guid Id, string? UserName, string? Name) viewer)
         {
@@ -935,13 +956,11 @@ public static class ComputedEndpoints
             }
 
             var application = Application(found.Project, applicationId)!;
-            var trusted = new CommunityTargetTrustedCollaboratorDto
+            return Trust(new CommunityTargetTrustedCollaboratorDto
             {
                 UserId = application.ApplicantUserId, UserName = application.ApplicantUserName, UserDisplayName = application.ApplicantDisplayName,
                 AddedFromCommunityTargetId = found.Project.CommunityTargetId, AddedFromCommunityTargetName = Target(found.Project.CommunityTargetId)?.Name, CreatedAt = DateTime.UtcNow
-            };
-            store.Put(hub, new JsonObject { ["trustedCollaborators"] = JsonSerializer.SerializeToNode(Trusted().Where(t => t.UserId != trusted.UserId).Append(trusted), Web) }, merge: true);
-            return Results.Json(trusted);
+            });
         });
         app.MapDelete($"/{community}/collaboration/trusted-collaborators/{{userId:guid}}", (Guid userId) =>
         {
@@ -953,20 +972,246 @@ public static class ComputedEndpoints
         // The project chat: its messages, and when each user last read them.
         app.MapGet($"/{community}/collaboration-project/{{projectId:guid}}/chat", (HttpContext context, Guid projectId) => Chat(projectId, Viewer(context).Id));
         app.MapPost($"/{community}/collaboration-project/{{projectId:guid}}/chat/messages", (HttpContext context, Guid projectId, CommunityGroupChatSendDto request) =>
-        {
-            var viewer = Viewer(context);
-            var chat = Chat(projectId, viewer.Id);
-            var message = new CommunityGroupChatMessageDto { Id = Guid.NewGuid(), SenderUserId = viewer.Id, SenderDisplayName = viewer.Name ?? viewer.UserName, Body = request.Body, IsSentByCurrentUser = true, CreatedAt = DateTime.UtcNow };
-            chat.Messages.Add(message);
-            store.Put($"{community}/collaboration-project/{projectId}/chat", JsonSerializer.SerializeToNode(chat, Web)!, merge: false);
-            return message;
-        });
+            Say(context, projectId, CommunityGroupChatKind.CollaborationProject, request.Body));
         app.MapPut($"/{community}/collaboration-project/{{projectId:guid}}/chat/read", (HttpContext context, Guid projectId) =>
             store.Put($"{community}/collaboration-project/{projectId}/chat/read", new JsonObject { [Viewer(context).Id.ToString()] = DateTime.UtcNow }, merge: true));
         app.MapGet($"/{community}/users/suggestions", (string? query, int? take) =>
             Users().Where(u => $"{u.UserName} {u.PublicLabel}".Contains(query ?? string.Empty, StringComparison.OrdinalIgnoreCase)).Take(take ?? 8));
 
         MapCloudStorage(app, store, rules);
+
+        // Community follows, partner search, trust by user, groups (circles) with their members,
+        // roles and chats, join codes and the Telescopius import, computed from the kept follows,
+        // targets, groups and lists as the signed-in user sees them.
+        const string follows = $"{community}/follows", circles = $"{community}/collaboration/circles";
+        app.MapPut($"/{community}/{{id:guid}}/collaboration-search-status", (HttpContext context, Guid id, bool isOpen) =>
+        {
+            if (Target(id) is not { } target)
+            {
+                return Results.NotFound();
+            }
+
+            (target.CollaborationMode, target.HasOpenCollaborationProject) = (isOpen ? CommunityTargetCollaborationMode.LookingForCollaborators : CommunityTargetCollaborationMode.Solo, isOpen);
+            target.IsOwnedByCurrentUser = target.OwnerUserId == SignedInUserId(context);
+            store.Put($"{community}/public/{id}", new JsonObject { ["collaborationMode"] = (int)target.CollaborationMode, ["hasOpenCollaborationProject"] = isOpen }, merge: true);
+            return Results.Json(target);
+        });
+        app.MapPost($"/{community}/users/{{name}}/follow-toggle", (HttpContext context, string name) =>
+        {
+            if (Read<CommunityPublicUserProfileDto>(store, $"{community}/users/{name}") is not { } profile)
+            {
+                return Results.NotFound();
+            }
+
+            var viewer = Viewer(context);
+            var kept = Read<List<Follow>>(store, follows) ?? [];
+            profile.IsFollowedByCurrentUser = kept.RemoveAll(f => f.Follower.UserId == viewer.Id && f.Followed.UserId == profile.UserId) == 0;
+            if (profile.IsFollowedByCurrentUser)
+            {
+                kept.Add(new Follow(new CommunityPublicUserLookupDto { UserId = viewer.Id, UserName = viewer.UserName ?? string.Empty, PublicLabel = viewer.Name ?? string.Empty },
+                    new CommunityPublicUserLookupDto { UserId = profile.UserId, UserName = profile.UserName, PublicLabel = profile.PublicLabel, ProfileImageUrl = profile.ProfileImageUrl }));
+            }
+
+            profile.FollowerCount = Math.Max(0, profile.FollowerCount + (profile.IsFollowedByCurrentUser ? 1 : -1));
+            store.Put(follows, JsonSerializer.SerializeToNode(kept, Web)!, merge: false);
+            store.Put($"{community}/users/{name}", JsonSerializer.SerializeToNode(profile, Web)!, merge: false);
+            return Results.Json(profile);
+        });
+        app.MapGet($"/{community}/users/{{name}}/followers", (string name, int? take) => (Read<List<Follow>>(store, follows) ?? [])
+            .Where(f => string.Equals(f.Followed.UserName, name, StringComparison.OrdinalIgnoreCase)).Select(f => f.Follower).Take(take ?? 100));
+        app.MapGet($"/{community}/users/{{name}}/following", (string name, int? take) => (Read<List<Follow>>(store, follows) ?? [])
+            .Where(f => string.Equals(f.Follower.UserName, name, StringComparison.OrdinalIgnoreCase)).Select(f => f.Followed).Take(take ?? 100));
+        app.MapPost($"/{community}/collaboration/trusted-collaborators/users/{{userId:guid}}", (Guid userId) =>
+        {
+            var other = Read<CommunityTargetCollaborationHubDto>(store, hub)?.OtherCollaborators.FirstOrDefault(c => c.UserId == userId);
+            var user = Users().FirstOrDefault(u => u.UserId == userId);
+            return other is null && user is null ? Results.NotFound() : Trust(new CommunityTargetTrustedCollaboratorDto
+            {
+                UserId = userId, UserName = other?.UserName ?? user?.UserName, UserDisplayName = other?.UserDisplayName ?? user?.PublicLabel,
+                AddedFromCommunityTargetId = other?.LastCommunityTargetId, AddedFromCommunityTargetName = other?.LastCommunityTargetName, CreatedAt = DateTime.UtcNow
+            });
+        });
+
+        // A group as the signed-in user sees it: its owner is an active admin member; admins manage
+        // and invite, the owner changes roles, a member answers their invite or leaves.
+        CommunityTargetCollaborationCircleDto Circle(CommunityTargetCollaborationCircleDto circle, Guid viewer)
+        {
+            if (circle.Members.All(m => m.UserId != circle.OwnerUserId))
+            {
+                circle.Members.Insert(0, new CommunityTargetCollaborationCircleMemberDto
+                {
+                    CircleId = circle.Id, UserId = circle.OwnerUserId, UserName = circle.OwnerUserName, UserDisplayName = circle.OwnerDisplayName,
+                    Role = CommunityTargetCollaborationCircleRole.Admin, Status = CommunityTargetCollaborationCircleMembershipStatus.Active, CreatedAt = circle.CreatedAt
+                });
+            }
+
+            var me = circle.Members.FirstOrDefault(m => m.UserId == viewer);
+            var admin = me is { Role: CommunityTargetCollaborationCircleRole.Admin, Status: CommunityTargetCollaborationCircleMembershipStatus.Active };
+            (circle.IsOwnedByCurrentUser, circle.CurrentUserStatus, circle.CurrentUserRole) = (circle.OwnerUserId == viewer, me?.Status, me?.Role);
+            (circle.CurrentUserCanManageMembers, circle.CurrentUserCanInviteMembers, circle.CurrentUserCanManageRoles) = (admin, admin, circle.IsOwnedByCurrentUser);
+            circle.ActiveMemberCount = circle.Members.Count(m => m.Status == CommunityTargetCollaborationCircleMembershipStatus.Active);
+            foreach (var member in circle.Members)
+            {
+                (member.IsOwner, member.IsAdmin, member.IsCurrentUser) = (member.UserId == circle.OwnerUserId, member.Role == CommunityTargetCollaborationCircleRole.Admin, member.UserId == viewer);
+                member.CanManage = member.CanRemove = admin && !member.IsOwner && !member.IsCurrentUser;
+                (member.CanChangeRole, member.CanRespond) = (circle.IsOwnedByCurrentUser && !member.IsOwner, member.IsCurrentUser && member.Status == CommunityTargetCollaborationCircleMembershipStatus.Pending);
+                member.CanLeave = member.IsCurrentUser && !member.IsOwner && member.Status == CommunityTargetCollaborationCircleMembershipStatus.Active;
+            }
+
+            return circle;
+        }
+        IResult ChangeCircle(Guid circleId, HttpContext context, Func<CommunityTargetCollaborationCircleDto, (Guid Id, string? UserName, string? Name), object?> change)
+        {
+            var viewer = Viewer(context);
+            if (Read<CommunityTargetCollaborationCircleDto>(store, $"{circles}/{circleId}") is not { } circle || change(Circle(circle, viewer.Id), viewer) is not { } answer)
+            {
+                return Results.NotFound();
+            }
+
+            store.Put($"{circles}/{circleId}", JsonSerializer.SerializeToNode(Circle(circle, viewer.Id), Web)!, merge: false);
+            return Results.Json(answer);
+        }
+        // An active member stays as they are; anyone else (invited, declined, removed, left) gets a new membership of the status given.
+        CommunityTargetCollaborationCircleMemberDto Join(CommunityTargetCollaborationCircleDto circle, (Guid Id, string? UserName, string? Name) user, string? invitedBy,
+            CommunityTargetCollaborationCircleMembershipStatus status)
+        {
+            if (circle.Members.FirstOrDefault(m => m.UserId == user.Id && m.Status == CommunityTargetCollaborationCircleMembershipStatus.Active) is { } active)
+            {
+                return active;
+            }
+
+            var member = new CommunityTargetCollaborationCircleMemberDto
+            {
+                CircleId = circle.Id, UserId = user.Id, UserName = user.UserName, UserDisplayName = user.Name, InvitedByDisplayName = invitedBy, Status = status, CreatedAt = DateTime.UtcNow
+            };
+            circle.Members.RemoveAll(m => m.UserId == user.Id);
+            circle.Members.Add(member);
+            return member;
+        }
+
+        app.MapGet($"/{hub}", (HttpContext context) =>
+        {
+            var viewer = SignedInUserId(context);
+            var answer = Read<CommunityTargetCollaborationHubDto>(store, hub) ?? new CommunityTargetCollaborationHubDto();
+            var kept = (Read<List<CommunityTargetCollaborationCircleDto>>(store, circles) ?? []).Select(c => Circle(c, viewer)).ToList();
+            answer.OwnedCircles = kept.Where(c => c.IsOwnedByCurrentUser).ToList();
+            answer.MemberCircles = kept.Where(c => !c.IsOwnedByCurrentUser && c.CurrentUserStatus == CommunityTargetCollaborationCircleMembershipStatus.Active).ToList();
+            answer.PendingInvites = kept.Where(c => c.CurrentUserStatus == CommunityTargetCollaborationCircleMembershipStatus.Pending).ToList();
+            answer.CircleChats = answer.OwnedCircles.Concat(answer.MemberCircles)
+                .Select(c => JsonSerializer.SerializeToNode(Chat(c.Id, viewer, CommunityGroupChatKind.Circle), Web)!.Deserialize<CommunityGroupChatSummaryDto>(Web)!).ToList();
+            answer.OtherCollaborators.RemoveAll(c => answer.TrustedCollaborators.Any(t => t.UserId == c.UserId));
+            return answer;
+        });
+        app.MapPost($"/{circles}", (HttpContext context, CommunityTargetCollaborationCircleUpsertDto request) =>
+        {
+            var viewer = Viewer(context);
+            var circle = Circle(new CommunityTargetCollaborationCircleDto
+            {
+                Id = Guid.NewGuid(), OwnerUserId = viewer.Id, OwnerUserName = viewer.UserName, OwnerDisplayName = viewer.Name, Name = request.Name, Description = request.Description,
+                InviteCode = Guid.NewGuid().ToString("N")[..12], CreatedAt = DateTime.UtcNow
+            }, viewer.Id);
+            store.Post(circles, JsonSerializer.SerializeToNode(circle, Web)!);
+            return circle;
+        });
+        app.MapPost($"/{circles}/{{circleId:guid}}/members", (HttpContext context, Guid circleId, CommunityTargetCollaborationCircleInviteDto request) =>
+            Users().FirstOrDefault(u => string.Equals(u.UserName, request.UserName, StringComparison.OrdinalIgnoreCase)) is not { } user
+                ? Results.BadRequest($"No public user @{request.UserName}.")
+                : ChangeCircle(circleId, context, (circle, viewer) =>
+                    Join(circle, (user.UserId, user.UserName, user.PublicLabel), viewer.Name ?? viewer.UserName, CommunityTargetCollaborationCircleMembershipStatus.Pending)));
+        app.MapPut($"/{circles}/{{circleId:guid}}/members/me", (HttpContext context, Guid circleId, CommunityTargetCollaborationCircleDecisionDto request) =>
+            ChangeCircle(circleId, context, (circle, viewer) =>
+            {
+                var me = circle.Members.FirstOrDefault(m => m.UserId == viewer.Id);
+                if (me is not null)
+                {
+                    (me.Status, me.UpdatedAt) = (request.Status, DateTime.UtcNow);
+                }
+
+                return me;
+            }));
+        app.MapPut($"/{circles}/{{circleId:guid}}/members/{{userId:guid}}/role", (HttpContext context, Guid circleId, Guid userId, CommunityTargetCollaborationCircleMemberRoleUpdateDto request) =>
+            ChangeCircle(circleId, context, (circle, _) =>
+            {
+                var member = circle.Members.FirstOrDefault(m => m.UserId == userId);
+                if (member is not null)
+                {
+                    (member.Role, member.UpdatedAt) = (request.Role, DateTime.UtcNow);
+                }
+
+                return member;
+            }));
+        app.MapDelete($"/{circles}/{{circleId:guid}}/members/{{userId:guid}}", (HttpContext context, Guid circleId, Guid userId) =>
+            ChangeCircle(circleId, context, (circle, _) => circle.Members.RemoveAll(m => m.UserId == userId) > 0 ? circle : null));
+        app.MapPost($"/{circles}/join/{{code}}", (HttpContext context, string code) =>
+            (Read<List<CommunityTargetCollaborationCircleDto>>(store, circles) ?? []).FirstOrDefault(c => string.Equals(c.InviteCode, code, StringComparison.OrdinalIgnoreCase)) is { } found
+                ? ChangeCircle(found.Id, context, (circle, viewer) =>
+                {
+                    Join(circle, viewer, null, CommunityTargetCollaborationCircleMembershipStatus.Active);
+                    return circle;
+                })
+                : Results.NotFound());
+        app.MapPost($"/{community}/collaboration/projects/join/{{code}}", (HttpContext context, string code) =>
+            Answer(Find(p => string.Equals(p.InviteCode, code, StringComparison.OrdinalIgnoreCase)), context, (project, viewer) =>
+            {
+                if (project.ContributionSummary.All(c => c.UserId != viewer.Id))
+                {
+                    project.ContributionSummary.Add(Member(viewer.Id, viewer.UserName, viewer.Name));
+                }
+
+                return null;
+            }));
+        app.MapGet($"/{circles}/{{circleId:guid}}/chat", (HttpContext context, Guid circleId) => Chat(circleId, SignedInUserId(context), CommunityGroupChatKind.Circle));
+        app.MapPost($"/{circles}/{{circleId:guid}}/chat/messages", (HttpContext context, Guid circleId, CommunityGroupChatSendDto request) =>
+            Say(context, circleId, CommunityGroupChatKind.Circle, request.Body));
+        app.MapPut($"/{circles}/{{circleId:guid}}/chat/read", (HttpContext context, Guid circleId) =>
+            store.Put($"{circles}/{circleId}/chat/read", new JsonObject { [SignedInUserId(context).ToString()] = DateTime.UtcNow }, merge: true));
+
+        // The Telescopius import: the preview answers the CSV's rows; the import adds each row with
+        // coordinates to the chosen list (or a new one), as the catalogue object its name or an
+        // alternative name matches where there is one, or as scheduled targets when asked to.
+        app.MapPost("/api/TargetListItem/import/telescopius/preview", (TelescopiusImportRequestDto request) => TelescopiusRows(request.CsvContent));
+        app.MapPost("/api/TargetListItem/import/telescopius", (HttpContext context, TelescopiusImportRequestDto request) =>
+        {
+            var rows = TelescopiusRows(request.CsvContent);
+            var failed = rows.Where(r => r.RightAscensionDecimal is null || r.DeclinationDecimal is null).ToList();
+            var catalogue = (store.Get(Catalogue) as JsonArray ?? []).OfType<JsonObject>().Select(ToDto).ToList();
+            var list = request.TargetListId is { } listId ? Read<TargetListDto>(store, $"api/targetlist/{listId}") : null;
+            if (list is null && !request.ImportAsActiveTargets)
+            {
+                list = new TargetListDto { Id = Guid.NewGuid(), UserId = SignedInUserId(context), Name = request.NewTargetListName?.Trim() ?? string.Empty, CreatedAt = DateTime.UtcNow };
+                store.Post("api/targetlist", JsonSerializer.SerializeToNode(list, Web)!);
+            }
+
+            var items = rows.Except(failed).Select(row =>
+            {
+                var dso = catalogue.FirstOrDefault(d => $"{row.CatalogueEntry},{row.AlternativeEntries}".Split(',')
+                    .Any(n => string.Equals(n.Replace(" ", string.Empty), d.Identifier.Replace(" ", string.Empty), StringComparison.OrdinalIgnoreCase)));
+                var item = ListItems(new ListItemRequest(dso?.Id, row.CatalogueEntry, row.RightAscensionDecimal!.Value * 15, row.DeclinationDecimal!.Value,
+                    [list?.Id ?? Guid.Empty], request.DefaultPriority, row.Notes, row.FamiliarName))![0];
+                (item.ObjectType, item.MagnitudeV, item.SizeMaxArcmin, item.PA) = (item.ObjectType ?? row.ObjectType, item.MagnitudeV ?? row.Magnitude, item.SizeMaxArcmin ?? row.SizeArcmin, item.PA ?? row.PositionAngle);
+                return item;
+            }).ToList();
+            foreach (var item in request.ImportAsActiveTargets ? items : [])
+            {
+                store.Post("api/scheduler/targets", FillGoals(store, JsonSerializer.SerializeToNode(new ScheduledTargetDto
+                {
+                    Id = Guid.NewGuid(), Name = item.Name, Description = item.Description, RightAscension = item.RightAscension, Declination = item.Declination, ObjectType = item.ObjectType,
+                    MagnitudeV = item.MagnitudeV, PA = item.PA, ObservatoryId = request.ObservatoryId ?? Guid.Empty, EquipmentId = request.EquipmentId ?? Guid.Empty,
+                    Priority = item.Priority, RepeatCount = 1, Notes = item.Notes, CreatedAt = DateTime.UtcNow
+                }, Web)!.AsObject()));
+            }
+
+            if (list is not null)
+            {
+                store.Post("api/targetlistitem", JsonSerializer.SerializeToNode(items, Web)!);
+            }
+
+            return new TelescopiusImportResponseDto
+            {
+                Success = true, ImportedCount = items.Count, FailedCount = failed.Count, MatchedCount = items.Count(i => i.DeepSkyObject is not null),
+                TargetListId = list?.Id ?? Guid.Empty, TargetListName = list?.Name ?? string.Empty, FailedItems = failed.Select(r => r.CatalogueEntry).ToList()
+            };
+        });
     }
 
     /// <summary>A frame's masters chosen by hand (an override), kept under the frame's id.</summary>
@@ -1359,4 +1604,40 @@ public static class ComputedEndpoints
 
     private static double? Fwhm(CapturedImageDto frame) =>
         double.TryParse(frame.FwhmArcsec, NumberStyles.Float, CultureInfo.InvariantCulture, out var fwhm) ? fwhm : null;
+
+    /// <summary>A kept community follow: who follows whom.</summary>
+    private sealed record Follow(CommunityPublicUserLookupDto Follower, CommunityPublicUserLookupDto Followed);
+
+    /// <summary>One cell of a CSV line: quoted (with "" for a quote, commas allowed) or plain.</summary>
+    private static readonly Regex CsvCell = new("(?:^|,)(?:\"((?:[^\"]|\"\")*)\"|([^,]*))", RegexOptions.Compiled);
+
+    /// <summary>
+    /// The rows of a Telescopius list export: a header line, then an object a line. A cell fills the
+    /// row field its header names (letters only; "Type" is the object type), numbers read
+    /// invariantly; the coordinates are read with 009's CoordinateHelper (RA in hours) and the
+    /// size's first dimension in arcminutes (' arcmin, ° degrees, " arcsec).
+    /// </summary>
+    private static List<TelescopiusImportRowDto> TelescopiusRows(string csv)
+    {
+        static List<string> Cells(string line) =>
+            CsvCell.Matches(line).Select(m => m.Groups[1].Success ? m.Groups[1].Value.Replace("\"\"", "\"") : m.Groups[2].Value.Trim()).ToList();
+        var lines = csv.Split('\n', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+        var fields = Cells(lines.FirstOrDefault() ?? string.Empty).Select(header => new string(header.Where(char.IsLetter).ToArray())).Select(header => header.Length == 0 ? null
+            : typeof(TelescopiusImportRowDto).GetProperties().FirstOrDefault(p => p.Name.Contains(header, StringComparison.OrdinalIgnoreCase) || header.Contains(p.Name, StringComparison.OrdinalIgnoreCase))).ToList();
+        return lines.Skip(1).Select(line =>
+        {
+            var row = new TelescopiusImportRowDto();
+            foreach (var (field, cell) in fields.Zip(Cells(line)).Where(c => c.First is not null && c.Second.Length > 0))
+            {
+                field!.SetValue(row, field.PropertyType == typeof(string) ? cell : double.TryParse(cell, NumberStyles.Float, CultureInfo.InvariantCulture, out var number) ? number : null);
+            }
+
+            row.RightAscensionDecimal = CoordinateHelper.TryParseRAUniversal(row.RightAscensionJ2000 ?? string.Empty, out var ra) ? ra : null;
+            row.DeclinationDecimal = CoordinateHelper.TryParseDecUniversal(row.DeclinationJ2000 ?? string.Empty, out var dec) ? dec : null;
+            row.SizeArcmin = Regex.Match(row.Size ?? string.Empty, "([0-9]+(?:\\.[0-9]+)?)\\s*(['\"°]?)") is { Success: true } size
+                ? double.Parse(size.Groups[1].Value, CultureInfo.InvariantCulture) * (size.Groups[2].Value switch { "°" => 60, "\"" => 1 / 60d, _ => 1 })
+                : null;
+            return row;
+        }).Where(row => row.CatalogueEntry.Length > 0).ToList();
+    }
 }
