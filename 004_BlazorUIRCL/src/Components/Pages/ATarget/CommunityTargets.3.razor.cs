@@ -575,8 +575,8 @@ namespace Blazor.UI.RCL.Components.Pages.ATarget
                 // The start/stop choice is taken from the current mode, and a null reply from the
                 // service becomes an error shown in the UI.
                 var updated = target.CollaborationMode == CommunityTargetCollaborationMode.LookingForCollaborators
-                    ? await StartCollaborationSearchAsync(target)
-                    : await StopCollaborationSearchAsync(target);
+                    ? await StopCollaborationSearchAsync(target)
+                    : await StartCollaborationSearchAsync(target);
 
                 ReplaceTarget(updated);
                 await SearchAsync();
