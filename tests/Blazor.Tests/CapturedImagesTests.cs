@@ -48,6 +48,22 @@ public sealed class CapturedImagesTests
         return backend;
     }
 
+    /// <summary>The sign-in services the grid view asks for, as the desktop app registers them.</summary>
+    private static void AddAuth(BunitContext ctx)
+    {
+        ctx.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["Keycloak:ClientId"] = "desktop-client",
+            ["Keycloak:Authority"] = "https://auth.test/realms/test",
+        }).Build());
+        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Auth.IPlatformAuthService, Blazor.UI.LinuxDesktop.Services.LinuxPlatformAuthService>();
+        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Auth.IAuthService>(sp => new Blazor.UI.RCL.Services.Auth.AuthService(
+            sp.GetRequiredService<IConfiguration>(),
+            sp.GetRequiredService<Blazor.UI.RCL.Services.Auth.IPlatformAuthService>(),
+            sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<Blazor.UI.RCL.Services.Auth.AuthService>>(),
+            sp));
+    }
+
     private static string Serialize<T>(T value) => JsonSerializer.Serialize(value, Json);
 
     private static bool Is(HttpRequestMessage request, string path)
@@ -98,6 +114,38 @@ public sealed class CapturedImagesTests
     }
 
     [Fact]
+    public async Task The_grading_view_regrades_the_open_target()
+    {
+        var targetId = Guid.NewGuid();
+        RegradeCapturedImagesRequestDto? sent = null;
+        await using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        AddAuth(ctx);
+        backend.Answer = request =>
+        {
+            if (request.Method == HttpMethod.Post && request.RequestUri!.AbsolutePath == "/api/scheduler/captured-images/regrade")
+            {
+                sent = JsonSerializer.Deserialize<RegradeCapturedImagesRequestDto>(request.Content!.ReadAsStringAsync().Result, Json);
+                return (HttpStatusCode.OK, Serialize(new RegradeCapturedImagesResultDto { Processed = "2", Updated = "2" }));
+            }
+
+            if (Is(request, $"/api/scheduler/captured-images/target/{targetId}/all"))
+                return (HttpStatusCode.OK, Serialize(new[] { new CapturedImageDto { Id = Guid.NewGuid(), ScheduledTargetId = targetId, FileName = "NGC7000_Ha_0001.fits" } }));
+            return Is(request, $"/api/scheduler/targets/{targetId}") ? (HttpStatusCode.OK, Serialize(new ScheduledTargetDto { Id = targetId, Name = "North America" })) : null;
+        };
+
+        var dialog = ctx.Render<CapturedImagesDialog>(p => p.Add(d => d.IsVisible, true).Add(d => d.TargetId, targetId).Add(d => d.TargetName, "North America"));
+        foreach (var label in new[] { "Grading", "Regrade All Captures" })
+        {
+            dialog.WaitForState(() => dialog.FindAll("button").Any(b => b.TextContent.Trim() == label));
+            dialog.FindAll("button").First(b => b.TextContent.Trim() == label).Click();
+        }
+
+        dialog.WaitForAssertion(() => Assert.Contains("Regraded 2 captured image(s) for this target.", dialog.Markup));
+        Assert.Equal(targetId, sent!.TargetId);
+    }
+
+    [Fact]
     public async Task A_target_the_backend_cannot_read_ends_the_load_with_the_empty_state()
     {
         var targetId = Guid.NewGuid();
@@ -142,17 +190,7 @@ public sealed class CapturedImagesTests
 
         await using var ctx = new BunitContext();
         var backend = Register(ctx);
-        ctx.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["Keycloak:ClientId"] = "desktop-client",
-            ["Keycloak:Authority"] = "https://auth.test/realms/test",
-        }).Build());
-        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Auth.IPlatformAuthService, Blazor.UI.LinuxDesktop.Services.LinuxPlatformAuthService>();
-        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Auth.IAuthService>(sp => new Blazor.UI.RCL.Services.Auth.AuthService(
-            sp.GetRequiredService<IConfiguration>(),
-            sp.GetRequiredService<Blazor.UI.RCL.Services.Auth.IPlatformAuthService>(),
-            sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<Blazor.UI.RCL.Services.Auth.AuthService>>(),
-            sp));
+        AddAuth(ctx);
         backend.Answer = request =>
         {
             if (Is(request, $"/api/scheduler/captured-images/target/{targetId}/all"))

@@ -95,6 +95,7 @@ public partial class CapturedImagesDialog : IntegrationPreviewDialogBase
                 builder.AddComponentParameter(64, "OnCapturedImageClick", EventCallback.Factory.Create<CapturedImageDto>(this, HandleCapturedImageDtoClick));
                 builder.AddComponentParameter(65, "OnImageClick", EventCallback.Factory.Create<ImageHistoryItemDto>(this, HandleImageClick));
                 builder.AddComponentParameter(66, "LoadOnRender", true);
+                builder.AddComponentParameter(66, "QueryParams", new CapturedImageQueryParams { TargetName = TargetName });
                 builder.CloseComponent();
                 builder.CloseElement();
             }
