@@ -257,7 +257,7 @@ public class CommunityTargetsTests
     }
 
     [Fact]
-    public void CommunityTargetDetail_ApplyingToTheProjectPostsTheApplicationAndShowsItPending()
+    public async Task CommunityTargetDetail_ApplyingToTheProjectPostsTheApplicationAndShowsItPending()
     {
         using var ctx = new BunitContext();
         var backend = Register(ctx);
@@ -282,8 +282,9 @@ public class CommunityTargetsTests
 
         var page = ctx.Render<CommunityTargetDetail>(p => p.Add(c => c.CommunityTargetId, id).Add(c => c.Workspace, "collaboration"));
         page.WaitForAssertion(() => Assert.Contains("NINA", page.Markup));
-        page.Find(".community-target-collaboration__apply textarea").Input("My refractor can add Ha.");
-        page.FindAll("button").First(b => b.TextContent == "Apply").Click();
+        // The chosen client's rig may still be loading: each element is found and used in one dispatch.
+        await page.InvokeAsync(() => page.Find(".community-target-collaboration__apply textarea").Input("My refractor can add Ha."));
+        await page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent == "Apply").Click());
 
         page.WaitForAssertion(() =>
         {
