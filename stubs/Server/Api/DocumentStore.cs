@@ -190,22 +190,6 @@ public sealed class DocumentStore
         }
     }
 
-    /// <summary>The first kept object, at any depth of any document, that the match takes.</summary>
-    public JsonObject? Find(Func<JsonObject, bool> match)
-    {
-        static IEnumerable<JsonObject> Walk(JsonNode? node) => node switch
-        {
-            JsonObject o => new[] { o }.Concat(o.SelectMany(p => Walk(p.Value))),
-            JsonArray a => a.SelectMany(Walk),
-            _ => []
-        };
-
-        lock (_gate)
-        {
-            return _documents.Values.SelectMany(Walk).FirstOrDefault(match)?.DeepClone() as JsonObject;
-        }
-    }
-
     public IReadOnlyList<string> Routes()
     {
         lock (_gate)
