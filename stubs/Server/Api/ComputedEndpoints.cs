@@ -359,7 +359,7 @@ public static class ComputedEndpoints
 
         app.MapPost("/api/scheduler/captured-images/recalculate-goal-progress", (Guid targetId) =>
             RecalculateGoalProgress(targetId) is { } target ? Results.Json(target) : Results.NotFound());
-        app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/summary", (Guid targetId) =>
+        CapturedImageSummaryDto Summary(Guid targetId)
         {
             var frames = TargetFrames(targetId);
             var accepted = frames.Where(f => f.IsAccepted).ToList();
@@ -387,7 +387,8 @@ public static class ComputedEndpoints
                     AverageFwhm = g.Where(f => f.IsAccepted).Select(Fwhm).Average()
                 }).ToList()
             };
-        });
+        }
+        app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/summary", Summary);
         app.MapGet("/api/scheduler/captured-images/target/{targetId:guid}/micro-thumbnails", (Guid targetId) =>
             TargetFrames(targetId).Where(f => !string.IsNullOrEmpty(f.MicroThumbnailBase64))
                 .ToDictionary(f => f.Id, f => f.MicroThumbnailBase64!));
@@ -1219,7 +1220,17 @@ public static class ComputedEndpoints
         JsonArray TargetsOf(Guid? observatoryId, Guid? equipmentId) => new((store.Get(targets) as JsonArray ?? []).OfType<JsonObject>()
             .Where(t => (observatoryId is null || Read<Guid>(t, "observatoryId") == observatoryId) && (equipmentId is null || Read<Guid>(t, "equipmentId") == equipmentId))
             .Select(t => t.DeepClone()).ToArray());
-        app.MapGet("/api/scheduler/targets/by-observatory/{id:guid}", (Guid id) => TargetsOf(id, null));
+        // Asked for, each target carries the summary of its kept frames, as the target cards read it.
+        app.MapGet("/api/scheduler/targets/by-observatory/{id:guid}", (Guid id, bool? includeCapturedImagesSummary) =>
+        {
+            var kept = TargetsOf(id, null);
+            foreach (var target in includeCapturedImagesSummary == true ? kept.OfType<JsonObject>() : [])
+            {
+                target["capturedImagesSummary"] = JsonSerializer.SerializeToNode(Summary(Read<Guid>(target, "id")), Web);
+            }
+
+            return kept;
+        });
         app.MapGet("/api/scheduler/targets/by-equipment/{id:guid}", (Guid id) => TargetsOf(null, id));
         app.MapGet("/api/scheduler/targets/for-scheduling", (Guid observatoryId, Guid equipmentId) => TargetsOf(observatoryId, equipmentId));
 
