@@ -102,6 +102,25 @@ public class ImagingClientTests
         Assert.Equal(0, sent);
     }
     [Fact]
+    public void EquipmentControl_ACameraSetForDirectInputOffersTheManualCurrentFilter()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        // The equipment editor keeps the direct-input choice as DirectInput; the section asks for AstroManager.
+        var equipment = new Shared.Model.DTO.Settings.EquipmentDto
+        {
+            Camera = new Shared.Model.DTO.Settings.CameraDto { ManualFilterChanges = true, ManualFilterChangeSource = Shared.Model.DTO.Settings.EManualFilterChangeSource.DirectInput }
+        };
+
+        var cut = ctx.Render<EquipmentControlSection>(p => p
+            .Add(c => c.ClientLicenseId, Guid.NewGuid())
+            .Add(c => c.Client, new ClientStatusDto())
+            .Add(c => c.Equipment, equipment));
+
+        Assert.Contains("Manual current filter", cut.Markup);
+    }
+
+    [Fact]
     public void ClientConfigurationPage_ShowsTheStoredConfigurationAndSavesItBack()
     {
         using var ctx = new BunitContext();
