@@ -103,7 +103,7 @@ public static class ComputedEndpoints
             var kept = (Read<List<FilterProfile>>(store, FilterProfiles) ?? [])
                 .Where(k => !posted.Any(p => string.Equals(p.FilterName, k.FilterName, StringComparison.OrdinalIgnoreCase)))
                 .Concat(posted.Where(p => p.ProfileId != Guid.Empty)).ToList();
-            store.Put(FilterProfiles, JsonSerializer.SerializeToNode(kept, Web)!, merge: false);
+            Keep(store, FilterProfiles, kept);
             return FilterAssignments(store);
         });
         app.MapGet("/api/moonavoidanceprofiles/filter-assignments", () => FilterAssignments(store)
@@ -184,7 +184,7 @@ public static class ComputedEndpoints
             foreach (var image in request.Images)
             {
                 image.Id = image.Id == Guid.Empty ? Guid.NewGuid() : image.Id;
-                store.Put($"{captured}/{image.Id}", JsonSerializer.SerializeToNode(image, Web)!, merge: false);
+                Keep(store, $"{captured}/{image.Id}", image);
             }
 
             foreach (var targetId in request.RecalculateGoalProgress ? request.Images.Select(i => i.ScheduledTargetId).OfType<Guid>().Distinct() : [])
@@ -393,18 +393,25 @@ public static class ComputedEndpoints
             TargetFrames(targetId).Where(f => !string.IsNullOrEmpty(f.MicroThumbnailBase64))
                 .ToDictionary(f => f.Id, f => f.MicroThumbnailBase64!));
 
-        // A frame's thumbnails (the import's and the grid's backfill) are kept on the frame, which it answers.
-        app.MapPut("/api/scheduler/captured-images/{id:guid}/thumbnails", (Guid id, CapturedImageThumbnailUpdateDto request) =>
+        // A kept frame changed by a route: the change's answer, else the changed frame.
+        IResult ChangeFrame(Guid id, Func<CapturedImageDto, object?> change)
         {
             if (Read<CapturedImageDto>(store, $"{captured}/{id}") is not { } frame)
             {
                 return Results.NotFound();
             }
 
+            var answer = change(frame);
+            Keep(store, $"{captured}/{id}", frame);
+            return Results.Json(answer ?? frame);
+        }
+
+        // A frame's thumbnails (the import's and the grid's backfill) are kept on the frame, which it answers.
+        app.MapPut("/api/scheduler/captured-images/{id:guid}/thumbnails", (Guid id, CapturedImageThumbnailUpdateDto request) => ChangeFrame(id, frame =>
+        {
             (frame.ThumbnailBase64, frame.MicroThumbnailBase64) = (request.ThumbnailBase64, request.MicroThumbnailBase64);
-            store.Put($"{captured}/{id}", JsonSerializer.SerializeToNode(frame, Web)!, merge: false);
-            return Results.Json(frame);
-        });
+            return null;
+        }));
 
         // A scheduled target's kept sessions, and the kept imaging goal sets of an equipment (and those of none).
         app.MapGet("/api/scheduler/sessions/target/{targetId:guid}", (Guid targetId) =>
@@ -444,7 +451,7 @@ public static class ComputedEndpoints
             };
             chat.Messages.Add(message);
             (chat.LastMessageAt, chat.LastMessagePreview) = (message.CreatedAt, message.Body);
-            store.Put($"{chats}/{chat.Id}", JsonSerializer.SerializeToNode(chat, Web)!, merge: false);
+            Keep(store, $"{chats}/{chat.Id}", chat);
             return message;
         };
         app.MapPost("/api/communitytarget/messages/threads", (HttpContext context, CommunityDirectMessageThreadCreateDto request) =>
@@ -486,7 +493,7 @@ public static class ComputedEndpoints
                 {
                     var target = detail.Target;
                     (target.CommentCount, target.AstroBinLinkCount) = (detail.Comments.Count(c => c.Status == CommunityTargetCommentStatus.Active), detail.AstroBinLinks.Count);
-                    store.Put(route, JsonSerializer.SerializeToNode(detail, Web)!, merge: false);
+                    Keep(store, route, detail);
                     if (store.Get($"{community}/public/{target.Id}") is not null)
                     {
                         store.Put($"{community}/public/{target.Id}", new JsonObject { ["upvoteCount"] = target.UpvoteCount, ["commentCount"] = target.CommentCount,
@@ -719,8 +726,6 @@ public static class ComputedEndpoints
         (string Route, CommunityTargetCollaborationProjectDto Project)? Find(Func<CommunityTargetCollaborationProjectDto, bool> match) =>
             store.Routes().Where(r => r.StartsWith(community + "/") && r.EndsWith("/collaboration-project") && r.Count(c => c == '/') == 3)
                 .Select(r => (r, Read<CommunityTargetCollaborationProjectDto>(store, r)!)).Where(p => match(p.Item2)).Cast<(string, CommunityTargetCollaborationProjectDto)?>().FirstOrDefault();
-        void Keep<T>(string route, T item) =>
-            store.Put(route, JsonSerializer.SerializeToNode(item, Web)!, merge: false);
         (Guid Id, string? UserName, string? Name) Viewer(HttpContext context) =>
             (SignedInUserId(context), context.User.FindFirst("preferred_username")?.Value, context.User.FindFirst("name")?.Value);
         CommunityTargetDto? Target(Guid targetId) => Read<CommunityTargetDto>(store, $"{community}/public/{targetId}");
@@ -772,7 +777,7 @@ public static class ComputedEndpoints
             var chat = Chat(roomId, viewer.Id, kind);
             var message = new CommunityGroupChatMessageDto { Id = Guid.NewGuid(), SenderUserId = viewer.Id, SenderDisplayName = viewer.Name ?? viewer.UserName, Body = body, IsSentByCurrentUser = true, CreatedAt = DateTime.UtcNow };
             chat.Messages.Add(message);
-            store.Put($"{Room(roomId, kind)}/chat", JsonSerializer.SerializeToNode(chat, Web)!, merge: false);
+            Keep(store, $"{Room(roomId, kind)}/chat", chat);
             return message;
         }
         CommunityTargetCollaborationProjectDto View(CommunityTargetCollaborationProjectDto project, (Guid Id, string? UserName, string? Name) viewer)
@@ -835,7 +840,7 @@ public static class ComputedEndpoints
             }
 
             var answer = change(found.Project, Viewer(context));
-            Keep(found.Route, found.Project);
+            Keep(store, found.Route, found.Project);
             return Results.Json(answer ?? View(Read<CommunityTargetCollaborationProjectDto>(store, found.Route)!, Viewer(context)));
         }
         CommunityTargetCollaborationApplicationDto? Application(CommunityTargetCollaborationProjectDto project, Guid applicationId) =>
@@ -854,7 +859,7 @@ public static class ComputedEndpoints
             project.AllowedCircles = request.AllowedCircleIds.Select(id => Read<CommunityTargetCollaborationCircleSummaryDto>(store, $"{community}/collaboration/circles/{id}")).OfType<CommunityTargetCollaborationCircleSummaryDto>().ToList();
             project.InvitedUsers = Users().Where(u => request.InvitedUserNames.Contains(u.UserName, StringComparer.OrdinalIgnoreCase))
                 .Select(u => new CommunityTargetCollaborationUserDto { UserId = u.UserId, UserName = u.UserName, UserDisplayName = u.PublicLabel, AddedAt = DateTime.UtcNow }).ToList();
-            Keep(ProjectRoute(targetId), project);
+            Keep(store, ProjectRoute(targetId), project);
             return View(project, Viewer(context));
         });
         app.MapPost($"/{community}/{{targetId:guid}}/collaboration-project/applications", (HttpContext context, Guid targetId, CommunityTargetCollaborationApplicationUpsertDto request) =>
@@ -1018,7 +1023,7 @@ public static class ComputedEndpoints
             for (var i = 0; i < items.Count; i++)
             {
                 items[i].QueueOrder = i + 1;
-                Keep($"{queue}/{items[i].Id}", items[i]);
+                Keep(store, $"{queue}/{items[i].Id}", items[i]);
             }
         }
 
@@ -1037,7 +1042,7 @@ public static class ComputedEndpoints
                 Status = QueueItemStatus.Pending, TotalExposures = target.ImagingGoals.Sum(g => g.GoalExposureCount),
                 CompletedExposures = target.ImagingGoals.Sum(g => g.CompletedExposures), ProgressPercent = (int)target.CompletionPercentage
             };
-            Keep($"{queue}/{item.Id}", item);
+            Keep(store, $"{queue}/{item.Id}", item);
             return Results.Json(item);
         });
         app.MapDelete("/api/client/queue/item/{id:guid}", (Guid id) =>
@@ -1065,7 +1070,7 @@ public static class ComputedEndpoints
 
             // The body is { "status": "<name>" }.
             item.Status = (await request.ReadFromJsonAsync<KeptQueueItem>(WebEnumNames))!.Status;
-            Keep($"{queue}/{id}", item);
+            Keep(store, $"{queue}/{id}", item);
             return Results.Json(item);
         });
         app.MapDelete("/api/client/queue/{clientLicenseId:guid}", (Guid clientLicenseId) =>
@@ -1087,7 +1092,7 @@ public static class ComputedEndpoints
                 Id = Guid.NewGuid(), ClientLicenseId = request.ClientLicenseId, CommandType = request.CommandType, Note = request.Note,
                 CreatedAt = DateTime.UtcNow, Status = RemoteCommandStatus.Pending
             };
-            Keep($"{commands}/{command.Id}", command);
+            Keep(store, $"{commands}/{command.Id}", command);
             return command;
         });
         app.MapGet("/api/client/commands/history/{clientLicenseId:guid}", commandHistory);
@@ -1143,7 +1148,7 @@ public static class ComputedEndpoints
                 SuccessRate = frames.Count > 0 ? 100d * accepted / frames.Count : 0, TotalIntegrationMinutes = frames.Where(f => f.IsAccepted).Sum(f => f.ExposureTimeSeconds) / 60d,
                 AverageHfr = frames.Select(f => f.HfdPixels).Average(), AverageGuideRmsArcsec = frames.Select(f => f.GuidingRmsArcsec).Average()
             };
-            Keep($"{reports}/{report.Id}", report);
+            Keep(store, $"{reports}/{report.Id}", report);
             return Results.Json(report);
         });
         app.MapGet("/api/night-reports/{clientLicenseId:guid}", (Guid clientLicenseId, int? take, int? skip, int? year, int? month) =>
@@ -1286,25 +1291,13 @@ public static class ComputedEndpoints
             (Read<List<AstroImageDto>>(store, astroImages) ?? []).Where(i => i.ScheduledTargetId == targetId));
 
         app.MapPut("/api/layout-defaults/global", (GlobalPageDefaultViewDto view) =>
-            Results.Json(store.Put($"api/layout-defaults/global/{view.PageId}/{view.DeviceType}", JsonSerializer.SerializeToNode(view, Web)!, merge: false)));
+            Results.Json(Keep(store, $"api/layout-defaults/global/{view.PageId}/{view.DeviceType}", view)));
 
         // The captures dialog's actions change the kept frame and answer it: a manual accept or
         // reject (with its grade band), an assignment to a kept target's goal (or panel goal), the
         // sent metrics, a local calibration (the frame points at the calibrated file; its original
         // and the calibration are kept as the frame's variant, which both variant routes answer);
         // a regrade grades the frames of its scope with 009's grading against the kept criteria set.
-        IResult ChangeFrame(Guid id, Func<CapturedImageDto, object?> change)
-        {
-            if (Read<CapturedImageDto>(store, $"{captured}/{id}") is not { } frame)
-            {
-                return Results.NotFound();
-            }
-
-            var answer = change(frame);
-            Keep($"{captured}/{id}", frame);
-            return Results.Json(answer ?? frame);
-        }
-
         CapturedImageCalibrationVariantInfoDto Variant(Guid id) =>
             Read<CapturedImageCalibrationVariantInfoDto>(store, $"{captured}/{id}/calibration-variant") ?? new CapturedImageCalibrationVariantInfoDto { CapturedImageId = id };
         app.MapPut("/api/scheduler/captured-images/{id:guid}/manual-override", (Guid id, ManualGradeOverride request) => ChangeFrame(id, frame =>
@@ -1345,7 +1338,7 @@ public static class ComputedEndpoints
                 OriginalFilePath = request.OriginalFilePath, OriginalFileName = request.OriginalFileName, CalibrationSummaryJson = request.CalibrationSummaryJson,
                 CalibrationAppliedAtUtc = DateTime.UtcNow
             };
-            Keep($"{captured}/{id}/calibration-variant", variant);
+            Keep(store, $"{captured}/{id}/calibration-variant", variant);
             return variant;
         }));
         app.MapGet("/api/scheduler/captured-images/{id:guid}/calibration-variant", (Guid id) =>
@@ -1378,7 +1371,7 @@ public static class ComputedEndpoints
                     var grade = AstroManagerImageGrading.Evaluate(GradingMetrics(frame, target), profile, thresholds, baselines: baselines);
                     (frame.GradeScore, frame.GradeBand, frame.IsAccepted, frame.RejectionReason) = (grade.Score, grade.Band, grade.IsAccepted, grade.RejectionReason);
                     (frame.GradedAt, frame.GradingCriteriaSetId, frame.IsGradeManuallyOverridden) = (DateTime.UtcNow, set?.Id ?? Guid.Empty, false);
-                    Keep($"{captured}/{frame.Id}", frame);
+                    Keep(store, $"{captured}/{frame.Id}", frame);
                     graded++;
                 }
 
@@ -1424,8 +1417,8 @@ public static class ComputedEndpoints
             }
 
             profile.FollowerCount = Math.Max(0, profile.FollowerCount + (profile.IsFollowedByCurrentUser ? 1 : -1));
-            store.Put(follows, JsonSerializer.SerializeToNode(kept, Web)!, merge: false);
-            store.Put($"{community}/users/{name}", JsonSerializer.SerializeToNode(profile, Web)!, merge: false);
+            Keep(store, follows, kept);
+            Keep(store, $"{community}/users/{name}", profile);
             return Results.Json(profile);
         });
         app.MapGet($"/{community}/users/{{name}}/followers", (string name, int? take) => (Read<List<Follow>>(store, follows) ?? [])
@@ -1479,7 +1472,7 @@ public static class ComputedEndpoints
                 return Results.NotFound();
             }
 
-            store.Put($"{circles}/{circleId}", JsonSerializer.SerializeToNode(Circle(circle, viewer.Id), Web)!, merge: false);
+            Keep(store, $"{circles}/{circleId}", Circle(circle, viewer.Id));
             return Results.Json(answer);
         }
         // An active member stays as they are; anyone else (invited, declined, removed, left) gets a new membership of the status given.
@@ -1647,7 +1640,6 @@ public static class ComputedEndpoints
             app.Services.GetRequiredService<ILogger<FitsMetadataService>>());
         List<T> All<T>(string route) => store.Get(route)?.Deserialize<List<T>>(WebEnumNames) ?? [];
         T? One<T>(string route) => store.Get(route) is { } node ? node.Deserialize<T>(WebEnumNames) : default;
-        JsonNode Keep<T>(string route, T item) => store.Put(route, JsonSerializer.SerializeToNode(item, Web)!, merge: false);
 
         List<CapturedImageCalibrationMatchDto> Matches()
         {
@@ -1704,7 +1696,7 @@ public static class ComputedEndpoints
                 ContentType = create.ContentType, ExpectedSize = create.ExpectedSize, FinalizeToken = Guid.NewGuid().ToString("N"),
                 UploadUrl = $"{request.Scheme}://{request.Host}/stub/cloud-objects/{id}", CreatedUtc = DateTime.UtcNow, PresignedUrlExpiresUtc = DateTime.UtcNow.AddHours(1)
             };
-            Keep($"{sessions}/{id}", session);
+            Keep(store, $"{sessions}/{id}", session);
             return session;
         });
         app.MapPut("/stub/cloud-objects/{id:guid}", async (Guid id, HttpContext context) =>
@@ -1756,9 +1748,9 @@ public static class ComputedEndpoints
                 EffectiveFromUtc = finalize.EffectiveFromUtc, EffectiveToUtc = finalize.EffectiveToUtc,
                 ByteSize = new FileInfo(path).Length, ContentType = session.ContentType ?? "application/fits", ObjectKey = session.ObjectKey, CreatedUtc = DateTime.UtcNow
             };
-            Keep($"{assets}/{asset.Id}", asset);
+            Keep(store, $"{assets}/{asset.Id}", asset);
             (session.Status, session.VerifiedSize, session.AstroImageId, session.CompletedUtc) = ("Verified", asset.ByteSize, asset.AstroImageId, DateTime.UtcNow);
-            return Results.Json(Keep($"{sessions}/{id}", session));
+            return Results.Json(Keep(store, $"{sessions}/{id}", session));
         });
         app.MapPost($"/{sessions}/{{id:guid}}/abort", (Guid id) =>
         {
@@ -1805,7 +1797,7 @@ public static class ComputedEndpoints
             Matches().Where(m => manualOnly != true || m.IsManualOverride).Take(take ?? 100));
         app.MapPut($"/{cloud}/captured-images/{{id:guid}}/calibration-match/override", (Guid id, OverrideCalibrationMatchRequestDto request) =>
         {
-            Keep($"{overrides}/{id}", new CalibrationOverride(id, request.DarkAssetId, request.FlatAssetId));
+            Keep(store, $"{overrides}/{id}", new CalibrationOverride(id, request.DarkAssetId, request.FlatAssetId));
             return Matches().FirstOrDefault(m => m.CapturedImageId == id) is { } match ? Results.Json(match) : Results.NotFound();
         });
         app.MapPost($"/{cloud}/calibration-matches/rematch", (RequestCalibrationRematchBulkDto request) =>
@@ -1897,7 +1889,7 @@ public static class ComputedEndpoints
             }
 
             archive.ByteSize = new FileInfo(FileOf(archive.Id, archive.FileName)).Length;
-            Keep($"{exports}/{archive.Id}", archive);
+            Keep(store, $"{exports}/{archive.Id}", archive);
             return new CloudJobEnqueueResultDto
             {
                 JobId = Guid.NewGuid(), ExportArchiveId = archive.Id, JobType = "Export", Status = archive.Status, CreatedUtc = DateTime.UtcNow,
@@ -1912,6 +1904,9 @@ public static class ComputedEndpoints
     /// <summary>The signed-in user's id (the token's sub); Guid.Empty when there is none.</summary>
     private static Guid SignedInUserId(HttpContext context) =>
         Guid.TryParse(context.User.FindFirst("sub")?.Value, out var id) ? id : Guid.Empty;
+
+    /// <summary>Keeps the item as the document at the route, as the app's JSON names it, and answers the kept document.</summary>
+    private static JsonNode Keep<T>(DocumentStore store, string route, T item) => store.Put(route, JsonSerializer.SerializeToNode(item, Web)!, merge: false);
 
     private static T? Read<T>(DocumentStore store, string route) => store.Get(route) is { } node ? node.Deserialize<T>(Web) : default;
 
