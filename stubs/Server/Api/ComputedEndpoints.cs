@@ -1125,12 +1125,13 @@ public static class ComputedEndpoints
         app.MapPost("/api/night-reports/generate", (GenerateNightReportDto request) =>
         {
             var night = request.NightDate.Date;
-            var frames = (Read<List<CapturedImageDto>>(store, captured) ?? [])
-                .Where(f => f.ClientLicenseId == request.ClientLicenseId && f.CapturedAt.AddHours(-12).Date == night).ToList();
             var equipmentId = (Read<List<ClientConfigurationDto>>(store, "api/client/configurations") ?? []).FirstOrDefault(c => c.ClientLicenseId == request.ClientLicenseId)?.EquipmentId;
             var clientTargets = (store.Get(targets)?.Deserialize<List<ScheduledTargetDto>>(WebEnumNames) ?? []).Where(t => t.EquipmentId == equipmentId).Select(t => t.Id).ToHashSet();
             var sessions = (store.Get("api/scheduler/sessions")?.Deserialize<List<ScheduledSessionDto>>(WebEnumNames) ?? [])
                 .Where(s => s.SessionDate.Date == night && clientTargets.Contains(s.ScheduledTargetId)).ToList();
+            // The client's frames of the night and those of the targets whose sessions it takes (imported frames carry no client).
+            var frames = (Read<List<CapturedImageDto>>(store, captured) ?? []).Where(f => f.CapturedAt.AddHours(-12).Date == night &&
+                (f.ClientLicenseId == request.ClientLicenseId || sessions.Any(s => s.ScheduledTargetId == f.ScheduledTargetId))).ToList();
             if (frames.Count == 0 && sessions.Count == 0)
             {
                 return Results.NotFound($"No captures or sessions on the night of {night:yyyy-MM-dd}");
@@ -1615,6 +1616,37 @@ public static class ComputedEndpoints
                 Success = true, ImportedCount = items.Count, FailedCount = failed.Count, MatchedCount = items.Count(i => i.DeepSkyObject is not null),
                 TargetListId = list?.Id ?? Guid.Empty, TargetListName = list?.Name ?? string.Empty, FailedItems = failed.Select(r => r.CatalogueEntry).ToList()
             };
+        });
+
+        // A pending command cancelled is kept as Cancelled with its completion time; a client's
+        // status is its kept one; an observation note is stamped when made and when updated.
+        app.MapPost("/api/client/commands/{id:guid}/cancel", (Guid id) =>
+        {
+            if (Read<RemoteCommandDto>(store, $"{commands}/{id}") is not { } command)
+            {
+                return Results.NotFound();
+            }
+
+            if (command.Status == RemoteCommandStatus.Pending)
+            {
+                (command.Status, command.CompletedAt) = (RemoteCommandStatus.Cancelled, DateTime.UtcNow);
+                Keep(store, $"{commands}/{id}", command);
+            }
+
+            return Results.Json(command);
+        });
+        app.MapGet("/api/client/commands/{clientLicenseId:guid}/status", (Guid clientLicenseId) =>
+            ClientStatus(clientLicenseId) is { } status ? Results.Json(status) : Results.NotFound());
+        app.MapPost("/api/observationnotes", (JsonObject note) =>
+        {
+            var now = DateTime.UtcNow;
+            (note["createdAt"], note["updatedAt"]) = (now, now);
+            return Results.Json(store.Post("api/observationnotes", note), statusCode: StatusCodes.Status201Created);
+        });
+        app.MapPut("/api/observationnotes/{id:guid}", (Guid id, JsonObject note) =>
+        {
+            note["updatedAt"] = DateTime.UtcNow;
+            return Results.Json(ApiEndpoints.Update(store, $"api/observationnotes/{id}", note));
         });
     }
 
