@@ -999,8 +999,9 @@ public static class ComputedEndpoints
         // The imaging client: its target queue (kept items of every client, in order, with the
         // target's name), its scheduler mode and manual current filter in its kept status, the
         // commands sent to it and its history, the temporary skips (kept by target id; clearing one
-        // answers the target) and its night reports, made from the kept frames of that client's
-        // night (noon to noon) and the sessions of its configured equipment's targets that night.
+        // answers the target) and its night reports, made from the sessions of its configured
+        // equipment's targets that night and the kept frames of the night (noon to noon) that are
+        // the client's or those sessions' targets' (imported frames carry no client).
         const string statuses = "api/client/commands/clients-status-lite", queue = "api/client/queue", commands = "api/client/commands";
         const string skips = "api/scheduler/targets/temporary-skips", reports = "api/night-reports/report";
         JsonObject? ClientStatus(Guid clientId, Action<JsonObject>? change = null)
@@ -1129,7 +1130,6 @@ public static class ComputedEndpoints
             var clientTargets = (store.Get(targets)?.Deserialize<List<ScheduledTargetDto>>(WebEnumNames) ?? []).Where(t => t.EquipmentId == equipmentId).Select(t => t.Id).ToHashSet();
             var sessions = (store.Get("api/scheduler/sessions")?.Deserialize<List<ScheduledSessionDto>>(WebEnumNames) ?? [])
                 .Where(s => s.SessionDate.Date == night && clientTargets.Contains(s.ScheduledTargetId)).ToList();
-            // The client's frames of the night and those of the targets whose sessions it takes (imported frames carry no client).
             var frames = (Read<List<CapturedImageDto>>(store, captured) ?? []).Where(f => f.CapturedAt.AddHours(-12).Date == night &&
                 (f.ClientLicenseId == request.ClientLicenseId || sessions.Any(s => s.ScheduledTargetId == f.ScheduledTargetId))).ToList();
             if (frames.Count == 0 && sessions.Count == 0)
