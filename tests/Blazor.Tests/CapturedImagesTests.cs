@@ -146,6 +146,29 @@ public sealed class CapturedImagesTests
     }
 
     [Fact]
+    public async Task The_grading_view_offers_the_criteria_sets_the_settings_page_keeps()
+    {
+        var targetId = Guid.NewGuid();
+        await using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        AddAuth(ctx);
+        backend.Answer = request =>
+        {
+            if (Is(request, "/api/imagegradingcriteriasets"))
+                return (HttpStatusCode.OK, Serialize(new[] { new Shared.Model.DTO.Settings.ImageGradingCriteriaSetDto { Id = Guid.NewGuid(), Name = "Strict" } }));
+            if (Is(request, $"/api/scheduler/captured-images/target/{targetId}/all"))
+                return (HttpStatusCode.OK, Serialize(new[] { new CapturedImageDto { Id = Guid.NewGuid(), ScheduledTargetId = targetId, FileName = "M42_L_0001.fits" } }));
+            return Is(request, $"/api/scheduler/targets/{targetId}") ? (HttpStatusCode.OK, Serialize(new ScheduledTargetDto { Id = targetId, Name = "M 42" })) : null;
+        };
+
+        var dialog = ctx.Render<CapturedImagesDialog>(p => p.Add(d => d.IsVisible, true).Add(d => d.TargetId, targetId).Add(d => d.TargetName, "M 42"));
+        dialog.WaitForState(() => dialog.FindAll("button").Any(b => b.TextContent.Trim() == "Grading"));
+        dialog.FindAll("button").First(b => b.TextContent.Trim() == "Grading").Click();
+
+        dialog.WaitForAssertion(() => Assert.Contains(dialog.FindAll("option"), o => o.TextContent == "Strict"));
+    }
+
+    [Fact]
     public async Task A_target_the_backend_cannot_read_ends_the_load_with_the_empty_state()
     {
         var targetId = Guid.NewGuid();

@@ -2,7 +2,7 @@ namespace Shared.Model.DTO.Scheduler;
 
 public class RegradeCapturedImagesResultDto
 {
-    public bool AutoCompletedTargets { get; set; }
+    public int AutoCompletedTargets { get; set; }
     public string? Processed { get; set; }
     public int ReactivatedTargets { get; set; }
     public string? Updated { get; set; }

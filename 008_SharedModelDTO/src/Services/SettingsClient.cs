@@ -33,6 +33,19 @@ public class SettingsClient
         return string.IsNullOrWhiteSpace(stored?.Value) ? default : JsonSerializer.Deserialize<T>(stored.Value);
     }
 
+    /// <summary>The JSON answer of a GET of a backend route, or default when the route is not found.</summary>
+    public async Task<T?> GetRouteAsync<T>(string route)
+    {
+        var response = await _httpClient.GetAsync(route);
+        if (response.StatusCode == HttpStatusCode.NotFound)
+        {
+            return default;
+        }
+
+        response.EnsureSuccessStatusCode();
+        return await response.Content.ReadFromJsonAsync<T>();
+    }
+
     public async Task SetValueAsync<T>(string key, T value)
     {
         var response = await _httpClient.PutAsJsonAsync(

@@ -1360,7 +1360,7 @@ public static class ComputedEndpoints
             var equipmentId = Read<ClientLicenseDto>(store, $"api/ClientLicense/{request.ClientLicenseId}")?.EquipmentId;
             var scope = (store.Get(targets)?.Deserialize<List<ScheduledTargetDto>>(WebEnumNames) ?? []).Where(t => request.TargetId != Guid.Empty ? t.Id == request.TargetId
                 : (request.OnlyActiveTargets ? t.Status == ScheduledTargetStatus.Active : t.Status != ScheduledTargetStatus.Archived) && (equipmentId is null || t.EquipmentId == equipmentId));
-            var (processed, graded) = (0, 0);
+            var (processed, graded, completed, reactivated) = (0, 0, 0, 0);
             foreach (var target in scope)
             {
                 var frames = TargetFrames(target.Id);
@@ -1375,13 +1375,22 @@ public static class ComputedEndpoints
                     graded++;
                 }
 
-                if (request.RecalculateGoalProgress)
+                // A target whose goals the recount finds all complete is Completed; a Completed one
+                // short of them is Active again.
+                if (request.RecalculateGoalProgress && RecalculateGoalProgress(target.Id) is { } counted
+                    && Read<double>(counted, "completionPercentage") >= 100 != (target.Status == ScheduledTargetStatus.Completed))
                 {
-                    RecalculateGoalProgress(target.Id);
+                    var done = target.Status != ScheduledTargetStatus.Completed;
+                    store.Put($"{targets}/{target.Id}", new JsonObject { ["status"] = (int)(done ? ScheduledTargetStatus.Completed : ScheduledTargetStatus.Active) }, merge: true);
+                    (completed, reactivated) = done ? (completed + 1, reactivated) : (completed, reactivated + 1);
                 }
             }
 
-            return new RegradeCapturedImagesResultDto { Processed = processed.ToString(CultureInfo.InvariantCulture), Updated = graded.ToString(CultureInfo.InvariantCulture) };
+            return new RegradeCapturedImagesResultDto
+            {
+                Processed = processed.ToString(CultureInfo.InvariantCulture), Updated = graded.ToString(CultureInfo.InvariantCulture),
+                AutoCompletedTargets = completed, ReactivatedTargets = reactivated
+            };
         });
 
         // Community follows, partner search, trust by user, groups (circles) with their members,

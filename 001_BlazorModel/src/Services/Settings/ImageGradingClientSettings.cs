@@ -4,28 +4,16 @@ using Shared.Model.Services;
 namespace Blazor.Model.Services.Settings;
 
 /// <summary>
-/// The image-grading criteria sets the user keeps in settings, read from one or more setting keys.
+/// The image-grading criteria sets the user keeps, as the settings page keeps them.
 /// </summary>
 public static class ImageGradingClientSettings
 {
     /// <summary>
-    /// Reads every key and joins the sets found; a set stored under more than one key counts once
-    /// (the first key holding it wins).
+    /// Reads the criteria sets kept at api/imagegradingcriteriasets; a set listed more than once counts once.
     /// </summary>
     public static async Task<ResolvedImageGradingSettings> LoadResolvedAsync(SettingsClient settingsClient, IEnumerable<string> settingsKeys)
     {
-        var sets = new List<ImageGradingCriteriaSetDto>();
-        foreach (var key in settingsKeys)
-        {
-            var stored = await settingsClient.GetValueAsync<List<ImageGradingCriteriaSetDto>>(key);
-            if (stored is null)
-            {
-                continue;
-            }
-
-            sets.AddRange(stored.Where(set => sets.All(existing => existing.Id != set.Id)));
-        }
-
+        var sets = (await settingsClient.GetRouteAsync<List<ImageGradingCriteriaSetDto>>("api/imagegradingcriteriasets") ?? []).DistinctBy(set => set.Id).ToList();
         return new ResolvedImageGradingSettings { Sets = sets };
     }
 }
