@@ -19,20 +19,6 @@ public class SettingsClient
         _httpClient = httpClient;
     }
 
-    /// <summary>The stored value of a key, or default when the key is not stored.</summary>
-    public async Task<T?> GetValueAsync<T>(string key)
-    {
-        var response = await _httpClient.GetAsync($"{BaseUrl}/key/{Uri.EscapeDataString(key)}");
-        if (response.StatusCode == HttpStatusCode.NotFound)
-        {
-            return default;
-        }
-
-        response.EnsureSuccessStatusCode();
-        var stored = await response.Content.ReadFromJsonAsync<UserKeyStorageDTO?>();
-        return string.IsNullOrWhiteSpace(stored?.Value) ? default : JsonSerializer.Deserialize<T>(stored.Value);
-    }
-
     /// <summary>The JSON answer of a GET of a backend route, or default when the route is not found.</summary>
     public async Task<T?> GetRouteAsync<T>(string route)
     {
