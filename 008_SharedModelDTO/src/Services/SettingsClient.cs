@@ -19,18 +19,17 @@ public class SettingsClient
         _httpClient = httpClient;
     }
 
-    /// <summary>The stored value of a key, or default when the key is not stored.</summary>
-    public async Task<T?> GetValueAsync<T>(string key)
+    /// <summary>The JSON answer of a GET of a backend route, or default when the route is not found.</summary>
+    public async Task<T?> GetRouteAsync<T>(string route)
     {
-        var response = await _httpClient.GetAsync($"{BaseUrl}/key/{Uri.EscapeDataString(key)}");
+        var response = await _httpClient.GetAsync(route);
         if (response.StatusCode == HttpStatusCode.NotFound)
         {
             return default;
         }
 
         response.EnsureSuccessStatusCode();
-        var stored = await response.Content.ReadFromJsonAsync<UserKeyStorageDTO?>();
-        return string.IsNullOrWhiteSpace(stored?.Value) ? default : JsonSerializer.Deserialize<T>(stored.Value);
+        return await response.Content.ReadFromJsonAsync<T>();
     }
 
     public async Task SetValueAsync<T>(string key, T value)
