@@ -10,14 +10,15 @@
 // routes (calibration masters kept as files, the frames' calibration matches, usage, storage per
 // target and exports), the captures dialog's actions on a kept frame (manual accept or reject,
 // assignment to a target's goal, sent metrics, local calibration and its variants, thumbnail) and
-// a regrade graded with 009's image grading against the kept criteria set, notifications' read
-// state and unread count, exposure templates' observatory and equipment names, the default
-// observatory, observation notes by object, images by file and by scheduled target, the global
+// a regrade graded with 009's image grading against the kept criteria set (with the targets its
+// recount completes or reactivates), notifications' read state and unread count, exposure
+// templates' observatory and equipment names, the default observatory, observation notes by
+// object and their created and updated times, images by file and by scheduled target, the global
 // layout defaults by page and device, the scheduled targets' and bookmarks' plain sky preview,
 // AstroBin images, panel goals and the by-observatory, by-equipment and for-scheduling lists, the
 // imaging client's target queue, scheduler mode and manual current filter (in its kept status),
-// the commands sent to it with their history, the temporary skips and its night reports (from the
-// kept frames and sessions of its night, with a plain stand-in PDF), and community partner search,
+// the commands sent to it with their history, cancellation and its status, the temporary skips
+// and its night reports (from the kept frames and sessions of its night, with a plain stand-in PDF), and community partner search,
 // follows, trust by user, groups (circles) with their members, roles and chats, join codes and the
 // Telescopius import.
 using System.Globalization;
