@@ -56,12 +56,7 @@ public sealed class CapturedImagesTests
             ["Keycloak:ClientId"] = "desktop-client",
             ["Keycloak:Authority"] = "https://auth.test/realms/test",
         }).Build());
-        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Auth.IPlatformAuthService, Blazor.UI.LinuxDesktop.Services.LinuxPlatformAuthService>();
-        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Auth.IAuthService>(sp => new Blazor.UI.RCL.Services.Auth.AuthService(
-            sp.GetRequiredService<IConfiguration>(),
-            sp.GetRequiredService<Blazor.UI.RCL.Services.Auth.IPlatformAuthService>(),
-            sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<Blazor.UI.RCL.Services.Auth.AuthService>>(),
-            sp));
+        DeepSkyObjectDetailTests.AddDesktopAuth(ctx.Services);
     }
 
     private static string Serialize<T>(T value) => JsonSerializer.Serialize(value, Json);

@@ -69,17 +69,23 @@ public class DeepSkyObjectDetailTests
         ctx.Services.AddScoped<Blazor.UI.RCL.Services.IFovOverlayService, Blazor.UI.RCL.Services.FovOverlayService>();
         ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Interfaces.IUiThreadDispatcher, Blazor.UI.RCL.Services.ImmediateUiThreadDispatcher>();
         ctx.Services.AddSingleton<SessionData>();
-        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Auth.IPlatformAuthService, Blazor.UI.LinuxDesktop.Services.LinuxPlatformAuthService>();
-        ctx.Services.AddSingleton<Blazor.UI.RCL.Services.Auth.IAuthService>(sp => new Blazor.UI.RCL.Services.Auth.AuthService(
-            sp.GetRequiredService<IConfiguration>(),
-            sp.GetRequiredService<Blazor.UI.RCL.Services.Auth.IPlatformAuthService>(),
-            sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<Blazor.UI.RCL.Services.Auth.AuthService>>(),
-            sp));
+        AddDesktopAuth(ctx.Services);
         ctx.Services.AddHttpClient("WebAPI", client => client.BaseAddress = new Uri("https://backend.test/"))
             .ConfigurePrimaryHttpMessageHandler(() => backend);
         ctx.Services.AddHttpClient("PublicAPI", client => client.BaseAddress = new Uri("https://backend.test/"))
             .ConfigurePrimaryHttpMessageHandler(() => backend);
         return backend;
+    }
+
+    /// <summary>The sign-in services, as the desktop app registers them (the Keycloak settings come from the configuration).</summary>
+    internal static void AddDesktopAuth(IServiceCollection services)
+    {
+        services.AddSingleton<Blazor.UI.RCL.Services.Auth.IPlatformAuthService, Blazor.UI.LinuxDesktop.Services.LinuxPlatformAuthService>();
+        services.AddSingleton<Blazor.UI.RCL.Services.Auth.IAuthService>(sp => new Blazor.UI.RCL.Services.Auth.AuthService(
+            sp.GetRequiredService<IConfiguration>(),
+            sp.GetRequiredService<Blazor.UI.RCL.Services.Auth.IPlatformAuthService>(),
+            sp.GetRequiredService<Microsoft.Extensions.Logging.ILogger<Blazor.UI.RCL.Services.Auth.AuthService>>(),
+            sp));
     }
 
     [Fact]

@@ -18,9 +18,9 @@
 // AstroBin images, panel goals and the by-observatory, by-equipment and for-scheduling lists, the
 // imaging client's target queue, scheduler mode and manual current filter (in its kept status),
 // the commands sent to it with their history, cancellation and its status, the temporary skips
-// and its night reports (from the kept frames and sessions of its night, with a plain stand-in PDF), and community partner search,
-// follows, trust by user, groups (circles) with their members, roles and chats, join codes and the
-// Telescopius import.
+// and its night reports (from the kept frames and sessions of its night, with a plain stand-in
+// PDF), and community partner search, follows, trust by user, groups (circles) with their
+// members, roles and chats, join codes and the Telescopius import.
 using System.Globalization;
 using System.IO.Compression;
 using System.Text.Json;
@@ -781,6 +781,8 @@ public static class ComputedEndpoints
             Keep(store, $"{Room(roomId, kind)}/chat", chat);
             return message;
         }
+        JsonNode MarkRead(HttpContext context, Guid roomId, CommunityGroupChatKind kind) =>
+            store.Put($"{Room(roomId, kind)}/chat/read", new JsonObject { [SignedInUserId(context).ToString()] = DateTime.UtcNow }, merge: true);
         CommunityTargetCollaborationProjectDto View(CommunityTargetCollaborationProjectDto project, (Guid Id, string? UserName, string? Name) viewer)
         {
             var target = Target(project.CommunityTargetId);
@@ -991,7 +993,7 @@ public static class ComputedEndpoints
         app.MapPost($"/{community}/collaboration-project/{{projectId:guid}}/chat/messages", (HttpContext context, Guid projectId, CommunityGroupChatSendDto request) =>
             Say(context, projectId, CommunityGroupChatKind.CollaborationProject, request.Body));
         app.MapPut($"/{community}/collaboration-project/{{projectId:guid}}/chat/read", (HttpContext context, Guid projectId) =>
-            store.Put($"{community}/collaboration-project/{projectId}/chat/read", new JsonObject { [Viewer(context).Id.ToString()] = DateTime.UtcNow }, merge: true));
+            MarkRead(context, projectId, CommunityGroupChatKind.CollaborationProject));
         app.MapGet($"/{community}/users/suggestions", (string? query, int? take) =>
             Users().Where(u => $"{u.UserName} {u.PublicLabel}".Contains(query ?? string.Empty, StringComparison.OrdinalIgnoreCase)).Take(take ?? 8));
 
@@ -1578,8 +1580,7 @@ public static class ComputedEndpoints
         app.MapGet($"/{circles}/{{circleId:guid}}/chat", (HttpContext context, Guid circleId) => Chat(circleId, SignedInUserId(context), CommunityGroupChatKind.Circle));
         app.MapPost($"/{circles}/{{circleId:guid}}/chat/messages", (HttpContext context, Guid circleId, CommunityGroupChatSendDto request) =>
             Say(context, circleId, CommunityGroupChatKind.Circle, request.Body));
-        app.MapPut($"/{circles}/{{circleId:guid}}/chat/read", (HttpContext context, Guid circleId) =>
-            store.Put($"{circles}/{circleId}/chat/read", new JsonObject { [SignedInUserId(context).ToString()] = DateTime.UtcNow }, merge: true));
+        app.MapPut($"/{circles}/{{circleId:guid}}/chat/read", (HttpContext context, Guid circleId) => MarkRead(context, circleId, CommunityGroupChatKind.Circle));
 
         // The Telescopius import: the preview answers the CSV's rows; the import adds each row with
         // coordinates to the chosen list (or a new one), as the catalogue object its name or an
