@@ -209,9 +209,8 @@ public class TargetSearchResult
     /// </summary>
     public UpdateTargetListItemRequest ToUpdateRequest()
     {
-        // The HiPS image fields and ShowImage are not copied, so the request falls back to null
-        // and true for them. Saving that request would clear a cached preview and unhide the
-        // image.
+        // The HiPS image fields and ShowImage are copied, so saving the request keeps a cached
+        // preview and the image visibility as they are.
         return new UpdateTargetListItemRequest
         {
             Id = Id,
@@ -236,7 +235,10 @@ public class TargetSearchResult
             MosaicOverlapPercent = MosaicOverlapPercent,
             RelevantFilters = RelevantFilters ?? new List<ECameraFilter>(),
             ObservatoryIds = ObservatoryIds ?? new List<Guid>(),
-            EquipmentIds = EquipmentIds ?? new List<Guid>()
+            EquipmentIds = EquipmentIds ?? new List<Guid>(),
+            HipsImageDataBase64 = HipsImageDataBase64,
+            HipsImageContentType = HipsImageContentType,
+            ShowImage = ShowImage
         };
     }
 }
