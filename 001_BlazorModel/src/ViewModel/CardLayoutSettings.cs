@@ -206,11 +206,11 @@ public class CardLayoutSettings
         card.Order = newOrder;
 
         // Adjust orders in old column
-        if (oldColumn != newColumn)
+        if (oldColumn != newColumn || oldOrder != newOrder)
         {
             // Closing the gap left behind, e.g. moving order 1 out of a column holding 0, 1, 2
             // turns the old 2 into 1.
-            foreach (var c in Cards.Values.Where(c => c.Column == oldColumn && c.Order > oldOrder))
+            foreach (var c in Cards.Values.Where(c => c.Column == oldColumn && c != card && c.Order > oldOrder))
             {
                 c.Order--;
             }
@@ -219,8 +219,8 @@ public class CardLayoutSettings
         // Adjust orders in new column
         foreach (var c in Cards.Values.Where(c => c.Column == newColumn && c != card && c.Order >= newOrder))
         {
-            // This shifts every card at or below the target slot down by one. When moving within
-            // one column, the old slot is not closed up, so orders can be left with a gap.
+            // This shifts every card at or below the target slot down by one. The old slot has
+            // already been closed up above, so orders stay contiguous.
             c.Order++;
         }
     }
