@@ -173,10 +173,9 @@ public class AstroBinApiService : IAstroBinApiService
             _logger.LogInformation("Searching AstroBin images by coordinates: RA={Ra}, Dec={Dec}, Radius={Radius}", 
                 rightAscension, declination, searchRadius);
 
-            // The doubles are formatted by string interpolation, which follows the current
-            // culture.
+            // The doubles are formatted with the invariant culture.
             var response = await _httpClient.GetAsync(
-                $"api/astrobin/search/coordinates?ra={rightAscension}&dec={declination}&radius={searchRadius}&limit={limit}", 
+                FormattableString.Invariant($"api/astrobin/search/coordinates?ra={rightAscension}&dec={declination}&radius={searchRadius}&limit={limit}"), 
                 cancellationToken);
             
             response.EnsureSuccessStatusCode();
@@ -301,9 +300,9 @@ public class AstroBinApiService : IAstroBinApiService
             // example, count 3 with width 1.5 and no height gives "count=3&fovWidthDegrees=1.5".
             var queryParams = new List<string> { $"count={count}" };
             if (fovWidthDegrees.HasValue)
-                queryParams.Add($"fovWidthDegrees={fovWidthDegrees.Value}");
+                queryParams.Add(FormattableString.Invariant($"fovWidthDegrees={fovWidthDegrees.Value}"));
             if (fovHeightDegrees.HasValue)
-                queryParams.Add($"fovHeightDegrees={fovHeightDegrees.Value}");
+                queryParams.Add(FormattableString.Invariant($"fovHeightDegrees={fovHeightDegrees.Value}"));
 
             var queryString = string.Join("&", queryParams);
             
