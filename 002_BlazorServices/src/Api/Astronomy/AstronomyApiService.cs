@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using System.Text.Json;
 using Blazor.Model.SessionData;
 using Blazor.Services.Api.Astronomy.Interfaces;
 using Microsoft.Extensions.Logging;
@@ -17,6 +18,8 @@ public class AstronomyApiService : IAstronomyApiService
     /// This is a relative path, resolved against the BaseAddress of the injected HttpClient.
     /// </summary>
     private const string BaseUrl = "api/astronomy";
+
+    private static readonly JsonSerializerOptions TupleOptions = new(JsonSerializerDefaults.Web) { IncludeFields = true };
 
     public AstronomyApiService(HttpClient httpClient, ILogger<AstronomyApiService> logger, SessionData? sessionData = null)
     {
@@ -47,7 +50,7 @@ public class AstronomyApiService : IAstronomyApiService
 
             var response = await _httpClient.PostAsJsonAsync($"{BaseUrl}/altaz", request);
 
-            return await response.Content.ReadFromJsonAsync<(double Altitude, double Azimuth)>();
+            return await response.Content.ReadFromJsonAsync<(double Altitude, double Azimuth)>(TupleOptions);
         }
         catch (Exception ex)
         {
@@ -75,6 +78,7 @@ public class AstronomyApiService : IAstronomyApiService
             };
 
             var response = await _httpClient.PostAsJsonAsync($"{BaseUrl}/position", request);
+            response.EnsureSuccessStatusCode();
 
             return await response.Content.ReadFromJsonAsync<CelestialPositionDto>();
         }
@@ -140,7 +144,7 @@ public class AstronomyApiService : IAstronomyApiService
         {
             // The "o" format is round-trip ISO 8601. It keeps fractional seconds and, for UTC or
             // local values, the offset, so the server can read back the same instant.
-            var request = $"{BaseUrl}/moon/phase?dateTime={dateTime:o}";
+            var request = $"{BaseUrl}/moon/phase?dateTime={Uri.EscapeDataString(dateTime.ToString("o"))}";
             return await _httpClient.GetFromJsonAsync<double>(request);
         }
         catch (Exception ex)
@@ -175,11 +179,11 @@ public class AstronomyApiService : IAstronomyApiService
     {
         try
         {
-            var request = $"{BaseUrl}/sun/position?dateTime={dateTime:o}";
-            var result = await _httpClient.GetFromJsonAsync<dynamic>(request);
-            // Both members must be present and convertible to double. Otherwise the cast throws
+            var request = $"{BaseUrl}/sun/position?dateTime={Uri.EscapeDataString(dateTime.ToString("o"))}";
+            var result = await _httpClient.GetFromJsonAsync<JsonElement>(request);
+            // Both members must be present and convertible to double. Otherwise reading them throws
             // and is wrapped below.
-            return ((double)result.RightAscension, (double)result.Declination);
+            return (GetDouble(result, "RightAscension"), GetDouble(result, "Declination"));
         }
         catch (Exception ex)
         {
@@ -282,8 +286,8 @@ public class AstronomyApiService : IAstronomyApiService
     {
         try
         {
-            var request = $"{BaseUrl}/moon/phases-for-month?month={month:o}";
-            return await _httpClient.GetFromJsonAsync<IEnumerable<(DateTime, double)>>(request);
+            var request = $"{BaseUrl}/moon/phases-for-month?month={Uri.EscapeDataString(month.ToString("o"))}";
+            return await _httpClient.GetFromJsonAsync<IEnumerable<(DateTime, double)>>(request, TupleOptions);
         }
         catch (Exception ex)
         {
@@ -364,6 +368,19 @@ public class AstronomyApiService : IAstronomyApiService
         var data = await GetAstronomicalDataWithMoonAvoidanceAsync(observatory, date);
         _sessionData!.UpdateAstronomicalDataWithMoonAvoidance(
             data.AstronomicalData, observatory, data.FilterAssignments, data.AvailableProfiles);
+    }
+
+    private static double GetDouble(JsonElement element, string name)
+    {
+        foreach (var property in element.EnumerateObject())
+        {
+            if (string.Equals(property.Name, name, StringComparison.OrdinalIgnoreCase))
+            {
+                return property.Value.GetDouble();
+            }
+        }
+
+        throw new KeyNotFoundException(name);
     }
 
     /// <summary>
