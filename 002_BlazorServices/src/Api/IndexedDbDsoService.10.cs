@@ -42,7 +42,7 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
         try
         {
             // Every row of the query is already in memory at this point, so this cost scales with
-            // the database-filtered result count. .Result blocks a PLINQ worker for each object
+            // the database-filtered result count. GetResult() blocks a PLINQ worker for each object
             // until the calculation finishes.
             return allResults.AsParallel()
                       .WithDegreeOfParallelism(degreeOfParallelism)
@@ -60,7 +60,7 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
                               w.DeepSkyObject.Declination,
                               _sessionData.SelectedObservatory,
                               cancellationToken,
-                              filterDto.UseFastObservabilitySearch ? 0.5 : null).Result
+                              filterDto.UseFastObservabilitySearch ? 0.5 : null).GetAwaiter().GetResult()
                       })
                       .Where(x =>
                       {
