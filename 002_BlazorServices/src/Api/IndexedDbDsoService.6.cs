@@ -309,9 +309,9 @@ namespace Blazor.Services.Api
         }
 
         /// <summary>
-        /// Persisted entries win over any calculation and are also copied into the in-memory cache.
-        /// Fresh results go into both the persisted lookup and the new-entries set, which tells the
-        /// caller that a write-back is needed.
+        /// Persisted entries that reach the threshold win over any calculation and are also copied
+        /// into the in-memory cache. Fresh results that reach the threshold go into both the
+        /// persisted lookup and the new-entries set, which tells the caller that a write-back is needed.
         /// </summary>
         private async Task<SeasonalExactObservabilityEntry> GetOrCalculatePersistedExactSeasonalMinutesAsync(
             OfflineDeepSkyObject dso,
@@ -326,7 +326,7 @@ namespace Blazor.Services.Api
             ConcurrentDictionary<Guid, SeasonalExactObservabilityEntry> newlyCalculatedExactMinutes,
             CancellationToken cancellationToken)
         {
-            if (persistedExactLookup.TryGetValue(dso.Id, out var persistedExactMinutes))
+            if (persistedExactLookup.TryGetValue(dso.Id, out var persistedExactMinutes) && persistedExactMinutes.TotalMinutes >= thresholdMinutes)
             {
                 // The in-memory cache uses the same key format as the calculation path, so later
                 // lookups in this session hit it directly.
@@ -347,8 +347,11 @@ namespace Blazor.Services.Api
 
             // persistedExactLookup is shared by the parallel tasks. It is a ConcurrentDictionary,
             // so concurrent writes for different objects are allowed.
-            persistedExactLookup[dso.Id] = calculatedExactMinutes;
-            newlyCalculatedExactMinutes[dso.Id] = calculatedExactMinutes;
+            if (calculatedExactMinutes.TotalMinutes >= thresholdMinutes)
+            {
+                persistedExactLookup[dso.Id] = calculatedExactMinutes;
+                newlyCalculatedExactMinutes[dso.Id] = calculatedExactMinutes;
+            }
             return calculatedExactMinutes;
         }
 
@@ -368,7 +371,7 @@ namespace Blazor.Services.Api
             CancellationToken cancellationToken)
         {
             var cacheKey = BuildSeasonalExactMinutesCacheKey(observatorySignature, anchorDate, requestedDays, dso.Id);
-            if (_seasonalExactMinutesCache.TryGetValue(cacheKey, out var cachedExactMinutes))
+            if (_seasonalExactMinutesCache.TryGetValue(cacheKey, out var cachedExactMinutes) && cachedExactMinutes.TotalMinutes >= thresholdMinutes)
             {
                 return cachedExactMinutes;
             }
@@ -381,7 +384,10 @@ namespace Blazor.Services.Api
                 thresholdMinutes,
                 cancellationToken);
 
-            _seasonalExactMinutesCache[cacheKey] = calculatedExactMinutes;
+            if (calculatedExactMinutes.TotalMinutes >= thresholdMinutes)
+            {
+                _seasonalExactMinutesCache[cacheKey] = calculatedExactMinutes;
+            }
             return calculatedExactMinutes;
         }
 
