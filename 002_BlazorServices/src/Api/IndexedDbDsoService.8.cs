@@ -39,7 +39,7 @@ namespace Blazor.Services.Api
             DateTime? existingCoverageEnd = TryParseSeasonalDate(cachedEnvelope?.CoverageEndDate)?.Date;
             DateTime plannedCoverageEnd = anchorDate.Date.AddDays(coverageDays - 1);
             // Reuse requires the same signature and database version, a coverage start no later
-            // than the planned end, and every requested feature already present. A cache that has
+            // than the anchor date and the planned end, and every requested feature already present. A cache that has
             // extra features still qualifies.
             bool canReuseExistingBuild = cachedEnvelope != null
                 && cachedEnvelope.DayCount > 0
@@ -47,6 +47,7 @@ namespace Blazor.Services.Api
                 && existingCoverageEnd.HasValue
                 && string.Equals(cachedEnvelope.ObservatorySignature, observatorySignature, StringComparison.Ordinal)
                 && string.Equals(cachedEnvelope.DatabaseVersion ?? string.Empty, databaseVersion, StringComparison.Ordinal)
+                && existingCoverageStart.Value <= anchorDate.Date
                 && existingCoverageStart.Value <= plannedCoverageEnd
                 && existingCoverageEnd.Value >= existingCoverageStart.Value
                 && (!usesExactCustomHorizon || cachedEnvelope.UsesCustomHorizon)
