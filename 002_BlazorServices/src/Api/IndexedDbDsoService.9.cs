@@ -212,8 +212,9 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
         }
 
         int startDayIndex = Math.Max(0, (startDate.Date - coverageStart.Value.Date).Days);
+        var effectiveStartDate = coverageStart.Value.Date.AddDays(startDayIndex);
         // Inclusive range: the same start and end date give 1 day.
-        int requestedDays = (endDate.Date - startDate.Date).Days + 1;
+        int requestedDays = (endDate.Date - effectiveStartDate).Days + 1;
         int daysToScan = Math.Min(requestedDays, envelope.DayCount - startDayIndex);
         if (daysToScan <= 0)
         {
@@ -249,7 +250,7 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
 
         for (int i = 0; i < daysToScan; i++)
         {
-            var date = startDate.Date.AddDays(i);
+            var date = effectiveStartDate.AddDays(i);
             var observableMinutes = entryOrdinal >= 0 ? observableMinutesByDay[i] : (ushort)0;
             result[date] = new SeasonalCachedImagingDay
             {
