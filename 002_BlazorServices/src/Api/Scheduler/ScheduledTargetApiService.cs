@@ -5,6 +5,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Collections.Concurrent;
 using Blazor.Services.Api.Scheduler.Interfaces;
+using Blazor.Services.Api.Targets;
 using Microsoft.Extensions.Logging;
 using Shared.Model.DTO.Scheduler;
 
@@ -384,7 +385,8 @@ public class ScheduledTargetApiService : IScheduledTargetApiService
             }
             
             response.EnsureSuccessStatusCode();
-            var result = await response.Content.ReadFromJsonAsync<(string, string)?>(_jsonOptions);
+            var body = await response.Content.ReadFromJsonAsync<AstroBinCachedImageResponse>(_jsonOptions);
+            (string, string)? result = body is null ? null : (body.ImageDataBase64, body.ContentType);
             if (result is not null)
             {
                 // Cleanup runs before the insert, so the cache can briefly hold one entry more
