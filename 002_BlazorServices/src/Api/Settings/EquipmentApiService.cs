@@ -244,7 +244,7 @@ public class EquipmentApiService : IEquipmentApiService
         try
         {
             // Make the API request
-            var response = await _httpClient.GetAsync($"api/equipments/calculations/focal-ratio?aperture={aperture}&focalLength={focalLength}");
+            var response = await _httpClient.GetAsync(FormattableString.Invariant($"api/equipments/calculations/focal-ratio?aperture={aperture}&focalLength={focalLength}"));
             response.EnsureSuccessStatusCode();
 
             // Deserialize the response
@@ -272,7 +272,7 @@ public class EquipmentApiService : IEquipmentApiService
         try
         {
             // Make the API request
-            var response = await _httpClient.GetAsync($"api/equipments/calculations/pixel-scale?pixelSize={pixelSize}&focalLength={focalLength}");
+            var response = await _httpClient.GetAsync(FormattableString.Invariant($"api/equipments/calculations/pixel-scale?pixelSize={pixelSize}&focalLength={focalLength}"));
             response.EnsureSuccessStatusCode();
 
             // Deserialize the response
@@ -296,7 +296,7 @@ public class EquipmentApiService : IEquipmentApiService
         try
         {
             // Make the API request
-            var response = await _httpClient.GetAsync($"api/equipments/calculations/fov?pixelX={pixelX}&pixelY={pixelY}&pixelSize={pixelSize}&focalLength={focalLength}");
+            var response = await _httpClient.GetAsync(FormattableString.Invariant($"api/equipments/calculations/fov?pixelX={pixelX}&pixelY={pixelY}&pixelSize={pixelSize}&focalLength={focalLength}"));
             response.EnsureSuccessStatusCode();
 
             // Deserialize the response
