@@ -362,9 +362,9 @@ public class MoonAvoidanceProfileApiService : IMoonAvoidanceProfileApiService
 
         try
         {
-            // filterName is inserted into the path as given, so characters like '/' or '?' change
-            // the route rather than staying part of the name.
-            var response = await _httpClient.GetAsync($"api/moonavoidanceprofiles/filter/{filterName}");
+            // filterName is escaped before it goes into the path, so characters like '/' or '?'
+            // stay part of the name rather than changing the route.
+            var response = await _httpClient.GetAsync($"api/moonavoidanceprofiles/filter/{Uri.EscapeDataString(filterName)}");
 
             // With no profile assigned to the filter, the server's 404 becomes null rather than an
             // exception.
@@ -407,7 +407,7 @@ public class MoonAvoidanceProfileApiService : IMoonAvoidanceProfileApiService
         try
         {
             // Both values travel in the route, so the PUT is sent with no body.
-            var response = await _httpClient.PutAsync($"api/moonavoidanceprofiles/filter/{filterName}/{profileId}", null);
+            var response = await _httpClient.PutAsync($"api/moonavoidanceprofiles/filter/{Uri.EscapeDataString(filterName)}/{profileId}", null);
             response.EnsureSuccessStatusCode();
 
             var content = await response.Content.ReadAsStringAsync();
@@ -436,8 +436,8 @@ public class MoonAvoidanceProfileApiService : IMoonAvoidanceProfileApiService
 
         try
         {
-            // filterName is placed into the path as given, without encoding.
-            var response = await _httpClient.DeleteAsync($"api/moonavoidanceprofiles/filter/{filterName}");
+            // filterName is escaped before it is placed into the path.
+            var response = await _httpClient.DeleteAsync($"api/moonavoidanceprofiles/filter/{Uri.EscapeDataString(filterName)}");
 
             // 404 maps to false, meaning no assignment existed for this filter. Any other failure
             // status throws.
