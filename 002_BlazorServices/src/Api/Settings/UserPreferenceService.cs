@@ -73,7 +73,8 @@ namespace Blazor.Services.Api.Settings
                 var preferences = await _keyStorageApiService.GetAllAsync();
                 foreach (var preference in preferences)
                 {
-                    _cachedPreferences[preference.Key] = preference.Value;
+                    // Values already in the cache were set locally and are kept so they can be synced
+                    _cachedPreferences.TryAdd(preference.Key, preference.Value);
                 }
                 _isInitialized = true;
             }
@@ -260,10 +261,17 @@ namespace Blazor.Services.Api.Settings
 
         private async Task InitializeFormatCultureAsync()
         {
-            var formatCultureCode = await GetFormatCultureAsync();
-            if (!string.IsNullOrEmpty(formatCultureCode))
+            try
             {
-                ApplyFormatCulture(formatCultureCode);
+                var formatCultureCode = await GetFormatCultureAsync();
+                if (!string.IsNullOrEmpty(formatCultureCode))
+                {
+                    ApplyFormatCulture(formatCultureCode);
+                }
+            }
+            catch (Exception)
+            {
+                // Keep the current culture if the format culture cannot be loaded
             }
         }
 
