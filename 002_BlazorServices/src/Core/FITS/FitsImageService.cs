@@ -416,7 +416,8 @@ namespace Blazor.Services.Core.FITS
                         // instead of being re-stretched to its own contents.
                         var stretchRange = TryBuildExplicitStretchRange(stretchBlackPoint, stretchMedian, stretchWhitePoint)
                             ?? CalculateStretchRange(rawPixelData, blackPointPercentile, whitePointPercentile);
-                        var stretched = ApplySTFStretchWithRange(cropPixels, stretchRange, targetMedian);
+                        var cropTransfer = BuildSTFTransferParameters(rawPixelData, stretchRange, targetMedian);
+                        var stretched = Array.ConvertAll(cropPixels, pixel => ApplySTFTransfer(pixel, cropTransfer));
                         // The fallback display range is also taken from the whole image, keeping
                         // crop brightness consistent with the full preview. It is computed only
                         // when displayMin and displayMax are unusable.
@@ -1593,7 +1594,7 @@ namespace Blazor.Services.Core.FITS
         private static ushort[] ConvertXisfPixelValuesToUInt16(IReadOnlyList<double> sourcePixels, SampleFormat sampleFormat)
         {
             // Integer formats keep their values and clamp to 0..65535, so a UInt32 value of 100000
-            // becomes 65535. Floating formats are rescaled only when every finite value lies in
+            // becomes 65535. Floating formats are rescaled when their finite values lie mostly in
             // [0, 1].
             return sampleFormat switch
             {
@@ -1641,12 +1642,41 @@ namespace Blazor.Services.Core.FITS
                 return ConvertClampedPixelsToUInt16(sourcePixels, 65535d);
             }
 
+            if (IsMostlyNormalized(sourcePixels))
+            {
+                return ConvertClampedPixelsToUInt16(sourcePixels, 65535d);
+            }
+
             if (min >= 0d)
             {
                 return ConvertClampedPixelsToUInt16(sourcePixels, 1d);
             }
 
             return ConvertClampedPixelsToUInt16(sourcePixels, 1d);
+        }
+
+        private static bool IsMostlyNormalized(IReadOnlyList<double> sourcePixels)
+        {
+            var fractionalCount = 0;
+            var aboveOneCount = 0;
+            foreach (var value in sourcePixels)
+            {
+                if (double.IsNaN(value) || double.IsInfinity(value))
+                {
+                    continue;
+                }
+
+                if (value > 0d && value < 1d)
+                {
+                    fractionalCount++;
+                }
+                else if (value > 1d)
+                {
+                    aboveOneCount++;
+                }
+            }
+
+            return fractionalCount > aboveOneCount;
         }
 
         private static (double Min, double Max)? TryGetFiniteRange(IReadOnlyList<double> sourcePixels)
