@@ -116,15 +116,42 @@ namespace Blazor.Services.Core.FITS
             return ValueTask.CompletedTask;
         }
 
+        private static readonly object InvariantCultureLock = new();
+        private static int _invariantCultureUsers;
+        private static CultureInfo? _savedDefaultThreadCulture;
+
+        private static void EnterInvariantDefaultCulture()
+        {
+            lock (InvariantCultureLock)
+            {
+                if (_invariantCultureUsers++ == 0)
+                {
+                    _savedDefaultThreadCulture = CultureInfo.DefaultThreadCurrentCulture;
+                    CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+                }
+            }
+        }
+
+        private static void ExitInvariantDefaultCulture()
+        {
+            lock (InvariantCultureLock)
+            {
+                if (--_invariantCultureUsers == 0)
+                {
+                    CultureInfo.DefaultThreadCurrentCulture = _savedDefaultThreadCulture;
+                    _savedDefaultThreadCulture = null;
+                }
+            }
+        }
+
         public async Task<FitsDocument?> ReadFitsFileAsync(string filePath)
         {
             // Force invariant culture to ensure consistent decimal/header parsing
             var originalCulture = CultureInfo.CurrentCulture;
-            var originalDefaultCulture = CultureInfo.DefaultThreadCurrentCulture;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            // DefaultThreadCurrentCulture applies to the whole process, so both settings are
-            // restored in finally on every path, including early returns and exceptions.
-            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+            // DefaultThreadCurrentCulture applies to the whole process, so it is shared by
+            // overlapping reads and restored in finally when the last of them finishes.
+            EnterInvariantDefaultCulture();
 
             try
             {
@@ -161,7 +188,7 @@ namespace Blazor.Services.Core.FITS
             finally
             {
                 CultureInfo.CurrentCulture = originalCulture;
-                CultureInfo.DefaultThreadCurrentCulture = originalDefaultCulture;
+                ExitInvariantDefaultCulture();
             }
         }
 
@@ -169,9 +196,8 @@ namespace Blazor.Services.Core.FITS
         {
             // Force invariant culture to ensure consistent decimal/header parsing
             var originalCulture = CultureInfo.CurrentCulture;
-            var originalDefaultCulture = CultureInfo.DefaultThreadCurrentCulture;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+            EnterInvariantDefaultCulture();
 
             try
             {
@@ -202,7 +228,7 @@ namespace Blazor.Services.Core.FITS
             finally
             {
                 CultureInfo.CurrentCulture = originalCulture;
-                CultureInfo.DefaultThreadCurrentCulture = originalDefaultCulture;
+                ExitInvariantDefaultCulture();
             }
         }
         /// <summary>
