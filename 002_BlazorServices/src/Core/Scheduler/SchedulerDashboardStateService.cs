@@ -269,8 +269,9 @@ public class SchedulerDashboardStateService
             .OrderByDescending(c => c.CompletedAt)
             .FirstOrDefault();
 
-        // A recent success takes precedence over a failure
-        if (recentSuccess != null)
+        // A recent success is shown unless a newer failure exists; on equal times the success wins
+        if (recentSuccess != null &&
+            (recentFailure == null || recentSuccess.CompletedAt >= recentFailure.CompletedAt))
         {
             // The filter above guarantees that CompletedAt has a value here, so Time carries the
             // real completion time.
@@ -283,8 +284,8 @@ public class SchedulerDashboardStateService
             };
         }
 
-        // Any recent success has already returned, so this is reached only when the last half hour
-        // holds failures and no successes.
+        // Reached when the last half hour holds no success, or when its newest failure is later
+        // than its newest success.
         if (recentFailure != null &&
             (recentSuccess == null || recentFailure.CompletedAt > recentSuccess.CompletedAt))
         {
