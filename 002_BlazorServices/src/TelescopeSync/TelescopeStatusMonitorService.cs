@@ -519,6 +519,7 @@ public class TelescopeStatusMonitorService : ITelescopeStatusMonitorService, IDi
             if (!response.IsSuccessStatusCode)
             {
                 _logger.LogWarning("Failed to sync target update to API: {StatusCode}", response.StatusCode);
+                response.EnsureSuccessStatusCode();
             }
             else
             {
@@ -528,6 +529,7 @@ public class TelescopeStatusMonitorService : ITelescopeStatusMonitorService, IDi
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error syncing target update to API");
+            throw;
         }
     }
 
@@ -550,6 +552,7 @@ public class TelescopeStatusMonitorService : ITelescopeStatusMonitorService, IDi
             if (!response.IsSuccessStatusCode)
             {
                 _logger.LogWarning("Failed to sync session completion to API: {StatusCode}", response.StatusCode);
+                response.EnsureSuccessStatusCode();
             }
             else
             {
@@ -559,6 +562,7 @@ public class TelescopeStatusMonitorService : ITelescopeStatusMonitorService, IDi
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error syncing session completion to API");
+            throw;
         }
     }
 
