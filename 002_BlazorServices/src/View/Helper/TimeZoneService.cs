@@ -78,7 +78,7 @@ public class TimeZoneService: ITimeZoneService
         try
         {
             var timeZone = FindTimeZoneById(timeZoneId);
-            return timeZone?.DisplayName ?? timeZoneId;
+            return timeZone?.StandardName ?? timeZoneId;
         }
         catch
         {
