@@ -51,9 +51,16 @@ namespace Blazor.Services.View.Logic
                 // the toast below still shows.
                 if (addNotification)
                 {
-                    await _notificationService.CreateNotificationAsync(notification);
-                    // Immediately refresh the bell badge/list
-                    await _notificationEventService.NotifyChangeAsync();
+                    try
+                    {
+                        await _notificationService.CreateNotificationAsync(notification);
+                        // Immediately refresh the bell badge/list
+                        await _notificationEventService.NotifyChangeAsync();
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.LogError(e, "Error while storing error notification");
+                    }
                 }
 
                 // Fire the real-time toast event
