@@ -36,8 +36,8 @@ public class WeatherDataService
         {
             var firstDate = sessionDates.First();
             var lastDate = sessionDates.Last();
-            // The span counts both ends, e.g. nights on the 3rd and the 5th give 3 days.
-            var daysSpan = (int)(lastDate - firstDate).TotalDays + 1;
+            // The span runs from today to the last night and counts both ends, e.g. today the 3rd and a night on the 5th give 3 days.
+            var daysSpan = Math.Max(1, (int)(lastDate - DateTime.Today).TotalDays + 1);
 
             var cachedWeather = _sessionData.GetCachedWeatherForecast(observatory.Id, daysSpan);
             var forecast = cachedWeather ?? await _weatherService.GetForecastAsync(
