@@ -617,11 +617,11 @@ namespace Blazor.UI.RCL.Components.AImage
                             __builder3.CloseElement();
                         }
 
-                        // The comparison card shows only for the frame marked as the compare
-                        // reference, and only once a result exists or a compare is running; a
+                        // The comparison card shows for any frame that has a result, and for the
+                        // frame marked as the compare reference while a compare is running; a
                         // running compare without a result falls through to the spinner further
                         // down.
-                        if (IsReferenceCompareReference(_selectedPreviewImage) && (_selectedPreviewImage.ReferenceComparison != null || _isReviewReferenceCompareRunning))
+                        if (_selectedPreviewImage.ReferenceComparison != null || (_isReviewReferenceCompareRunning && IsReferenceCompareReference(_selectedPreviewImage)))
                         {
                             var comparison = _selectedPreviewImage.ReferenceComparison;
                             var previewReferenceSummary = IsReferenceCompareReference(_selectedPreviewImage) ? _reviewReferenceCompareSummary : null;
