@@ -30,6 +30,7 @@ public class ActiveSessionStatus : ApplicationComponentBase, IDisposable
     private ScheduledSessionDto? _activeSession;
     private SessionExecutionLogDto? _executionLog;
     private System.Threading.Timer? _refreshTimer;
+    private bool _disposed;
 
     /// <summary>
     /// Sequence numbers must stay constant literals in source order. Blazor diffs renders by them,
@@ -320,6 +321,9 @@ public class ActiveSessionStatus : ApplicationComponentBase, IDisposable
     {
         await LoadActiveSessionAsync();
 
+        if (_disposed)
+            return;
+
         // Refresh every 10 seconds
         _refreshTimer = new System.Threading.Timer(async _ =>
         {
@@ -490,6 +494,7 @@ public class ActiveSessionStatus : ApplicationComponentBase, IDisposable
     {
         // This stops further ticks once the component leaves the render tree. The timer is null
         // only if disposal happens before OnInitializedAsync created it.
+        _disposed = true;
         _refreshTimer?.Dispose();
     }
 }
