@@ -76,6 +76,7 @@ public partial class NightReportViewer : ApplicationComponentBase
             _expandedReports.Clear();
             _reports = null;
             _hasMoreReports = true;
+            _settings = new NightReportSettingsDto();
             await LoadReports();
             await LoadSettings();
         }
