@@ -268,7 +268,8 @@ public partial class SequencerLogViewer : ApplicationComponentBase
 
             var logsResult = await LogService.GetLogsAsync(query);
 
-            if (useIncremental)
+            // A full page of new entries may leave a gap before the held ones, so it replaces the list.
+            if (useIncremental && !(logsResult?.Count >= MaxEntries))
             {
                 // Merge new logs with existing, preserving scroll position
                 if (logsResult is { Count: > 0 })
