@@ -54,7 +54,7 @@ namespace Blazor.UI.RCL.Components.Client
             builder.AddComponentParameter(2, "IsModal", true);
             builder.AddComponentParameter(3, "ShowCloseIcon", true);
             builder.AddComponentParameter(4, "Visible", _isVisible);
-            builder.AddComponentParameter(5, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => { _isVisible = value; }));
+            builder.AddComponentParameter(5, "VisibleChanged", EventCallback.Factory.Create<bool>(this, async value => { _isVisible = value; await VisibleChanged.InvokeAsync(value); }));
             builder.AddComponentParameter(6, "ChildContent", (RenderFragment)(dialog =>
             {
                 dialog.OpenComponent<DialogTemplates>(0);
@@ -333,9 +333,8 @@ namespace Blazor.UI.RCL.Components.Client
         {
             builder.OpenComponent<DialogButton>(0);
             builder.AddComponentParameter(1, "Content", (string)localizer["Close"]);
-            // This only hides the dialog locally. The parent's Visible parameter is not updated
-            // here.
-            builder.AddComponentParameter(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _isVisible = false; }));
+            // This hides the dialog and tells the parent through VisibleChanged.
+            builder.AddComponentParameter(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { _isVisible = false; await VisibleChanged.InvokeAsync(false); }));
             builder.CloseComponent();
         }
 
@@ -356,9 +355,9 @@ namespace Blazor.UI.RCL.Components.Client
         }
 
         /// <summary>
-        /// The parent's Visible value is copied on every parameter set. Closing from inside only
-        /// changes _isVisible, and VisibleChanged is never raised here, so the next parent render
-        /// with Visible true reopens the dialog.
+        /// The parent's Visible value is copied on every parameter set. Closing from inside
+        /// changes _isVisible and raises VisibleChanged, so a parent that binds Visible stays in
+        /// step.
         /// </summary>
         protected override void OnParametersSet()
         {
