@@ -30,6 +30,7 @@ public class AddDsoDialog : ApplicationComponentBase
     // Component state
     private SfDialog dialog = default!;
     private bool _isMobilePlatform = false;
+    private bool _wasOpen = false;
 
     [Parameter]
     public bool IsVisible { get; set; }
@@ -91,9 +92,17 @@ public class AddDsoDialog : ApplicationComponentBase
         builder.AddComponentParameter(2, "IsModal", true);
         builder.AddComponentParameter(3, "Width", "500px");
         builder.AddComponentParameter(4, "Visible", IsVisible);
-        // Only the local flag is updated here; the parent learns of closing through HandleCancel,
-        // which raises IsVisibleChanged and OnCancel.
-        builder.AddComponentParameter(5, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => IsVisible = value));
+        // A close from the dialog itself, such as Escape, goes through HandleCancel, which raises
+        // IsVisibleChanged and OnCancel.
+        builder.AddComponentParameter(5, "VisibleChanged", EventCallback.Factory.Create<bool>(this, async value =>
+        {
+            var wasVisible = IsVisible;
+            IsVisible = value;
+            if (wasVisible && !value)
+            {
+                await HandleCancel();
+            }
+        }));
         builder.AddComponentParameter(6, "ChildContent", (RenderFragment)(dialogBuilder =>
         {
             dialogBuilder.OpenComponent<DialogTemplates>(0);
@@ -138,6 +147,10 @@ public class AddDsoDialog : ApplicationComponentBase
             builder.AddContent(5, successMessage);
             builder.CloseElement();
         }
+
+        AddActionButton(builder, 6, "target", "AddTarget");
+        AddActionButton(builder, 7, "targetlist", "AddToTargetList");
+        AddActionButton(builder, 8, "newtargetlist", "CreateTargetList");
 
         // Target form
         if (selectedAction == "target")
@@ -342,6 +355,18 @@ public class AddDsoDialog : ApplicationComponentBase
         builder.CloseRegion();
     }
 
+    private void AddActionButton(RenderTreeBuilder builder, int sequence, string action, string textKey)
+    {
+        builder.OpenRegion(sequence);
+        builder.OpenComponent<SfButton>(0);
+        builder.AddComponentParameter(1, "CssClass", selectedAction == action ? "e-primary w-fit mb-2 mr-2" : "w-fit mb-2 mr-2");
+        builder.AddComponentParameter(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectAction(action)));
+        builder.AddComponentParameter(3, "Type", "button");
+        builder.AddComponentParameter(4, "ChildContent", (RenderFragment)(content => content.AddContent(0, localizer[textKey].Value)));
+        builder.CloseComponent();
+        builder.CloseRegion();
+    }
+
     private void AddLabel(RenderTreeBuilder builder, int sequence, string textKey)
     {
         builder.OpenRegion(sequence);
@@ -412,9 +437,8 @@ public class AddDsoDialog : ApplicationComponentBase
     #endregion
 
     /// <summary>
-    /// Runs on every parameter update, not just when the dialog opens. While visible with a DSO,
-    /// any parent re-render resets the form and reloads the lists, which clears whatever the user
-    /// has typed or picked.
+    /// Runs on every parameter update, but the form is reset and the lists reloaded only when the
+    /// dialog opens with a DSO, so later parent re-renders keep what the user has typed or picked.
     /// </summary>
     protected override async Task OnParametersSetAsync()
     {
@@ -422,7 +446,11 @@ public class AddDsoDialog : ApplicationComponentBase
         // allows filtering.
         _isMobilePlatform = await PlatformDetectionService.IsMobilePlatformAsync();
 
-        if (IsVisible && SelectedDso != null)
+        var isOpen = IsVisible && SelectedDso != null;
+        var opening = isOpen && !_wasOpen;
+        _wasOpen = isOpen;
+
+        if (opening)
         {
             ResetForm();
             await LoadTargetListsAsync();
