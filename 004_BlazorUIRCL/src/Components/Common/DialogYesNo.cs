@@ -48,7 +48,7 @@ public class DialogYesNo : ApplicationComponentBase
         builder.AddComponentParameter(1, "Target", Target);
         builder.AddComponentParameter(2, "IsModal", true);
         builder.AddComponentParameter(3, "AllowDragging", false);
-        builder.AddComponentParameter(4, "AllowResizing", "false");
+        builder.AddComponentParameter(4, "AllowResizing", false);
         builder.AddComponentParameter(5, "ShowCloseIcon", false);
         builder.AddComponentParameter(6, "Width", "440px");
         builder.AddComponentParameter(7, "CssClass", "am-dialog am-yesno-dialog");
