@@ -1672,8 +1672,8 @@ namespace Blazor.UI.RCL.Components.Common
 
             try
             {
-                await RestoreOverlayToHostAsync(_monthFullscreenOverlayId, _monthFullscreenHostId);
-                await RestoreOverlayToHostAsync(_yearFullscreenOverlayId, _yearFullscreenHostId);
+                await JSRuntime.InvokeVoidAsync("restoreElementToParent", _monthFullscreenOverlayId, _monthFullscreenHostId);
+                await JSRuntime.InvokeVoidAsync("restoreElementToParent", _yearFullscreenOverlayId, _yearFullscreenHostId);
                 await JSRuntime.InvokeVoidAsync("destroyImagingPossibilitiesMonthChart", _monthChartCanvasId);
                 await JSRuntime.InvokeVoidAsync("destroyImagingPossibilitiesMonthChart", _fullscreenMonthChartCanvasId);
                 await JSRuntime.InvokeVoidAsync("destroyImagingPossibilitiesYearChart", _yearChartCanvasId);
