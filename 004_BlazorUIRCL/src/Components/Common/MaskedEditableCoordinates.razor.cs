@@ -397,12 +397,12 @@ namespace Blazor.UI.RCL.Components.Common
             try
             {
                 // The function is defined on window only once, through the || guard, and is shared
-                // by every instance. It searches the whole document for masked inputs, not just
-                // this component's container, so the containerId argument is not used for scoping.
+                // by every instance. It searches only the container element passed in, so each
+                // instance's inputs call back into that instance.
                 await JSRuntime.InvokeVoidAsync("eval", @"
                 window.setupCoordPasteInterceptor = window.setupCoordPasteInterceptor || function(dotNetRef, containerId) {
-                    // Find all masked textbox inputs in the page
-                    const inputs = document.querySelectorAll('.e-maskedtextbox input');
+                    // Find the masked textbox inputs inside this component's container
+                    const inputs = containerId.querySelectorAll('.e-maskedtextbox input');
                     
                     inputs.forEach((input, index) => {
                         if (input._coordPasteHandler) return;
@@ -435,7 +435,7 @@ namespace Blazor.UI.RCL.Components.Common
                 // This must run after the first render, because _containerRef and the masked
                 // inputs exist only once the DOM is built. _dotNetRef must be created first,
                 // because the JS side keeps it to call HandlePastedText.
-                await JSRuntime.InvokeVoidAsync("setupCoordPasteInterceptor", _dotNetRef, _containerRef.Id ?? "");
+                await JSRuntime.InvokeVoidAsync("setupCoordPasteInterceptor", _dotNetRef, _containerRef);
             }
             catch (Exception ex)
             {
