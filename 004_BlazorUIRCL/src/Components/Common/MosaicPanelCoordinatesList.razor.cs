@@ -684,8 +684,13 @@ public class MosaicPanelCoordinatesList : ApplicationComponentBase
         // clearing them.
         if (jsResult != null && jsResult.Length > 0)
         {
-            // Per-panel caches are keyed only by panel number and are not cleared here. After
-            // recomputing, data loaded for an earlier layout stays attached to the same numbers.
+            // Per-panel caches are keyed only by panel number, so they are cleared here. After
+            // recomputing, each panel loads its data again for the new layout.
+            expandedPanels.Clear();
+            panelImagingData.Clear();
+            loadedPanels.Clear();
+            fullYearLoadedPanels.Clear();
+            bestPanelsResults = null;
             calculatedPanels = new List<MosaicPanelInfo>();
 
             // Items that did not deserialize as JsonElement are skipped silently. A missing
