@@ -85,7 +85,11 @@ public class QuickFilters : ApplicationComponentBase
             builder.AddComponentParameter(18, "CssClass", "text-xs");
             builder.AddComponentParameter(19, "Checked", AutoSearchOnQuickFilter);
             builder.AddComponentParameter(20, "CheckedChanged",
-                EventCallback.Factory.Create<bool>(this, value => AutoSearchOnQuickFilter = value));
+                EventCallback.Factory.Create<bool>(this, async value =>
+                {
+                    AutoSearchOnQuickFilter = value;
+                    await OnAutoSearchChanged.InvokeAsync(value);
+                }));
             // The checkbox takes this expression to identify the bound value.
             builder.AddComponentParameter(21, "CheckedExpression", (Expression<Func<bool>>)(() => AutoSearchOnQuickFilter));
             builder.CloseComponent();
