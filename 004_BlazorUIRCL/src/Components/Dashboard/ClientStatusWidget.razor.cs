@@ -62,7 +62,7 @@ public partial class ClientStatusWidget : ApplicationComponentBase, IAsyncDispos
         }
     }
 
-    private void OnStatusesUpdated(List<ClientStatusDto> statuses)
+    private void OnStatusesUpdated(List<ClientStatusDto> statuses) => InvokeAsync(() =>
     {
         // With no entries yet, the pushed list itself becomes _clients. Later merges and removals
         // then mutate that same list instance.
@@ -84,18 +84,18 @@ public partial class ClientStatusWidget : ApplicationComponentBase, IAsyncDispos
             _clients.RemoveAll(c => !incomingIds.Contains(c.ClientLicenseId));
         }
 
-        // Push handlers run outside the renderer's synchronization context, so the re-render is
-        // marshalled through InvokeAsync. The returned task is not awaited.
-        InvokeAsync(StateHasChanged);
-    }
+        // Push handlers run outside the renderer's synchronization context, so the whole update,
+        // including the re-render, is marshalled through InvokeAsync. The returned task is not awaited.
+        StateHasChanged();
+    });
 
-    private void OnStatusUpdated(ClientStatusDto status)
+    private void OnStatusUpdated(ClientStatusDto status) => InvokeAsync(() =>
     {
         // Single-client updates are ignored until a REST load or a full push has produced a list.
         if (_clients == null) return;
         MergeOrAddClient(status);
-        InvokeAsync(StateHasChanged);
-    }
+        StateHasChanged();
+    });
 
     /// <summary>
     /// Merges an incoming status into an existing list entry in-place, or appends it if the client is new.
