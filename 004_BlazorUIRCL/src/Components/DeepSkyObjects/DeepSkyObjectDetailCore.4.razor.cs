@@ -40,7 +40,8 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
             await Task.Yield();
             // The list, the id set and the expanded state are reset before searching so results
             // from a previous object never mix with the new one.
-            nearbyObjects = new List<NearbyObjectInfo>();
+            var loadTarget = new List<NearbyObjectInfo>();
+            nearbyObjects = loadTarget;
             _nearbyObjectIds.Clear();
             showAllNearbyObjects = false;
 
@@ -81,6 +82,8 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
                     // and is filtered out here by Id.
                     foreach (DeepSkyObjectSearchResultDto result in nearbyResults.Results.Where(r => r.Object.Id != deepSkyObject.Id))
                     {
+                        // A newer load has replaced the list, so this one stops adding.
+                        if (!ReferenceEquals(nearbyObjects, loadTarget)) break;
                         // Distance is recomputed from the object's own degree coordinates, not
                         // read from the search result.
                         double distance = CalculateAngularDistanceDegrees(
