@@ -143,7 +143,7 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
             // Re-initialize component with the new object
             await InitializeComponent();
         }
-        else if (ObjectId != ObjectId_Prev)
+        else if (OverwriteDSO == null && ObjectId != ObjectId_Prev)
         {
             ObjectId_Prev = ObjectId;
             await InitializeComponent();
@@ -345,16 +345,22 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
             SyncSelectedEquipmentContext();
             // The reset also clears nearby objects and nearby user references, not only imaging
             // state.
+            var imagingRequested = _imagingLoadRequested;
+            var nearbyRequested = _nearbyLoadRequested;
+            var hadNearbyObjects = nearbyObjects.Any();
             ResetImagingPossibilitiesState();
+            _imagingLoadRequested = imagingRequested;
+            _nearbyLoadRequested = nearbyRequested;
             // With manual loading, imaging is reloaded only if the user had already requested it.
             if (!UseManualImagingLoad || _imagingLoadRequested)
             {
                 _ = Task.Run(async () => await LoadImagingPossibilities());
             }
-            if (!UseManualNearbyLoad || _nearbyLoadRequested || nearbyObjects.Any())
+            if (!UseManualNearbyLoad || _nearbyLoadRequested || hadNearbyObjects)
             {
                 _ = Task.Run(async () => await LoadNearbyObjectsAsync());
             }
+            _ = Task.Run(async () => await LoadNearbyUserReferences());
             _ = Task.Run(async () => await RefreshCurrentPosition());
         }
     }
@@ -399,6 +405,25 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
                 var chartRequestDto = SessionData.GetChartDataRequestDto();
                 chartRequestDto.StartTime = ToWallClockUnspecified(startTime);
                 chartRequestDto.EndTime = ToWallClockUnspecified(endTime);
+                if (string.IsNullOrEmpty(ObjectId))
+                {
+                    if (SessionData.SelectedObservatory == null) return;
+                    var chartData = await AstronomyApiService.GetBatchChartDataAsync(new BatchChartDataRequestDto
+                    {
+                        RightAscension = deepSkyObject.RightAscension,
+                        Declination = deepSkyObject.Declination,
+                        Observatory = SessionData.SelectedObservatory,
+                        StartTime = startTime,
+                        EndTime = endTime,
+                        TimeStep = TimeSpan.FromMinutes(5)
+                    });
+                    if (chartData != null)
+                    {
+                        deepSkyObjectDetail.ChartData = chartData;
+                        await InvokeAsync(StateHasChanged);
+                    }
+                    return;
+                }
                 var updatedDetail = await DeepSkyObjectService.GetDeepSkyObjectDetailByIdAsync(ObjectGuid, chartRequestDto);
 
                 if (updatedDetail?.ChartData != null)
