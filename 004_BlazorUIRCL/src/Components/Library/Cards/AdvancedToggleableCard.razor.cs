@@ -538,7 +538,7 @@ public class AdvancedToggleableCard : ApplicationComponentBase, IAsyncDisposable
 
         // The resizer is wanted only while the handle is rendered. Entering fullscreen removes the
         // handle, so it is disposed here and re-created on leaving.
-        var shouldAttachResizer = EnableHeightResize && !_isFullscreen;
+        var shouldAttachResizer = EnableHeightResize && !_isFullscreen && IsVisible;
 
         if (shouldAttachResizer && !_isHeightResizerInitialized)
         {
