@@ -171,10 +171,10 @@ namespace Blazor.UI.RCL.Components.Library.Common
                 return;
             }
 
-            // Azimuth is written with no decimals and altitude with one, so a trip through text
-            // turns 123.6 / 25.27 into 124 / 25.3.
+            // Azimuth and altitude are written in round-trip form, so a trip through text
+            // keeps their exact values.
             var lines = Value.OrderBy(p => p.Azimuth)
-                             .Select(p => $"{p.Azimuth:F0} {p.Altitude:F1}")
+                             .Select(p => $"{p.Azimuth:R} {p.Altitude:R}")
                              .ToList();
             // Lines are joined with "\n" to match the separator ParseTextInput splits on.
             _textInputValue = string.Join("\n", lines);
