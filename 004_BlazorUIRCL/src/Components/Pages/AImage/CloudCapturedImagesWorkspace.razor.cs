@@ -1243,6 +1243,10 @@ public class CloudCapturedImagesWorkspace : Blazor.UI.RCL.Services.ApplicationCo
             // replaces it.
             _cachedFullResolutionFiles[capture.Id] = result.FilePath;
             _tempFilesScheduledForCleanup.Add(result.FilePath);
+            if (cts.IsCancellationRequested)
+            {
+                return;
+            }
 
             // This runs after the cache entry has been recorded. If rendering then fails, the
             // downloaded file can still be reused from the cache later and is deleted on dispose.
@@ -1377,6 +1381,7 @@ public class CloudCapturedImagesWorkspace : Blazor.UI.RCL.Services.ApplicationCo
     /// </summary>
     private async Task ShowFullResolutionPreviewFromFileAsync(string filePath, string successStatus)
     {
+        var selectedCapture = _selectedCapture;
         _fullResolutionPreviewFilePath = filePath;
         if (!string.Equals(_fullResolutionPreviewRenderedSourcePath, filePath, StringComparison.OrdinalIgnoreCase) ||
             string.IsNullOrWhiteSpace(_fullResolutionPreviewImageDataUrl))
@@ -1385,7 +1390,13 @@ public class CloudCapturedImagesWorkspace : Blazor.UI.RCL.Services.ApplicationCo
             // The "Rendering" status is shown before the FITS read and stretch start, because that
             // work can take noticeable time on large frames.
             await InvokeAsync(() => StateHasChanged());
-            _fullResolutionPreviewImageDataUrl = await GenerateFullResolutionDataUrlAsync(filePath);
+            var dataUrl = await GenerateFullResolutionDataUrlAsync(filePath);
+            if (!ReferenceEquals(selectedCapture, _selectedCapture))
+            {
+                return;
+            }
+
+            _fullResolutionPreviewImageDataUrl = dataUrl;
         }
         _fullResolutionPreviewRenderedSourcePath = filePath;
         _showFullResolutionPreview = !string.IsNullOrWhiteSpace(_fullResolutionPreviewImageDataUrl);
