@@ -225,9 +225,10 @@ namespace Blazor.UI.RCL.Components.Pages.AImage
         /// </summary>
         private async Task HandleValidSubmit()
         {
-            if (Image == null)
+            if (Image == null || isSaving)
                 return;
 
+            isSaving = true;
             try
             {
                 // Actualizamos en la API (BD)
@@ -242,6 +243,10 @@ namespace Blazor.UI.RCL.Components.Pages.AImage
             {
                 errorMessage = "Error updating image. Please try again.";
                 Logger.LogError(ex, "Error updating image with ID {ImageId}", Image.Id);
+            }
+            finally
+            {
+                isSaving = false;
             }
 
 
