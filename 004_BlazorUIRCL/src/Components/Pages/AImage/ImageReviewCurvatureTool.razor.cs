@@ -582,9 +582,9 @@ namespace Blazor.UI.RCL.Components.Pages.AImage
             var labelText = $"hsla({signalHue:F0}, 52%, 92%, 0.92)";
             var valueLightness = 97 - (qualityIntensity * 9) - (metricIntensity * 4);
             var valueText = $"hsl({signalHue:F0}, 84%, {valueLightness:F0}%)";
-            var metaText = $"hsla({signalHue:F0}, 58%, 90%, {0.82 + (metricIntensity * 0.06):F2})";
+            var metaText = FormattableString.Invariant($"hsla({signalHue:F0}, 58%, 90%, {0.82 + (metricIntensity * 0.06):F2})");
 
-            return $"background: hsla({hue:F0}, {saturation:F0}%, {lightness:F0}%, {backgroundAlpha:F2});" +
+            return FormattableString.Invariant($"background: hsla({hue:F0}, {saturation:F0}%, {lightness:F0}%, {backgroundAlpha:F2});") +
                    $" --field-heatmap-accent: {labelAccent};" +
                    $" --field-heatmap-label: {labelText};" +
                    $" --field-heatmap-value: {valueText};" +
