@@ -111,11 +111,11 @@ public class ReviewFieldHeatmapSummaryCard : ApplicationComponentBase {
         string label = $"hsla({valueHue:F0}, 52%, 92%, 0.92)";
         double valueLightness = 97 - (quality * 9) - (severity * 4);
         string value = $"hsl({valueHue:F0}, 84%, {valueLightness:F0}%)";
-        string meta = $"hsla({valueHue:F0}, 58%, 90%, {0.82 + (severity * 0.06):F2})";
+        string meta = FormattableString.Invariant($"hsla({valueHue:F0}, 58%, 90%, {0.82 + (severity * 0.06):F2})");
 
         // Background goes inline while the other colours are passed as custom properties for the
         // cell's child spans to read.
-        return string.Join(' ', $"background: hsla({hue:F0}, {saturation:F0}%, {lightness:F0}%, {alpha:F2});",
+        return string.Join(' ', FormattableString.Invariant($"background: hsla({hue:F0}, {saturation:F0}%, {lightness:F0}%, {alpha:F2});"),
                                 "--field-heatmap-accent: " + accent + ";",
                                 "--field-heatmap-label: " + label + ";",
                                 "--field-heatmap-value: " + value + ";",
