@@ -1204,11 +1204,13 @@ public class TargetImages : ApplicationComponentBase
             }
 
             // Reload images to show updated metrics
+            var analysisError = errorMessage;
             await LoadTargetAndImages();
+            errorMessage ??= analysisError;
             
             if (string.IsNullOrEmpty(errorMessage))
             {
-                errorMessage = $"Successfully calculated metrics for {processedImagesCount} image(s).";
+                Logger.LogInformation("Successfully calculated metrics for {Count} image(s).", processedImagesCount);
             }
         }
         catch (Exception ex)
