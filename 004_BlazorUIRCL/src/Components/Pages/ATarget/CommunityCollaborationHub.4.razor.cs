@@ -344,10 +344,14 @@ public partial class CommunityCollaborationHub : ApplicationComponentBase
     {
         if (!string.IsNullOrWhiteSpace(ReturnUrl))
         {
-            // ReturnUrl arrives escaped and is unescaped before navigating; without it the hub
-            // returns to the community page.
-            NavigationManager.NavigateTo(Uri.UnescapeDataString(ReturnUrl), forceLoad: false);
-            return;
+            // ReturnUrl arrives escaped and is unescaped before navigating; without it, or when it
+            // is not a local path, the hub returns to the community page.
+            var returnUrl = Uri.UnescapeDataString(ReturnUrl);
+            if (returnUrl.StartsWith('/') && !returnUrl.StartsWith("//") && !returnUrl.StartsWith("/\\"))
+            {
+                NavigationManager.NavigateTo(returnUrl, forceLoad: false);
+                return;
+            }
         }
 
         NavigationManager.NavigateTo("/targets/community", forceLoad: false);
@@ -577,7 +581,8 @@ public partial class CommunityCollaborationHub : ApplicationComponentBase
 
             // Group read state lives on the server, unlike private chats whose forced-unread flag
             // is only a saved local preference.
-            if (chatSummary.UnreadCount > 0)
+            var markRead = chatSummary.UnreadCount > 0;
+            if (markRead)
             {
                 if (chatSummary.Kind == CommunityGroupChatKind.Circle && chatSummary.CircleId.HasValue)
                 {
@@ -604,7 +609,7 @@ public partial class CommunityCollaborationHub : ApplicationComponentBase
                 _success = "Chat marked as unread.";
             }
 
-            // Falls back to the toggled summary's key when no room is open, so toggling from the
+            // Falls back to the toggled summary's key when no room is open, so marking read from the
             // list opens that room afterwards.
             var selectedKey = _selectedGroupChatKey ?? GetGroupChatKey(chatSummary);
             await LoadAsync();
@@ -612,10 +617,10 @@ public partial class CommunityCollaborationHub : ApplicationComponentBase
                 ?? OrderedGroupChats.FirstOrDefault(c => GetGroupChatKey(c) == selectedKey)
                 ?? ArchivedGroupChats.FirstOrDefault(c => GetGroupChatKey(c) == selectedKey);
 
-            if (updatedChat is not null)
+            if (updatedChat is not null && markRead)
             {
-                // Reselecting a room that was just marked unread marks it read again, because
-                // SelectGroupChatAsync marks any room with unread messages as read.
+                // Only a room just marked read is reselected, because SelectGroupChatAsync marks
+                // any room with unread messages as read.
                 await SelectGroupChatAsync(updatedChat);
             }
         }
