@@ -139,7 +139,7 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
     }
 
     private bool IsClientOptionSelected(ApplicationClientOption option)
-        => option.ClientConfigurationId == _collaborationApplicationEditor.ClientConfigurationId.Value;
+        => option.ClientConfigurationId == _collaborationApplicationEditor.ClientConfigurationId;
 
     private sealed class ApplicationClientOption
     {
