@@ -732,6 +732,7 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
             // example mid-March 2025 gives 1 March 2025 up to 1 March 2026.
             var rangeStart = new DateTime(currentYear, currentMonth, 1);
             var rangeEnd = rangeStart.AddYears(1);
+            var requestedObservatoryId = _planningObservatoryId;
             var possibilities = await ImagingPossibilitiesExecutionService.CalculateAsync(
                 new ImagingPossibilitiesCalculationRequest(
                     PlanningDeepSkyObject,
@@ -742,6 +743,11 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
                     SessionData.AvailableMoonAvoidanceProfiles ?? new List<MoonAvoidanceProfileDto>(),
                     GetPlanningMoonProfilesIncludingUnmapped()),
                 CancellationToken.None);
+            if (requestedObservatoryId != _planningObservatoryId)
+            {
+                return;
+            }
+
             _planningImagingPossibilities = possibilities;
 
             if (_isDisposed)
