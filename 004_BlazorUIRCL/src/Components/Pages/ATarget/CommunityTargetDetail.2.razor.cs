@@ -119,6 +119,7 @@ public partial class CommunityTargetDetail
             // LoadAsync runs before the id is recorded, so if it throws inside, the catch there
             // still lets the id be stored and the page will not reload until _detail is null or
             // the id changes.
+            _detail = null;
             await LoadAsync();
             _lastLoadedCommunityTargetId = CommunityTargetId;
         }
