@@ -182,11 +182,17 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
         if (!string.IsNullOrWhiteSpace(ReturnUrl))
         {
             // ReturnUrl arrives escaped in the query, so it is unescaped before navigating.
-            NavigationManager.NavigateTo(Uri.UnescapeDataString(ReturnUrl), forceLoad: false, replace: false);
-            return;
+            var decodedReturnUrl = Uri.UnescapeDataString(ReturnUrl);
+            if (decodedReturnUrl.StartsWith('/') &&
+                !decodedReturnUrl.StartsWith("//", StringComparison.Ordinal) &&
+                !decodedReturnUrl.StartsWith("/\\", StringComparison.Ordinal))
+            {
+                NavigationManager.NavigateTo(decodedReturnUrl, forceLoad: false, replace: false);
+                return;
+            }
         }
 
-        // Without a ReturnUrl, back always goes to community search.
+        // Without a local ReturnUrl, back always goes to community search.
         NavigationManager.NavigateTo("/targets/community", forceLoad: false, replace: false);
     }
 
