@@ -322,7 +322,8 @@ public partial class CommunityTargetDetail
         // When the owner's frame and this camera have opposite orientations (landscape against
         // portrait), turning the overlay by 90° lines up their long sides. Equal width and height
         // counts as wider on both sides.
-        if (ShouldRotateFramingOverlayForBetterMatch(ownerFrameSize.WidthArcmin, ownerFrameSize.HeightArcmin, equipment))
+        var rotateForMatch = ShouldRotateFramingOverlayForBetterMatch(ownerFrameSize.WidthArcmin, ownerFrameSize.HeightArcmin, equipment);
+        if (rotateForMatch)
         {
             relativeRotation += 90;
         }
@@ -331,8 +332,8 @@ public partial class CommunityTargetDetail
 
         var equipmentFov = equipment.CalculateEquipmentFOV();
         var preferredOverlap = GetPreferredMosaicOverlapPercent();
-        var panelsX = CalculateRequiredPanels(ownerFrameSize.WidthArcmin, equipmentFov.Width, preferredOverlap);
-        var panelsY = CalculateRequiredPanels(ownerFrameSize.HeightArcmin, equipmentFov.Height, preferredOverlap);
+        var panelsX = CalculateRequiredPanels(rotateForMatch ? ownerFrameSize.HeightArcmin : ownerFrameSize.WidthArcmin, equipmentFov.Width, preferredOverlap);
+        var panelsY = CalculateRequiredPanels(rotateForMatch ? ownerFrameSize.WidthArcmin : ownerFrameSize.HeightArcmin, equipmentFov.Height, preferredOverlap);
 
         // A mosaic is kept on whenever the owner planned one, even if this equipment would cover
         // the field in a single panel.
