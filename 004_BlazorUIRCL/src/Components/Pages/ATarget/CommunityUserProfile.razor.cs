@@ -366,9 +366,13 @@ namespace Blazor.UI.RCL.Components.Pages.ATarget
 
         private void NavigateBack()
         {
-            if (!string.IsNullOrWhiteSpace(ReturnUrl))
+            var returnUrl = string.IsNullOrWhiteSpace(ReturnUrl) ? null : Uri.UnescapeDataString(ReturnUrl).Trim();
+            if (returnUrl is not null
+                && returnUrl.StartsWith('/')
+                && !returnUrl.StartsWith("//", StringComparison.Ordinal)
+                && !returnUrl.StartsWith("/\\", StringComparison.Ordinal))
             {
-                NavigationManager.NavigateTo(Uri.UnescapeDataString(ReturnUrl));
+                NavigationManager.NavigateTo(returnUrl);
                 return;
             }
 
