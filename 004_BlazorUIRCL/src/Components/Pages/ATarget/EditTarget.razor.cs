@@ -32,6 +32,7 @@ namespace Blazor.UI.RCL.Components.Pages.ATarget;
 public class EditTarget : ApplicationComponentBase
 {
     private SfDialog? Dialog;
+    private EditForm? Form;
 
     [Inject] public IErrorHandlerService _errorHandler { get; set; } = null!;
     [Inject] public SessionData _sessionData { get; set; } = null!;
@@ -114,6 +115,7 @@ public class EditTarget : ApplicationComponentBase
         builder.AddComponentParameter(3, "class", "x-dialog-form grid grid-cols-1 gap-4 sm:gap-3 text-sm font-medium leading-normal text-gray-700 dark:text-gray-200");
         // The EditContext argument is not used. The fields bind straight to TargetModel.
         builder.AddAttribute(4, "ChildContent", (RenderFragment<EditContext>)(context => RenderFormFields));
+        builder.AddComponentReferenceCapture(5, value => Form = (EditForm)value);
         builder.CloseComponent();
     }
 
@@ -404,11 +406,15 @@ public class EditTarget : ApplicationComponentBase
     private async Task HandleSaveClick()
     {
         // The footer Save button is type "button" and sits outside the EditForm, so this path
-        // calls HandleValidSubmit directly and does not run the DataAnnotations validator. Only
-        // Enter in a field submits through OnValidSubmit.
+        // runs the form's validation itself before calling HandleValidSubmit. Enter in a field
+        // submits through OnValidSubmit.
         try
         {
             Console.WriteLine("Save button clicked");
+            if (Form?.EditContext == null || !Form.EditContext.Validate())
+            {
+                return;
+            }
             await HandleValidSubmit();
         }
         catch (Exception ex)
