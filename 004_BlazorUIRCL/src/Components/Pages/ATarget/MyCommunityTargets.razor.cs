@@ -29,8 +29,8 @@ public class MyCommunityTargets : ApplicationComponentBase
 
     protected override void OnInitialized()
     {
-        // replace is false, so this route remains in history and going back returns here and
-        // redirects again.
-        NavigationManager.NavigateTo("/targets/community?mine=true", replace: false);
+        // replace is true, so this route is dropped from history and going back does not
+        // return here.
+        NavigationManager.NavigateTo("/targets/community?mine=true", replace: true);
     }
 }
