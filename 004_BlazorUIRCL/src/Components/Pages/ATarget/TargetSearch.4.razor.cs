@@ -335,7 +335,7 @@ namespace Blazor.UI.RCL.Components.Pages.ATarget
             // becomes ra=30.
             double raInTime = target.RightAscension * 15;
             // The name is escaped because it is user text and may contain & or spaces.
-            string url = $"/sky-atlas?ra={raInTime}&dec={target.Declination}&name={Uri.EscapeDataString(target.Name)}";
+            string url = FormattableString.Invariant($"/sky-atlas?ra={raInTime}&dec={target.Declination}&name={Uri.EscapeDataString(target.Name)}");
 
             // Set equipment on target - this is the primary mechanism for passing equipment selection
             target.SelectedEquipmentId = equipmentId;
