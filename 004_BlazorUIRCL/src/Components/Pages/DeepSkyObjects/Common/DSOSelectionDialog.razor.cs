@@ -190,6 +190,9 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common
 
                     if (!AllowMultiSelection)
                     {
+                        // The wrapper keeps the button click from also reaching the row handler.
+                        builder.OpenElement(74, "span");
+                        builder.AddEventStopPropagationAttribute(75, "onclick", true);
                         builder.OpenComponent<SfButton>(41);
                         builder.AddComponentParameter(42, "CssClass", "e-primary e-small");
                         builder.AddComponentParameter(43, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => HandleDSOClick(dso)));
@@ -198,6 +201,7 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common
                             content.AddContent(45, localizer["Select"].Value);
                         }));
                         builder.CloseComponent();
+                        builder.CloseElement();
                     }
 
                     if (ShowImages)
