@@ -1260,7 +1260,7 @@ public class EquipmentFovComponent : ApplicationComponentBase
 
     /// <summary>
     /// Puts the backed-up values back onto the live overlay and closes the editor. Name and mosaic
-    /// values are not in this list, so they keep what the preview wrote.
+    /// values are restored as well.
     /// </summary>
     private async Task CancelEquipmentChanges()
     {
@@ -1268,6 +1268,12 @@ public class EquipmentFovComponent : ApplicationComponentBase
         if (_originalEquipment != null && _originalEquipmentBackup != null)
         {
             // Restore values from backup
+            _originalEquipment.NameOfEquipment = _originalEquipmentBackup.NameOfEquipment;
+            _originalEquipment.EnableMosaic = _originalEquipmentBackup.EnableMosaic;
+            _originalEquipment.MosaicPanelsX = _originalEquipmentBackup.MosaicPanelsX;
+            _originalEquipment.MosaicPanelsY = _originalEquipmentBackup.MosaicPanelsY;
+            _originalEquipment.MosaicOverlapPercent = _originalEquipmentBackup.MosaicOverlapPercent;
+            _originalEquipment.MosaicUseRotator = _originalEquipmentBackup.MosaicUseRotator;
             _originalEquipment.Camera.PixelSize = _originalEquipmentBackup.Camera.PixelSize;
             _originalEquipment.Camera.PixelX = _originalEquipmentBackup.Camera.PixelX;
             _originalEquipment.Camera.PixelY = _originalEquipmentBackup.Camera.PixelY;
@@ -1327,6 +1333,9 @@ public class EquipmentFovComponent : ApplicationComponentBase
         catch (Exception ex)
         {
             Console.WriteLine($"Error saving equipment: {ex.Message}");
+            // Keep the editor open so the edits are not lost and can be saved again or cancelled.
+            StateHasChanged();
+            return;
         }
 
         _editingEquipment = null;
