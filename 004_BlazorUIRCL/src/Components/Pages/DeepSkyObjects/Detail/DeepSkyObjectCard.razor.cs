@@ -102,13 +102,16 @@ public partial class DeepSkyObjectCard : ApplicationComponentBase
     protected override async Task OnParametersSetAsync()
     {
         // Fallback for different model sources in the same card component.
-        if (DeepSkyObject == null)
+        if (DeepSkyObject == null || ReferenceEquals(DeepSkyObject, _objectFromSearch))
         {
-            if (SearchResult?.Object != null)
+            if (SearchResult?.Object != null && !ReferenceEquals(DeepSkyObject, SearchResult.Object))
             {
-                // Only filled while null, so a value passed in directly always takes precedence
-                // over the search result.
+                // Only filled while null or still taken from a search result, so a value passed in
+                // directly always takes precedence over the search result.
                 DeepSkyObject = SearchResult.Object;
+                _objectFromSearch = DeepSkyObject;
+                _calculatedOppositionDate = null;
+                _oppositionDateCalculated = false;
             }
         }
 
@@ -196,7 +199,7 @@ public partial class DeepSkyObjectCard : ApplicationComponentBase
     {
         if (DeepSkyObject != null)
         {
-            var ra = FormatRa(DeepSkyObject.RightAscension);
+            var ra = FormatRa(DeepSkyObject.RightAscension / 15.0);
             var dec = FormatDec(DeepSkyObject.Declination);
             var coords = $"RA: {ra}, Dec: {dec}";
             await ClipboardService.SetTextAsync(coords);
@@ -261,6 +264,7 @@ public partial class DeepSkyObjectCard : ApplicationComponentBase
 
     // Embedded chart properties
     private Shared.Model.DTO.Settings.ObservatoryDto? _selectedObservatory;
+    private DeepSkyObjectDto? _objectFromSearch;
     /// <summary>
     /// Both times must be set for the chart to render.
     /// </summary>
