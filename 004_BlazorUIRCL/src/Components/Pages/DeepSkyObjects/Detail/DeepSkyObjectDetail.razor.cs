@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Shared.Model.DTO.DSO;
 using Syncfusion.Blazor.Navigations;
+using System.Globalization;
 
 namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Detail;
 
@@ -61,16 +62,16 @@ public class DeepSkyObjectDetail : ApplicationComponentBase
    /// </summary>
    private double? GetRightAscension()
    {
-      // Text that is empty or fails double.TryParse, which follows the current culture's number
+      // Text that is empty or fails double.TryParse, which uses the invariant culture's number
       // format, gives null instead of an error.
-      if (!string.IsNullOrEmpty(RaStr) && double.TryParse(RaStr, out var ra))
+      if (!string.IsNullOrEmpty(RaStr) && double.TryParse(RaStr, NumberStyles.Float, CultureInfo.InvariantCulture, out var ra))
          return ra;
       return null;
    }
 
    private double? GetDeclination()
    {
-      if (!string.IsNullOrEmpty(DecStr) && double.TryParse(DecStr, out var dec))
+      if (!string.IsNullOrEmpty(DecStr) && double.TryParse(DecStr, NumberStyles.Float, CultureInfo.InvariantCulture, out var dec))
          return dec;
       return null;
    }
