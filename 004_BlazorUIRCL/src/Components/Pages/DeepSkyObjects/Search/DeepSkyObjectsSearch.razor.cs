@@ -1520,6 +1520,7 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Search
             _cancellationTokenSource?.Cancel();
             _cancellationTokenSource?.Dispose();
             _cancellationTokenSource = new CancellationTokenSource();
+            var cancellationToken = _cancellationTokenSource.Token;
 
             isLoading = true;
 
@@ -1592,7 +1593,7 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Search
                     _isInitialSearch = true;
                     Console.WriteLine($"Initial search for page {currentPage} - server will cache metadata server-side");
 
-                    response = await DSOSearchService.SearchDeepSkyObjectsAsync(_currentFilter, _cancellationTokenSource.Token);
+                    response = await DSOSearchService.SearchDeepSkyObjectsAsync(_currentFilter, cancellationToken);
 
                     // Track if server cached the metadata
                     if (response.HasServerCachedMetadata == true)
@@ -1611,14 +1612,14 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Search
                     _currentFilter.UseServerCache = _hasServerCachedMetadata;
                     _currentFilter.LoadByDsoIds = []; // Not needed anymore
 
-                    response = await DSOSearchService.SearchDeepSkyObjectsAsync(_currentFilter, _cancellationTokenSource.Token);
+                    response = await DSOSearchService.SearchDeepSkyObjectsAsync(_currentFilter, cancellationToken);
 
                     _currentFilter.UseServerCache = false;
                 }
 
                 // A response that arrives after cancellation is dropped without touching session
                 // data. The finally block still clears isLoading.
-                if (_cancellationTokenSource.Token.IsCancellationRequested)
+                if (cancellationToken.IsCancellationRequested)
                     return;
 
                 // Cache the page results for instant navigation
@@ -2233,7 +2234,7 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Search
             // total of 0 and a new size of 10, the first 10 are shown with a total of 20 and 2
             // pages.
             var downloadedResults = searchResults.Take(pageSize).ToList();
-            var totalCachedCount = Math.Max(totalCount, downloadedResults.Count);
+            var totalCachedCount = Math.Max(totalCount, searchResults.Count);
             var totalCachedPages = Math.Max(1, (int)Math.Ceiling(totalCachedCount / (double)pageSize));
 
             SessionData.UpdateDSOSearchResults(_currentFilter, new DeepSkyObjectSearchResponseDto
