@@ -672,7 +672,7 @@ namespace Blazor.UI.RCL.Components.Pages.Scheduler
             {
             // Reload targets with updated templates for current equipment
             _schedulerTargetTemplates = null; // Force reload
-            await LoadTargetsAsync();
+            await LoadTargetsAsync(forceReload: true);
             }
 
         #endregion
@@ -682,7 +682,7 @@ namespace Blazor.UI.RCL.Components.Pages.Scheduler
         private async Task HandleSessionsSaved(System.Collections.Generic.List<ScheduledSessionDto> sessions)
             {
             // Sessions have been saved - reload targets to show updated schedule
-            await LoadTargetsAsync();
+            await LoadTargetsAsync(forceReload: true);
             }
 
         #endregion
