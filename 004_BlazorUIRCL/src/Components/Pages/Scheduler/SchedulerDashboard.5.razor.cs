@@ -99,6 +99,7 @@ public partial class SchedulerDashboard : ApplicationComponentBase
 		// Performance caching for imaging possibilities
 		private Dictionary<Guid, List<DailyImagingPossibility>> _imagingPossibilitiesCache = new();
 		private Dictionary<Guid, bool> _imagingLoadingStates = new();
+		private readonly object _imagingStateLock = new();
 		private Dictionary<Guid, bool> _showFullYearButtons = new();
 		
 		// Target selection and search
@@ -245,11 +246,14 @@ public partial class SchedulerDashboard : ApplicationComponentBase
 				
 				try
 				{
-					// Show loading indicator
-					_imagingLoadingStates[target.Id] = true;
-					// Every target the initial pass touches is offered the full-year button.
-					// HandleLoadFullYear removes the entry again once the user asks for it.
-					_showLoadFullYearButtons.Add(target.Id);
+					lock (_imagingStateLock)
+					{
+						// Show loading indicator
+						_imagingLoadingStates[target.Id] = true;
+						// Every target the initial pass touches is offered the full-year button.
+						// HandleLoadFullYear removes the entry again once the user asks for it.
+						_showLoadFullYearButtons.Add(target.Id);
+					}
 
 					var dso = _dsoData.GetValueOrDefault(target.Id);
 					if (dso == null)
@@ -272,19 +276,28 @@ public partial class SchedulerDashboard : ApplicationComponentBase
 						SessionData.AvailableMoonAvoidanceProfiles ?? new List<MoonAvoidanceProfileDto>());
 					
 					// Cache the result
-					_imagingPossibilitiesCache[target.Id] = possibilities;
-					_imagingPossibilitiesData[target.Id] = possibilities; // Keep existing for forecast charts
+					lock (_imagingStateLock)
+					{
+						_imagingPossibilitiesCache[target.Id] = possibilities;
+						_imagingPossibilitiesData[target.Id] = possibilities; // Keep existing for forecast charts
+					}
 				}
 				catch (Exception)
 				{
 					// Cache empty result to avoid repeated failures
-					_imagingPossibilitiesCache[target.Id] = new List<DailyImagingPossibility>();
-					_imagingPossibilitiesData[target.Id] = new List<DailyImagingPossibility>();
+					lock (_imagingStateLock)
+					{
+						_imagingPossibilitiesCache[target.Id] = new List<DailyImagingPossibility>();
+						_imagingPossibilitiesData[target.Id] = new List<DailyImagingPossibility>();
+					}
 				}
 				finally
 				{
 					// Hide loading indicator
-					_imagingLoadingStates[target.Id] = false;
+					lock (_imagingStateLock)
+					{
+						_imagingLoadingStates[target.Id] = false;
+					}
 					semaphore.Release();
 				}
 			});
