@@ -53,7 +53,7 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.Admin
         private IStringLocalizer<AppRes> localizer { get; set; }
 
         /// <summary>
-        /// The busy flags decide which buttons are disabled and which status panels render.
+        /// The busy flags decide which buttons are disabled and, with the status texts, which status panels render.
         /// </summary>
         private bool isImporting = false;
         private bool isUpdatingConstellations = false;
@@ -454,7 +454,7 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.Admin
                     }));
                     content.CloseComponent();
 
-                    if (isUpdatingConstellations)
+                    if (isUpdatingConstellations || !string.IsNullOrEmpty(constellationUpdateStatus))
                     {
                         content.OpenElement(184, "div");
                         content.AddAttribute(185, "style", "margin-top: 15px;");
@@ -638,7 +638,7 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.Admin
         private async Task ImportSelectedCatalog()
         {
             // Returns without any feedback when no catalog is chosen.
-            if (string.IsNullOrEmpty(selectedCatalog)) return;
+            if (string.IsNullOrEmpty(selectedCatalog) || isImporting) return;
             
             isImporting = true;
             importStatus = $"Starting import of {selectedCatalog} catalog...";
