@@ -759,7 +759,9 @@ public class AdminDsoManagement : ApplicationComponentBase
             // Refresh search results
             if (!string.IsNullOrWhiteSpace(_searchQuery))
             {
+                var message = _statusMessage;
                 await SearchDso();
+                _statusMessage ??= message;
             }
         }
         catch (Exception ex)
@@ -805,7 +807,9 @@ public class AdminDsoManagement : ApplicationComponentBase
                 // Refresh search results
                 if (!string.IsNullOrWhiteSpace(_searchQuery))
                 {
+                    var message = _statusMessage;
                     await SearchDso();
+                    _statusMessage ??= message;
                 }
             }
             else
