@@ -445,7 +445,7 @@ public class AdminLicenseManagement : ApplicationComponentBase
     {
         _toastTitle = title;
         _toastContent = content;
-        _toast?.ShowAsync();
+        _toast?.ShowAsync(new ToastModel { Title = title, Content = content });
     }
 
     /// <summary>
