@@ -82,9 +82,13 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.Equipment
             try
             {
                 var result = await EquipmentApiService.GetEquipmentByIdAsync(equipment.Id);
-                // If the API returns null, the dialog opens on whatever record was current before,
-                // not on an empty one.
-                currentEquipment = result ?? currentEquipment;
+                // If the API returns null, the list is reloaded and no dialog opens.
+                if (result == null)
+                {
+                    await LoadEquipments();
+                    return;
+                }
+                currentEquipment = result;
                 ShowEditDialog = true;
                 await editDialog.Show();
             }
