@@ -41,11 +41,20 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.MoonAvoidanceProfiles
         private int _totalPages => (int)Math.Ceiling((Profiles?.Count ?? 0) / (double)_pageSize);
         /// <summary>
         /// Skip starts at (page - 1) * size, so page 1 begins at index 0. Example: page 3 with size
-        /// 10 takes items 20 to 29, or fewer on the last page. Nothing clamps _currentPage when
-        /// Profiles shrinks, so a page past the end comes back empty.
+        /// 10 takes items 20 to 29, or fewer on the last page. OnParametersSet clamps _currentPage
+        /// when Profiles shrinks, so the page stays within range.
         /// </summary>
         private List<MoonAvoidanceProfileDto> _pagedProfiles =>
             (Profiles?.Skip((_currentPage - 1) * _pageSize).Take(_pageSize).ToList() ?? new List<MoonAvoidanceProfileDto>());
+
+        protected override void OnParametersSet()
+        {
+            base.OnParametersSet();
+            if (_currentPage > _totalPages)
+            {
+                _currentPage = Math.Max(1, _totalPages);
+            }
+        }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
