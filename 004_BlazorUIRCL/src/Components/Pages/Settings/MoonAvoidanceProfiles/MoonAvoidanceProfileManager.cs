@@ -126,7 +126,7 @@ public class MoonAvoidanceProfileManager : ApplicationComponentBase
             builder.OpenComponent<MoonAvoidanceProfileGridView>(42);
             builder.AddComponentParameter(43, "Profiles", _profiles);
             builder.AddComponentParameter(44, "OnEdit", EventCallback.Factory.Create<MoonAvoidanceProfileDto>(this, EditProfile));
-            builder.AddComponentParameter(45, "OnDelete", EventCallback.Factory.Create<MoonAvoidanceProfileDto>(this, DeleteProfile));
+            builder.AddComponentParameter(45, "OnDelete", EventCallback.Factory.Create<MoonAvoidanceProfileDto>(this, ConfirmDelete));
             builder.AddComponentParameter(46, "IsReadOnly", false);
             builder.CloseComponent();
         }
@@ -135,7 +135,7 @@ public class MoonAvoidanceProfileManager : ApplicationComponentBase
             builder.OpenComponent<MoonAvoidanceProfileListView>(47);
             builder.AddComponentParameter(48, "Profiles", _profiles);
             builder.AddComponentParameter(49, "OnEdit", EventCallback.Factory.Create<MoonAvoidanceProfileDto>(this, EditProfile));
-            builder.AddComponentParameter(50, "OnDelete", EventCallback.Factory.Create<MoonAvoidanceProfileDto>(this, DeleteProfile));
+            builder.AddComponentParameter(50, "OnDelete", EventCallback.Factory.Create<MoonAvoidanceProfileDto>(this, ConfirmDelete));
             builder.AddComponentParameter(51, "IsReadOnly", false);
             builder.CloseComponent();
         }
@@ -402,6 +402,7 @@ public class MoonAvoidanceProfileManager : ApplicationComponentBase
             {
                 await moonAvoidanceProfileApiService.DeleteProfileAsync(profile.Id);
                 await LoadProfiles();
+                await ReloadMoonAvoidanceDataInSession();
             }
         }
         catch (Exception ex)
