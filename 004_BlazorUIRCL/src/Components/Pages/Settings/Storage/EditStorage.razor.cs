@@ -1319,6 +1319,9 @@ public class EditStorage : ApplicationComponentBase
                     AddPathElement();
                 }
             }));
+            // An empty form attribute leaves the input without a form owner, so Enter only adds the
+            // segment and does not submit the storage form.
+            builder.AddAttribute(413, "form", "");
             builder.CloseElement();
             builder.OpenComponent<SfButton>(414);
             builder.AddComponentParameter(415, "IconCss", "e-icons e-plus");
