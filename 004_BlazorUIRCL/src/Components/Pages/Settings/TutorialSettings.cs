@@ -102,7 +102,7 @@ namespace Blazor.UI.RCL.Components.Pages.Settings
         private async Task ResetAllTutorials()
         {
             var confirmed = await JSRuntime.InvokeAsync<bool>("confirm", 
-                localizer["TutorialSettings_ResetAllConfirm"]);
+                localizer["TutorialSettings_ResetAllConfirm"].Value);
             
             // A cancelled confirm returns false and nothing is reset.
             if (confirmed)
