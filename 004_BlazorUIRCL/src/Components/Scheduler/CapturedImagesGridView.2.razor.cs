@@ -223,7 +223,7 @@ public partial class CapturedImagesGridView : ApplicationComponentBase
     private static bool SupportsCalibrationFileType(CapturedImageDto image)
     {
         // The file name's extension is preferred, with the path used only when the name is blank.
-        var extension = Path.GetExtension(!string.IsNullOrWhiteSpace(image.FileName) ? image.FileName : image.FilePath);
+        var extension = Path.GetExtension(!string.IsNullOrWhiteSpace(image.FileName) ? image.FileName : image.FilePath) ?? string.Empty;
         return extension.Equals(".fit", StringComparison.OrdinalIgnoreCase)
             || extension.Equals(".fits", StringComparison.OrdinalIgnoreCase)
             || extension.Equals(".fts", StringComparison.OrdinalIgnoreCase)
