@@ -357,6 +357,11 @@ public partial class EditImagingGoalsDialog : ApplicationComponentBase
 
     private void SelectAllPanels()
     {
+        if (_selectedPanelNumber.HasValue)
+        {
+            _panelCustomGoalsDict[_selectedPanelNumber.Value] = new List<EditableImagingGoal>(_panelCustomGoals);
+        }
+
         if (_selectedPanelNumber.HasValue && _panelBaseGoals.Any())
         {
             // Saves the selected panel's working base goals back into the dictionary before the
@@ -373,7 +378,7 @@ public partial class EditImagingGoalsDialog : ApplicationComponentBase
 
     private void SelectPanel(int panelNumber)
     {
-        if (_selectedPanelNumber.HasValue && _panelCustomGoals.Any())
+        if (_selectedPanelNumber.HasValue)
         {
             // The working lists are copies, so edits reach the dictionaries only when they are
             // written back here on switching panels.
