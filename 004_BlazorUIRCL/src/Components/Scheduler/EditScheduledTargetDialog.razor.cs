@@ -198,10 +198,18 @@ namespace Blazor.UI.RCL.Components.Scheduler
             builder.AddComponentParameter(6, "ShowCloseIcon", false);
             builder.AddComponentParameter(7, "CssClass", "x-form-dialog am-dialog am-settings-dialog edit-scheduled-target-dialog");
             builder.AddComponentParameter(8, "Visible", IsVisible);
-            // The dialog's own visibility change only updates the local IsVisible field and does
-            // not raise IsVisibleChanged. The header and footer buttons go through HandleCancel,
-            // which does notify the parent.
-            builder.AddComponentParameter(9, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => IsVisible = value));
+            // The dialog's own visibility change updates the local IsVisible field, and a close it
+            // makes itself goes through HandleCancel, as the header and footer buttons do, which
+            // notifies the parent.
+            builder.AddComponentParameter(9, "VisibleChanged", EventCallback.Factory.Create<bool>(this, async value =>
+            {
+                var wasVisible = IsVisible;
+                IsVisible = value;
+                if (!value && wasVisible)
+                {
+                    await HandleCancel();
+                }
+            }));
             builder.AddAttribute(10, "ChildContent", (RenderFragment)(templates =>
             {
                 templates.OpenComponent<DialogTemplates>(11);
