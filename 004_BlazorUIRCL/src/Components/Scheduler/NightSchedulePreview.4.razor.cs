@@ -343,7 +343,7 @@ public partial class NightSchedulePreview : ApplicationComponentBase, IDisposabl
     {
         // The name is escaped because it can contain spaces or symbols such as '+' and '&'; right
         // ascension and declination are passed unescaped as formatted numbers.
-        NavigationManager.NavigateTo($"/sky-atlas?ra={target.RightAscension}&dec={target.Declination}&name={Uri.EscapeDataString(target.Name)}");
+        NavigationManager.NavigateTo(FormattableString.Invariant($"/sky-atlas?ra={target.RightAscension}&dec={target.Declination}&name={Uri.EscapeDataString(target.Name)}"));
     }
 
     private static Shared.Model.DTO.DSO.DeepSkyObjectDto BuildDeepSkyObjectFromTarget(ScheduledTargetDto target)
