@@ -325,14 +325,15 @@ namespace Blazor.UI.RCL.Components.Scheduler
         {
             try
             {
-                // Errors in the single-field saves below are written to the console only; no toast
-                // is shown and the edited value stays on Target.
+                // A failed save here or in the single-field saves below shows an error toast. The
+                // edited value stays on Target.
                 Target.Name = newName;
                 await SaveTargetUpdate();
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error saving name: {ex.Message}");
+                Logger.LogError(ex, "Failed to save name");
+                NotificationService.ShowToast(EToastType.Error, "Failed to save name", "Error", 5000);
             }
         }
 
@@ -345,7 +346,8 @@ namespace Blazor.UI.RCL.Components.Scheduler
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error saving description: {ex.Message}");
+                Logger.LogError(ex, "Failed to save description");
+                NotificationService.ShowToast(EToastType.Error, "Failed to save description", "Error", 5000);
             }
         }
 
@@ -358,7 +360,8 @@ namespace Blazor.UI.RCL.Components.Scheduler
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error saving object type: {ex.Message}");
+                Logger.LogError(ex, "Failed to save object type");
+                NotificationService.ShowToast(EToastType.Error, "Failed to save object type", "Error", 5000);
             }
         }
 
@@ -371,7 +374,8 @@ namespace Blazor.UI.RCL.Components.Scheduler
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error saving PA: {ex.Message}");
+                Logger.LogError(ex, "Failed to save PA");
+                NotificationService.ShowToast(EToastType.Error, "Failed to save PA", "Error", 5000);
             }
         }
 
@@ -384,7 +388,8 @@ namespace Blazor.UI.RCL.Components.Scheduler
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error saving RA: {ex.Message}");
+                Logger.LogError(ex, "Failed to save RA");
+                NotificationService.ShowToast(EToastType.Error, "Failed to save RA", "Error", 5000);
             }
         }
 
@@ -397,7 +402,8 @@ namespace Blazor.UI.RCL.Components.Scheduler
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error saving Dec: {ex.Message}");
+                Logger.LogError(ex, "Failed to save Dec");
+                NotificationService.ShowToast(EToastType.Error, "Failed to save Dec", "Error", 5000);
             }
         }
 
@@ -415,7 +421,8 @@ namespace Blazor.UI.RCL.Components.Scheduler
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error saving coordinates: {ex.Message}");
+                Logger.LogError(ex, "Failed to save coordinates");
+                NotificationService.ShowToast(EToastType.Error, "Failed to save coordinates", "Error", 5000);
             }
         }
 
@@ -428,7 +435,8 @@ namespace Blazor.UI.RCL.Components.Scheduler
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error saving magnitude: {ex.Message}");
+                Logger.LogError(ex, "Failed to save magnitude");
+                NotificationService.ShowToast(EToastType.Error, "Failed to save magnitude", "Error", 5000);
             }
         }
 
@@ -441,7 +449,8 @@ namespace Blazor.UI.RCL.Components.Scheduler
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error saving size max: {ex.Message}");
+                Logger.LogError(ex, "Failed to save size max");
+                NotificationService.ShowToast(EToastType.Error, "Failed to save size max", "Error", 5000);
             }
         }
 
@@ -454,7 +463,8 @@ namespace Blazor.UI.RCL.Components.Scheduler
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Error saving size min: {ex.Message}");
+                Logger.LogError(ex, "Failed to save size min");
+                NotificationService.ShowToast(EToastType.Error, "Failed to save size min", "Error", 5000);
             }
         }
 
