@@ -383,7 +383,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                         : (node.NodeType == TreeNodeType.PanelGoal ? "e-icons e-video text-pink-500" : "e-icons e-video text-teal-500");
 
                     // Parse filter
-                    var filterEnum = Enum.Parse<ECameraFilter>(node.Filter);
+                    _ = Enum.TryParse<ECameraFilter>(node.Filter, out var filterEnum);
 
                     var goalOpacityClass = node.IsEnabled ? "" : "opacity-60";
                     var goalTextClass = node.IsEnabled ? "" : "line-through";
