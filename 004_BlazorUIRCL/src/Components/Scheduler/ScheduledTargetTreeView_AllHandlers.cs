@@ -382,12 +382,13 @@ public partial class ScheduledTargetTreeView
                 // Records are replaced using with, so each original target instance is left
                 // unchanged.
                 sortedTargets[i] = sortedTargets[i] with { EffectiveNightDate = DateOnly.FromDateTime(newOrder[i]) };
+                Targets[i] = sortedTargets[i];
             }
 
             // Rebuild tree to reflect new order (drag-and-drop visual showed correct order,
             // but tree re-sorts immediately unless we update EffectiveNightDate first)
             var data = sortedTargets;
-            // Only the copied list is passed on; Targets itself keeps its old dates.
+            // The copied list is passed on; Targets holds the same updated dates.
             await TreeViewService.UpdateSessionNameAndTimeline(TreeView, data);
 
             // The tree state is saved after the timeline update.
