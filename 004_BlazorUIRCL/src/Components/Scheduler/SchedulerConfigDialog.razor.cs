@@ -264,6 +264,7 @@ public partial class SchedulerConfigDialog
             IsDefault = false
         };
 
+        _excludeCollaborationTargets = false;
         // A new preset has no Id, so SaveConfig creates it.
         _isEditing = false;
         _showEditDialog = true;
