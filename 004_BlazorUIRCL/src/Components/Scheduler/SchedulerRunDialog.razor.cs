@@ -950,27 +950,11 @@ namespace Blazor.UI.RCL.Components.Scheduler
 
             try
             {
-                // Clear existing sessions if requested
-                if (_clearExistingSessions)
-                {
-                    await SessionService.DeleteSessionsByDateRangeAsync(_startDate, _endDate, 
-                        _selectedObservatoryId!.Value, _selectedEquipmentId!.Value);
-                }
-
                 // Manual selection keeps only ids that are still in the loaded target list. Ids
                 // selected under a previous observatory or equipment are dropped.
                 var targetsToSchedule = _useAllTargets 
                     ? _availableTargets 
                     : _availableTargets.Where(t => _selectedTargetIds.Contains(t.Id)).ToList();
-
-                // Store original config values and apply user selections temporarily
-                var originalStartDate = _selectedConfig!.StartDate;
-                // The chosen configuration is mutated in place so the scheduler sees the dialog's
-                // date range instead of the stored one; the saved values are written back once the
-                // run returns.
-                var originalEndDate = _selectedConfig.EndDate;
-                _selectedConfig.StartDate = _startDate;
-                _selectedConfig.EndDate = _endDate;
 
                 // Create progress reporter
                 var progressReporter = new Progress<SchedulerProgress>(p =>
@@ -979,20 +963,19 @@ namespace Blazor.UI.RCL.Components.Scheduler
                     StateHasChanged();
                 });
 
-                // Run scheduler with the selected configuration
+                // Run scheduler with the override settings and the dialog's date range
+                _overrideConfig.Id = _selectedConfig!.Id;
+                _overrideConfig.StartDate = _startDate;
+                _overrideConfig.EndDate = _endDate;
                 _result = await SchedulingAlgorithm.RunSchedulerAsync(
                     targetsToSchedule,
-                    _selectedConfig,
+                    _overrideConfig,
                     _selectedObservatory!,
                     _selectedEquipment!,
                     _filterMoonAvoidanceProfiles,
                     progressReporter,
                     _cancellationTokenSource.Token
                 );
-                
-                // Restore original config values
-                _selectedConfig.StartDate = originalStartDate;
-                _selectedConfig.EndDate = originalEndDate;
             }
             catch (Exception ex)
             {
@@ -1019,6 +1002,13 @@ namespace Blazor.UI.RCL.Components.Scheduler
 
             try
             {
+                // Clear existing sessions if requested
+                if (_clearExistingSessions)
+                {
+                    await SessionService.DeleteSessionsByDateRangeAsync(_startDate, _endDate, 
+                        _selectedObservatoryId!.Value, _selectedEquipmentId!.Value);
+                }
+
                 // Save all sessions at once
                 var createdSessions = await SessionService.CreateSessionsAsync(_result.Sessions);
 
@@ -1026,6 +1016,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 await OnSessionsSaved.InvokeAsync(createdSessions);
                 
                 // Close the dialog
+                _isVisible = false;
                 await OnClose.InvokeAsync();
             }
             finally
@@ -1118,6 +1109,9 @@ namespace Blazor.UI.RCL.Components.Scheduler
             _overrideConfig.LowerPriorityTo = config.LowerPriorityTo;
             _overrideConfig.UseMoonAvoidance = config.UseMoonAvoidance;
             _overrideConfig.MaxSequenceTimeMinutes = config.MaxSequenceTimeMinutes;
+            _overrideConfig.NoTargetBehavior = config.NoTargetBehavior;
+            _overrideConfig.NoTargetWaitMinutes = config.NoTargetWaitMinutes;
+            _overrideConfig.FilterPriority = config.FilterPriority;
         }
 
         private void ResetOverrides()
