@@ -87,6 +87,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
         private bool _showDetails;
         private SchedulerTargetTemplateDialog? _editDialog;
         private bool _isMobilePlatform;
+        private Guid? _lastEquipmentId;
 
         /// <summary>
         /// Gets the currently selected template.
@@ -112,8 +113,14 @@ namespace Blazor.UI.RCL.Components.Scheduler
 
             // Runs on every parameter pass. Supplied Templates win only when the list is
             // non-empty; an empty list falls through to the service. Templates are fetched only
-            // while _templates is empty or lacks the current Value, so a later change of
-            // EquipmentId alone keeps the list already loaded.
+            // while _templates is empty or lacks the current Value; a change of EquipmentId
+            // empties the list first so it is fetched again.
+            if (EquipmentId != _lastEquipmentId)
+            {
+                _lastEquipmentId = EquipmentId;
+                _templates = new();
+            }
+
             if (Templates != null && Templates.Any())
             {
                 // _templates then holds the caller's list object, not a copy.
