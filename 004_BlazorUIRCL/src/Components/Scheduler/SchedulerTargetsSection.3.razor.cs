@@ -401,6 +401,10 @@ public partial class SchedulerTargetsSection : IDisposable
                 _showLoadFullYearButtons.TryRemove(targetId, out _);
             }
         }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Error loading full year imaging possibilities for target {TargetId}", targetId);
+        }
         finally
         {
             // Cleanup runs even if the calculation throws, so the row never stays stuck in its
