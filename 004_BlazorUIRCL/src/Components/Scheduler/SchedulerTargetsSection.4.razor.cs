@@ -450,6 +450,22 @@ public partial class SchedulerTargetsSection : ApplicationComponentBase, IDispos
                     return;
                 }
 
+                // A download that finishes after the preview closed or moved to another capture is
+                // discarded, so its file is never shown for a different capture.
+                if (_previewCapturedImage?.Id != capture.Id)
+                {
+                    try
+                    {
+                        File.Delete(result.FilePath);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.LogDebug(ex, "Unable to delete temporary original variant preview file {TempFilePath}", result.FilePath);
+                    }
+
+                    return;
+                }
+
                 // Any earlier original-variant temp file is deleted before the new path is stored,
                 // so at most one such file is kept per component.
                 ResetOriginalVariantPreviewState(deleteTempFile: true);
