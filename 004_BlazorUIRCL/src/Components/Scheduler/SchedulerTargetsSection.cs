@@ -474,6 +474,11 @@ namespace Blazor.UI.RCL.Components.Scheduler
                     // not block.
                     await Task.WhenAll(scopedTargetsTask, templatesTask);
 
+                    if (_currentCacheKey != cacheKey)
+                    {
+                        return;
+                    }
+
                     var allTargets = scopedTargetsTask.Result;
                     _schedulerTargetTemplates = templatesTask.Result;
 
@@ -515,6 +520,11 @@ namespace Blazor.UI.RCL.Components.Scheduler
                 PopulateDSOData();
                 await FilterAndSortTargetsAsync();
                 QueueVisibleTargetLoads();
+
+                if (_currentCacheKey != cacheKey)
+                {
+                    return;
+                }
 
                 // The snapshot also copies each collection. Entries added to the live dictionaries
                 // after this point, such as lazily queued loads, are not in this cache entry until
