@@ -511,6 +511,11 @@ public class WeatherForecastCard : ApplicationComponentBase
     private bool _loading = true;
 
     /// <summary>
+    /// Counts loads so that only the newest one writes its result.
+    /// </summary>
+    private int _loadVersion;
+
+    /// <summary>
     /// Runs on every parameter update, including parent re-renders. The session cache keeps these
     /// from refetching each time.
     /// </summary>
@@ -525,6 +530,7 @@ public class WeatherForecastCard : ApplicationComponentBase
     /// </summary>
     private async Task LoadWeatherForecast()
     {
+        var version = ++_loadVersion;
         // With no observatory there is nothing to fetch. Clearing the forecast and loading flag
         // leaves only the attribution line on screen.
         if (Observatory == null)
@@ -553,30 +559,42 @@ public class WeatherForecastCard : ApplicationComponentBase
             }
 
             // Fetch from API if not cached
-            _weatherForecast = await WeatherService.GetForecastAsync(
-                Observatory.Latitude,
-                Observatory.Longitude,
+            var observatory = Observatory;
+            var forecast = await WeatherService.GetForecastAsync(
+                observatory.Latitude,
+                observatory.Longitude,
                 Days);
+            if (version != _loadVersion)
+            {
+                return;
+            }
+            _weatherForecast = forecast;
 
             // Cache the result
             if (_weatherForecast != null)
             {
                 // A null result is not cached, so the next parameter update tries the API again.
-                SessionData.CacheWeatherForecast(Observatory.Id, _weatherForecast);
+                SessionData.CacheWeatherForecast(observatory.Id, _weatherForecast);
             }
         }
         catch (Exception ex)
         {
             // Clearing the forecast makes the render reach the error branch and not show stale
             // data.
-            _error = ex.Message;
-            _weatherForecast = null;
+            if (version == _loadVersion)
+            {
+                _error = ex.Message;
+                _weatherForecast = null;
+            }
         }
         finally
         {
-            // Runs on success, cache hit and failure alike, so the spinner is always removed.
-            _loading = false;
-            StateHasChanged();
+            // Runs on success, cache hit and failure alike; the newest load removes the spinner.
+            if (version == _loadVersion)
+            {
+                _loading = false;
+                StateHasChanged();
+            }
         }
     }
 
