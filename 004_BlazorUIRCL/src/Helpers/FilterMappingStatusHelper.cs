@@ -39,6 +39,11 @@ public static class FilterMappingStatusHelper
             filters.Add(selectedFilter);
         }
 
+        if (!string.IsNullOrWhiteSpace(currentFilter))
+        {
+            filters.Add(currentFilter);
+        }
+
         return filters
             .Where(filter => !string.IsNullOrWhiteSpace(filter))
             .Select(filter => filter.Trim())
