@@ -69,7 +69,7 @@ public static class AstroManagerLinkParser
         if (string.IsNullOrWhiteSpace(link))
             return false;
 
-        if (link.StartsWith("/", StringComparison.Ordinal))
+        if (link.StartsWith("/", StringComparison.Ordinal) && !link.StartsWith("//", StringComparison.Ordinal))
         {
             route = link;
             return true;
