@@ -28,6 +28,7 @@ namespace Blazor.UI.RCL.Services
 
         private CardLayoutSettings? _currentLayout;
         private CustomViewPreferences? _customViewPreferences;
+        private bool _customViewPreferencesLoadFailed;
         private DeviceType? _currentDeviceType;
 
         /// <summary>
@@ -551,6 +552,7 @@ namespace Blazor.UI.RCL.Services
                 // Every custom-view operation reloads from storage first, so the in-memory copy
                 // never outlives one call. Edits made elsewhere are picked up, and unsaved local
                 // changes are overwritten.
+                _customViewPreferencesLoadFailed = false;
                 var customViewsJson = await _userPreferenceService.GetPreferenceAsync<string>(CUSTOM_VIEWS_PREFERENCE_KEY);
                 
                 if (!string.IsNullOrEmpty(customViewsJson))
@@ -571,6 +573,7 @@ namespace Blazor.UI.RCL.Services
             {
                 _logger.LogError(ex, "Error loading custom view preferences, creating new");
                 _customViewPreferences = new CustomViewPreferences();
+                _customViewPreferencesLoadFailed = true;
             }
         }
 
@@ -581,6 +584,10 @@ namespace Blazor.UI.RCL.Services
         {
             try
             {
+                if (_customViewPreferencesLoadFailed)
+                {
+                    throw new InvalidOperationException("Stored custom view preferences could not be loaded, so they were not overwritten");
+                }
                 var customViewsJson = JsonSerializer.Serialize(_customViewPreferences);
                 await _userPreferenceService.SetPreferenceAsync(CUSTOM_VIEWS_PREFERENCE_KEY, customViewsJson);
                 _logger.LogDebug("Saved custom view preferences");
