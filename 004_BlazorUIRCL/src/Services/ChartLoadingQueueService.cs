@@ -45,7 +45,7 @@ namespace Blazor.UI.RCL.Services {
             _ = Task.Run(() => ProcessQueueAsync(cancellationToken));
 
             try {
-                return await completionSource.Task;
+                return await completionSource.Task.WaitAsync(cancellationToken);
             } catch (OperationCanceledException) {
                 // Removes the request so the processing loop skips it when it is dequeued and
                 // hands the slot back.
@@ -55,13 +55,16 @@ namespace Blazor.UI.RCL.Services {
         }
 
         public void CompleteChartLoad(string chartId) {
+            bool heldSlot = false;
             if (_completionSources.TryRemove(chartId, out var completionSource)) {
+                heldSlot = completionSource.Task.IsCompletedSuccessfully;
                 completionSource.TrySetResult(true);
             }
             _activeRequests.TryRemove(chartId, out _);
-            // Releases the permit even if the id was not active, so calling this twice or for an
-            // unknown chart adds an extra permit.
-            _loadSemaphore.Release();
+            // Releases the permit only when this chart had been signalled and still held it.
+            if (heldSlot) {
+                _loadSemaphore.Release();
+            }
         }
 
         public void CancelChartLoad(string chartId) {
