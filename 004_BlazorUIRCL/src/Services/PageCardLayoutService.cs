@@ -31,6 +31,9 @@ public class PageCardLayoutService : IPageCardLayoutService
     // In-memory cache of custom view preferences
     private readonly Dictionary<string, CustomViewPreferences> _customViewsCache = new();
 
+    // Pages whose last layout load failed; their fallback layout is not cached
+    private readonly HashSet<string> _failedLayoutLoads = new();
+
     public PageCardLayoutService(
         UserPreferenceService userPreferenceService,
         IGlobalPageDefaultViewApiService globalPageDefaultViewApiService,
@@ -73,7 +76,10 @@ public class PageCardLayoutService : IPageCardLayoutService
 
         // Load and cache the layout.
         var layout = await LoadLayoutAsync(pageId, defaultLayoutFactory, deviceType);
-        _layoutCache[pageId] = layout;
+        if (!_failedLayoutLoads.Remove(pageId))
+        {
+            _layoutCache[pageId] = layout;
+        }
         return layout;
     }
 
@@ -426,10 +432,12 @@ public class PageCardLayoutService : IPageCardLayoutService
 
             if (!string.IsNullOrEmpty(layoutJson))
             {
-                // This deserializes without the camel-case options used by SaveLayoutAsync, so
-                // property names are matched case-sensitively against the camel-case names written
-                // there.
-                var layout = JsonSerializer.Deserialize<CardLayoutSettings>(layoutJson);
+                // Property names are matched case-insensitively, so the camel-case names written
+                // by SaveLayoutAsync are read back.
+                var layout = JsonSerializer.Deserialize<CardLayoutSettings>(layoutJson, new JsonSerializerOptions
+                {
+                    PropertyNameCaseInsensitive = true
+                });
 
                 if (layout != null)
                 {
@@ -505,7 +513,8 @@ public class PageCardLayoutService : IPageCardLayoutService
         {
             _logger.LogError(ex, "Error loading card layout for page {PageId}, using default", pageId);
             // Any failure in the chain, including malformed JSON or a failing service call, falls
-            // back to a fresh factory layout, and the caller caches that result.
+            // back to a fresh factory layout, which the caller does not cache.
+            _failedLayoutLoads.Add(pageId);
             return defaultLayoutFactory();
         }
     }
@@ -729,9 +738,11 @@ public class PageCardLayoutService : IPageCardLayoutService
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error loading custom view preferences for page {PageId}", pageId);
+            // Not cached, so the next call reads storage again and a save refuses to write.
+            return new CustomViewPreferences();
         }
         
-        // Missing, empty or unreadable stored preferences yield an empty set, which is cached so
+        // Missing or empty stored preferences yield an empty set, which is cached so
         // later calls for the page do not read storage again.
         var defaultPrefs = new CustomViewPreferences();
         _customViewsCache[pageId] = defaultPrefs;
@@ -743,6 +754,11 @@ public class PageCardLayoutService : IPageCardLayoutService
     /// </summary>
     private async Task SaveCustomViewPreferencesAsync(string pageId, CustomViewPreferences prefs)
     {
+        if (!_customViewsCache.ContainsKey(pageId))
+        {
+            throw new InvalidOperationException($"Custom view preferences for page {pageId} could not be loaded, so they were not overwritten");
+        }
+
         try
         {
             _customViewsCache[pageId] = prefs;
