@@ -288,7 +288,7 @@ public static class TargetSearchProjectionService
 
         return normalizedCatalog switch
         {
-            "MESSIER" => normalizedIdentifier.StartsWith("M"),
+            "MESSIER" => normalizedIdentifier.StartsWith("M") && !normalizedIdentifier.StartsWith("MEL"),
             "NGC" => normalizedIdentifier.StartsWith("NGC"),
             "IC" => normalizedIdentifier.StartsWith("IC"),
             "UGC" => normalizedIdentifier.StartsWith("UGC"),
@@ -296,7 +296,7 @@ public static class TargetSearchProjectionService
             "LBN" => normalizedIdentifier.StartsWith("LBN"),
             "LDN" => normalizedIdentifier.StartsWith("LDN"),
             "SHARPLESS" => normalizedIdentifier.StartsWith("SH2") || normalizedIdentifier.StartsWith("SH "),
-            "CALDWELL" => normalizedIdentifier.StartsWith("C"),
+            "CALDWELL" => normalizedIdentifier.StartsWith("C") && !normalizedIdentifier.StartsWith("CR") && !normalizedIdentifier.StartsWith("COLLINDER"),
             "BARNARD" => normalizedIdentifier.StartsWith("B"),
             "MELOTTE" => normalizedIdentifier.StartsWith("MEL"),
             "COLLINDER" => normalizedIdentifier.StartsWith("CR"),
