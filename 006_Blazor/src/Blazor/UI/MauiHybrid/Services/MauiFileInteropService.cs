@@ -18,7 +18,11 @@ public sealed class MauiFileInteropService : IFileInteropService, IAsyncDisposab
 
     public async Task<string?> PickFileAsync(string? filters = null)
     {
+#if WINDOWS
         return await TryPickFileOnWindowsAsync(filters);
+#else
+        return await TryPickFileWithMauiAsync(filters);
+#endif
     }
 
     public async Task<string?> PickSaveFileAsync(string suggestedName, string? filters = null)
