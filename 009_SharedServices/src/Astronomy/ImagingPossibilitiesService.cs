@@ -624,7 +624,7 @@ namespace Shared.Services.Astronomy
                             var tracking = windowTracking[Guid.Empty];
                             if (!tracking.CurrentStart.HasValue)
                             {
-                                windowTracking[Guid.Empty] = (currentTime, currentTime.Add(timeStep), 0);
+                                windowTracking[Guid.Empty] = (currentTime, currentTime.Add(timeStep), tracking.MaxWindowMinutes);
                             }
                             else
                             {
@@ -653,6 +653,27 @@ namespace Shared.Services.Astronomy
                                 }
                             }
 
+                        }
+                    }
+                    else
+                    {
+                        // DSO below the horizon ends any observable period for every profile
+                        foreach (var profileId in windowTracking.Keys.ToList())
+                        {
+                            var tracking = windowTracking[profileId];
+                            if (tracking.CurrentStart.HasValue && tracking.CurrentEnd.HasValue)
+                            {
+                                var windowMinutes = (int)(tracking.CurrentEnd.Value - tracking.CurrentStart.Value).TotalMinutes;
+                                if (windowMinutes > tracking.MaxWindowMinutes)
+                                {
+                                    imagingWindows[profileId] = (tracking.CurrentStart, tracking.CurrentEnd);
+                                    windowTracking[profileId] = (null, null, windowMinutes);
+                                }
+                                else
+                                {
+                                    windowTracking[profileId] = (null, null, tracking.MaxWindowMinutes);
+                                }
+                            }
                         }
                     }
 
