@@ -449,7 +449,8 @@ public static class AstroManagerImageGrading
                 ? Math.Max(0, percentDeviation)
                 : Math.Max(0, -percentDeviation);
 
-            return direction == AstroImageMetricHardRejectDirection.GreaterThanOrEqual
+            var deviationDirection = metric.HardRejectDirection ?? AstroImageMetricHardRejectDirection.GreaterThanOrEqual;
+            return deviationDirection == AstroImageMetricHardRejectDirection.GreaterThanOrEqual
                 ? absoluteDeviation >= threshold
                 : absoluteDeviation <= threshold;
         }
