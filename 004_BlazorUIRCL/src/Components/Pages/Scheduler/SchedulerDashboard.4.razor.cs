@@ -241,7 +241,7 @@ public partial class SchedulerDashboard : ApplicationComponentBase
         var raInDegrees = Target.RightAscension * 15.0;
 
         // Build URL with coordinate parameters
-        var url = $"/sky-atlas?ra={raInDegrees}&dec={Target.Declination}&name={Uri.EscapeDataString(Target.Name)}";
+        var url = FormattableString.Invariant($"/sky-atlas?ra={raInDegrees}&dec={Target.Declination}&name={Uri.EscapeDataString(Target.Name)}");
 
         // Pass the full target data through session storage for complete mosaic settings and project info
         SessionData.PendingScheduledTarget = Target;
