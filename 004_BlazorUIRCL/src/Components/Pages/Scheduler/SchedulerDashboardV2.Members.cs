@@ -444,7 +444,7 @@ public partial class SchedulerDashboardV2
     {
         SessionData.NavigationSource = "Scheduler";
         SessionData.PendingScheduledTarget = target;
-        var url = $"/sky-atlas?ra={target.RightAscension * 15.0}&dec={target.Declination}&name={Uri.EscapeDataString(target.Name ?? string.Empty)}&equipmentId={target.EquipmentId}";
+        var url = FormattableString.Invariant($"/sky-atlas?ra={target.RightAscension * 15.0}&dec={target.Declination}&name={Uri.EscapeDataString(target.Name ?? string.Empty)}&equipmentId={target.EquipmentId}");
         Navigation.NavigateTo(url);
     }
 
