@@ -305,4 +305,21 @@ public class SchedulerDashboardTests
 
         page.WaitForAssertion(() => Assert.Contains("Exposing", page.Markup));
     }
+
+    [Fact]
+    public void LastOperationResult_ShowsAFailureNewerThanTheLastSuccess()
+    {
+        var client = Guid.NewGuid();
+        var history = new[]
+        {
+            new RemoteCommandDto { ClientLicenseId = client, CommandType = RemoteCommandType.StartAutofocus, Status = RemoteCommandStatus.Completed, CompletedAt = DateTime.UtcNow.AddMinutes(-10) },
+            new RemoteCommandDto { ClientLicenseId = client, CommandType = RemoteCommandType.StartAutofocus, Status = RemoteCommandStatus.Failed, CompletedAt = DateTime.UtcNow.AddMinutes(-2) },
+        };
+
+        var result = new Blazor.Services.Core.Scheduler.SchedulerDashboardStateService(
+            Microsoft.Extensions.Logging.Abstractions.NullLogger<Blazor.Services.Core.Scheduler.SchedulerDashboardStateService>.Instance)
+            .GetLastOperationResult(history, client);
+
+        Assert.False(result!.Success);
+    }
 }
