@@ -169,4 +169,16 @@ public class TargetSearchPageTests
             Assert.Equal(85.2, markers.RootElement[0].GetProperty("ra").GetDouble(), 6);
         });
     }
+
+    [Fact]
+    public void UpdateRequest_KeepsAHiddenImageAndTheCachedPreview()
+    {
+        var result = new Blazor.Model.ViewModel.TargetSearchResult { ShowImage = false, HipsImageDataBase64 = "iVBORw0KGgo=", HipsImageContentType = "image/png" };
+
+        var dto = result.ToUpdateRequest().ToDto();
+
+        Assert.False(dto.ShowImage);
+        Assert.Equal("iVBORw0KGgo=", dto.HipsImageDataBase64);
+        Assert.Equal("image/png", dto.HipsImageContentType);
+    }
 }
