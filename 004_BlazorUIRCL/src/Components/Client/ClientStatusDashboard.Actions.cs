@@ -67,7 +67,8 @@ public partial class ClientStatusDashboard : ApplicationComponentBase, IAsyncDis
             _isLoading = false;
         }
 
-        _refreshTimer = new System.Threading.Timer(_ => _ = InvokeAsync(RefreshClientsAsync), null, RefreshIntervalMs, RefreshIntervalMs);
+        if (!_disposed)
+            _refreshTimer = new System.Threading.Timer(_ => _ = InvokeAsync(RefreshClientsAsync), null, RefreshIntervalMs, RefreshIntervalMs);
     }
 
     public async ValueTask DisposeAsync()
@@ -76,6 +77,7 @@ public partial class ClientStatusDashboard : ApplicationComponentBase, IAsyncDis
         SignalRService.OnClientStatusUpdated -= HandleClientStatusUpdated;
         SignalRService.OnAllClientStatusesUpdated -= HandleAllClientStatusesUpdated;
 
+        _disposed = true;
         _refreshTimer?.Dispose();
         _clockTimer?.Dispose();
 

@@ -62,6 +62,7 @@ namespace Blazor.UI.RCL.Components.Client
         private const int RefreshIntervalMs = 5000; // Poll every 5 seconds
 
         private System.Threading.Timer? _clockTimer;
+        private bool _disposed;
         
         /// <summary>
         /// Counts refresh ticks so weather is fetched less often than status; with a 5000 ms poll,
