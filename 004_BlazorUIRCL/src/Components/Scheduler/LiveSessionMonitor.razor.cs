@@ -39,6 +39,7 @@ public class LiveSessionMonitor : ApplicationComponentBase
     
     private SessionStatusDto? _sessionStatus;
     private Timer? _refreshTimer;
+    private bool _disposed;
     private bool _loading = true;
 
     /// <summary>
@@ -336,7 +337,8 @@ public class LiveSessionMonitor : ApplicationComponentBase
     protected override async Task OnInitializedAsync()
     {
         await LoadSessionStatusAsync();
-        StartAutoRefresh();
+        if (!_disposed)
+            StartAutoRefresh();
     }
     
     private async Task LoadSessionStatusAsync()
@@ -428,6 +430,7 @@ public class LiveSessionMonitor : ApplicationComponentBase
     {
         // Stops any further ticks. A callback that is already running still finishes its load and
         // render request.
+        _disposed = true;
         _refreshTimer?.Dispose();
     }
 }
