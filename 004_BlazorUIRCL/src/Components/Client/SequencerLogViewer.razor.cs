@@ -74,6 +74,7 @@ public partial class SequencerLogViewer : ApplicationComponentBase
     private bool _isLoadingMore;
     private int _currentSkip;
     private System.Threading.Timer _refreshTimer;
+    private bool _disposed;
     private Guid _lastLoadedClientLicenseId = Guid.Empty;
     private DateTime _lastRefreshUtc = DateTime.MinValue;
     
@@ -105,7 +106,7 @@ public partial class SequencerLogViewer : ApplicationComponentBase
     {
         await RefreshLogs();
         
-        if (AutoRefresh)
+        if (AutoRefresh && !_disposed)
         {
             // The callback runs off the render thread, so the work is marshalled through
             // InvokeAsync. The first tick comes one interval after the initial load.
@@ -435,6 +436,7 @@ public partial class SequencerLogViewer : ApplicationComponentBase
     public void Dispose()
     {
         // The timer is null when AutoRefresh was false.
+        _disposed = true;
         _refreshTimer?.Dispose();
     }
 }
