@@ -196,7 +196,16 @@ namespace Blazor.UI.RCL.Components.Common
             // Main dialog visibility comes from the IsVisible parameter.
             // InitializeNewTargetFormAsync also sets it directly when the dialog opens itself.
             builder.AddComponentParameter(68, "Visible", IsVisible);
-            builder.AddComponentParameter(69, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => IsVisible = value));
+            // A close from the dialog itself, such as Escape, goes through HandleCancel.
+            builder.AddComponentParameter(69, "VisibleChanged", EventCallback.Factory.Create<bool>(this, async value =>
+            {
+                var wasVisible = IsVisible;
+                IsVisible = value;
+                if (wasVisible && !value)
+                {
+                    await HandleCancel();
+                }
+            }));
             builder.AddAttribute(70, "ChildContent", (RenderFragment)(dialogBuilder =>
             {
                 dialogBuilder.OpenComponent<DialogTemplates>(71);
