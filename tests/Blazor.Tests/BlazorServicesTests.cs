@@ -17,6 +17,8 @@ using Blazor.Services.Api.Scheduler;
 using Blazor.Services.Api.Settings;
 using Blazor.Services.Api.Targets;
 using Blazor.Services.Api.Weather;
+using Blazor.Services.Api.Weather.Interfaces;
+using Blazor.Services.View.Logic;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -31,6 +33,7 @@ using Shared.Model.DTO.Client;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Settings;
 using Shared.Model.DTO.Users;
+using Shared.Model.DTO.Weather;
 using Shared.Model.Enums;
 using Shared.Model.Offline;
 
@@ -282,6 +285,29 @@ public class BlazorServicesTests
         Assert.Equal(3, fallback.Forecasts.Count);
         Assert.All(fallback.Forecasts, day => Assert.Equal(0, day.CloudCoverPercent));
         Assert.Equal(2, handler.Requests.Count);
+    }
+
+    /// <summary>
+    /// Answers as the backend does: one day per requested day, from today.
+    /// </summary>
+    private sealed class ForecastFromToday : IWeatherApiService
+    {
+        public Task<WeatherForecastResponseDto?> GetForecastAsync(double latitude, double longitude, int days = 7) =>
+            Task.FromResult<WeatherForecastResponseDto?>(new WeatherForecastResponseDto
+            {
+                Forecasts = Enumerable.Range(0, days).Select(i => new WeatherForecastDto { Date = DateTime.Today.AddDays(i), ObservingQuality = 80 }).ToList()
+            });
+    }
+
+    [Fact]
+    public async Task WeatherDataService_rates_nights_that_lie_several_days_ahead()
+    {
+        var service = new WeatherDataService(new ForecastFromToday(), new SessionData());
+        var nights = new[] { DateTime.Today.AddDays(5), DateTime.Today.AddDays(6) };
+
+        var quality = await service.LoadWeatherDataForDatesAsync(new ObservatoryDto { Id = Guid.NewGuid() }, nights);
+
+        Assert.Equal(new double?[] { 80, 80 }, nights.Select(night => quality[night]));
     }
 
     [Fact]
