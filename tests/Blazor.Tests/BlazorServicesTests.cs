@@ -18,6 +18,7 @@ using Blazor.Services.Api.Settings;
 using Blazor.Services.Api.Targets;
 using Blazor.Services.Api.Weather;
 using Blazor.Services.Api.Weather.Interfaces;
+using Blazor.Services.TelescopeSync;
 using Blazor.Services.View.Logic;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -32,6 +33,7 @@ using Shared.Model.DTO.ATarget;
 using Shared.Model.DTO.Client;
 using Shared.Model.DTO.DSO;
 using Shared.Model.DTO.Settings;
+using Shared.Model.DTO.TelescopeSync;
 using Shared.Model.DTO.Users;
 using Shared.Model.DTO.Weather;
 using Shared.Model.Enums;
@@ -308,6 +310,25 @@ public class BlazorServicesTests
         var quality = await service.LoadWeatherDataForDatesAsync(new ObservatoryDto { Id = Guid.NewGuid() }, nights);
 
         Assert.Equal(new double?[] { 80, 80 }, nights.Select(night => quality[night]));
+    }
+
+    [Fact]
+    public async Task TelescopeStatusMonitorService_keeps_an_update_file_the_backend_refused()
+    {
+        var syncDirectory = Directory.CreateTempSubdirectory().FullName;
+        var updates = Directory.CreateDirectory(Path.Combine(syncDirectory, "FromTelescope", "updates")).FullName;
+        File.WriteAllText(Path.Combine(updates, "m31.json"), JsonSerializer.Serialize(new TargetProgressUpdateDto { TargetName = "M 31" }));
+        var handler = new RecordingHandler().Answer(HttpStatusCode.InternalServerError);
+        var services = new ServiceCollection();
+        services.AddHttpClient("WebAPI", client => client.BaseAddress = new Uri("https://backend.test/")).ConfigurePrimaryHttpMessageHandler(() => handler);
+        var service = new TelescopeStatusMonitorService(NullLogger<TelescopeStatusMonitorService>.Instance, services.BuildServiceProvider().GetRequiredService<IHttpClientFactory>());
+
+        var result = await service.ProcessPendingStatusFilesAsync(syncDirectory);
+
+        Assert.Equal("/api/telescope-sync/target-update", Assert.Single(handler.Requests).PathAndQuery);
+        Assert.Equal(1, result.FilesFailed);
+        Assert.True(File.Exists(Path.Combine(updates, "m31.json")));
+        Directory.Delete(syncDirectory, true);
     }
 
     [Fact]
