@@ -226,6 +226,26 @@ public class DeepSkyObjectDetailTests
     }
 
     [Fact]
+    public void CoordinatesRoute_UnderACommaDecimalCulture_ReadsTheDottedRoute()
+    {
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        SelectObservatory(ctx, new DateTime(2026, 1, 10));
+        backend.Answers["/api/DeepSkyObjectSearch/search"] = JsonSerializer.Serialize(new DeepSkyObjectSearchResponseDto
+        {
+            Results = [new DeepSkyObjectSearchResultDto { Object = new DeepSkyObjectDto { Id = Guid.NewGuid(), Identifier = "M 42", Constellation = "Ori" } }],
+            TotalCount = 1, TotalPages = 1, Page = 1, PageSize = 1,
+        });
+
+        var page = ctx.Render<DeepSkyObjectDetail>(p => p
+            .Add(x => x.RaStr, "83.8221")
+            .Add(x => x.DecStr, "-5.3911"));
+
+        page.WaitForAssertion(() => Assert.Contains("Position 83.8221, -5.3911", page.Find("h1").TextContent), TimeSpan.FromSeconds(5));
+    }
+
+    [Fact]
     public void CoordinatesRoute_Malformed_LoadsNoObject()
     {
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
