@@ -153,6 +153,25 @@ public class SettingsPagesTests
     }
 
     [Fact]
+    public async Task Equipment_EditingOneTheBackendNoLongerHoldsOpensNoEditorOnAnother()
+    {
+        using var ctx = new BunitContext();
+        var store = Register(ctx, "/api/equipments");
+        var refractor = new EquipmentDto { Id = Guid.NewGuid(), NameOfEquipment = "Refractor" };
+        store.Lists["/api/equipments"].Add(JsonNode.Parse($"{{\"Id\":\"{refractor.Id}\",\"NameOfEquipment\":\"Refractor\"}}")!);
+        var page = ctx.Render<EquipmentManager>();
+        page.WaitForAssertion(() => Assert.Contains("Refractor", page.Markup));
+
+        // The refractor is marked for deletion (the question left open), then a setup removed
+        // elsewhere is chosen for editing.
+        var grid = page.FindComponent<EquipmentGridView>().Instance;
+        await page.InvokeAsync(() => grid.OnDelete.InvokeAsync(refractor));
+        await page.InvokeAsync(() => grid.OnEdit.InvokeAsync(new EquipmentDto { Id = Guid.NewGuid(), NameOfEquipment = "Removed" }));
+
+        Assert.True(page.Find(".am-settings-dialog").HasAttribute("hidden"));
+    }
+
+    [Fact]
     public void Admin_PagesStayHiddenFromAUserWithoutTheAdminRole()
     {
         using var ctx = new BunitContext();
