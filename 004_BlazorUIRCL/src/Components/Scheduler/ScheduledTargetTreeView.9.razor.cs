@@ -65,6 +65,12 @@ public partial class ScheduledTargetTreeView : ApplicationComponentBase, IAsyncD
             var updateDto = new UpdateScheduledTargetDto
             {
                 Id = target.Id,
+                Name = target.Name,
+                Description = target.Description,
+                Priority = target.Priority,
+                RepeatCount = target.RepeatCount,
+                ObjectType = target.ObjectType,
+                PA = target.PA,
                 SchedulerTargetTemplateId = target.SchedulerTargetTemplateId,
                 ImagingGoals = enabledGoals.Select(g => new CreateImagingGoalDto
                 {
