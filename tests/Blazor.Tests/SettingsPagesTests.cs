@@ -89,6 +89,23 @@ public class SettingsPagesTests
     }
 
     [Fact]
+    public void MoonAvoidanceProfile_DeleteIsSentOnlyAfterTheUserConfirmsIt()
+    {
+        using var ctx = new BunitContext();
+        var store = Register(ctx, "/api/moonavoidanceprofiles", "/api/moonavoidanceprofiles/filter-assignments-v2");
+        var id = Guid.NewGuid();
+        store.Lists["/api/moonavoidanceprofiles"].Add(new JsonObject { ["id"] = id.ToString(), ["name"] = "Narrowband wide" });
+        var page = ctx.Render<MoonAvoidanceProfileManager>();
+        page.WaitForAssertion(() => Assert.Contains("Narrowband wide", page.Markup));
+
+        page.Find("button[title='Delete']").Click();
+        Assert.DoesNotContain(store.Requests, r => r.Method == HttpMethod.Delete);
+
+        page.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click();
+        page.WaitForAssertion(() => Assert.Contains(store.Requests, r => r.Method == HttpMethod.Delete && r.Path == $"/api/moonavoidanceprofiles/{id}"));
+    }
+
+    [Fact]
     public async Task Observatory_SavedFromItsEditorIsSentAndListedBack()
     {
         using var ctx = new BunitContext();
