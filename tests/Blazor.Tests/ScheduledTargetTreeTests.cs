@@ -133,4 +133,22 @@ public class ScheduledTargetTreeTests
         Assert.DoesNotContain("Veil", tree.Markup);
         Assert.DoesNotContain("Andromeda Galaxy", tree.Markup);
     }
+
+    [Fact]
+    public void Tree_ExpandsATargetWhoseGoalFilterNameIsNotAStandardFilter()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        var target = Target("Orion Nebula", "Nebula", ScheduledTargetStatus.Active, 10);
+        target.ImagingGoals.Add(new ImagingGoalDto { Id = Guid.NewGuid(), FilterName = "L-eXtreme", GoalExposureCount = 20, IsEnabled = true });
+
+        var tree = ctx.Render<ScheduledTargetTreeView>(p => p
+            .Add(t => t.Targets, new List<ScheduledTargetDto> { target })
+            .Add(t => t.UseExternalControls, true)
+            .Add(t => t.GroupBy, TargetGroupByOption.None));
+
+        tree.WaitForAssertion(() => Assert.Contains("Orion Nebula", tree.Markup));
+        tree.Find("button.e-icon-expandable").Click();
+        tree.WaitForAssertion(() => Assert.Single(tree.FindAll(".am-tree-node--goal")));
+    }
 }
