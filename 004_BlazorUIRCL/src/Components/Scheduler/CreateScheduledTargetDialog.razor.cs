@@ -623,7 +623,16 @@ namespace Blazor.UI.RCL.Components.Scheduler
 
             foreach (var exposureTemplateId in missingIds)
             {
-                var template = await ExposureTemplateService.GetTemplateAsync(exposureTemplateId);
+                ExposureTemplateDto? template;
+                try
+                {
+                    template = await ExposureTemplateService.GetTemplateAsync(exposureTemplateId);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine($"Error loading exposure template: {ex.Message}");
+                    continue;
+                }
                 if (template is not null && _exposureTemplates.All(t => t.Id != template.Id))
                 {
                     _exposureTemplates.Add(template);
