@@ -73,7 +73,7 @@ public partial class FilterMappingDialog : ApplicationComponentBase
         var candidateSource = FilterMappingStatusHelper.GetKnownNinaFilters(new EquipmentDto
         {
             NinaReportedFilterNames = storedReportedFilters?.ToList() ?? new List<string>()
-        }, ninaFilters ?? fallbackNinaFilters, selectedFilter, null);
+        }, ninaFilters ?? fallbackNinaFilters, selectedFilter, currentFilter);
 
         var merged = candidateSource.ToList();
         if (fallbackNinaFilters != null)
