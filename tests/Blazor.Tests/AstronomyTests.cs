@@ -182,4 +182,21 @@ public class AstronomyTests
         Assert.Equal(night.AstronomicalBegin, polar[0].AstronomicalTwilightStart);
         Assert.Equal(0, Assert.Single(southern).TotalImagingMinutes);
     }
+
+    [Fact]
+    public async Task The_imaging_window_ends_when_the_object_sets()
+    {
+        // Over Berlin an object on the celestial equator stays above the horizon for less than half
+        // of each sidereal day, so a two-day walk sees it rise, set and rise again; the longest
+        // window is one pass, never the span from the first rise to the end of the walk.
+        var possibilities = new ImagingPossibilitiesService(_service, NullLogger<ImagingPossibilitiesService>.Instance);
+
+        var (minutes, windows) = await possibilities.CalculateObservableMinutesAndWindowsMultipleProfiles(
+            Utc(2024, 1, 15), Utc(2024, 1, 17), TimeSpan.FromMinutes(10), new List<MoonAvoidanceProfileDto>(),
+            null, 0.0, 0.0, Observatory(52.52, 13.405));
+
+        var (start, end) = windows[Guid.Empty];
+        Assert.InRange(minutes[Guid.Empty], 16 * 60, 26 * 60);
+        Assert.InRange((end!.Value - start!.Value).TotalHours, 8, 13);
+    }
 }
