@@ -218,6 +218,24 @@ public class RclFoundationTests
     }
 
     [Fact]
+    public void TargetSearchProjection_MessierAndCaldwellLeaveOutMelotteAndCollinder()
+    {
+        var targets = new List<TargetListItemDto>
+        {
+            Target("Pleiades", identifier: "M 45"),
+            Target("Coma Star Cluster", identifier: "Mel 111"),
+            Target("Hyades", identifier: "C 41"),
+            Target("Coathanger", identifier: "Cr 399"),
+        };
+
+        var messier = TargetSearchProjectionService.FilterTargetsStatic(targets, new TargetSearchFilterDto { Catalogs = new() { "Messier" } });
+        var caldwell = TargetSearchProjectionService.FilterTargetsStatic(targets, new TargetSearchFilterDto { Catalogs = new() { "Caldwell" } });
+
+        Assert.Equal(new[] { "Pleiades" }, messier.Select(t => t.Name));
+        Assert.Equal(new[] { "Hyades" }, caldwell.Select(t => t.Name));
+    }
+
+    [Fact]
     public void TargetSearchProjection_RaRangeAppliesOnlyWithTwoBounds()
     {
         var targets = new List<TargetListItemDto> { Target("East", ra: 5), Target("West", ra: 20) };
