@@ -33,6 +33,17 @@ public class SharedModelTests
     }
 
     [Fact]
+    public void TargetSearchFilterDeepCopy_KeepsTheIncludeUnknownFlags()
+    {
+        var source = new TargetSearchFilterDto { IncludeUnknownMagnitude = false, IncludeUnknownSize = false };
+
+        var copy = source.DeepCopy();
+
+        Assert.False(copy.IncludeUnknownMagnitude);
+        Assert.False(copy.IncludeUnknownSize);
+    }
+
+    [Fact]
     public void TargetSearchFilterReset_RestoresIncludeUnknownDefaultsAndClearsCriteria()
     {
         var filter = new TargetSearchFilterDto
