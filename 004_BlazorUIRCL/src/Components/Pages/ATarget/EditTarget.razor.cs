@@ -55,7 +55,7 @@ public class EditTarget : ApplicationComponentBase
         builder.AddComponentParameter(6, "Target", "#x-target-list");
         builder.AddComponentParameter(7, "IsModal", false);
         builder.AddComponentParameter(8, "AllowDragging", false);
-        builder.AddComponentParameter(9, "AllowResizing", "true");
+        builder.AddComponentParameter(9, "AllowResizing", true);
         builder.AddComponentParameter(10, "ShowCloseIcon", false);
         builder.AddComponentParameter(11, "Width", "600px");
         builder.AddComponentParameter(12, "aria-label", IsEditMode ? "Edit Target" : "Add New Target");
