@@ -924,7 +924,7 @@ public partial class SchedulerTargetsSection : ApplicationComponentBase, IDispos
         // Navigate to sky atlas with RA/Dec parameters
         // RA in Scheduler is in hours (0-24), need to convert to 0-360 degrees
         double raInDegrees = target.RightAscension * 15.0;
-        string url = $"/sky-atlas?ra={raInDegrees}&dec={target.Declination}&name={Uri.EscapeDataString(target.Name)}";
+        string url = FormattableString.Invariant($"/sky-atlas?ra={raInDegrees}&dec={target.Declination}&name={Uri.EscapeDataString(target.Name)}");
 
         // Add equipment ID if equipment is selected (not Guid.Empty)
         if (target.EquipmentId != Guid.Empty)
