@@ -196,7 +196,7 @@ public partial class SchedulerDashboardV2
         await LoadTargetsAsync();
     }
 
-    private void HandleClientStatusUpdated(ClientStatusDto status)
+    private void HandleClientStatusUpdated(ClientStatusDto status) => _ = InvokeAsync(() =>
     {
         var index = _clientStatuses.FindIndex(c => c.ClientLicenseId == status.ClientLicenseId);
         if (index >= 0)
@@ -207,8 +207,8 @@ public partial class SchedulerDashboardV2
         if (status.ClientLicenseId == _selectedClientId)
             _selectedClient = status;
 
-        _ = InvokeAsync(StateHasChanged);
-    }
+        StateHasChanged();
+    });
 
     private void HandleAllClientStatusesUpdated(List<ClientStatusDto> statuses)
     {
