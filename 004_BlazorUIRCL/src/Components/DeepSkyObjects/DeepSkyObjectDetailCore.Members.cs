@@ -200,7 +200,6 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase, IDispos
         SessionData.ObservatorySiteElevationMeters = observatory.SiteElevationMeters;
         await SessionData.UpdateAstronomicalDataAsync(date);
         SyncSelectedEquipmentContext();
-        ResetImagingPossibilitiesState();
         await InvokeAsync(StateHasChanged);
     }
 
