@@ -206,7 +206,6 @@ public partial class DeepSkyObjectDetailCore : ApplicationComponentBase
         SessionData.SelectedObservatory = observatory;
         SessionData.ObservatorySiteElevationMeters =
             observatory.SiteElevationMeters;
-        ResetImagingPossibilitiesState();
 
         await SessionData.ConfigUserService.SaveLastSelectedObservatoryAsync(
             observatory.Id);
