@@ -138,6 +138,22 @@ public class SettingsPagesTests
     }
 
     [Fact]
+    public void Observatory_HorizonPointsKeepTheirValuesWhenTheEditorSwitchesToTheGrid()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        List<Shared.Model.DTO.Common.AltAzCoordDto>? reported = null;
+        var input = ctx.Render<Blazor.UI.RCL.Components.Library.Common.CustomHorizonInput>(p => p
+            .Add(c => c.Value, [new() { Azimuth = 123.6, Altitude = 25.27 }])
+            .Add(c => c.ValueChanged, (List<Shared.Model.DTO.Common.AltAzCoordDto> points) => reported = points));
+
+        input.FindAll("button").First(b => b.TextContent.Contains("Grid")).Click();
+
+        var point = Assert.Single(reported!);
+        Assert.Equal((123.6, 25.27), (point.Azimuth, point.Altitude));
+    }
+
+    [Fact]
     public void Observatory_WithTheNameLeftEmptyShowsTheValidationMessageAndSendsNothing()
     {
         using var ctx = new BunitContext();
