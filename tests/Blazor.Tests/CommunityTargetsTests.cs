@@ -233,6 +233,23 @@ public class CommunityTargetsTests
     }
 
     [Fact]
+    public void CommunityTargetDetail_SwitchingToATargetThatFailsToLoadNoLongerShowsThePreviousOne()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var (first, second) = (Guid.NewGuid(), Guid.NewGuid());
+        backend.Details[first] = new CommunityTargetDetailDto { Target = new CommunityTargetDto { Id = first, Name = "Heart Nebula wide field" } };
+        backend.Routes[$"GET /api/communitytarget/public/{second}/detail-core"] = _ => throw new HttpRequestException("offline");
+
+        var page = ctx.Render<CommunityTargetDetail>(p => p.Add(c => c.CommunityTargetId, first));
+        page.WaitForAssertion(() => Assert.Contains("Heart Nebula wide field", page.Markup));
+        page.Render(p => p.Add(c => c.CommunityTargetId, second));
+
+        page.WaitForAssertion(() => Assert.Contains(backend.Requests, r => r.Path == $"/api/communitytarget/public/{second}/detail-core"));
+        page.WaitForAssertion(() => Assert.DoesNotContain("Heart Nebula wide field", page.Markup));
+    }
+
+    [Fact]
     public void CommunityTargetDetail_UnknownTargetShowsNotFound()
     {
         using var ctx = new BunitContext();
