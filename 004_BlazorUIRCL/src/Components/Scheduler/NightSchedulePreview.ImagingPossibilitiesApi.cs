@@ -27,9 +27,10 @@ using Blazor.UI.RCL.LocalizationResources;
 namespace Blazor.UI.RCL.Components.Scheduler;
 
 // Another version of the target-card imaging-possibility load, moved unchanged out of
-// NightSchedulePreview.4.razor.cs: it is written against an imaging-possibilities API (slot
-// estimates, per-filter active periods, GetImagingPossibilitiesAsync requests) that no file holds.
-// The built copy of this job is LoadTargetCardImagingPossibilities in NightSchedulePreview.9.razor.cs.
+// NightSchedulePreview.TargetCardAndTimeHelpers.razor.cs: it is written against an
+// imaging-possibilities API (slot estimates, per-filter active periods,
+// GetImagingPossibilitiesAsync requests) that no file holds. The built copy of this job is
+// LoadTargetCardImagingPossibilities in NightSchedulePreview.TargetCardImagingPossibilities.razor.cs.
 public partial class NightSchedulePreview
 {
     private async Task LoadTargetCardImagingPossibilitiesAsync(Guid targetId, bool loadFullYear)

@@ -14,7 +14,7 @@ using Shared.Model.DTO.Scheduler;
 using Shared.Model.Enums;
 
 /// <summary>
-/// The node template that ScheduledTargetTreeView.2.razor.cs held, for tree nodes of another shape
+/// The node template that ScheduledTargetTreeView.RenderTree.razor.cs held, for tree nodes of another shape
 /// (Type, EntityData, Parent). The tree renders its nodes through RenderNode instead.
 /// </summary>
 public partial class ScheduledTargetTreeView
