@@ -400,9 +400,9 @@ namespace Blazor.UI.RCL.Components.Common
                 // by every instance. It searches only the container element passed in, so each
                 // instance's inputs call back into that instance.
                 await JSRuntime.InvokeVoidAsync("eval", @"
-                window.setupCoordPasteInterceptor = window.setupCoordPasteInterceptor || function(dotNetRef, containerId) {
+                window.setupCoordPasteInterceptor = window.setupCoordPasteInterceptor || function(dotNetRef, container) {
                     // Find the masked textbox inputs inside this component's container
-                    const inputs = containerId.querySelectorAll('.e-maskedtextbox input');
+                    const inputs = container.querySelectorAll('.e-maskedtextbox input');
                     
                     inputs.forEach((input, index) => {
                         if (input._coordPasteHandler) return;
