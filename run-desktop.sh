@@ -11,8 +11,8 @@
 set -euo pipefail
 
 REPO="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
-APP_PROJECT="$REPO/003_Blazor/Blazor.UI.LinuxDesktop.csproj"
-APP_DIR="$REPO/003_Blazor/bin/Debug/net10.0"
+APP_PROJECT="$REPO/Blazor.UI.LinuxDesktop/Blazor.UI.LinuxDesktop.csproj"
+APP_DIR="$REPO/Blazor.UI.LinuxDesktop/bin/Debug/net10.0"
 APP_DLL="Blazor.UI.LinuxDesktop.dll"
 SERVER_DIR="$REPO/stubs/Server"
 TRIXIE_ROOT="${TRIXIE_ROOT:-/opt/trixie-root}"
@@ -53,11 +53,11 @@ glibc_older_than_2_38() {
 # (aladin-lite, from the same package.json) is put where the library serves it too.
 ensure_packages npm npm
 echo "Making the stylesheet..."
-npm install --prefix "$REPO/004_BlazorUIRCL/Styles" --no-audit --no-fund --silent
-"$REPO/004_BlazorUIRCL/Styles/node_modules/.bin/tailwindcss" -i "$REPO/004_BlazorUIRCL/Styles/app.css" \
-    -o "$REPO/004_BlazorUIRCL/wwwroot/css/app.css" --minify
-install -D -m 644 "$REPO/004_BlazorUIRCL/Styles/node_modules/aladin-lite/dist/aladin.js" \
-    "$REPO/004_BlazorUIRCL/wwwroot/lib/aladin-lite/aladin.js"
+npm install --prefix "$REPO/Blazor.UI.RCL/Styles" --no-audit --no-fund --silent
+"$REPO/Blazor.UI.RCL/Styles/node_modules/.bin/tailwindcss" -i "$REPO/Blazor.UI.RCL/Styles/app.css" \
+    -o "$REPO/Blazor.UI.RCL/wwwroot/css/app.css" --minify
+install -D -m 644 "$REPO/Blazor.UI.RCL/Styles/node_modules/aladin-lite/dist/aladin.js" \
+    "$REPO/Blazor.UI.RCL/wwwroot/lib/aladin-lite/aladin.js"
 
 echo "Building the stand-in server and the app..."
 dotnet build "$SERVER_DIR/Server.csproj" -v q -nologo -clp:ErrorsOnly
