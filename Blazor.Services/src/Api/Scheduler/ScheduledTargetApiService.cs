@@ -25,7 +25,7 @@ public class ScheduledTargetApiService : IScheduledTargetApiService
     /// Both caches are static, so they are shared by every instance of this service for the life of
     /// the app. Entries are added only after an expiry and size cleanup.
     /// </summary>
-    private static readonly ConcurrentDictionary<string, (string AstroBinImageUrl, string AstroBinImageId, DateTimeOffset ExpiresAtUtc)> _astroBinImageCache = new();
+    private static readonly ConcurrentDictionary<string, (string ImageData, string ContentType, DateTimeOffset ExpiresAtUtc)> _astroBinImageCache = new();
     private static readonly ConcurrentDictionary<Guid, (string Base64, string ContentType, DateTimeOffset ExpiresAtUtc)> _hipsImageCache = new();
     /// <summary>
     /// AstroBin lookups expire after 7 days. Sky-survey previews expire after 30 days and are
@@ -359,7 +359,7 @@ public class ScheduledTargetApiService : IScheduledTargetApiService
         }
     }
 
-    public async Task<(string AstroBinImageUrl, string AstroBinImageId)?> GetAstroBinCachedImageAsync(string astroBinImageId)
+    public async Task<(string ImageData, string ContentType)?> GetAstroBinCachedImageAsync(string astroBinImageId)
     {
         // An empty or null id returns null without a request or a cache lookup.
         if (string.IsNullOrEmpty(astroBinImageId))
@@ -369,7 +369,7 @@ public class ScheduledTargetApiService : IScheduledTargetApiService
         // the server and is overwritten on success.
         if (_astroBinImageCache.TryGetValue(astroBinImageId, out var entry) && entry.ExpiresAtUtc > DateTimeOffset.UtcNow)
         {
-            return (entry.AstroBinImageUrl, entry.AstroBinImageId);
+            return (entry.ImageData, entry.ContentType);
         }
 
         try

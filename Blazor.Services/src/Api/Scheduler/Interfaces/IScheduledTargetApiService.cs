@@ -32,7 +32,7 @@ public interface IScheduledTargetApiService
     /// A null tuple means no cached image; inside it, the preview URL and AstroBin id may each
     /// still be null.
     /// </summary>
-    Task<(string AstroBinImageUrl, string AstroBinImageId)?> GetAstroBinCachedImageAsync(string astroBinImageId);
+    Task<(string ImageData, string ContentType)?> GetAstroBinCachedImageAsync(string astroBinImageId);
     /// <summary>
     /// Reports the outcome as a tuple rather than throwing, so callers must check Success before
     /// using Status.
