@@ -369,7 +369,7 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
         return Math.Clamp(coverageDays ?? SeasonalObservabilityDefaultCoverageDays, 1, SeasonalObservabilityMaxCoverageDays);
     }
 
-    private static (DateTime StartDate, DateTime EndDate, int DayCount, int StartDayOffset) GetSeasonalObservabilityRange(
+    private static (DateTime StartDate, DateTime EndDate, int DayCount, int EndDayOffset) GetSeasonalObservabilityRange(
         DeepSkyObjectSearchFilterDto filterDto,
         ObservatoryDto observatory)
     {
@@ -404,8 +404,8 @@ public partial class IndexedDbDsoService : IIndexedDbDsoService
         var dayCount = Math.Clamp((endDate - startDate).Days + 1, 1, SeasonalObservabilityMaxQueryDays);
         // This offset counts from today to the end date, not to the start date, and is held within
         // the dataset's index range.
-        var startDayOffset = Math.Clamp((endDate - today).Days, 0, SeasonalObservabilityMaxQueryDays - 1);
-        return (startDate, endDate, dayCount, startDayOffset);
+        var endDayOffset = Math.Clamp((endDate - today).Days, 0, SeasonalObservabilityMaxQueryDays - 1);
+        return (startDate, endDate, dayCount, endDayOffset);
     }
 
     /// <summary>
