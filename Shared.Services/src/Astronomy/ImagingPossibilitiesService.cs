@@ -519,6 +519,29 @@ namespace Shared.Services.Astronomy
                     windowTracking[Guid.Empty] = (null, null, 0);
                 }
 
+                // Closes the profile's open run and keeps it as its window when it is the longest
+                // so far. The comparison is strict, so among runs of equal length the earliest one
+                // is kept.
+                void EndObservablePeriod(Guid profileId)
+                {
+                    var tracking = windowTracking[profileId];
+                    if (tracking.CurrentStart.HasValue && tracking.CurrentEnd.HasValue)
+                    {
+                        var windowDuration = tracking.CurrentEnd.Value - tracking.CurrentStart.Value;
+                        var windowMinutes = (int)windowDuration.TotalMinutes;
+
+                        if (windowMinutes > tracking.MaxWindowMinutes)
+                        {
+                            imagingWindows[profileId] = (tracking.CurrentStart, tracking.CurrentEnd);
+                            windowTracking[profileId] = (null, null, windowMinutes);
+                        }
+                        else
+                        {
+                            windowTracking[profileId] = (null, null, tracking.MaxWindowMinutes);
+                        }
+                    }
+                }
+
                 var currentTime = observationStart;
                 // Moon data is requested from the chart service only when at least one profile
                 // needs a distance check.
@@ -594,24 +617,7 @@ namespace Shared.Services.Astronomy
                                 else
                                 {
                                     // End of observable period - finalize window if it's the longest so far
-                                    var tracking = windowTracking[profile.Id];
-                                    if (tracking.CurrentStart.HasValue && tracking.CurrentEnd.HasValue)
-                                    {
-                                        var windowDuration = tracking.CurrentEnd.Value - tracking.CurrentStart.Value;
-                                        var windowMinutes = (int)windowDuration.TotalMinutes;
-
-                                        // The comparison is strict, so among runs of equal length
-                                        // the earliest one is kept.
-                                        if (windowMinutes > tracking.MaxWindowMinutes)
-                                        {
-                                            imagingWindows[profile.Id] = (tracking.CurrentStart, tracking.CurrentEnd);
-                                            windowTracking[profile.Id] = (null, null, windowMinutes);
-                                        }
-                                        else
-                                        {
-                                            windowTracking[profile.Id] = (null, null, tracking.MaxWindowMinutes);
-                                        }
-                                    }
+                                    EndObservablePeriod(profile.Id);
                                 }
                             }
                         }
@@ -660,20 +666,7 @@ namespace Shared.Services.Astronomy
                         // DSO below the horizon ends any observable period for every profile
                         foreach (var profileId in windowTracking.Keys.ToList())
                         {
-                            var tracking = windowTracking[profileId];
-                            if (tracking.CurrentStart.HasValue && tracking.CurrentEnd.HasValue)
-                            {
-                                var windowMinutes = (int)(tracking.CurrentEnd.Value - tracking.CurrentStart.Value).TotalMinutes;
-                                if (windowMinutes > tracking.MaxWindowMinutes)
-                                {
-                                    imagingWindows[profileId] = (tracking.CurrentStart, tracking.CurrentEnd);
-                                    windowTracking[profileId] = (null, null, windowMinutes);
-                                }
-                                else
-                                {
-                                    windowTracking[profileId] = (null, null, tracking.MaxWindowMinutes);
-                                }
-                            }
+                            EndObservablePeriod(profileId);
                         }
                     }
 
