@@ -62,6 +62,15 @@ public static class AstroManagerLinkParser
     public static bool TryGetInternalRouteFromKnownAstroUrls(string? link, out string route)
         => TryGetInternalRoute(link, PublicSiteBaseUrl, WebAppBaseUrl, out route);
 
+    /// <summary>
+    /// A return path is local when it starts with one "/" and is not one that a browser reads as
+    /// another host ("//host" or "/\host").
+    /// </summary>
+    public static bool IsLocalPath(string path)
+        => path.StartsWith('/')
+           && !path.StartsWith("//", StringComparison.Ordinal)
+           && !path.StartsWith("/\\", StringComparison.Ordinal);
+
     private static bool TryNormalizeRelativeRoute(string? link, out string route)
     {
         route = string.Empty;

@@ -347,7 +347,7 @@ public partial class CommunityCollaborationHub : ApplicationComponentBase
             // ReturnUrl arrives escaped and is unescaped before navigating; without it, or when it
             // is not a local path, the hub returns to the community page.
             var returnUrl = Uri.UnescapeDataString(ReturnUrl);
-            if (returnUrl.StartsWith('/') && !returnUrl.StartsWith("//") && !returnUrl.StartsWith("/\\"))
+            if (AstroManagerLinkParser.IsLocalPath(returnUrl))
             {
                 NavigationManager.NavigateTo(returnUrl, forceLoad: false);
                 return;

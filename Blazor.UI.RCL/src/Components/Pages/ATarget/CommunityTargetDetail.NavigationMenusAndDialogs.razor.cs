@@ -183,9 +183,7 @@ public partial class CommunityTargetDetail : ApplicationComponentBase, IDisposab
         {
             // ReturnUrl arrives escaped in the query, so it is unescaped before navigating.
             var decodedReturnUrl = Uri.UnescapeDataString(ReturnUrl);
-            if (decodedReturnUrl.StartsWith('/') &&
-                !decodedReturnUrl.StartsWith("//", StringComparison.Ordinal) &&
-                !decodedReturnUrl.StartsWith("/\\", StringComparison.Ordinal))
+            if (AstroManagerLinkParser.IsLocalPath(decodedReturnUrl))
             {
                 NavigationManager.NavigateTo(decodedReturnUrl, forceLoad: false, replace: false);
                 return;

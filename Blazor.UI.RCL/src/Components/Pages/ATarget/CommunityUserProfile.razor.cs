@@ -367,10 +367,7 @@ namespace Blazor.UI.RCL.Components.Pages.ATarget
         private void NavigateBack()
         {
             var returnUrl = string.IsNullOrWhiteSpace(ReturnUrl) ? null : Uri.UnescapeDataString(ReturnUrl).Trim();
-            if (returnUrl is not null
-                && returnUrl.StartsWith('/')
-                && !returnUrl.StartsWith("//", StringComparison.Ordinal)
-                && !returnUrl.StartsWith("/\\", StringComparison.Ordinal))
+            if (returnUrl is not null && AstroManagerLinkParser.IsLocalPath(returnUrl))
             {
                 NavigationManager.NavigateTo(returnUrl);
                 return;
