@@ -47,8 +47,20 @@ public class ExposureTemplateApiService : IExposureTemplateApiService
     }
 
     /// <inheritdoc/>
-    public Task<ExposureTemplateDto?> GetTemplateAsync(Guid id, CancellationToken cancellationToken = default) =>
-        ReadAsync(_httpClient.GetAsync($"{BaseUrl}/{id}", cancellationToken), "get", cancellationToken);
+    public async Task<ExposureTemplateDto?> GetTemplateAsync(Guid id, CancellationToken cancellationToken = default)
+    {
+        // A template that can't be fetched, for example with the server unreachable, reads as
+        // missing, as a 404 does, so the dialogs that load referenced templates still finish.
+        try
+        {
+            return await ReadAsync(_httpClient.GetAsync($"{BaseUrl}/{id}", cancellationToken), "get", cancellationToken);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Loading exposure template {Id} failed", id);
+            return null;
+        }
+    }
 
     /// <inheritdoc/>
     public Task<ExposureTemplateDto?> CreateTemplateAsync(CreateExposureTemplateDto dto, CancellationToken cancellationToken = default) =>

@@ -623,16 +623,7 @@ namespace Blazor.UI.RCL.Components.Scheduler
 
             foreach (var exposureTemplateId in missingIds)
             {
-                ExposureTemplateDto? template;
-                try
-                {
-                    template = await ExposureTemplateService.GetTemplateAsync(exposureTemplateId);
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine($"Error loading exposure template: {ex.Message}");
-                    continue;
-                }
+                var template = await ExposureTemplateService.GetTemplateAsync(exposureTemplateId);
                 if (template is not null && _exposureTemplates.All(t => t.Id != template.Id))
                 {
                     _exposureTemplates.Add(template);

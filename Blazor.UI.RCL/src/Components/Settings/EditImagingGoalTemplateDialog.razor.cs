@@ -320,18 +320,9 @@ namespace Blazor.UI.RCL.Components.Settings
 
             foreach (var exposureTemplateId in idsToLoad)
             {
-                // Each missing id is awaited in turn; a failed fetch is written to the console and
-                // skipped, so the dialog still finishes loading.
-                ExposureTemplateDto? template;
-                try
-                {
-                    template = await ExposureTemplateService.GetTemplateAsync(exposureTemplateId);
-                }
-                catch (Exception ex)
-                {
-                    System.Console.WriteLine("Error loading exposure template: " + ex.Message);
-                    continue;
-                }
+                // Each missing id is awaited in turn; a template that can't be fetched comes back
+                // null and is skipped, so the dialog still finishes loading.
+                var template = await ExposureTemplateService.GetTemplateAsync(exposureTemplateId);
                 // Checked again because the returned template's Id is compared, not the requested
                 // one, so a duplicate is never added to the list.
                 if (template is not null && _exposureTemplates.All(t => t.Id != template.Id))
