@@ -202,11 +202,9 @@ public class DeepSkyObjectDetailTests
         }, TimeSpan.FromSeconds(5));
     }
 
-    [Fact]
-    public void CoordinatesRoute_ShowsThePositionWithTheConstellationOfTheNearestObject()
+    /// <summary>The detail page on the coordinates route at M 42's position, with M 42 as the nearest catalogued object.</summary>
+    private static (IRenderedComponent<DeepSkyObjectDetail> Page, Backend Backend) RenderPositionNearM42(BunitContext ctx)
     {
-        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        using var ctx = new BunitContext();
         var backend = Register(ctx);
         SelectObservatory(ctx, new DateTime(2026, 1, 10));
         backend.Answers["/api/DeepSkyObjectSearch/search"] = JsonSerializer.Serialize(new DeepSkyObjectSearchResponseDto
@@ -218,6 +216,15 @@ public class DeepSkyObjectDetailTests
         var page = ctx.Render<DeepSkyObjectDetail>(p => p
             .Add(x => x.RaStr, "83.8221")
             .Add(x => x.DecStr, "-5.3911"));
+        return (page, backend);
+    }
+
+    [Fact]
+    public void CoordinatesRoute_ShowsThePositionWithTheConstellationOfTheNearestObject()
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        using var ctx = new BunitContext();
+        var (page, backend) = RenderPositionNearM42(ctx);
 
         page.WaitForAssertion(() => Assert.Contains("Position 83.8221, -5.3911", page.Find("h1").TextContent), TimeSpan.FromSeconds(5));
         page.WaitForAssertion(() => Assert.Contains("Ori", page.Find(".am-dso-detail-coordinates").TextContent), TimeSpan.FromSeconds(5));
@@ -230,17 +237,7 @@ public class DeepSkyObjectDetailTests
     {
         CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
         using var ctx = new BunitContext();
-        var backend = Register(ctx);
-        SelectObservatory(ctx, new DateTime(2026, 1, 10));
-        backend.Answers["/api/DeepSkyObjectSearch/search"] = JsonSerializer.Serialize(new DeepSkyObjectSearchResponseDto
-        {
-            Results = [new DeepSkyObjectSearchResultDto { Object = new DeepSkyObjectDto { Id = Guid.NewGuid(), Identifier = "M 42", Constellation = "Ori" } }],
-            TotalCount = 1, TotalPages = 1, Page = 1, PageSize = 1,
-        });
-
-        var page = ctx.Render<DeepSkyObjectDetail>(p => p
-            .Add(x => x.RaStr, "83.8221")
-            .Add(x => x.DecStr, "-5.3911"));
+        var (page, _) = RenderPositionNearM42(ctx);
 
         page.WaitForAssertion(() => Assert.Contains("Position 83.8221, -5.3911", page.Find("h1").TextContent), TimeSpan.FromSeconds(5));
     }
