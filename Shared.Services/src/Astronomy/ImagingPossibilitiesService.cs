@@ -685,17 +685,7 @@ namespace Shared.Services.Astronomy
                 {
                     // A run still open when the walk finishes is compared against the longest one,
                     // so a window lasting until dawn is not lost.
-                    var tracking = windowTracking[profileId];
-                    if (tracking.CurrentStart.HasValue && tracking.CurrentEnd.HasValue)
-                    {
-                        var windowDuration = tracking.CurrentEnd.Value - tracking.CurrentStart.Value;
-                        var windowMinutes = (int)windowDuration.TotalMinutes;
-
-                        if (windowMinutes > tracking.MaxWindowMinutes)
-                        {
-                            imagingWindows[profileId] = (tracking.CurrentStart, tracking.CurrentEnd);
-                        }
-                    }
+                    EndObservablePeriod(profileId);
                 }
 
                 return (observableMinutes, imagingWindows);
