@@ -258,4 +258,24 @@ public class DeepSkyObjectDetailTests
         Assert.Equal("Details", page.Find("h1").TextContent.Trim());
         Assert.DoesNotContain(backend.Requests, r => r.Path.StartsWith("/api/deepskyobjects") || r.Path == "/api/DeepSkyObjectSearch/search");
     }
+
+    [Fact]
+    public void ObservationNotes_ANoteWithScriptMarkup_ShowsItsTextWithoutTheScript()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var id = Guid.NewGuid();
+        backend.Answers[$"/api/observationnotes/deepskyobject/{id}"] = JsonSerializer.Serialize(new[]
+        {
+            new ObservationNoteDto { Id = Guid.NewGuid(), Title = "Seeing", Content = "<p>Good <strong>seeing</strong></p><script>alert(1)</script><img src=x onerror=alert(1)>" },
+        });
+
+        var notes = ctx.Render<ObservationNotesComponent>(p => p.Add(x => x.DeepSkyObjectId, id));
+
+        notes.WaitForAssertion(() => Assert.NotNull(notes.Find(".prose strong")), TimeSpan.FromSeconds(5));
+        var body = notes.Find(".prose");
+        Assert.Equal("seeing", body.QuerySelector("strong")!.TextContent);
+        Assert.Empty(body.QuerySelectorAll("script"));
+        Assert.DoesNotContain("onerror", body.InnerHtml);
+    }
 }

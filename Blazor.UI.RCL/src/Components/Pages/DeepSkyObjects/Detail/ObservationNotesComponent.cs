@@ -37,6 +37,9 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Detail
         [Parameter]
         public bool ShowFilters { get; set; } = true;
 
+        // Note content is HTML from the rich-text editor (its source view included), so it is
+        // cleaned of scripts and event handlers before it is rendered as markup.
+        private static readonly Ganss.Xss.HtmlSanitizer NoteSanitizer = new();
         private List<ObservationNoteDto> observationNotes = new();
         private ObservationNoteDto editingNote = new();
         private bool isLoading = false;
@@ -405,7 +408,7 @@ namespace Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Detail
                         {
                             builder.OpenElement(120, "div");
                             builder.AddAttribute(121, "class", "prose dark:prose-invert max-w-none mb-3");
-                            builder.AddContent(122, (MarkupString)note.Content);
+                            builder.AddContent(122, (MarkupString)NoteSanitizer.Sanitize(note.Content));
                             builder.CloseElement();
                         }
 
