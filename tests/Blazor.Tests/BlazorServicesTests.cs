@@ -250,6 +250,17 @@ public class BlazorServicesTests
     }
 
     [Fact]
+    public async Task TelescopiusImportApiService_throws_when_the_preview_fails_instead_of_answering_no_rows()
+    {
+        var handler = new RecordingHandler().Answer(HttpStatusCode.InternalServerError);
+        var service = new TelescopiusImportApiService(handler.Client());
+
+        // The import dialog shows a thrown preview failure as an error, not as "no valid targets".
+        await Assert.ThrowsAsync<HttpRequestException>(() => service.PreviewAsync("Catalogue Entry\nM 31"));
+        Assert.Equal((HttpMethod.Post, "/api/TargetListItem/import/telescopius/preview"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+    }
+
+    [Fact]
     public async Task RemoteCommandApiService_sends_a_command_and_answers_null_when_the_server_refuses()
     {
         var clientId = Guid.NewGuid();

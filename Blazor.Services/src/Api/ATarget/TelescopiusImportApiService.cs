@@ -42,26 +42,16 @@ public class TelescopiusImportApiService : ITelescopiusImportApiService
     }
 
     /// <summary>
-    /// Returns null both for a non-success status and for any exception, so callers cannot tell an
-    /// error from a null body.
+    /// Throws on a network error, a non-success status or an unreadable body, so the caller shows
+    /// the failure instead of an empty preview.
     /// </summary>
     public async Task<List<TelescopiusImportRowDto>?> PreviewAsync(string csvContent)
     {
-        try
-        {
-            // The anonymous object serializes to a single property named after the argument,
-            // csvContent under the default web casing.
-            var request = new { csvContent };
-            var response = await _httpClient.PostAsJsonAsync("api/TargetListItem/import/telescopius/preview", request);
-            if (response.IsSuccessStatusCode)
-            {
-                return await response.Content.ReadFromJsonAsync<List<TelescopiusImportRowDto>>();
-            }
-            return null;
-        }
-        catch
-        {
-            return null;
-        }
+        // The anonymous object serializes to a single property named after the argument,
+        // csvContent under the default web casing.
+        var request = new { csvContent };
+        var response = await _httpClient.PostAsJsonAsync("api/TargetListItem/import/telescopius/preview", request);
+        response.EnsureSuccessStatusCode();
+        return await response.Content.ReadFromJsonAsync<List<TelescopiusImportRowDto>>();
     }
 }
