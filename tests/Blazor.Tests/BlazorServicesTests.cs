@@ -15,11 +15,14 @@ using Blazor.Services.Api.DSO;
 using Blazor.Services.Api.Master;
 using Blazor.Services.Api.Scheduler;
 using Blazor.Services.Api.Settings;
+using Blazor.Services.Api.Settings.Interfaces;
 using Blazor.Services.Api.Targets;
 using Blazor.Services.Api.Weather;
 using Blazor.Services.Api.Weather.Interfaces;
 using Blazor.Services.TelescopeSync;
+using Blazor.Services.View.Helper;
 using Blazor.Services.View.Logic;
+using Bunit;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -258,6 +261,61 @@ public class BlazorServicesTests
         // The import dialog shows a thrown preview failure as an error, not as "no valid targets".
         await Assert.ThrowsAsync<HttpRequestException>(() => service.PreviewAsync("Catalogue Entry\nM 31"));
         Assert.Equal((HttpMethod.Post, "/api/TargetListItem/import/telescopius/preview"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
+    }
+
+    /// <summary>
+    /// Keeps stored preferences in memory, as the backend's key storage keeps them.
+    /// </summary>
+    private sealed class MemoryKeyStorage : IUserKeyStorageApiService
+    {
+        private readonly Dictionary<string, UserKeyStorageDTO> _stored = new();
+        public Task<List<UserKeyStorageDTO>> GetAllAsync() => Task.FromResult(_stored.Values.ToList());
+        public Task<UserKeyStorageDTO?> GetByKeyAsync(string key) => Task.FromResult(_stored.GetValueOrDefault(key));
+        public Task<UserKeyStorageDTO> AddAsync(UserKeyStorageDTO keyStorage) => UpdateByKeyAsync(keyStorage.Key, keyStorage.Value!);
+        public Task<bool> DeleteAsync(Guid id) => Task.FromResult(_stored.Remove(_stored.Values.FirstOrDefault(p => p.Id == id)?.Key ?? ""));
+        public Task<UserKeyStorageDTO> UpdateByKeyAsync(string key, string value) =>
+            Task.FromResult(_stored[key] = new UserKeyStorageDTO { Id = Guid.NewGuid(), Key = key, Value = value });
+    }
+
+    /// <summary>
+    /// A signed-in user's tutorials: preferences loaded at sign-in and kept in the key storage.
+    /// </summary>
+    private static async Task<TutorialService> Tutorials(BunitContext ctx)
+    {
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        var preferences = new UserPreferenceService(new MemoryKeyStorage(), ctx.JSInterop.JSRuntime);
+        await preferences.InitializeAsync();
+        return new TutorialService(preferences, ctx.JSInterop.JSRuntime, NullLogger<TutorialService>.Instance);
+    }
+
+    [Fact]
+    public async Task TutorialService_keeps_offering_a_first_visit_tutorial_on_every_check_until_it_is_started()
+    {
+        using var ctx = new BunitContext();
+        var tutorials = await Tutorials(ctx);
+
+        var first = await tutorials.GetPendingTutorialsAsync();
+        // A page re-rendering checks again before the user starts anything.
+        var again = await tutorials.GetPendingTutorialsAsync();
+        await tutorials.StartTutorialAsync("observatory_setup");
+        var afterStart = await tutorials.GetPendingTutorialsAsync();
+
+        Assert.Contains(first, t => t.Id == "observatory_setup");
+        Assert.Contains(again, t => t.Id == "observatory_setup");
+        Assert.DoesNotContain(afterStart, t => t.Id == "observatory_setup");
+    }
+
+    [Fact]
+    public async Task TutorialService_offers_a_first_visit_tutorial_again_after_it_is_reset()
+    {
+        using var ctx = new BunitContext();
+        var tutorials = await Tutorials(ctx);
+
+        Assert.True(await tutorials.ShouldShowTutorialAsync("observatory_setup"));
+        await tutorials.StartTutorialAsync("observatory_setup");
+        await tutorials.ResetTutorialAsync("observatory_setup");
+
+        Assert.True(await tutorials.ShouldShowTutorialAsync("observatory_setup"));
     }
 
     [Fact]

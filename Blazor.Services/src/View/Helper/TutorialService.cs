@@ -111,8 +111,6 @@ public class TutorialService : ITutorialService
         
         foreach (var tutorial in _tutorials.Values.Where(t => t.IsActive))
         {
-            // Each check may run the first-visit trigger, which sets its flag as a side effect, so
-            // calling this more than once changes the result.
             if (await ShouldShowTutorialAsync(tutorial.Id))
             {
                 pending.Add(tutorial);
@@ -147,6 +145,8 @@ public class TutorialService : ITutorialService
             // in memory for this service instance.
             _progressCache[tutorialId] = progress;
             await SaveProgressAsync(progress);
+            // Starting is the first visit, so a FirstVisit tutorial is offered until it is started.
+            await _preferenceService.SetPreferenceAsync($"first_visit_{tutorialId}", true, alsoOnline: true);
             
             // Launch appropriate tutorial UI based on type
             switch (tutorial.Type)
@@ -235,9 +235,9 @@ public class TutorialService : ITutorialService
         try
         {
             _progressCache.Remove(tutorialId);
-            // Only the progress key is removed; the first-visit flag stays set, so a FirstVisit
-            // tutorial is not offered again after a reset.
+            // The first-visit flag goes too, so a FirstVisit tutorial is offered again.
             await _preferenceService.RemovePreferenceAsync($"tutorial_progress_{tutorialId}");
+            await _preferenceService.RemovePreferenceAsync($"first_visit_{tutorialId}");
             _logger.LogInformation("Reset tutorial: {TutorialId}", tutorialId);
         }
         catch (Exception ex)
@@ -260,6 +260,7 @@ public class TutorialService : ITutorialService
             foreach (var tutorialId in _tutorials.Keys)
             {
                 await _preferenceService.RemovePreferenceAsync($"tutorial_progress_{tutorialId}");
+                await _preferenceService.RemovePreferenceAsync($"first_visit_{tutorialId}");
             }
             
             _logger.LogInformation("Reset all tutorials");
@@ -358,15 +359,8 @@ public class TutorialService : ITutorialService
         var visitKey = $"first_visit_{tutorialId}";
         var hasVisited = await _preferenceService.GetPreferenceAsync(visitKey, false);
         
-        if (!hasVisited)
-        {
-            // The flag is set the first time the trigger is evaluated, not when the tutorial is
-            // shown or finished, so only the first check ever returns true.
-            await _preferenceService.SetPreferenceAsync(visitKey, true, alsoOnline: true);
-            return true;
-        }
-        
-        return false;
+        // Only read here; StartTutorialAsync sets the flag, so repeated checks agree.
+        return !hasVisited;
     }
 
     /// <summary>
