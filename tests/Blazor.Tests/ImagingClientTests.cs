@@ -162,4 +162,32 @@ public class ImagingClientTests
         Assert.Equal(configuration.EquipmentId, saved.EquipmentId);
         Assert.Equal(45, saved.DeferredCloudUploadOffsetMinutes);
     }
+
+    [Fact]
+    public void ActiveSessionStatus_ShowsOnlyTheSessionOfTheGivenObservatory()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var web = new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web);
+        var now = DateTime.UtcNow;
+        var ours = Guid.NewGuid();
+        var sessions = new[] { ("Rosette Nebula", Guid.NewGuid()), ("Horsehead Nebula", ours) }.Select(s => new
+        {
+            Session = new { id = Guid.NewGuid(), targetName = s.Item1, scheduledTargetId = Guid.NewGuid(), startTimeUtc = now.AddHours(-1), endTimeUtc = now.AddHours(1) },
+            ObservatoryId = s.Item2
+        }).ToList();
+        backend.Routes[$"GET /api/scheduler/sessions/date/{now:yyyy-MM-dd}"] = (HttpStatusCode.OK, System.Text.Json.JsonSerializer.Serialize(sessions.Select(s => s.Session), web));
+        foreach (var s in sessions)
+        {
+            backend.Routes[$"GET /api/scheduler/targets/{s.Session.scheduledTargetId}"] = (HttpStatusCode.OK,
+                System.Text.Json.JsonSerializer.Serialize(new { id = s.Session.scheduledTargetId, observatoryId = s.ObservatoryId, equipmentId = Guid.NewGuid() }, web));
+            backend.Routes[$"GET /api/client/sessions/{s.Session.id}/logs"] = (HttpStatusCode.OK,
+                System.Text.Json.JsonSerializer.Serialize(new[] { new SessionExecutionLogDto { IsRunning = true, StartedAt = now.AddMinutes(-30), ExposuresPlanned = 40 } }, web));
+        }
+
+        var cut = ctx.Render<Blazor.UI.RCL.Components.Client.ActiveSessionStatus>(p => p.Add(c => c.ObservatoryId, ours));
+
+        cut.WaitForAssertion(() => Assert.Contains("Horsehead Nebula", cut.Markup));
+        Assert.DoesNotContain("Rosette Nebula", cut.Markup);
+    }
 }

@@ -20,6 +20,7 @@ public class ActiveSessionStatus : ApplicationComponentBase, IDisposable
 {
     [Inject] private IScheduledSessionApiService ScheduledSessionApi { get; set; } = default!;
     [Inject] private ISessionExecutionApiService SessionExecutionApi { get; set; } = default!;
+    [Inject] private IScheduledTargetApiService ScheduledTargetApi { get; set; } = default!;
     [Inject] private IStringLocalizer<AppRes> localizer { get; set; } = default!;
 
     [Parameter] public Guid? ObservatoryId { get; set; }
@@ -364,8 +365,22 @@ public class ActiveSessionStatus : ApplicationComponentBase, IDisposable
             
             var now = DateTime.UtcNow;
 
-            // Find currently running session
-            _activeSession = sessions.FirstOrDefault(s => s.StartTimeUtc <= now && s.EndTimeUtc >= now);
+            // Find currently running session. A session carries no observatory or equipment id,
+            // so a set id is matched against the session's scheduled target.
+            ScheduledSessionDto? running = null;
+            foreach (var s in sessions.Where(s => s.StartTimeUtc <= now && s.EndTimeUtc >= now))
+            {
+                if (ObservatoryId.HasValue || EquipmentId.HasValue)
+                {
+                    var target = await ScheduledTargetApi.GetScheduledTargetByIdAsync(s.ScheduledTargetId);
+                    if (target == null || (ObservatoryId.HasValue && target.ObservatoryId != ObservatoryId)
+                        || (EquipmentId.HasValue && target.EquipmentId != EquipmentId))
+                        continue;
+                }
+                running = s;
+                break;
+            }
+            _activeSession = running;
 
             if (_activeSession != null)
             {
