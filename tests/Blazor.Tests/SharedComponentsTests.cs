@@ -299,4 +299,26 @@ public class SharedComponentsTests
             Assert.True(markup.IndexOf("Backyard rig", StringComparison.Ordinal) < markup.IndexOf("ROOFTOP-PC", StringComparison.Ordinal));
         });
     }
+
+    [Fact]
+    public async Task AsyncDatabaseLoader_AfterCancelRaisesNoCompletion()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        ctx.Services.AddScoped<Blazor.Services.Api.AsyncIndexedDbService>();
+        var initialization = ctx.JSInterop.Setup<bool>("asyncIndexedDb.initializeAsync", _ => true);
+        var cancelled = 0;
+        var completed = new List<bool>();
+        var cut = ctx.Render<AsyncDatabaseLoader>(p => p
+            .Add(c => c.OnCancel, () => cancelled++)
+            .Add(c => c.OnComplete, result => completed.Add(result)));
+
+        var running = cut.InvokeAsync(() => cut.Instance.InitializeDatabaseAsync());
+        cut.Find("button.cancel-button").Click();
+        initialization.SetResult(true);
+        await running;
+
+        Assert.Equal(1, cancelled);
+        Assert.Empty(completed);
+    }
 }

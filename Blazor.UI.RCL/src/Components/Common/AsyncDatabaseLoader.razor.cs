@@ -249,12 +249,13 @@ namespace Blazor.UI.RCL.Components.Common
                 });
 
                 // OnComplete is raised on success with the service result and on failure with
-                // false.
+                // false. After a Cancel the parent has had OnCancel, so OnComplete is not raised.
                 var result = await AsyncIndexedDb.InitializeWithUserConsentAsync(progressReporter);
 
                 IsVisible = false;
                 StateHasChanged();
-                await OnComplete.InvokeAsync(result);
+                if (!_cancellationTokenSource.IsCancellationRequested)
+                    await OnComplete.InvokeAsync(result);
                 return result;
             }
             catch (Exception ex)
