@@ -3,6 +3,7 @@ using System.Text;
 using System.Text.Json;
 using Blazor.Model.SessionData;
 using Blazor.UI.RCL.Components.Pages;
+using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Common;
 using Blazor.UI.RCL.Components.Pages.DeepSkyObjects.Search;
 using Blazor.UI.RCL.Extensions;
 using Bunit;
@@ -10,6 +11,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Shared.Model.DTO.DSO;
+using Shared.Model.DTO.Settings;
 
 namespace Blazor.Tests;
 
@@ -83,5 +85,33 @@ public class DeepSkyObjectsTests
         Assert.NotEmpty(home.FindComponents<Blazor.UI.RCL.Components.Dashboard.AstroFactWidget>());
         Assert.NotEmpty(home.FindComponents<Blazor.UI.RCL.Components.Library.Common.NasaApodDiashow>());
         Assert.Empty(home.FindComponents<Blazor.UI.RCL.Components.Dashboard.ClientStatusWidget>());
+    }
+
+    [Fact]
+    public void ConfigurableAltitudeChart_LazyMode_WaitsForVisibilityWithTheParentsThreshold()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        var observatory = new ObservatoryDto { Id = Guid.NewGuid(), Name = "Backyard", Latitude = 50, Longitude = 8, Timezone = "UTC" };
+        var m31 = new DeepSkyObjectDto { Id = Guid.NewGuid(), Identifier = "M 31", RightAscension = 10.6847, Declination = 41.2688 };
+
+        // As the search grid renders it: lazy loading, no mode selector.
+        var chart = ctx.Render<ConfigurableAltitudeChart>(p => p
+            .Add(x => x.DeepSkyObject, m31)
+            .Add(x => x.Observatory, observatory)
+            .Add(x => x.Height, "250px")
+            .Add(x => x.StartTime, new DateTime(2026, 3, 15, 16, 0, 0))
+            .Add(x => x.EndTime, new DateTime(2026, 3, 16, 10, 0, 0))
+            .Add(x => x.LoadThreshold, 0.2)
+            .Add(x => x.LoadDelayMs, 500)
+            .Add(x => x.DefaultLoadingMode, "lazy")
+            .Add(x => x.ShowConfigToggle, false));
+
+        var lazy = chart.FindComponent<LazyAltitudeChart>();
+        Assert.Equal(0.2, lazy.Instance.LoadThreshold);
+        Assert.Equal(500, lazy.Instance.LoadDelayMs);
+        Assert.Contains("Chart will load when visible", chart.Markup);
+        Assert.Empty(chart.FindComponents<LightweightAltitudeChart>());
+        Assert.Equal(0.2, ctx.JSInterop.Invocations["setupIntersectionObserver"].Single().Arguments[2]);
     }
 }

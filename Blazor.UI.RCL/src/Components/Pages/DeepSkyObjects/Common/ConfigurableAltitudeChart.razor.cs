@@ -123,10 +123,26 @@ public class ConfigurableAltitudeChart : ApplicationComponentBase
         }
 
         // Any value other than "lazy" or "sequential", including one passed through
-        // DefaultLoadingMode, falls into the last branch.
+        // DefaultLoadingMode, falls into the last branch. Lazy mode renders the LazyAltitudeChart,
+        // which takes LoadThreshold, LoadDelayMs and OnDataLoaded; there is no sequential chart,
+        // so "sequential" renders the direct chart like the last branch.
         if (loadingMode == "lazy")
         {
-            AddAltitudeChart(builder, 21);
+            builder.OpenComponent<LazyAltitudeChart>(21);
+            builder.AddComponentParameter(22, "DeepSkyObject", DeepSkyObject);
+            builder.AddComponentParameter(23, "Observatory", Observatory);
+            builder.AddComponentParameter(24, "Height", Height);
+            builder.AddComponentParameter(25, "StartTime", StartTime);
+            builder.AddComponentParameter(26, "EndTime", EndTime);
+            builder.AddComponentParameter(27, "ShowMoonData", ShowMoonData);
+            builder.AddComponentParameter(28, "ShowMoonDistance", ShowMoonDistance);
+            builder.AddComponentParameter(29, "ChartTitle", ChartTitle);
+            builder.AddComponentParameter(30, "FilterProfilesByName", FilterProfilesByName);
+            builder.AddComponentParameter(31, "ExcludeUnmappedFiltersFromObservability", ExcludeUnmappedFiltersFromObservability);
+            builder.AddComponentParameter(55, "LoadThreshold", LoadThreshold);
+            builder.AddComponentParameter(56, "LoadDelayMs", LoadDelayMs);
+            builder.AddComponentParameter(57, "OnDataLoaded", OnDataLoaded);
+            builder.CloseComponent();
         }
         else if (loadingMode == "sequential")
         {
@@ -151,9 +167,10 @@ public class ConfigurableAltitudeChart : ApplicationComponentBase
     }
 
     /// <summary>
-    /// Sequence numbers come from the caller so each branch uses its own range (21, 32, 43), each
-    /// 11 wide for sequence through sequence + 10. Distinct ranges make a mode change replace the
-    /// LightweightAltitudeChart instance instead of diffing it as the same component.
+    /// Sequence numbers come from the caller so each branch uses its own range (32, 43), each
+    /// 11 wide for sequence through sequence + 10; the lazy branch uses 21 to 31 and 55 to 57.
+    /// Distinct ranges make a mode change replace the chart instance instead of diffing it as the
+    /// same component.
     /// </summary>
     private void AddAltitudeChart(RenderTreeBuilder builder, int sequence)
     {
@@ -166,8 +183,8 @@ public class ConfigurableAltitudeChart : ApplicationComponentBase
         builder.AddComponentParameter(sequence + 6, "ShowMoonData", ShowMoonData);
         builder.AddComponentParameter(sequence + 7, "ShowMoonDistance", ShowMoonDistance);
         builder.AddComponentParameter(sequence + 8, "ChartTitle", ChartTitle);
-        // LoadThreshold, LoadDelayMs and OnDataLoaded are never forwarded, so changing them has no
-        // effect on the rendered chart.
+        // LoadThreshold, LoadDelayMs and OnDataLoaded belong to lazy loading and are forwarded
+        // only to the LazyAltitudeChart that the lazy branch renders.
         builder.AddComponentParameter(sequence + 9, "FilterProfilesByName", FilterProfilesByName);
         builder.AddComponentParameter(sequence + 10, "ExcludeUnmappedFiltersFromObservability", ExcludeUnmappedFiltersFromObservability);
         builder.CloseComponent();
