@@ -613,6 +613,7 @@ public class CurrentPositionTimeComponent : ApplicationComponentBase
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
         // MaskedEditableCoordinates component handles its own coordinate initialization
+        isCoordUpdateFromParent = false;
         await base.OnAfterRenderAsync(firstRender);
     }
 
@@ -641,9 +642,8 @@ public class CurrentPositionTimeComponent : ApplicationComponentBase
             // Set flag to prevent feedback loop before StateHasChanged
             isCoordUpdateFromParent = true;
             StateHasChanged();
-            // The flag is true only across the StateHasChanged call above and is cleared straight
-            // after it.
-            isCoordUpdateFromParent = false;
+            // StateHasChanged only queues the render, so the flag stays set until
+            // OnAfterRenderAsync clears it once the editor has received the new values.
         }
     }
 
