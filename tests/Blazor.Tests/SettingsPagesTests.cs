@@ -223,4 +223,20 @@ public class SettingsPagesTests
             Assert.DoesNotContain("admin-container", view.Markup);
         }
     }
+
+    [Fact]
+    public void Admin_ImportStatusStaysVisibleAfterTheImportEnds()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx);
+        var page = ctx.Render<Admin>();
+
+        page.FindAll("button").First(b => b.TextContent.Contains("Import All Deep Sky Catalogs")).Click();
+
+        page.WaitForAssertion(() =>
+        {
+            Assert.DoesNotContain("Cancel Import", page.Markup);
+            Assert.Contains("Status: Error", page.Markup);
+        });
+    }
 }

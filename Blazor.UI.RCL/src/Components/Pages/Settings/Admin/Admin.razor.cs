@@ -59,9 +59,10 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.Admin
         private bool isUpdatingConstellations = false;
         private bool isSavingImages = false;
         /// <summary>
-        /// importStatus is rendered only while isImporting is true.
+        /// importStatus is rendered while isImporting is true and, once set, after the import
+        /// ends, so its final message stays visible.
         /// </summary>
-        private string importStatus = "Idle.";
+        private string importStatus = "";
         private string constellationUpdateStatus = "";
         private string imageSaveStatus = "Idle.";
         /// <summary>
@@ -342,7 +343,7 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.Admin
                     content.CloseComponent();
                     content.CloseElement();
 
-                    if (isImporting)
+                    if (isImporting || !string.IsNullOrEmpty(importStatus))
                     {
                         content.OpenElement(121, "div");
                         content.AddAttribute(122, "style", "background-color: #e7f1ff; padding: 15px; border-radius: 4px; margin-top: 15px;");
@@ -760,8 +761,9 @@ namespace Blazor.UI.RCL.Components.Pages.Settings.Admin
             }
             finally
             {
-                // Runs after success, cancel and failure alike. The import buttons are re-enabled,
-                // and the Cancel button and progress panel stop rendering, in every case.
+                // Runs after success, cancel and failure alike. The import buttons are re-enabled
+                // and the Cancel button stops rendering in every case; the status panel stays
+                // with the final message.
                 isImporting = false;
                 cts?.Dispose();
                 // Nulling the field after Dispose turns a late Cancel click into a no-op through
