@@ -24,13 +24,20 @@ public class ScheduledTargetTreeTests
     private sealed class Backend : HttpMessageHandler
     {
         public Dictionary<string, string> Answers { get; } = new();
+        public List<(HttpMethod Method, string Path, string? Body)> Requests { get; } = new();
 
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             var path = request.RequestUri!.AbsolutePath;
-            return Task.FromResult(request.Method == HttpMethod.Get && Answers.TryGetValue(path, out var answer)
+            var body = request.Content == null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
+            lock (Requests)
+            {
+                Requests.Add((request.Method, request.RequestUri.PathAndQuery, body));
+            }
+            // An answer filed under the path with its query is preferred to one under the bare path.
+            return request.Method == HttpMethod.Get && (Answers.TryGetValue(request.RequestUri.PathAndQuery, out var answer) || Answers.TryGetValue(path, out answer))
                 ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(answer, Encoding.UTF8, "application/json") }
-                : new HttpResponseMessage(HttpStatusCode.NotFound));
+                : new HttpResponseMessage(HttpStatusCode.NotFound);
         }
 
         public void Get(string path, object value) => Answers[path] = JsonSerializer.Serialize(value);
@@ -150,5 +157,45 @@ public class ScheduledTargetTreeTests
         tree.WaitForAssertion(() => Assert.Contains("Orion Nebula", tree.Markup));
         tree.Find("button.e-icon-expandable").Click();
         tree.WaitForAssertion(() => Assert.Single(tree.FindAll(".am-tree-node--goal")));
+    }
+    [Fact]
+    public void AddGoal_OffersTheTemplatesOfTheTargetsOwnObservatoryAndEquipment()
+    {
+        using var ctx = new BunitContext();
+        var backend = Register(ctx);
+        var backyard = Target("Orion Nebula", "Nebula", ScheduledTargetStatus.Active, 10);
+        var remote = Target("Andromeda Galaxy", "Galaxy", ScheduledTargetStatus.Active, 60);
+        var backyardTemplate = new ExposureTemplateDto { Id = Guid.NewGuid(), Name = "Backyard L 300s", ObservatoryId = backyard.ObservatoryId, EquipmentId = backyard.EquipmentId };
+        var remoteTemplate = new ExposureTemplateDto { Id = Guid.NewGuid(), Name = "Remote Ha 600s", ObservatoryId = remote.ObservatoryId, EquipmentId = remote.EquipmentId };
+        backend.Get($"/api/scheduler/exposure-templates?observatoryId={backyard.ObservatoryId}&equipmentId={backyard.EquipmentId}", new[] { backyardTemplate });
+        backend.Get($"/api/scheduler/exposure-templates?observatoryId={remote.ObservatoryId}&equipmentId={remote.EquipmentId}", new[] { remoteTemplate });
+
+        var tree = ctx.Render<ScheduledTargetTreeView>(p => p
+            .Add(t => t.Targets, new List<ScheduledTargetDto> { backyard, remote })
+            .Add(t => t.UseExternalControls, true)
+            .Add(t => t.GroupBy, TargetGroupByOption.None));
+        tree.WaitForAssertion(() => Assert.Equal(2, tree.FindAll("button[title='Edit']").Count));
+
+        void OpenAddGoal(int row)
+        {
+            tree.FindAll("button[title='Edit']")[row].Click();
+            tree.FindAll("button").First(b => b.TextContent.Trim() == "Add Imaging Goal").Click();
+        }
+
+        // Add Goal is opened for the backyard target and cancelled, then opened for the remote one.
+        var rows = tree.FindAll("button[title='Edit']").Select(b => b.Closest("li")!.TextContent).ToList();
+        OpenAddGoal(rows.FindIndex(r => r.Contains("Orion Nebula")));
+        tree.WaitForAssertion(() => Assert.Contains(tree.FindAll("button"), b => b.TextContent.Trim() == "Cancel"));
+        tree.FindAll("button").First(b => b.TextContent.Trim() == "Cancel").Click();
+        OpenAddGoal(rows.FindIndex(r => r.Contains("Andromeda Galaxy")));
+        tree.WaitForAssertion(() => Assert.Contains(tree.FindAll("button"), b => b.TextContent.Trim() == "Add Goal" && !b.HasAttribute("disabled")));
+        tree.FindAll("button").First(b => b.TextContent.Trim() == "Add Goal").Click();
+
+        // The goal saved on the remote target uses the remote setup's template.
+        tree.WaitForAssertion(() => Assert.Contains(backend.Requests, r => r.Method == HttpMethod.Put));
+        var put = Assert.Single(backend.Requests, r => r.Method == HttpMethod.Put);
+        Assert.Equal($"/api/scheduler/targets/{remote.Id}", put.Path);
+        Assert.Contains(remoteTemplate.Id.ToString(), put.Body);
+        Assert.DoesNotContain(backyardTemplate.Id.ToString(), put.Body);
     }
 }

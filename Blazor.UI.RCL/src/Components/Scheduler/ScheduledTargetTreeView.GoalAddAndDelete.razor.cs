@@ -369,14 +369,10 @@ public partial class ScheduledTargetTreeView : ApplicationComponentBase, IAsyncD
 
             Logger.LogInformation($"Opening add goal dialog for target: {target.Name}");
 
-            // Load exposure templates for this target's equipment/observatory
-            if (!_exposureTemplates.Any())
-            {
-                // Templates are loaded once and reused while the list is non-empty. The list is
-                // not reloaded for a target with a different observatory or equipment. An empty
-                // result is fetched again on the next open.
-                _exposureTemplates = await ExposureTemplateService.GetTemplatesAsync(target.ObservatoryId, target.EquipmentId);
-            }
+            // Load exposure templates for this target's equipment/observatory. They are loaded
+            // on every opening, so a target with another observatory or equipment is not offered
+            // the templates of the target the dialog was last opened for.
+            _exposureTemplates = await ExposureTemplateService.GetTemplatesAsync(target.ObservatoryId, target.EquipmentId);
 
             // Checked after loading so that the dialog never opens with nothing to select.
             // ConfirmAddGoal also needs a selected template ID.
@@ -618,11 +614,8 @@ public partial class ScheduledTargetTreeView : ApplicationComponentBase, IAsyncD
             // the panel branch.
             Logger.LogInformation($"Opening add goal dialog for Panel {panel.PanelNumber}");
 
-            // Load exposure templates for this target's equipment/observatory
-            if (!_exposureTemplates.Any())
-            {
-                _exposureTemplates = await ExposureTemplateService.GetTemplatesAsync(target.ObservatoryId, target.EquipmentId);
-            }
+            // Load exposure templates for this target's equipment/observatory, on every opening
+            _exposureTemplates = await ExposureTemplateService.GetTemplatesAsync(target.ObservatoryId, target.EquipmentId);
 
             if (!_exposureTemplates.Any())
             {
