@@ -322,4 +322,27 @@ public class SchedulerDashboardTests
 
         Assert.False(result!.Success);
     }
+    [Fact]
+    public async Task TimelineSummary_ShowsTheAstronomicalNightFromEveningDuskToMorningDawn()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx, new List<ScheduledTargetDto>());
+        var observatory = new ObservatoryDto { Id = ObservatoryId, Name = "Greenwich test site", Latitude = 50, Longitude = 0, Elevation = 100, Timezone = "UTC" };
+        var night = new DateTime(2024, 1, 10);
+        // The app's planning night, loaded as the session holds it.
+        var sessionData = ctx.Services.GetRequiredService<SessionData>();
+        sessionData.SelectedObservatory = observatory;
+        sessionData.CurrentAstronomicalData = await ctx.Services.GetRequiredService<Shared.Services.Astronomy.Interfaces.IAstronomyService>()
+            .GetAstronomicalDataAsync(observatory, night);
+        var dark = sessionData.CurrentAstronomicalData;
+
+        var summary = ctx.Render<SessionTimelineSummary>(p => p
+            .Add(s => s.Date, night)
+            .Add(s => s.Sessions, new List<ScheduledSessionDto>()));
+
+        // About twelve hours of dark night in January at 50° N, counted from dusk to dawn.
+        Assert.True(dark.AstronomicalEnd > dark.AstronomicalBegin);
+        summary.WaitForAssertion(() => Assert.Equal((dark.AstronomicalEnd!.Value - dark.AstronomicalBegin!.Value).TotalMinutes.ToString("F0") + " min astro night",
+            summary.Find(".text-indigo-600").TextContent));
+    }
 }

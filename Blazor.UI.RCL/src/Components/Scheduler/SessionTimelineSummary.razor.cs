@@ -83,8 +83,8 @@ public class SessionTimelineSummary : ApplicationComponentBase
         // Dusk and dawn come from the injected SessionData, not from Date, so the band shows
         // whichever night SessionData currently holds.
         var astroData = SessionData.CurrentAstronomicalData;
-        var astroDusk = astroData?.AstronomicalEnd;
-        var astroDawn = astroData?.AstronomicalBegin;
+        var astroDusk = astroData?.AstronomicalBegin;
+        var astroDawn = astroData?.AstronomicalEnd;
         if (astroDusk.HasValue && astroDawn.HasValue)
         {
             // ToLocalTime puts dusk and dawn on the same local clock as nightStart; an Unspecified
@@ -270,9 +270,9 @@ public class SessionTimelineSummary : ApplicationComponentBase
 
         if (astroData != null && astroData.AstronomicalEnd.HasValue && astroData.AstronomicalBegin.HasValue)
         {
-            // Begin minus End, because the night runs from the evening End to the following
-            // morning's Begin.
-            var astroNightMinutes = (astroData.AstronomicalBegin.Value - astroData.AstronomicalEnd.Value).TotalMinutes;
+            // End minus Begin, because the night runs from the evening Begin to the following
+            // morning's End.
+            var astroNightMinutes = (astroData.AstronomicalEnd.Value - astroData.AstronomicalBegin.Value).TotalMinutes;
             builder.OpenElement(99, "span");
             builder.AddAttribute(100, "class", "text-indigo-600 dark:text-indigo-400");
             builder.OpenElement(101, "strong");
