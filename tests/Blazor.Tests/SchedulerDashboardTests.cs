@@ -345,4 +345,36 @@ public class SchedulerDashboardTests
         summary.WaitForAssertion(() => Assert.Equal((dark.AstronomicalEnd!.Value - dark.AstronomicalBegin!.Value).TotalMinutes.ToString("F0") + " min astro night",
             summary.Find(".text-indigo-600").TextContent));
     }
+
+    [Fact]
+    public async Task TimelineSummary_ForAnotherNightThanTheSessions_ShowsTheAstronomicalNightOfItsOwnDate()
+    {
+        using var ctx = new BunitContext();
+        Register(ctx, new List<ScheduledTargetDto>());
+        var observatory = new ObservatoryDto { Id = ObservatoryId, Name = "Greenwich test site", Latitude = 50, Longitude = 0, Elevation = 100, Timezone = "UTC" };
+        var astronomy = ctx.Services.GetRequiredService<Shared.Services.Astronomy.Interfaces.IAstronomyService>();
+        // The app's planning night is in January; the summary is for a night in April, as when a
+        // session of that day is opened in the session calendar.
+        var sessionData = ctx.Services.GetRequiredService<SessionData>();
+        sessionData.SelectedObservatory = observatory;
+        sessionData.CurrentAstronomicalData = await astronomy.GetAstronomicalDataAsync(observatory, new DateTime(2024, 1, 10));
+        var night = new DateTime(2024, 4, 20);
+        var april = await astronomy.GetAstronomicalDataAsync(observatory, night);
+        var aprilMinutes = (april.AstronomicalEnd!.Value - april.AstronomicalBegin!.Value).TotalMinutes.ToString("F0");
+
+        var summary = ctx.Render<SessionTimelineSummary>(p => p
+            .Add(s => s.Date, night)
+            .Add(s => s.Sessions, new List<ScheduledSessionDto>
+            {
+                new()
+                {
+                    Id = Guid.NewGuid(), ScheduledTargetId = Guid.NewGuid(), TargetName = "M 51", EffectiveFilterName = "L", SessionDate = night,
+                    StartTimeUtc = new DateTime(2024, 4, 20, 21, 0, 0, DateTimeKind.Utc), EndTimeUtc = new DateTime(2024, 4, 20, 23, 0, 0, DateTimeKind.Utc),
+                    PlannedDurationMinutes = 120
+                }
+            }));
+
+        // The astronomical night reported is that of 20-21 April at the site, not January's.
+        summary.WaitForAssertion(() => Assert.Equal(aprilMinutes + " min astro night", summary.Find(".text-indigo-600").TextContent));
+    }
 }

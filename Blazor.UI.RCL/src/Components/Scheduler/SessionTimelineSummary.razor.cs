@@ -6,6 +6,8 @@ using Shared.Model.DTO.Scheduler;
 using Blazor.UI.RCL.LocalizationResources;
 using Blazor.UI.RCL.Services;
 using Blazor.Model.SessionData;
+using Shared.Model.DTO.Astro;
+using Shared.Services.Astronomy.Interfaces;
 
 namespace Blazor.UI.RCL.Components.Scheduler;
 
@@ -36,6 +38,29 @@ public class SessionTimelineSummary : ApplicationComponentBase
 
     [Inject]
     private IStringLocalizer<AppRes> localizer { get; set; } = default!;
+
+    [Inject]
+    private IAstronomyService AstronomyService { get; set; } = default!;
+
+    /// <summary>
+    /// The night of Date at the selected observatory; null while it is loading or without an
+    /// observatory.
+    /// </summary>
+    private AstronomicalData? _astroData;
+
+    /// <summary>
+    /// SessionData holds a single night, so it is taken as is only when it is the night of Date;
+    /// any other Date, as in a list of several nights, has its own night computed.
+    /// </summary>
+    protected override async Task OnParametersSetAsync()
+    {
+        var observatory = SessionData.SelectedObservatory;
+        _astroData = !SessionData.HasDifferentAstroData(Date, observatory?.Id)
+            ? SessionData.CurrentAstronomicalData
+            : observatory is null
+                ? null
+                : await AstronomyService.GetAstronomicalDataAsync(observatory, DateTime.SpecifyKind(Date.Date, DateTimeKind.Unspecified));
+    }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -80,9 +105,8 @@ public class SessionTimelineSummary : ApplicationComponentBase
         builder.OpenElement(16, "div");
         builder.AddAttribute(17, "class", "relative h-16 bg-gray-200 dark:bg-gray-800 rounded overflow-hidden");
 
-        // Dusk and dawn come from the injected SessionData, not from Date, so the band shows
-        // whichever night SessionData currently holds.
-        var astroData = SessionData.CurrentAstronomicalData;
+        // Dusk and dawn are those of the night of Date, loaded in OnParametersSetAsync.
+        var astroData = _astroData;
         var astroDusk = astroData?.AstronomicalBegin;
         var astroDawn = astroData?.AstronomicalEnd;
         if (astroDusk.HasValue && astroDawn.HasValue)
