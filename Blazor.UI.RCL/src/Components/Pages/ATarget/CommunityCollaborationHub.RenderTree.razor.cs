@@ -413,9 +413,9 @@ public partial class CommunityCollaborationHub : Blazor.UI.RCL.Services.Applicat
         builder.CloseElement();
 
         builder.AddMarkupContent(904, "\n\n");
-        // The style and script blocks are emitted as raw markup on every render. The scroll
-        // helpers defined in HubScriptMarkup exist on window only after this markup has reached
-        // the DOM at least once.
+        // The style and script blocks are emitted as raw markup on every render. A script in
+        // rendered markup does not run, so the scroll helpers the hub calls come from
+        // wwwroot/js/app.js, which defines the same two globals.
         builder.AddMarkupContent(905, HubStyleMarkup);
         builder.AddMarkupContent(906, HubScriptMarkup);
 
