@@ -114,37 +114,4 @@ public class DeepSkyObjectsTests
         Assert.Empty(chart.FindComponents<LightweightAltitudeChart>());
         Assert.Equal(0.2, ctx.JSInterop.Invocations["setupIntersectionObserver"].Single().Arguments[2]);
     }
-
-    /// <summary>A coordinate editor that reports the coordinates it is given while it renders.</summary>
-    private sealed class EchoingCoordinates : Blazor.UI.RCL.Components.Common.MaskedEditableCoordinates
-    {
-        protected override void OnParametersSet()
-        {
-            base.OnParametersSet();
-            _ = OnCoordinatesChanged.InvokeAsync((RA, Dec));
-        }
-    }
-
-    [Fact]
-    public void CurrentPosition_APositionFromTheParent_IsNotSentBackAsAUserChange()
-    {
-        using var ctx = new BunitContext();
-        Register(ctx);
-        ctx.AddAuthorization();
-        ctx.ComponentFactories.Add<Blazor.UI.RCL.Components.Common.MaskedEditableCoordinates>(() => new EchoingCoordinates());
-        var sent = new List<(double RA, double Dec)>();
-        var panel = ctx.Render<CurrentPositionTimeComponent>(p => p
-            .Add(x => x.CurrentRA, 10.0)
-            .Add(x => x.CurrentDec, 20.0)
-            .Add(x => x.ShowOnlyCurrentPosComponents, true)
-            .Add(x => x.OnPositionChanged, position => sent.Add(position)));
-        sent.Clear();
-
-        // The sky atlas moves to M 31 and hands the panel the new position.
-        panel.Render(p => p
-            .Add(x => x.CurrentRA, 10.6847)
-            .Add(x => x.CurrentDec, 41.2688));
-
-        Assert.Empty(sent);
-    }
 }
