@@ -128,29 +128,15 @@ public class ConfigurableAltitudeChart : ApplicationComponentBase
         // so "sequential" renders the direct chart like the last branch.
         if (loadingMode == "lazy")
         {
-            builder.OpenComponent<LazyAltitudeChart>(21);
-            builder.AddComponentParameter(22, "DeepSkyObject", DeepSkyObject);
-            builder.AddComponentParameter(23, "Observatory", Observatory);
-            builder.AddComponentParameter(24, "Height", Height);
-            builder.AddComponentParameter(25, "StartTime", StartTime);
-            builder.AddComponentParameter(26, "EndTime", EndTime);
-            builder.AddComponentParameter(27, "ShowMoonData", ShowMoonData);
-            builder.AddComponentParameter(28, "ShowMoonDistance", ShowMoonDistance);
-            builder.AddComponentParameter(29, "ChartTitle", ChartTitle);
-            builder.AddComponentParameter(30, "FilterProfilesByName", FilterProfilesByName);
-            builder.AddComponentParameter(31, "ExcludeUnmappedFiltersFromObservability", ExcludeUnmappedFiltersFromObservability);
-            builder.AddComponentParameter(55, "LoadThreshold", LoadThreshold);
-            builder.AddComponentParameter(56, "LoadDelayMs", LoadDelayMs);
-            builder.AddComponentParameter(57, "OnDataLoaded", OnDataLoaded);
-            builder.CloseComponent();
+            AddAltitudeChart<LazyAltitudeChart>(builder, 21);
         }
         else if (loadingMode == "sequential")
         {
-            AddAltitudeChart(builder, 32);
+            AddAltitudeChart<LightweightAltitudeChart>(builder, 32);
         }
         else
         {
-            AddAltitudeChart(builder, 43);
+            AddAltitudeChart<LightweightAltitudeChart>(builder, 43);
         }
     }
 
@@ -167,14 +153,14 @@ public class ConfigurableAltitudeChart : ApplicationComponentBase
     }
 
     /// <summary>
-    /// Sequence numbers come from the caller so each branch uses its own range (32, 43), each
-    /// 11 wide for sequence through sequence + 10; the lazy branch uses 21 to 31 and 55 to 57.
+    /// Sequence numbers come from the caller so each branch uses its own range (21, 32, 43), each
+    /// 11 wide for sequence through sequence + 10; the lazy chart's own parameters take 55 to 57.
     /// Distinct ranges make a mode change replace the chart instance instead of diffing it as the
     /// same component.
     /// </summary>
-    private void AddAltitudeChart(RenderTreeBuilder builder, int sequence)
+    private void AddAltitudeChart<TChart>(RenderTreeBuilder builder, int sequence) where TChart : IComponent
     {
-        builder.OpenComponent<LightweightAltitudeChart>(sequence);
+        builder.OpenComponent<TChart>(sequence);
         builder.AddComponentParameter(sequence + 1, "DeepSkyObject", DeepSkyObject);
         builder.AddComponentParameter(sequence + 2, "Observatory", Observatory);
         builder.AddComponentParameter(sequence + 3, "Height", Height);
@@ -183,10 +169,16 @@ public class ConfigurableAltitudeChart : ApplicationComponentBase
         builder.AddComponentParameter(sequence + 6, "ShowMoonData", ShowMoonData);
         builder.AddComponentParameter(sequence + 7, "ShowMoonDistance", ShowMoonDistance);
         builder.AddComponentParameter(sequence + 8, "ChartTitle", ChartTitle);
-        // LoadThreshold, LoadDelayMs and OnDataLoaded belong to lazy loading and are forwarded
-        // only to the LazyAltitudeChart that the lazy branch renders.
         builder.AddComponentParameter(sequence + 9, "FilterProfilesByName", FilterProfilesByName);
         builder.AddComponentParameter(sequence + 10, "ExcludeUnmappedFiltersFromObservability", ExcludeUnmappedFiltersFromObservability);
+        // LoadThreshold, LoadDelayMs and OnDataLoaded belong to lazy loading and go only to the
+        // LazyAltitudeChart.
+        if (typeof(TChart) == typeof(LazyAltitudeChart))
+        {
+            builder.AddComponentParameter(55, "LoadThreshold", LoadThreshold);
+            builder.AddComponentParameter(56, "LoadDelayMs", LoadDelayMs);
+            builder.AddComponentParameter(57, "OnDataLoaded", OnDataLoaded);
+        }
         builder.CloseComponent();
     }
 }
