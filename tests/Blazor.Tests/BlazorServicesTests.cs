@@ -15,7 +15,6 @@ using Blazor.Services.Api.DSO;
 using Blazor.Services.Api.Master;
 using Blazor.Services.Api.Scheduler;
 using Blazor.Services.Api.Settings;
-using Blazor.Services.Api.Settings.Interfaces;
 using Blazor.Services.Api.Targets;
 using Blazor.Services.Api.Weather;
 using Blazor.Services.Api.Weather.Interfaces;
@@ -261,20 +260,6 @@ public class BlazorServicesTests
         // The import dialog shows a thrown preview failure as an error, not as "no valid targets".
         await Assert.ThrowsAsync<HttpRequestException>(() => service.PreviewAsync("Catalogue Entry\nM 31"));
         Assert.Equal((HttpMethod.Post, "/api/TargetListItem/import/telescopius/preview"), (handler.Requests[0].Method, handler.Requests[0].PathAndQuery));
-    }
-
-    /// <summary>
-    /// Keeps stored preferences in memory, as the backend's key storage keeps them.
-    /// </summary>
-    private sealed class MemoryKeyStorage : IUserKeyStorageApiService
-    {
-        private readonly Dictionary<string, UserKeyStorageDTO> _stored = new();
-        public Task<List<UserKeyStorageDTO>> GetAllAsync() => Task.FromResult(_stored.Values.ToList());
-        public Task<UserKeyStorageDTO?> GetByKeyAsync(string key) => Task.FromResult(_stored.GetValueOrDefault(key));
-        public Task<UserKeyStorageDTO> AddAsync(UserKeyStorageDTO keyStorage) => UpdateByKeyAsync(keyStorage.Key, keyStorage.Value!);
-        public Task<bool> DeleteAsync(Guid id) => Task.FromResult(_stored.Remove(_stored.Values.FirstOrDefault(p => p.Id == id)?.Key ?? ""));
-        public Task<UserKeyStorageDTO> UpdateByKeyAsync(string key, string value) =>
-            Task.FromResult(_stored[key] = new UserKeyStorageDTO { Id = Guid.NewGuid(), Key = key, Value = value });
     }
 
     /// <summary>

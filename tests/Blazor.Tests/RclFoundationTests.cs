@@ -318,26 +318,6 @@ public class RclFoundationTests
 
     // ---------------------------------------------------------------- card layout
 
-    private sealed class MemoryKeyStorage : IUserKeyStorageApiService
-    {
-        public readonly Dictionary<string, string> Values = new();
-        public Task<List<UserKeyStorageDTO>> GetAllAsync() =>
-            Task.FromResult(Values.Select(kv => new UserKeyStorageDTO { Key = kv.Key, Value = kv.Value }).ToList());
-        public Task<UserKeyStorageDTO?> GetByKeyAsync(string key) =>
-            Task.FromResult(Values.TryGetValue(key, out var v) ? new UserKeyStorageDTO { Key = key, Value = v } : null);
-        public Task<UserKeyStorageDTO> AddAsync(UserKeyStorageDTO keyStorage)
-        {
-            Values[keyStorage.Key] = keyStorage.Value;
-            return Task.FromResult(keyStorage);
-        }
-        public Task<bool> DeleteAsync(Guid id) => Task.FromResult(false);
-        public Task<UserKeyStorageDTO> UpdateByKeyAsync(string key, string value)
-        {
-            Values[key] = value;
-            return Task.FromResult(new UserKeyStorageDTO { Key = key, Value = value });
-        }
-    }
-
     private sealed class NoJsRuntime : IJSRuntime
     {
         public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object?[]? args) => ValueTask.FromResult<TValue>(default!);
